@@ -1,0 +1,68 @@
+using System;
+using Talmero.Core;
+using Talmero.Render;
+
+namespace Talmero.App
+{
+    /// <summary>
+    /// Box shape whose collider and render flags call their callbacks only when a flag actually
+    /// changes.
+    /// </summary>
+    public class BoxRenderObject : RenderObject
+    {
+        private bool _useCollider = false;
+        public bool UseCollider => _useCollider;
+
+        private bool _useRender = true;
+        public bool UseRender => _useRender;
+
+
+        // 0: SetUseCollider(bool useCollider)
+        public Action<bool> useColliderCb;
+        // 5: SetUseRender()
+        public Action<bool> useRenderCb;
+
+
+
+        #region Private
+
+        /// <summary>
+        /// 設定是否使用碰撞組件
+        /// </summary>
+        public void SetUseCollider(bool useCollider, bool withCB = true)
+        {
+            // Setting the same value again does nothing, so no callback is raised.
+            if (_useCollider == useCollider) return;
+            _useCollider = useCollider;
+
+            if(withCB) EventDispatcher.InvokeAction(useColliderCb, _useCollider);
+        }
+
+        /// <summary>
+        /// 設定是否開啟渲染模式
+        /// </summary>
+        public void SetUseRender(bool useRender, bool withCB = true)
+        {
+            if (_useRender == useRender) return;
+            _useRender = useRender;
+
+            if(withCB) EventDispatcher.InvokeAction(useRenderCb, _useRender);
+        }
+
+        /// <summary>
+        /// Clears the box's own callbacks.
+        /// </summary>
+        public void PrimitiveClearCallbacks()
+        {
+            useColliderCb = null;
+            useRenderCb = null;
+        }
+
+        #endregion
+
+        protected override void DisposeImpl()
+        {
+            ClearCallbacks();
+        }
+    }
+}

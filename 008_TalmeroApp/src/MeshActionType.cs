@@ -1,0 +1,11 @@
+namespace Talmero.App
+{
+    public enum MeshActionType
+    {
+        UpdateMesh,
+        UpdateMeshForced,
+        UpdateRender,
+        UpdateVertex,
+        Destory
+    }
+}

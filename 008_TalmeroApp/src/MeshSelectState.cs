@@ -1,0 +1,11 @@
+using Talmero.Core;
+
+namespace Talmero.App
+{
+    public enum MeshSelectState
+    {
+        Normal,
+        Hover,
+        Selected
+    }
+}

@@ -1,0 +1,12 @@
+using Talmero.Core;
+
+namespace Talmero.App
+{
+    /// <summary>
+    /// Passed to IView.ApplyTheme.
+    /// </summary>
+    public enum TalmeroTheme
+    {
+        Dark, Light
+    }
+}

@@ -1,0 +1,20 @@
+using Talmero.Core;
+
+namespace Talmero.App
+{
+    /// <summary>
+    /// ViewModel 기본 클래스
+    /// </summary>
+    public class TalmeroViewModelSimple : TalmeroViewModel
+    {
+
+
+        /// <summary>
+        /// 생성자
+        /// </summary>
+        public TalmeroViewModelSimple() : base()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,208 @@
+using System.Collections.Generic;
+using Cysharp.Threading.Tasks;
+using Talmero.App;
+using Talmero.App.Logic;
+using Talmero.Core;
+using StringTables;
+
+/// <summary>
+/// 付加物の追加/削除コマンド
+/// </summary>
+public class AttachEditCommand : ViewCommandBase
+{
+    /// <summary>
+    /// Builds a remove command only when exactly one attachment is selected; with none or with
+    /// several it logs a warning and returns null, so callers must check for null.
+    /// </summary>
+    public static AttachEditCommand CreateFromSelection()
+    {
+        // 選択中の付加物を取得
+        var result = SingletonBase<AppContext>.Instance.GetPresenter().GetAttachSelection().GetSelected();
+        if (result.Count == 0)
+        {
+            TalmeroDebug.LogWarning(StringTable.GetString173());
+            return null;
+        }
+        if (result.Count > 1)
+        {
+            TalmeroDebug.LogWarning(StringTable.GetString174());
+            return null;
+        }
+
+        var attach = new AttachEditCommand(result[0]);
+        return attach;
+    }
+
+    public EditAction Action { get; private set; }
+
+    public AttachRenderInfo Attach { get; private set; }
+
+    public AttachAddInfo AddInfo { get; private set; }
+
+    /// <summary>
+    /// This constructor always creates a Remove action, and AddInfo stays null.
+    /// </summary>
+    public AttachEditCommand(AttachRenderInfo attach)
+    {
+        this.Attach = attach;
+        Action = EditAction.Remove;
+    }
+
+    /// <summary>
+    /// This constructor always creates an Add action, and Attach stays null.
+    /// </summary>
+    public AttachEditCommand(AttachAddInfo addInfo)
+    {
+        this.AddInfo = addInfo;
+        Action = EditAction.Add;
+    }
+
+    public enum EditAction
+    {
+        Add,
+        Remove
+    }
+}
+
+/// <summary>
+/// 付加物の追加/削除の実処理ハンドラ
+/// </summary>
+public class AttachEditCommandHandler : ICommandHandler<AttachEditCommand>
+{
+    /// <summary>
+    /// Any action other than Add is handled as a remove.
+    /// </summary>
+    public UniTask Handle(AttachEditCommand command)
+    {
+        if (command.Action == AttachEditCommand.EditAction.Add)
+        {
+            return AttachAdd(command);
+        }
+        return AttachRemove(command);
+    }
+
+    private UniTask AttachRemove(AttachEditCommand command)
+    {
+        var currentStepInfo = GetCurrentStepInfo();
+        if (currentStepInfo == null)
+        {
+            return UniTask.CompletedTask;
+        }
+
+        // 選択を解除
+        if (command.Presenter.GetAttachSelection().GetSelected().Count > 0)
+        {
+            command.Presenter.GetAttachSelection().ClearSelection();
+        }
+
+        var point = command.Attach;
+        if (!currentStepInfo.infoContainers.TryGetValue(point.toothId, out var toothInfo))
+        {
+            TalmeroDebug.LogError(string.Format(StringTable.GetString178(), point.toothId));
+            return UniTask.CompletedTask;
+        }
+        // Removes the attachment whose fetchInfo matches; if nothing matches, the list is left
+        // unchanged and the views are still refreshed.
+        toothInfo.attachInfos.Remove(point.fetchInfo);
+
+        // 表示を更新
+        var renderTarget = command.Presenter.GetRenderTarget();
+        // Every view that has step data is redrawn with its current view type, so all on-screen
+        // panels show the edited step; empty slots are skipped.
+        for (int i = 0; i < renderTarget.GetViewCount(); i++)
+        {
+            var viewInfo = renderTarget.GetViewInfo(i);
+            if (viewInfo?.StepInfo != null)
+            {
+                renderTarget.UpdateView(viewInfo.StepInfo, i, viewInfo.ViewType);
+            }
+        }
+
+        return UniTask.CompletedTask;
+    }
+
+    /// <summary>
+    /// Returns the step that receives attachment edits for the active row, or null after logging an
+    /// error when there is no active row or no such step.
+    /// </summary>
+    private TreatmentStepInfo GetCurrentStepInfo()
+    {
+        var stepVM = ViewModelManager.Instance.GetViewModel<TreatmentPlanListViewModel>().GetActiveRow();
+        if (stepVM == null)
+        {
+            TalmeroDebug.LogError(StringTable.GetString176());
+            return null;
+        }
+
+        var currentStepInfo = TreatmentPlanHelper.FindAttachStep(stepVM.StepInfo.Staging.stepList);
+        if (currentStepInfo == null)
+        {
+            TalmeroDebug.LogError(StringTable.GetString177());
+            return null;
+        }
+        return currentStepInfo;
+    }
+
+    private UniTask AttachAdd(AttachEditCommand command)
+    {
+        var currentStepInfo = GetCurrentStepInfo();
+        if (currentStepInfo == null)
+        {
+            return UniTask.CompletedTask;
+        }
+
+        var adds = command.AddInfo;
+        if (!currentStepInfo.infoContainers.TryGetValue(adds.toothId, out var toothInfo))
+        {
+            TalmeroDebug.LogError(string.Format(StringTable.GetString178(), adds.toothId));
+            return UniTask.CompletedTask;
+        }
+
+        // A tooth may have no attachment list yet, so one is created on first add.
+        if (toothInfo.attachInfos == null)
+        {
+            toothInfo.attachInfos = new List<TreatmentToothAttachInfo>();
+        }
+
+        // A new attachment starts with an empty file hash and zero delta rotation and translation;
+        // only its type, name and local transform come from AddInfo.
+        toothInfo.attachInfos.Add(
+            new TreatmentToothAttachInfo()
+            {
+                attachType = adds.attachSource,
+                attachName = adds.attachName,
+                fileHash = string.Empty,
+                attachLocalPosition = adds.localPosition,
+                attachLocalRotation = adds.localRotation,
+                attachLocalScale = adds.localScale,
+                attachDeltaRotate = Vector3d.Zero,
+                attachDeltaTranslate = Vector3d.Zero,
+            });
+
+        // 表示を更新
+        var renderTarget = command.Presenter.GetRenderTarget();
+        for (int i = 0; i < renderTarget.GetViewCount(); i++)
+        {
+            var viewInfo = renderTarget.GetViewInfo(i);
+            if (viewInfo?.StepInfo != null)
+            {
+                renderTarget.UpdateView(viewInfo.StepInfo, i, viewInfo.ViewType);
+            }
+        }
+
+        return UniTask.CompletedTask;
+    }
+}
+
+/// <summary>
+/// 位置編集に入ったときのコマンド
+/// </summary>
+public class AttachMoveCommand : ViewCommandBase
+{
+    public AttachMoveInfo MoveInfo { get; private set; }
+
+    public AttachMoveCommand(AttachMoveInfo adds)
+    {
+        MoveInfo = adds;
+    }
+}

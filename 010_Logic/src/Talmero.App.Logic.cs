@@ -1,0 +1,414 @@
+using Cysharp.Threading.Tasks;
+
+using Talmero.App;
+using Talmero.App.Logic;
+using Talmero.Core;
+
+using StringTables;
+
+public class TreatmentViewModel : TalmeroViewModel
+{
+    public readonly TalmeroToggleVM ModelTypeOneToggle = new TalmeroToggleVM
+    {
+        IsOn = true
+    };
+    public readonly TalmeroToggleVM ModelTypeTwoToggle = new TalmeroToggleVM
+    {
+        IsOn = true
+    };
+    /** <summary> Viewport 보기 : Bottom </summary> */
+    public readonly TalmeroButtonVM BottomViewButton = new TalmeroButtonVM
+    {
+    };
+    /** <summary> Viewport 보기 : Top </summary> */
+    public readonly TalmeroButtonVM TopViewButton = new TalmeroButtonVM
+    {
+    };
+    /** <summary> Viewport 보기 : Right </summary> */
+    public readonly TalmeroButtonVM RightViewButton = new TalmeroButtonVM
+    {
+    };
+    /** <summary> Viewport 보기 : Front </summary> */
+    public readonly TalmeroButtonVM FrontViewButton = new TalmeroButtonVM
+    {
+    };
+    /** <summary> Viewport 보기 : Back </summary> */
+    public readonly TalmeroButtonVM BackViewButton = new TalmeroButtonVM
+    {
+    };
+    /** <summary> Viewport 보기 : Left </summary> */
+    public readonly TalmeroButtonVM LeftViewButton = new TalmeroButtonVM
+    {
+    };
+    public readonly TalmeroToggleVM DisplayModeToggle = new TalmeroToggleVM
+    {
+    };
+    public readonly TalmeroToggleVM AltDisplayToggle = new TalmeroToggleVM
+    {
+    };
+    public readonly TalmeroToggleVM IprToggle = new TalmeroToggleVM
+    {
+    };
+    public readonly TalmeroToggleVM AttachmentToggle = new TalmeroToggleVM
+    {
+    };
+    public readonly TalmeroToggleVM TeethMovementToggle = new TalmeroToggleVM
+    {
+    };
+    public readonly TalmeroToggleVM PonticToggle = new TalmeroToggleVM
+    {
+    };
+    public readonly TalmeroToggleVM OcclusionToggle = new TalmeroToggleVM
+    {
+    };
+    public readonly TalmeroToggleVM UneruptedToggle = new TalmeroToggleVM
+    {
+    };
+    public readonly TalmeroDropdownVM ItemDropdown = new TalmeroDropdownVM
+    {
+    };
+    public readonly TalmeroButtonVM SpareButton = new TalmeroButtonVM
+    {
+    };
+    public readonly TalmeroToggleVM PanelOpenToggle = new TalmeroToggleVM
+    {
+    };
+    public readonly TalmeroButtonVM OpenPanelButton = new TalmeroButtonVM
+    {
+    };
+    public readonly TalmeroButtonVM ClosePanelButton = new TalmeroButtonVM
+    {
+    };
+    public TreatmentViewModel()
+    {
+        ModelTypeOneToggle.clickCommandFunc = ModelTypeOneToggleClickCommand;
+        ModelTypeTwoToggle.clickCommandFunc = ModelTypeTwoToggleClickCommand;
+        BottomViewButton.clickCommandFunc = BottomViewButtonClickCommand;
+        TopViewButton.clickCommandFunc = TopViewButtonClickCommand;
+        RightViewButton.clickCommandFunc = RightViewButtonClickCommand;
+        FrontViewButton.clickCommandFunc = FrontViewButtonClickCommand;
+        BackViewButton.clickCommandFunc = BackViewButtonClickCommand;
+        LeftViewButton.clickCommandFunc = LeftViewButtonClickCommand;
+        DisplayModeToggle.clickCommandFunc = DisplayModeToggleClickCommand;
+        AltDisplayToggle.clickCommandFunc = AltDisplayToggleClickCommand;
+        IprToggle.clickCommandFunc = IprToggleClickCommand;
+        AttachmentToggle.clickCommandFunc = AttachmentToggleClickCommand;
+        TeethMovementToggle.clickCommandFunc = TeethMovementToggleClickCommand;
+        PonticToggle.clickCommandFunc = PonticToggleClickCommand;
+        OcclusionToggle.clickCommandFunc = OcclusionToggleClickCommand;
+        UneruptedToggle.clickCommandFunc = UneruptedToggleClickCommand;
+        SpareButton.clickCommandFunc = SpareButtonClickCommand;
+        OpenPanelButton.clickCommandFunc = OpenPanelButtonClickCommand;
+        ClosePanelButton.clickCommandFunc = ClosePanelButtonClickCommand;
+        // Items must be populated before index 0 is selected, because selecting needs an existing
+        // entry. The click command is attached afterwards.
+        TreatmentHelpers.PopulateStandardItems(ItemDropdown);
+        ItemDropdown.SetSelectedItem(0);
+        ItemDropdown.itemClickedCommand = GetDropdownClickedCommand;
+    }
+
+    /// <summary>
+    /// The clicked toggle is read inverted (its jaw is added when IsOn is false), while the other
+    /// toggle's IsOn is taken as is. This treats IsOn as the value before the click. With both
+    /// toggles on, clicking this one yields BottomJaw only.
+    /// </summary>
+    ICommand ModelTypeOneToggleClickCommand()
+    {
+        // Starts from None so that hiding both jaws sends an empty model type rather than keeping
+        // an earlier one.
+        ModelType modelType = ModelType.None;
+        if (ModelTypeTwoToggle.IsOn)
+        {
+            modelType |= ModelType.BottomJaw;
+        }
+        if (ModelTypeOneToggle.IsOn == false)
+        {
+            modelType |= ModelType.UpperJaw;
+        }
+        return new DisplayStateCommand(modelType);
+    }
+
+    /// <summary>
+    /// Mirrors the handler above with the roles swapped. The clicked toggle is inverted and the
+    /// upper toggle is read as is. With both on, clicking this yields UpperJaw only.
+    /// </summary>
+    ICommand ModelTypeTwoToggleClickCommand()
+    {
+        ModelType modelType = ModelType.None;
+        if (ModelTypeOneToggle.IsOn)
+        {
+            modelType |= ModelType.UpperJaw;
+        }
+        if (ModelTypeTwoToggle.IsOn == false)
+        {
+            modelType |= ModelType.BottomJaw;
+        }
+        return new DisplayStateCommand(modelType);
+    }
+
+    /// <summary>
+    /// Bottom View
+    /// </summary>
+    /// <returns></returns>
+    ICommand BottomViewButtonClickCommand()
+    {
+        // The model type is set before the camera view because the sequence runs in order. Bottom
+        // view shows the upper jaw only.
+        CommandSequence sequence = new CommandSequence(
+            new DisplayStateCommand(ModelType.UpperJaw),
+            new DisplayStateCommand(DisplayStateChangeKind.ViewBottom)
+        );
+        return sequence;
+    }
+
+    /// <summary>
+    /// Top View
+    /// </summary>
+    /// <returns></returns>
+    ICommand TopViewButtonClickCommand()
+    {
+        // Top view shows the bottom jaw only, set before the camera moves.
+        CommandSequence sequence = new CommandSequence(
+            new DisplayStateCommand(ModelType.BottomJaw),
+            new DisplayStateCommand(DisplayStateChangeKind.ViewTop)
+            );
+        return sequence;
+    }
+
+    ICommand RightViewButtonClickCommand()
+    {
+        // Right, front, back and left views all switch to the Mesh model type before moving the
+        // camera.
+        CommandSequence sequence = new CommandSequence(
+            new DisplayStateCommand(ModelType.Mesh),
+            new DisplayStateCommand(DisplayStateChangeKind.ViewRight)
+        );
+        return sequence;
+    }
+
+    ICommand FrontViewButtonClickCommand()
+    {
+        CommandSequence sequence = new CommandSequence(
+            new DisplayStateCommand(ModelType.Mesh),
+            new DisplayStateCommand(DisplayStateChangeKind.ViewFront)
+        );
+        return sequence;
+    }
+
+    ICommand BackViewButtonClickCommand()
+    {
+        CommandSequence sequence = new CommandSequence(
+            new DisplayStateCommand(ModelType.Mesh),
+            new DisplayStateCommand(DisplayStateChangeKind.ViewBack)
+        );
+        return sequence;
+    }
+
+    ICommand LeftViewButtonClickCommand()
+    {
+        CommandSequence sequence = new CommandSequence(
+            new DisplayStateCommand(ModelType.Mesh),
+            new DisplayStateCommand(DisplayStateChangeKind.ViewLeft)
+        );
+        return sequence;
+    }
+
+    ICommand DisplayModeToggleClickCommand()
+    {
+        // IsOn is read as the state before the click. A toggle that is on therefore returns to
+        // Default, and one that is off enters its mode.
+        return new DisplayStateCommand(DisplayModeToggle.IsOn ? DisplayStateChangeKind.Default : DisplayStateChangeKind.DisplayMode);
+    }
+
+    ICommand AltDisplayToggleClickCommand()
+    {
+        // Same inversion as the display mode toggle, with AltDisplay as the alternate state.
+        return new DisplayStateCommand(AltDisplayToggle.IsOn ? DisplayStateChangeKind.Default : DisplayStateChangeKind.AltDisplay);
+    }
+
+    /// <summary>
+    /// IPR : 치아 표면 모델 색상 Edit 기능 활성화
+    /// </summary>
+    /// <returns></returns>
+    ICommand IprToggleClickCommand()
+    {
+        // The enabled flag is the negation of IsOn, i.e. the state the toggle moves to. The other
+        // feature toggles below follow the same rule.
+        bool iprEnabled = !IprToggle.IsOn;
+        return new ToggleFunctionCommand(this, FunctionType.IPR, iprEnabled);
+    }
+
+    ICommand AttachmentToggleClickCommand()
+    {
+        return new ToggleFunctionCommand(this, FunctionType.Attachment, !AttachmentToggle.IsOn);
+    }
+
+    ICommand TeethMovementToggleClickCommand()
+    {
+        return new ToggleFunctionCommand(this, FunctionType.TeethMovement, !TeethMovementToggle.IsOn);
+    }
+
+    ICommand PonticToggleClickCommand()
+    {
+        bool ponticEnabled = !PonticToggle.IsOn;
+        return new ToggleFunctionCommand(this, FunctionType.Pontic, ponticEnabled);
+    }
+
+    ICommand OcclusionToggleClickCommand()
+    {
+        return new ToggleFunctionCommand(this, FunctionType.Occlusion, !OcclusionToggle.IsOn);
+    }
+
+    ICommand UneruptedToggleClickCommand()
+    {
+        bool uneruptedEnabled = !UneruptedToggle.IsOn;
+        return new ToggleFunctionCommand(this, FunctionType.Unerupted, uneruptedEnabled);
+    }
+
+    ICommand SpareButtonClickCommand()
+    {
+        // The panel toggle is flipped when the command runs, not when it is built.
+        return new ActionCommand(TogglePanelOpen);
+    }
+
+    ICommand OpenPanelButtonClickCommand()
+    {
+        return new ActionCommand(ShowMessageDialog);
+    }
+
+    ICommand ClosePanelButtonClickCommand()
+    {
+        return new ActionCommand(ReloadThemePanel);
+    }
+
+    void TogglePanelOpen()
+    {
+        PanelOpenToggle.IsOn = !PanelOpenToggle.IsOn;
+    }
+
+    void ShowMessageDialog()
+    {
+        // The side panel is closed before the dialog is shown, so the two are not open together.
+        PanelOpenToggle.IsOn = false;
+        SingletonBase<ViewModelManager>.Instance.GetViewModel<MessageDialogVM>().Visible = true;
+    }
+
+    void ReloadThemePanel()
+    {
+        // The side panel is closed before the theme panel reloads.
+        PanelOpenToggle.IsOn = false;
+        SingletonBase<ViewModelManager>.Instance.GetViewModel<ThemePanelViewModel>().ReloadPanel();
+    }
+
+    ICommand GetDropdownClickedCommand(TalmeroDropdownVM self, TalmeroDropdownItemVM item)
+    {
+        // The clicked item is selected before the command is built, so the command sees the new
+        // selection.
+        self.SetSelectedItem(item);
+        return new ModelViewCommand(this);
+    }
+
+    /// <summary>
+    /// Handles function-key input and runs the same commands as the matching header buttons.
+    /// </summary>
+    void OnButtonClicked(int key, TalmeroInputStatus status)
+    {
+        HeaderFunctionKey key_target = (HeaderFunctionKey)key;
+        // Only key-down is handled; every other input status is ignored.
+        if (status != TalmeroInputStatus.Down)
+        {
+            return;
+        }
+        ICommand command = null;
+        // At most one branch runs per key. A key whose button or toggle is not interactable
+        // produces no command.
+        if (key_target == HeaderFunctionKey.F1 && ModelTypeOneToggle.Interactable)
+        {
+            command = ModelTypeOneToggleClickCommand();
+        }
+        else if (key_target == HeaderFunctionKey.F3 && BottomViewButton.Interactable)
+        {
+            command = BottomViewButtonClickCommand();
+        }
+        else if (key_target == HeaderFunctionKey.F2 && ModelTypeTwoToggle.Interactable)
+        {
+            command = ModelTypeTwoToggleClickCommand();
+        }
+        else if (key_target == HeaderFunctionKey.F8 && TopViewButton.Interactable)
+        {
+            command = TopViewButtonClickCommand();
+        }
+        else if (key_target == HeaderFunctionKey.F4 && RightViewButton.Interactable)
+        {
+            command = RightViewButtonClickCommand();
+        }
+        else if (key_target == HeaderFunctionKey.F5 && FrontViewButton.Interactable)
+        {
+            command = FrontViewButtonClickCommand();
+        }
+        else if (key_target == HeaderFunctionKey.F6 && BackViewButton.Interactable)
+        {
+            command = BackViewButtonClickCommand();
+        }
+        else if (key_target == HeaderFunctionKey.F7 && LeftViewButton.Interactable)
+        {
+            command = LeftViewButtonClickCommand();
+        }
+        // Unmapped or blocked keys leave command null and nothing is invoked.
+        if (command != null)
+        {
+            // Forget() runs the command without awaiting it, so this handler returns before the
+            // command completes.
+            CommandInvoker.InvokeCommand(command).Forget();
+        }
+    }
+
+    public void DeactivateOcclusionInput()
+    {
+        TalmeroInput.DeactivateInputHandler(StringTable.GetString403());
+    }
+    public void DeactivateSecondaryInput()
+    {
+        TalmeroInput.DeactivateInputHandler(StringTable.GetString404());
+    }
+    public void ActivateFirstInput()
+    {
+        // OnButtonClicked is registered before the handler is activated, so key presses are never
+        // delivered to a handler with no action set. The other Activate methods follow the same
+        // order.
+        TalmeroInput.SetInputActions(StringTable.GetString405(), OnButtonClicked, null, null, null);
+        TalmeroInput.ActivateInputHandler(StringTable.GetString406());
+    }
+    public void DeactivateThirdInput()
+    {
+        TalmeroInput.DeactivateInputHandler(StringTable.GetString407());
+    }
+    public void DeactivatePsInput()
+    {
+        TalmeroInput.DeactivateInputHandler(StringTable.GetString408());
+    }
+    public void ActivateSecondInput()
+    {
+        TalmeroInput.SetInputActions(StringTable.GetString409(), OnButtonClicked, null, null, null);
+        TalmeroInput.ActivateInputHandler(StringTable.GetString410());
+    }
+    public void ActivateThirdInput()
+    {
+        TalmeroInput.SetInputActions(StringTable.GetString411(), OnButtonClicked, null, null, null);
+        TalmeroInput.ActivateInputHandler(StringTable.GetString412());
+    }
+    public void ActivateFourthInput()
+    {
+        TalmeroInput.SetInputActions(StringTable.GetString413(), OnButtonClicked, null, null, null);
+        TalmeroInput.ActivateInputHandler(StringTable.GetString414());
+    }
+    public void ActivateFifthInput()
+    {
+        TalmeroInput.SetInputActions(StringTable.GetString408(), OnButtonClicked, null, null, null);
+        TalmeroInput.ActivateInputHandler(StringTable.GetString408());
+    }
+    public void DeactivateInputPz()
+    {
+        TalmeroInput.DeactivateInputHandler(StringTable.GetString415());
+    }
+}

@@ -1,0 +1,11 @@
+namespace Talmero.App.Logic
+{
+    /// <summary>
+    /// Add is zero and therefore the default mode.
+    /// </summary>
+    public enum TreatmentMoveMode
+    {
+        Add,
+        Set,
+    }
+}

@@ -1,0 +1,621 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Cysharp.Threading.Tasks;
+using Talmero.App;
+using Talmero.App.Logic;
+using Talmero.Core;
+using StringTables;
+
+/// <summary>
+/// 表示治疗方案牙齿编辑功能的类。
+/// </summary>
+public class ToothEditController
+{
+    private const int InterInputLapseTickThreshold = 500;
+    private const int AcInputTickThreshold = 75;
+    private MovementSettingsViewModel layoutVM;
+    private bool IsActive;
+    private int cameraId;
+    private bool IsFlipXZ;
+    private bool IsFlipYZBoolean;
+    private TreatmentToothEditFunctionKey? inputingFunctionKey;
+    private int inputHandleTick;
+    private int inputingTick;
+    /// <summary>
+    /// The order is +X, -X, +Y, -Y, +Z, -Z. GetParallelVector3d relies on it: index / 2 gives the
+    /// axis and an even index means the positive direction. Keep GetToothAxisDirections in the same
+    /// order.
+    /// </summary>
+    private static readonly Vector3d[] unitVec = { Vector3d.AxisX, Vector3d.AxisX * -1, Vector3d.AxisY, Vector3d.AxisY * -1, Vector3d.AxisZ, Vector3d.AxisZ * -1 };
+
+    /// <summary>
+    /// 设置移动设置视图模型。
+    /// </summary>
+    /// <param name="vm">移动设置视图模型</param>
+    /// <exception cref="ArgumentNullException">vm 为 null 时抛出</exception>
+    public void SetToothChart(MovementSettingsViewModel vm)
+    {
+        if (vm == null)
+        {
+            throw new ArgumentNullException(StringTable.GetString67());
+        }
+        // The commands are rebound only when a different view model arrives. Passing the same
+        // instance again does nothing.
+        if (this.layoutVM != vm)
+        {
+            layoutVM = vm;
+            this.BindNumericVMsCommand();
+        }
+    }
+
+    /// <summary>
+    /// 设置移动设置视图模型。
+    /// </summary>
+    /// <param name="vm">移动设置视图模型</param>
+    /// <exception cref="ArgumentNullException">vm 为 null 时抛出</exception>
+    public void SetToothChartSource(MovementSettingsViewModel vm)
+    {
+        if (vm == null)
+        {
+            throw new ArgumentNullException(StringTable.GetString24());
+        }
+        if (this.layoutVM != vm)
+        {
+            layoutVM = vm;
+            this.BindNumericVMsCommand();
+        }
+    }
+
+    /// <summary>
+    /// 设置移动设置视图模型。
+    /// </summary>
+    /// <param name="vm">移动设置视图模型</param>
+    /// <exception cref="ArgumentNullException">vm 为 null 时抛出</exception>
+    public void SetToothChartTarget(MovementSettingsViewModel vm)
+    {
+        if (vm == null)
+        {
+            throw new ArgumentNullException(StringTable.GetString73());
+        }
+        if (this.layoutVM != vm)
+        {
+            layoutVM = vm;
+            this.BindNumericVMsCommand();
+        }
+    }
+
+    /// <summary>
+    /// 使命令按键功能生效
+    /// </summary>
+    /// <param name="cameraId">传递进来的3D视窗的相机ID：</param>
+    public void ActivateToothInput(int cameraId)
+    {
+        // Input cannot start until a view model is set, because the move commands read its step
+        // values.
+        if (this.layoutVM == null)
+        {
+            return;
+        }
+        // A second activation is ignored, so handlers are not registered twice and the camera id
+        // stays as it was.
+        if (this.IsActive)
+        {
+            return;
+        }
+        this.IsActive = true;
+        this.cameraId = cameraId;
+
+        //清除上次未释放的按键状态。
+        this.ResetInputState();
+
+        //注册输入事件
+        TalmeroInput.SetInputActions(
+            StringTable.GetString69(),
+            delegate (int key, TalmeroInputStatus state)
+            {
+                this.OnKeysKeyItemChanged(key, state);
+            },
+            delegate (int key, TalmeroInputStatus state, Vector2i pos)
+            {
+                this.OnMouseEvent(key, state, pos);
+            },
+            (Action<Vector2f, Vector2i>)null,
+            delegate (Vector2i prePos, Vector2i pos)
+            {
+                this.OnDragFlip(prePos, pos);
+            }
+        );
+        TalmeroInput.ActivateInputHandler(StringTable.GetString69());
+        TalmeroDebug.Log(StringTable.GetString76());
+    }
+
+    /// <summary>
+    /// 使命令按键功能失效
+    /// </summary>
+    public void DeactivateToothInput()
+    {
+        if (this.layoutVM == null)
+        {
+            return;
+        }
+        if (!this.IsActive)
+        {
+            return;
+        }
+        this.IsActive = false;
+        // State is cleared on deactivation as well, because releases that arrive after this point
+        // are not seen.
+        this.ResetInputState();
+        TalmeroInput.DeactivateInputHandler(StringTable.GetString69());
+        TalmeroDebug.Log(StringTable.GetString70());
+    }
+
+    /// <summary>
+    /// 使命令按键功能失效
+    /// </summary>
+    public void DeactivateToothInputAlt()
+    {
+        if (this.layoutVM == null)
+        {
+            return;
+        }
+        if (!this.IsActive)
+        {
+            return;
+        }
+        this.IsActive = false;
+        this.ResetInputState();
+        TalmeroInput.DeactivateInputHandler(StringTable.GetString74());
+        TalmeroDebug.Log(StringTable.GetString75());
+    }
+
+    /// <summary>
+    /// 使命令按键功能失效
+    /// </summary>
+    public void DeactivateToothInputSecondary()
+    {
+        if (this.layoutVM == null)
+        {
+            return;
+        }
+        if (!this.IsActive)
+        {
+            return;
+        }
+        this.IsActive = false;
+        this.ResetInputState();
+        TalmeroInput.DeactivateInputHandler(StringTable.GetString77());
+        TalmeroDebug.Log(StringTable.GetString78());
+    }
+
+    /// <summary>
+    /// 清除输入状态标志
+    /// </summary>
+    private void ResetInputState()
+    {
+        IsFlipXZ = false;
+        IsFlipYZBoolean = false;
+        inputingFunctionKey = null;
+    }
+
+    private void OnKeysKeyItemChanged(int key, TalmeroInputStatus state)
+    {
+        TreatmentToothEditFunctionKey functionKey = (TreatmentToothEditFunctionKey)key;
+        switch (functionKey)
+        {
+            case TreatmentToothEditFunctionKey.左平:
+                if (state == TalmeroInputStatus.Down)
+                {
+                    this.IsFlipXZ = true;
+                }
+                else if (state == TalmeroInputStatus.Up)
+                {
+                    this.IsFlipXZ = false;
+                }
+                break;
+            case TreatmentToothEditFunctionKey.右平:
+                if (state == TalmeroInputStatus.Down)
+                {
+                    this.IsFlipYZBoolean = true;
+                }
+                else if (state == TalmeroInputStatus.Up)
+                {
+                    this.IsFlipYZBoolean = false;
+                }
+                break;
+            case TreatmentToothEditFunctionKey.上移:
+            case TreatmentToothEditFunctionKey.下移:
+            case TreatmentToothEditFunctionKey.后窜:
+            case TreatmentToothEditFunctionKey.前窜:
+                OnKeysKeyItemChanged(functionKey, state);
+                break;
+        }
+    }
+
+    /// <summary>
+    /// 按下、按住或松开键盘时处理键盘编辑事件。
+    /// </summary>
+    /// <param name="functionKey">功能键</param>
+    /// <param name="state">输入状态</param>
+    private void OnKeysKeyItemChanged(TreatmentToothEditFunctionKey functionKey, TalmeroInputStatus state)
+    {
+        if (state == TalmeroInputStatus.Up)
+        {
+            // Only the key that started the hold clears it. Releasing some other key leaves an
+            // active hold running.
+            if (this.inputingFunctionKey == functionKey)//松开时如果键相等，则清除标志
+            {
+                this.inputingFunctionKey = null;
+            }
+            return;
+        }
+        //两个模式键都未按下或都按下时，直接返回
+        if (IsFlipXZ == IsFlipYZBoolean)
+        {
+            return;
+        }
+        var nowTick = Environment.TickCount;
+        //键按下时
+        if (state == TalmeroInputStatus.Down)
+        {
+            // Both timestamps restart on every press, so the 500 ms delay applies again after each
+            // new press.
+            inputingFunctionKey = functionKey;
+            inputHandleTick = nowTick;
+            inputingTick = nowTick;
+            ProcessInGlobalPosKeyEditComm(functionKey);
+        }
+        else if (state == TalmeroInputStatus.Repeat)
+        {
+            // Repeats from a key other than the one last pressed are dropped, so only one key
+            // drives continuous editing.
+            if (this.inputingFunctionKey != functionKey) return;
+            //是否需要做屏蔽处理
+            //1、按下后未超过500ms时不处理按住的重复输入
+            if (nowTick - inputHandleTick < InterInputLapseTickThreshold) return;
+            //2、两次处理的间隔小于75ms时不处理。目的是按住时可以匀速持续编辑
+            if (nowTick - inputingTick < AcInputTickThreshold) return;
+            inputingTick = nowTick;
+            ProcessInGlobalPosKeyEditComm(functionKey);
+        }
+    }
+
+    /// <summary>
+    /// 视图内的鼠标和触控输入事件
+    /// </summary>
+    /// <param name="key">按键</param>
+    /// <param name="state">输入状态</param>
+    /// <param name="pos">鼠标或触点的坐标</param>
+    private void OnMouseEvent(int key, TalmeroInputStatus state, Vector2i pos)
+    {
+    }
+
+    /// <summary>
+    /// 视图内的拖动事件
+    /// </summary>
+    /// <param name="prePos">偏移前的鼠标或触点的坐标</param>
+    /// <param name="pos">偏移后的鼠标或触点的坐标</param>
+    private void OnDragFlip(Vector2i prePos, Vector2i pos)
+    {
+    }
+
+    /// <summary>
+    /// 执行以整体坐标系中“当前摄像头的前进方向、上方方向、向右方向”为依据的按键编辑指令
+    /// </summary>
+    /// <param name="functionKey">功能键</param>
+    private void ProcessInGlobalPosKeyEditComm(TreatmentToothEditFunctionKey functionKey)
+    {
+        ApiTarget tVD = SingletonBase<AppContext>.Instance.GetCurTarget();
+        if (tVD == null) return;
+        AttachSelection tSelectionManager = tVD.GetSelection();
+        // Only teeth picked in selection mode are edited. Other modes ignore the keys.
+        if (tSelectionManager.GetSelectMode() != AttachSelection.SelectMode.Selection) return; //【只处理选中模式下的编辑】
+        IReadOnlyList<ToothId> toothIdList = tSelectionManager.GetSelectedToothIds();
+        if (toothIdList.Count == 0) return; //【无编辑对象，直接返回】
+
+        TreatmentStepViewModel rootVM = SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentPlanListViewModel>()?.GetActiveRow();
+        if (rootVM == null) return;
+
+        ITalmeroCamera camera = SingletonBase<TalmeroCameraManager>.Instance.GetCamera(cameraId);
+        if (camera == null) return;
+        // The keys move teeth relative to the current view, so the same key follows the camera as
+        // it turns.
+        Vector3d axisZ = camera.Forward.Normalized; //相机的前方向
+        Vector3d axisY = camera.Up.Normalized; //相机的上方向
+        // Swapping the operands of the cross product reverses the sign of axisX and swaps the left
+        // and right keys.
+        Vector3d axisX = Vector3d.Cross(ref axisZ, ref axisY).Normalized; //相机的右方向
+
+        if (IsFlipYZBoolean) //处理平移
+        {
+            Vector3d selectedDir;
+            switch (functionKey)
+            {
+                case TreatmentToothEditFunctionKey.前窜:
+                    selectedDir = axisX;
+                    break;
+                case TreatmentToothEditFunctionKey.下移:
+                    selectedDir = axisY * -1;
+                    break;
+                case TreatmentToothEditFunctionKey.上移:
+                    selectedDir = axisY;
+                    break;
+                // The default branch handles 后窜 here, so its direction is -axisX.
+                default:
+                    selectedDir = axisX * -1;
+                    break;
+            }
+
+            ConditionFlipXYProcess(rootVM.StepInfo, toothIdList, selectedDir);
+        }
+        else if (IsFlipXZ) //处理单牙旋转
+        {
+            // Rotation applies only when exactly one tooth is selected, and only the 前窜 and 后窜
+            // keys rotate.
+            if (toothIdList.Count != 1) return;
+            if (!(functionKey == TreatmentToothEditFunctionKey.后窜 || functionKey == TreatmentToothEditFunctionKey.前窜))
+            {
+                return;
+            }
+
+            Vector3d selectedDir = functionKey == TreatmentToothEditFunctionKey.前窜 ? axisZ : axisZ * -1;
+            ConditionFlipXZProcess(rootVM.StepInfo, toothIdList[0], selectedDir);
+        }
+    }
+
+    /// <summary>
+    /// 按步长平移选中的牙
+    /// </summary>
+    /// <param name="vm">当前步骤信息</param>
+    /// <param name="toothIdList">选中的牙</param>
+    /// <param name="p3DMoveValue">整体坐标系中的移动方向</param>
+    private void ConditionFlipXYProcess(TreatmentStepInfo vm, IReadOnlyList<ToothId> toothIdList, Vector3d p3DMoveValue)
+    {
+        // The translation step is read on every press, so a step change takes effect on the next
+        // repeat.
+        float val = this.layoutVM.ScaleNumeric.ValueFloat;
+        Vector3d? p3DMoveValueLocal = null;
+        // With several teeth the direction snaps to a world axis, so every tooth gets the same
+        // world move. A single tooth snaps to its own current axes instead.
+        if (toothIdList.Count > 1)
+        {
+            p3DMoveValueLocal = GetParallelVector3d(p3DMoveValue, unitVec, out var index, out var j);
+        }
+
+        List<ToothMoveInfo> trInfos = new List<ToothMoveInfo>();
+        foreach (var tNum in toothIdList)
+        {
+            if (vm.infoContainers.TryGetValue(tNum, out var tInfo))
+            {
+                Vector3d p3DMoveValue2;
+                if (p3DMoveValueLocal.HasValue)
+                {
+                    p3DMoveValue2 = p3DMoveValueLocal.Value;
+                }
+                else
+                {
+                    p3DMoveValue2 = GetParallelVector3d(p3DMoveValue, GetToothAxisDirections(tInfo), out var index, out var j);
+                }
+                // The snapped world direction is converted into the tooth's own frame and then
+                // scaled by the translation step. For example, a step of 0.5 along a snapped axis
+                // gives a local move of length 0.5.
+                var toothAxisInv = tInfo.toothAxis.Inverse;
+                var p3DMoveValueOrigin = toothAxisInv.MultiplyVector(ref p3DMoveValue2) * val;
+                ToothMoveInfo cInfo = new ToothMoveInfo();
+                cInfo.tNum = tNum;
+                cInfo.translation = p3DMoveValueOrigin;
+                trInfos.Add(cInfo);
+            }
+        }
+
+        // Teeth missing from infoContainers are skipped. If none are left, no command is issued.
+        if (trInfos.Count == 0) return;
+
+        // Add mode adds the offset to the current position, so each key press moves the teeth one
+        // more step.
+        TreatmentMoveCommand tServiceComm = new TreatmentMoveCommand(TreatmentMoveType.Translation, TreatmentMoveMode.Add, trInfos);
+        CommandInvoker.InvokeCommand(tServiceComm).Forget();
+    }
+
+    /// <summary>
+    /// 按步长绕牙轴旋转单颗牙
+    /// </summary>
+    /// <param name="vm">当前步骤信息</param>
+    /// <param name="toothId">选中的牙</param>
+    /// <param name="p3DMoveValue">整体坐标系中的方向</param>
+    private void ConditionFlipXZProcess(TreatmentStepInfo vm, ToothId toothId, Vector3d p3DMoveValue)
+    {
+        if (vm.infoContainers.TryGetValue(toothId, out var tInfo) == false) return;
+
+        //窜动
+        float val = this.layoutVM.RatioNumeric.ValueFloat;
+
+        GetParallelVector3d(p3DMoveValue, GetToothAxisDirections(tInfo), out var f3DMoveValuedex2, out var pn2);
+
+        //上面哪个轴进行了最近变换，要特别注意
+        if (f3DMoveValuedex2 != 1 && !toothId.IsLower)
+        {
+            pn2 = -pn2;
+        }
+
+        Vector3d axisForRotAxis;
+        // Axis index 2 maps to Z, 1 to Y, and anything else (0) to X.
+        switch (f3DMoveValuedex2)
+        {
+            case 2:
+                axisForRotAxis = Vector3d.AxisZ;
+                break;
+            case 1:
+                axisForRotAxis = Vector3d.AxisY;
+                break;
+            default:
+                axisForRotAxis = Vector3d.AxisX;
+                break;
+        }
+        Vector3d axisForRot = axisForRotAxis * pn2;
+        double iiValue = tInfo.rotCenterDict[StringTable.GetString72()];
+        // The result is the full new translation and rotation, so the command below uses Set mode
+        // with TreatmentMoveType.All rather than adding to the pose.
+        var (pointValue, quaternionValue) = TreatmentTransformUtils.ComputeRotate(tInfo.toothAxis, tInfo.translation, tInfo.rotation, 0d, axisForRot, val, iiValue);
+
+        List<ToothMoveInfo> trInfos = new List<ToothMoveInfo>();
+        ToothMoveInfo cInfo = new ToothMoveInfo();
+        cInfo.tNum = toothId;
+        cInfo.translation = pointValue;
+        cInfo.rotation = quaternionValue;
+        trInfos.Add(cInfo);
+
+        TreatmentMoveCommand tServiceComm = new TreatmentMoveCommand(TreatmentMoveType.All, TreatmentMoveMode.Set, trInfos);
+        CommandInvoker.InvokeCommand(tServiceComm).Forget();
+    }
+
+    //整体坐标系的向量转换为给定方向中最接近的向量
+    private static Vector3d GetParallelVector3d(Vector3d p3DMoveValue, Vector3d[] unitArr, out int xyz, out double pn)
+    {
+        //拿一个极小的浮点数做初始值
+        double tmp_max = double.NegativeInfinity;
+        int max_indexer = 0;
+        for (int i = 0; i < unitArr.Length; i++)
+        {
+            double value = Vector3d.Dot(ref p3DMoveValue, ref unitArr[i]);
+            if (value > tmp_max)
+            {
+                tmp_max = value;
+                max_indexer = i;
+            }
+        }
+
+        xyz = max_indexer / 2;
+        pn = max_indexer % 2 == 0 ? +1 : -1;
+        return unitArr[max_indexer];
+    }
+
+    /// <summary>
+    /// Returns the tooth's X, Y and Z axes in its current pose, in the same +/- pair order as
+    /// unitVec.
+    /// </summary>
+    private static Vector3d[] GetToothAxisDirections(TreatmentToothInfo vm)
+    {
+        //牙齿当前姿态下的三个轴向
+        var toothTransformFinal = TreatmentTransformUtils.GenerateTransform(vm) * vm.toothAxis;
+        Vector3d axis = Vector3d.AxisX;
+        var p3DAxisX = toothTransformFinal.MultiplyVector(ref axis).Normalized;
+        axis = Vector3d.AxisY;
+        var p3DAxisY = toothTransformFinal.MultiplyVector(ref axis).Normalized;
+        axis = Vector3d.AxisZ;
+        var p3DAxisZ = toothTransformFinal.MultiplyVector(ref axis).Normalized;
+        return new Vector3d[] { p3DAxisX, p3DAxisX * -1, p3DAxisY, p3DAxisY * -1, p3DAxisZ, p3DAxisZ * -1 };
+    }
+
+    /// <summary>
+    /// 设置各数值输入的变更命令。
+    /// </summary>
+    private void BindNumericVMsCommand()
+    {
+        this.layoutVM.ScaleNumeric.floatValueChangedCommand = new Func<TalmeroNumericVM, float, float, ICommand>(ScaleChangedCommand);
+        this.layoutVM.RatioNumeric.floatValueChangedCommand = new Func<TalmeroNumericVM, float, float, ICommand>(RatioChangedCommand);
+        this.layoutVM.TranslationXNumeric.floatValueChangedCommand = new Func<TalmeroNumericVM, float, float, ICommand>(TranslationXChangedCommand);
+        this.layoutVM.TranslationYNumeric.floatValueChangedCommand = new Func<TalmeroNumericVM, float, float, ICommand>(TranslationYChangedCommand);
+        this.layoutVM.TranslationZNumeric.floatValueChangedCommand = new Func<TalmeroNumericVM, float, float, ICommand>(TranslationZChangedCommand);
+        this.layoutVM.RotationXNumeric.floatValueChangedCommand = new Func<TalmeroNumericVM, float, float, ICommand>(RotationXChangedCommand);
+        this.layoutVM.RotationYNumeric.floatValueChangedCommand = new Func<TalmeroNumericVM, float, float, ICommand>(RotationYChangedCommand);
+        this.layoutVM.RotationZNumeric.floatValueChangedCommand = new Func<TalmeroNumericVM, float, float, ICommand>(RotationZChangedCommand);
+    }
+
+    /// <summary>
+    /// 平移步长改变时，同步平移数值的步长
+    /// </summary>
+    private ICommand ScaleChangedCommand(TalmeroNumericVM vm, float newValue, float oldValue)
+    {
+        return new ActionCommand(() =>
+        {
+            // The command sets the value itself, so undoing or redoing it restores the step. The
+            // new step also becomes the increment of the three translation boxes.
+            vm.ValueFloat = newValue;
+            this.layoutVM.TranslationXNumeric.FloatTick = newValue;
+            this.layoutVM.TranslationYNumeric.FloatTick = newValue;
+            this.layoutVM.TranslationZNumeric.FloatTick = newValue;
+        });
+    }
+
+    /// <summary>
+    /// 旋转步长改变时，同步旋转数值的步长
+    /// </summary>
+    private ICommand RatioChangedCommand(TalmeroNumericVM vm, float newValue, float oldValue)
+    {
+        return new ActionCommand(() =>
+        {
+            // The rotation step becomes the increment of the three rotation boxes.
+            vm.ValueFloat = newValue;
+            this.layoutVM.RotationXNumeric.FloatTick = newValue;
+            this.layoutVM.RotationYNumeric.FloatTick = newValue;
+            this.layoutVM.RotationZNumeric.FloatTick = newValue;
+        });
+    }
+
+    private ICommand TranslationXChangedCommand(TalmeroNumericVM vm, float newValue, float oldValue)
+    {
+        return this.VecGMove(newValue, oldValue, TreatmentMoveType.MD);
+    }
+
+    private ICommand TranslationYChangedCommand(TalmeroNumericVM vm, float newValue, float oldValue)
+    {
+        return this.VecGMove(newValue, oldValue, TreatmentMoveType.BL);
+    }
+
+    private ICommand TranslationZChangedCommand(TalmeroNumericVM vm, float newValue, float oldValue)
+    {
+        return this.VecGMove(newValue, oldValue, TreatmentMoveType.IE);
+    }
+
+    private ICommand RotationXChangedCommand(TalmeroNumericVM vm, float newValue, float oldValue)
+    {
+        return this.VecGMove(newValue, oldValue, TreatmentMoveType.ROT);
+    }
+
+    private ICommand RotationYChangedCommand(TalmeroNumericVM vm, float newValue, float oldValue)
+    {
+        return this.VecGMove(newValue, oldValue, TreatmentMoveType.TOR);
+    }
+
+    private ICommand RotationZChangedCommand(TalmeroNumericVM vm, float newValue, float oldValue)
+    {
+        return this.VecGMove(newValue, oldValue, TreatmentMoveType.TIP);
+    }
+
+    /// <summary>
+    /// 根据数值变化发出治疗方案移动命令。
+    /// </summary>
+    /// <param name="newValue">变更后的值</param>
+    /// <param name="oldValue">变更前的值</param>
+    /// <param name="type">移动类型</param>
+    /// <returns>移动命令，如果未处于选择模式或无选中的牙则返回 null</returns>
+    private ICommand VecGMove(float newValue, float oldValue, TreatmentMoveType type)
+    {
+        ApiTarget tVD = SingletonBase<AppContext>.Instance.GetCurTarget();
+        // A null result means no command is run for this value change, because there is no target,
+        // no selection mode, or no selected tooth.
+        if (tVD == null) return null;
+        if (tVD.GetSelection().GetSelectMode() != AttachSelection.SelectMode.Selection) return null;
+        // The selection is copied into a list so the command keeps the teeth that were selected at
+        // this moment.
+        var toothIdList = tVD.GetSelection().GetSelectedToothIds().ToList();
+        if (toothIdList.Count == 0) return null;
+
+        // With one tooth the box value is set directly. With several teeth, each tooth receives
+        // the change from the old value to the new one, so their different starting values are
+        // kept.
+        TreatmentMoveMode moveMode = toothIdList.Count > 1 ? TreatmentMoveMode.Add : TreatmentMoveMode.Set;
+        List<ToothMoveInfo> trInfos = new List<ToothMoveInfo>();
+        foreach (var tNum in toothIdList)
+        {
+            ToothMoveInfo tInfo = new ToothMoveInfo();
+            tInfo.tNum = tNum;
+            tInfo.newValue = newValue;
+            tInfo.oldValue = oldValue;
+            trInfos.Add(tInfo);
+        }
+        return new TreatmentMoveCommand(type, moveMode, trInfos);
+    }
+}

@@ -1,0 +1,181 @@
+using Talmero.App;
+using Talmero.App.Logic;
+using Talmero.IData;
+using Talmero.IData.Packet.TreatmentPlan;
+using System;
+
+/// <summary>
+/// Static helpers shared by the treatment view: dropdown setup, view flags from toggles, camera
+/// target, and plan, stage and step navigation.
+/// </summary>
+public static class TreatmentHelpers
+{
+    /// <summary>
+    /// Item order here fixes the indices that GetViewTypeByToday_Tooth maps, so reordering these
+    /// calls changes what each choice shows.
+    /// </summary>
+    public static void PopulateStandardItems(TalmeroDropdownVM item)
+    {
+        item.ClearItems();
+        Action<string, string> add = (group, key) =>
+        {
+            var vm = item.AddItem();
+            vm.textVM.LocaleGroup = group;
+            vm.textVM.LocaleKey = key;
+            vm.textVM.PlainTextMode = false;
+            vm.textVM.LocaleOverride = true;
+        };
+        add(nameof(Translation), nameof(Translation.button_all));
+        add(nameof(Translation), nameof(Translation.button_coarse));
+        add(nameof(Translation), nameof(Translation.button_lower));
+        add(nameof(Translation), nameof(Translation.button_upper));
+        add(nameof(Translation), nameof(Translation.button_hide));
+    }
+    public static ViewType GetViewFlags(TreatmentViewModel stepRenderVm)
+    {
+        // When the dropdown is not interactable its selection is ignored and index 1 is used,
+        // which maps to the same flags as the default case.
+        var selectedIndex = 1;
+
+        if (stepRenderVm.ItemDropdown.Interactable)
+        {
+            selectedIndex = stepRenderVm.ItemDropdown.SelectedIndex;
+        }
+
+        var type = GetViewTypeByToday_Tooth(selectedIndex);
+
+        // Each toggle ORs in one extra flag, so any combination of toggles can be added on top of
+        // the dropdown's base view.
+        if (stepRenderVm.AttachmentToggle.IsOn)
+        {
+            type |= ViewType.PreviewTeeth;
+        }
+
+        if (stepRenderVm.PonticToggle.IsOn)
+        {
+            type |= ViewType.PreviewMaxillaryTeeth;
+        }
+
+        if (stepRenderVm.IprToggle.IsOn)
+        {
+            type |= ViewType.PreviewMandibularTeeth;
+        }
+
+        if (stepRenderVm.OcclusionToggle.IsOn)
+        {
+            type |= ViewType.PreviewCFM;
+        }
+
+        if (stepRenderVm.UneruptedToggle.IsOn)
+        {
+            type |= ViewType.PreviewMandibularNerve;
+        }
+
+        return type;
+    }
+
+    /// <summary>
+    /// Any index outside 0 to 4, including -1 from an empty selection, falls back to the index 1
+    /// view.
+    /// </summary>
+    private static ViewType GetViewTypeByToday_Tooth(int index)
+    {
+        switch (index)
+        {
+            case 0:
+                return ViewType.ModelTeeth | ViewType.Cbct;
+
+            case 1:
+                return ViewType.Dental | ViewType.DentalTeeth;
+
+            case 2:
+                return ViewType.ModelTeeth;
+
+            case 3:
+                return ViewType.ModelTeeth | ViewType.ModelMandibularTeeth;
+
+            case 4:
+                return ViewType.ModelTeeth | ViewType.ModelMaxillaryTeeth;
+
+            default:
+                return ViewType.Dental | ViewType.DentalTeeth;
+        }
+    }
+    /// <summary>
+    /// At the first step of a stage this returns the same step rather than crossing into the
+    /// previous stage.
+    /// </summary>
+    public static TreatmentStepInfo PreviousStepInStageAlt(TreatmentStepInfo step)
+    {
+        var staging = step.Staging;
+        var index = step.Index;
+        if (index <= 0) return step;
+
+        return staging.stepList[index - 1];
+    }
+    /// <summary>
+    /// Jumps to the first step of the first stage of the previous plan; throws if that plan has no
+    /// stages or steps.
+    /// </summary>
+    public static TreatmentStepInfo PreviousPlanStepAlt(TreatmentData data, TreatmentStepInfo step)
+    {
+        var stage = step.Staging;
+        var plan = stage.Plan;
+        var index = plan.Index;
+        if (index <= 0) return step;
+
+        return data.PlanList[index - 1].stageList[0].stepList[0];
+    }
+    public static TreatmentStepInfo NextPlanStepAlt(TreatmentData data, TreatmentStepInfo step)
+    {
+        var stage = step.Staging;
+        var plan = stage.Plan;
+        var index = plan.Index;
+        if (index >= data.PlanList.Count - 1) return step;
+
+        return data.PlanList[index + 1].stageList[0].stepList[0];
+    }
+    public static TreatmentStepInfo PreviousStageStep(TreatmentStepInfo step)
+    {
+        var plan = step.Staging.Plan;
+        var stage = step.Staging;
+        // Position is found by searching the plan's stage list, so a stage missing from its own
+        // plan gives -1 and returns the input step.
+        var index = plan.stageList.IndexOf(stage);
+        if (index <= 0) return step;
+
+        return plan.stageList[index - 1].stepList[0];
+    }
+    public static TreatmentStepInfo NextStageStepB(TreatmentStepInfo step)
+    {
+        var plan = step.Staging.Plan;
+        var stage = step.Staging;
+        var index = plan.stageList.IndexOf(stage);
+        if (index >= plan.stageList.Count - 1) return step;
+
+        return plan.stageList[index + 1].stepList[0];
+    }
+    public static TreatmentStepInfo NextStepInStage(TreatmentStepInfo step)
+    {
+        var stage = step.Staging;
+        var index = step.Index;
+        if (index >= stage.stepList.Count - 1) return step;
+
+        return stage.stepList[index + 1];
+    }
+    /// <summary>
+    /// Any of the mandibular model, CBCT or mandibular nerve flags makes the camera frame the wider
+    /// CBCT view.
+    /// </summary>
+    public static CameraZoomTarget GetCameraZoomTargetAlt(TreatmentViewModel stepRenderVM)
+    {
+        var viewType = GetViewFlags(stepRenderVM);
+
+        if ((viewType & (ViewType.ModelMandibularTeeth | ViewType.Cbct | ViewType.PreviewMandibularNerve)) != 0)
+        {
+            return CameraZoomTarget.WithCbct;
+        }
+
+        return CameraZoomTarget.Dental;
+    }
+}

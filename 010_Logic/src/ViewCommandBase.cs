@@ -1,0 +1,19 @@
+using Talmero.App;
+using Talmero.Core;
+using StringTables;
+
+/// <summary>
+/// Base for view commands: never logged, and it captures the API target when constructed rather
+/// than when handled.
+/// </summary>
+public class ViewCommandBase : ICommand
+{
+    public string Log => StringTable.GetString30();
+    public bool Logging => false;
+    public ApiTarget Presenter { get; protected set; }
+    
+    public ViewCommandBase()
+    {
+        Presenter = SingletonBase<AppContext>.Instance.GetApiTarget();
+    }
+}

@@ -1,0 +1,72 @@
+using System.Collections.Generic;
+using Cysharp.Threading.Tasks;
+using Talmero.App;
+using Talmero.App.Logic;
+using Talmero.Core;
+
+public class EditIprCommandHandler : ICommandHandler<EditIprCommand>
+{
+    /// <summary>
+    /// Recomputes gaps for the active step and rebuilds the labels; does nothing without an active
+    /// plan and step.
+    /// </summary>
+    private void RefreshIpr(EditIprCommand command, InterproximalGapViewModel iprOperation)
+    {
+        var planList = ViewModelManager.Instance.GetViewModel<TreatmentPlanListViewModel>();
+        var activePlan = planList?.GetActivePlan();
+        var activeStep = planList?.GetActiveRow();
+
+        if (activePlan == null || activeStep == null) return;
+
+        // Model kind is only updated when the presenter offers a gap context; otherwise the
+        // previous kind stays.
+        if (command.Presenter?.GetGapContext() != null)
+        {
+            iprOperation.ActiveModelKind = command.Presenter.GetGapContext().GetModelKind();
+        }
+
+        List<InterproximalGapInfo> result = m_interproxiaGap.Calculate(activeStep.StepInfo);
+        iprOperation.BuildGapLabels(activePlan.PlanHeader.ModelIndex, activeStep.StepInfo, result);
+    }
+
+    public UniTask Handle(EditIprCommand command)
+    {
+        var viewOptions = ViewModelManager.Instance.GetViewModel<ViewOptionsViewModel>();
+        var iprOperation = ViewModelManager.Instance.GetViewModel<InterproximalGapViewModel>();
+        if (viewOptions == null || iprOperation == null) return UniTask.CompletedTask;
+
+        switch (command.ActionType)
+        {
+            // Visibility follows the view toggle; labels are rebuilt only when turned on.
+            case EditIPRActionType.Toggle:
+                iprOperation.Visible = viewOptions.ThirdViewToggle.IsOn;
+                if (iprOperation.Visible)
+                {
+                    RefreshIpr(command, iprOperation);
+                }
+
+                break;
+            // Refresh does nothing while labels are hidden.
+            case EditIPRActionType.Refresh:
+                if (iprOperation.Visible)
+                {
+                    RefreshIpr(command, iprOperation);
+                }
+
+                break;
+            // Clears calculator state and labels and hides them regardless of the toggle.
+            case EditIPRActionType.Clear:
+                m_interproxiaGap.Clear();
+                iprOperation.ClearLabels();
+                iprOperation.Visible = false;
+                break;
+        }
+
+        return UniTask.CompletedTask;
+    }
+
+    /// <summary>
+    /// One calculator per handler, shared across all commands it handles.
+    /// </summary>
+    private readonly InterproximalGapCalculator m_interproxiaGap = new InterproximalGapCalculator();
+}

@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using Talmero.App;
+
+/// <summary>
+/// One ToothColorizer per ToothScene, keyed by the scene; every helper is built with the same
+/// shared ortho data and disposed by this cache.
+/// </summary>
+public class ResourceCache : IDisposable
+{
+    private SellafenOrthoData sellafenOrthoData;
+
+    private Dictionary<ToothScene, ToothColorizer> datumDictionary = new Dictionary<ToothScene, ToothColorizer>();
+
+    public ResourceCache(SellafenOrthoData p_sellafenOrthoData)
+    {
+        sellafenOrthoData = p_sellafenOrthoData;
+    }
+
+    /// <summary>
+    /// Returns null, not an exception, for a scene with no helper.
+    /// </summary>
+    public ToothColorizer GetEntry(ToothScene p_scene)
+    {
+        if (datumDictionary.ContainsKey(p_scene))
+        {
+            return datumDictionary[p_scene];
+        }
+
+        return null;
+    }
+
+    public void SetAllRates(double p_value)
+    {
+        foreach (ToothColorizer datum in datumDictionary.Values)
+        {
+            // Only helpers already present get the value; helpers added afterwards keep whatever
+            // ToothColorizer starts with.
+            datum.MaxColorDistance = p_value;
+        }
+    }
+
+    public void AddEntryIfAbsent(ToothScene p_scene)
+    {
+        if (!datumDictionary.ContainsKey(p_scene))
+        {
+            // Only the first add for a scene creates a helper; later calls keep the existing one
+            // and its current MaxColorDistance.
+            datumDictionary.Add(p_scene, new ToothColorizer(p_scene, sellafenOrthoData));
+        }
+    }
+
+    public ToothColorizer FindEntry(ToothScene p_scene)
+    {
+        if (datumDictionary.ContainsKey(p_scene))
+        {
+            return datumDictionary[p_scene];
+        }
+
+        return null;
+    }
+
+    public void TouchEntry(ToothScene p_scene)
+    {
+        FindEntry(p_scene);
+    }
+
+    public void ApplyRateToAll(double p_value)
+    {
+        foreach (ToothColorizer datum in datumDictionary.Values)
+        {
+            datum.MaxColorDistance = p_value;
+        }
+    }
+
+    public void PrefetchEntry(ToothScene p_scene)
+    {
+        FindEntry(p_scene);
+    }
+
+    public void Dispose()
+    {
+        foreach (ToothColorizer datum in datumDictionary.Values)
+        {
+            datum.Dispose();
+        }
+
+        // After Clear the cache stays usable and AddEntryIfAbsent builds fresh helpers.
+        datumDictionary.Clear();
+    }
+
+    public void RemoveEntry(ToothScene p_scene)
+    {
+        if (datumDictionary.ContainsKey(p_scene))
+        {
+            // Dispose before Remove, while the entry can still be reached; removing an absent
+            // scene does nothing.
+            datumDictionary[p_scene].Dispose();
+            datumDictionary.Remove(p_scene);
+        }
+    }
+
+    public ToothColorizer LookupEntry(ToothScene p_scene)
+    {
+        if (datumDictionary.ContainsKey(p_scene))
+        {
+            return datumDictionary[p_scene];
+        }
+
+        return null;
+    }
+
+    public void UpdateAllRates(double p_value)
+    {
+        foreach (ToothColorizer datum in datumDictionary.Values)
+        {
+            datum.MaxColorDistance = p_value;
+        }
+    }
+
+    public void ProbeEntry(ToothScene p_scene)
+    {
+        FindEntry(p_scene);
+    }
+}

@@ -1,0 +1,889 @@
+using System.Collections.Generic;
+using Cysharp.Threading.Tasks;
+using Talmero.Core;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Talmero.App.View
+{
+    public class TreatmentToothGizmoView : TalmeroView
+    {
+        [SerializeField]
+        private GameObject _rotationGizmo;
+
+        [SerializeField]
+        private TalmeroToggleUI _rotXYBody;
+
+        [SerializeField]
+        private TreatmentToothGizmoComponent _rotX;
+
+        [SerializeField]
+        private TreatmentToothGizmoComponent _rotY1;
+
+        [SerializeField]
+        private TreatmentToothGizmoComponent _rotY2;
+
+        [SerializeField]
+        private TreatmentToothGizmoComponent _rotZ;
+
+        [SerializeField]
+        private TreatmentToothGizmoComponent _rotMesial;
+
+        [SerializeField]
+        private TreatmentToothGizmoComponent _rotDistal;
+
+        [SerializeField]
+        private GameObject _translationGizmo;
+
+        [SerializeField]
+        private TalmeroToggleUI _transSphere;
+
+        [SerializeField]
+        private TreatmentToothGizmoComponent _transX;
+
+        [SerializeField]
+        private TreatmentToothGizmoComponent _transY;
+
+        [SerializeField]
+        private TreatmentToothGizmoComponent _transZ;
+
+        [SerializeField]
+        private TalmeroToggleUI _rootCenter;
+
+        [SerializeField]
+        private TalmeroToggleUI _axisLine;
+
+        private TreatmentToothGizmoViewModel _viewModel;
+
+        private void UpdateCenterPosition()
+        {
+            if (_viewModel == null)
+                return;
+            var matrix = _viewModel.CenterTransform;
+            var position = matrix.ExtractPosition();
+            var rotation = matrix.ExtractRotation();
+
+            transform.localPosition = position.Convert();
+            transform.localRotation = rotation.Convert();
+        }
+
+        private void UpdateRootCenterPosition()
+        {
+            if (_viewModel == null)
+                return;
+            // The root centre sits Length units down the local Y axis from the gizmo centre.
+            _rootCenter.transform.localPosition = new Vector3(0, -_viewModel.Length, 0);
+        }
+
+        private void Update()
+        {
+            if (_viewModel == null)
+                return;
+
+            // Position is recomputed at most once per frame, and only after the view model flags
+            // it dirty.
+            if (!_viewModel._isDirtyPosition)
+                return;
+
+            _viewModel.UpdatePosition();
+        }
+
+        protected override bool BindImpl(IViewModel viewModel)
+        {
+            if (viewModel is TreatmentToothGizmoViewModel vm)
+            {
+                _viewModel = vm;
+                _rootCenter.Bind(_viewModel.RootCenter);
+                _axisLine.Bind(_viewModel.AxisLine);
+                _rotX.Bind(_viewModel.RotX);
+                _rotY1.Bind(_viewModel.RotY1);
+                _rotY2.Bind(_viewModel.RotY2);
+                _rotZ.Bind(_viewModel.RotZ);
+                _rotMesial.Bind(_viewModel.RotMesial);
+                _rotDistal.Bind(_viewModel.RotDistal);
+                _transX.Bind(_viewModel.TransX);
+                _transY.Bind(_viewModel.TransY);
+                _transZ.Bind(_viewModel.TransZ);
+                return true;
+            }
+            return false;
+        }
+
+        protected override void UnbindImpl(IViewModel viewModel)
+        {
+            if (_viewModel == viewModel)
+            {
+                _rootCenter.Unbind(_viewModel.RootCenter);
+                _axisLine.Unbind(_viewModel.AxisLine);
+                _rotX.Unbind(_viewModel.RotX);
+                _rotY1.Unbind(_viewModel.RotY1);
+                _rotY2.Unbind(_viewModel.RotY2);
+                _rotZ.Unbind(_viewModel.RotZ);
+                _rotMesial.Unbind(_viewModel.RotMesial);
+                _rotDistal.Unbind(_viewModel.RotDistal);
+                _transX.Unbind(_viewModel.TransX);
+                _transY.Unbind(_viewModel.TransY);
+                _transZ.Unbind(_viewModel.TransZ);
+                _viewModel = null;
+            }
+        }
+
+        protected override void InitializeViewImpl()
+        {
+            // Assumes Bind has already set the view model; a null one would throw here.
+            gameObject.SetActive(_viewModel.Visible);
+            UpdateRootCenterPosition();
+            UpdateCenterPosition();
+        }
+
+        protected override void OnPropertyChangedImpl(IViewModel vm, string name)
+        {
+            if (vm != _viewModel)
+                return;
+            if (name == nameof(_viewModel.Visible))
+            {
+                gameObject.SetActive(_viewModel.Visible);
+                return;
+            }
+            if (name == nameof(_viewModel.Length))
+            {
+                UpdateRootCenterPosition();
+                return;
+            }
+            if (name == nameof(_viewModel.CenterTransform))
+            {
+                UpdateCenterPosition();
+                return;
+            }
+        }
+    }
+
+    public class EditIPRItemView : TalmeroView
+    {
+        [SerializeField]
+        private Color _overlapColor = new Color(0.898f, 0.224f, 0.208f);
+
+        [SerializeField]
+        private Color _gapColor = new Color(0.129f, 0.588f, 0.953f);
+
+        [SerializeField]
+        private TalmeroText _valueText;
+
+        [SerializeField]
+        private Image _boxBorder;
+
+        [SerializeField]
+        private LineRenderer _lineRender;
+
+        [SerializeField]
+        private BillboardView _billboard;
+
+        [SerializeField]
+        private Canvas _canvas;
+
+        [SerializeField]
+        private CanvasGroup _canvasGroup;
+        [SerializeField]
+        private Camera _targetCamera;
+
+        private EditIPRItemViewModel _viewModel;
+
+        private void UpdatePosition()
+        {
+            // The line starts at the midpoint of Start and End and runs Width units along
+            // Direction; the label sits at the far end. For example Start (0,0,0), End (2,0,0),
+            // Direction (0,1,0), Width 3 gives a line from (1,0,0) to (1,3,0).
+            var start = (_viewModel.Start + _viewModel.End) * 0.5f;
+            var end = start + _viewModel.Direction * (float)_viewModel.Width;
+            _lineRender.SetPosition(0, start.Convert());
+            _lineRender.SetPosition(1, end.Convert());
+            _canvas.transform.position = end.Convert();
+        }
+
+        private void UpdateLayer()
+        {
+            // The camera may not be found, so every use below goes through ?. and passes null on
+            // to the billboard, canvas and fade test, which then skips its work.
+            var camera = SingletonBase<TalmeroUnityCameraManager>.Instance.GetCamera(_viewModel.Camera);
+            _billboard.SetCamera(camera?.Camera);
+            // Canvas and line get separate layers from the coordinate space so each camera renders
+            // only its own labels.
+            _canvas.transform.ChangeLayerRecursively(_viewModel.Camera.GetArrowCanvasLayer());
+            _lineRender.transform.ChangeLayerRecursively(_viewModel.Camera.GetArrowLineLayer());
+            _canvas.worldCamera = camera?.Camera;
+            _targetCamera = camera?.Camera;
+        }
+        private void UpdateTextColorImpl()
+        {
+            if (_boxBorder != null)
+                _boxBorder.color = _viewModel.ConsiderOverlap ? _overlapColor : _gapColor;
+        }
+
+        /// <summary>
+        /// Runs every frame, so it leaves the label untouched until a camera is set and the view
+        /// model is bound and visible.
+        /// </summary>
+        private void TestFade()
+        {
+            if (_targetCamera == null) return;
+
+            if (_viewModel == null || !_viewModel.Visible) return;
+
+            Vector3 normal = _viewModel.Direction.Convert();
+            // Dropping the vertical part keeps the side-view test to the horizontal plane; a
+            // purely vertical direction normalizes to zero and the angle becomes 90 degrees, which
+            // hides the label.
+            normal.y = 0f;
+            normal.Normalize();
+
+            Vector3 viewDir = _targetCamera.transform.forward;
+
+            // A camera looking more than about 37 degrees from horizontal (|cos| above 0.8) counts
+            // as a top-down view, where the flattened normal says little, so the full direction is
+            // used instead.
+            bool fromTop = Mathf.Abs(Vector3.Dot(viewDir, Vector3.up)) > 0.8f;
+
+            if (fromTop)
+            {
+                normal = _viewModel.Direction.Convert();
+                // From above, the label shows only when its direction points along the view, i.e.
+                // away from the camera; the dot product is positive below 90 degrees.
+                bool inside = Vector3.Dot(normal, viewDir) > 0f;
+                _canvasGroup.alpha = 1;
+
+                _canvas.gameObject.SetActive(inside);
+                _lineRender.gameObject.SetActive(inside);
+            }
+            else
+            {
+                // Angle between the flattened direction and the view, clamped so rounding past ±1
+                // cannot make Acos return NaN.
+                float angle = Mathf.Acos(Mathf.Clamp(Vector3.Dot(normal, viewDir), -1f, 1f)) * Mathf.Rad2Deg;
+
+                // InverseLerp maps 90..150 degrees to 0..1, so above 0.2 means an angle past 102
+                // degrees: the label shows only once the direction clearly faces back toward the
+                // camera. For example 120 degrees gives 0.5 and shows; 100 degrees gives about
+                // 0.17 and hides.
+                bool baseVisible = Mathf.InverseLerp(90, 150, angle) > 0.2f;
+                _canvas.gameObject.SetActive(baseVisible);
+                _lineRender.gameObject.SetActive(baseVisible);
+            }
+        }
+
+        private void Update()
+        {
+            TestFade();
+        }
+
+        protected override bool BindImpl(IViewModel viewModel)
+        {
+            if (viewModel is EditIPRItemViewModel vm)
+            {
+                _valueText.Bind(vm.ValueText);
+                _viewModel = vm;
+                return true;
+            }
+            return false;
+        }
+
+        protected override void InitializeViewImpl()
+        {
+            UpdatePosition();
+            UpdateLayer();
+            UpdateTextColorImpl();
+
+            _billboard.UpdateBillboard();
+            gameObject.SetActive(_viewModel.Visible);
+
+            TestFade();
+        }
+
+        protected override void OnPropertyChangedImpl(IViewModel vm, string name)
+        {
+            if (vm != _viewModel)
+                return;
+            if (name == nameof(_viewModel.Start) || name == nameof(_viewModel.End) ||
+                name == nameof(_viewModel.Direction) || name == nameof(_viewModel.Width))
+            {
+                UpdatePosition();
+                return;
+            }
+            if (name == nameof(_viewModel.ConsiderOverlap))
+            {
+                UpdateTextColorImpl();
+                return;
+            }
+            if (name == nameof(_viewModel.CoordinateSpace))
+            {
+                UpdateLayer();
+                return;
+            }
+            if (name == nameof(_viewModel.Visible))
+            {
+                gameObject.SetActive(_viewModel.Visible);
+                return;
+            }
+        }
+
+        protected override void UnbindImpl(IViewModel viewModel)
+        {
+            if (viewModel is EditIPRItemViewModel vm)
+            {
+                _valueText.Unbind(vm.ValueText);
+                _viewModel = null;
+            }
+        }
+    }
+
+    public class EditIPRView : TalmeroView
+    {
+        [SerializeField]
+        private EditIPRItemView _baseItem;
+
+        [SerializeField]
+        private GameObject _upper;
+
+        [SerializeField]
+        private GameObject _lower;
+
+        private readonly List<EditIPRItemView> _items = new List<EditIPRItemView>();
+
+        private EditIPRViewModel _viewModel;
+
+        private void CreateEditIprItems()
+        {
+            if (_viewModel == null)
+                return;
+
+            // Items are rebuilt from scratch, so calling this twice never leaves duplicate labels.
+            DestroyEditIprItems();
+
+            foreach (var item in _viewModel.Items)
+            {
+                // Any item not marked Upper goes under the lower jaw parent, including combined or
+                // empty flags.
+                var t = item.Model == ModelType.Upper ? _upper.transform : _lower.transform;
+
+                var instance = Instantiate(_baseItem, t);
+                instance.Bind(item);
+                _items.Add(instance);
+            }
+        }
+
+        private void DestroyEditIprItems()
+        {
+            foreach (var item in _items)
+                Destroy(item.gameObject);
+            _items.Clear();
+        }
+
+        private void Items_CollectionChanged(object sender, CollectionChangedEventArgs<EditIPRItemViewModel> e)
+        {
+            switch (e.Action)
+            {
+                case CollectionChangeType.Add:
+                case CollectionChangeType.Remove:
+                case CollectionChangeType.Set:
+                case CollectionChangeType.Move:
+                    // Any change other than Clear rebuilds the whole list instead of patching
+                    // single items.
+                    CreateEditIprItems();
+                    break;
+                case CollectionChangeType.Clear:
+                    DestroyEditIprItems();
+                    break;
+            }
+        }
+
+        private void UpdateContent()
+        {
+            if (_viewModel == null)
+                return;
+
+            // Both jaw groups can be shown at once since Model is tested as flags.
+            _upper.SetActive(_viewModel.Model.HasFlag(ModelType.Upper));
+            _lower.SetActive(_viewModel.Model.HasFlag(ModelType.Lower));
+        }
+
+        protected override void InitializeViewImpl()
+        {
+            gameObject.SetActive(_viewModel.Visible);
+            // The template item stays hidden; only its copies are shown.
+            _baseItem.gameObject.SetActive(false);
+
+            CreateEditIprItems();
+            UpdateContent();
+        }
+
+        protected override bool BindImpl(IViewModel viewModel)
+        {
+            if (viewModel is EditIPRViewModel vm)
+            {
+                _viewModel = vm;
+                // Removing before adding keeps a rebind from subscribing the same handler twice.
+                _viewModel.Items.CollectionChanged -= Items_CollectionChanged;
+                _viewModel.Items.CollectionChanged += Items_CollectionChanged;
+                return true;
+            }
+            return false;
+        }
+
+        protected override void UnbindImpl(IViewModel viewModel)
+        {
+            if (viewModel == _viewModel)
+            {
+                _viewModel.Items.CollectionChanged -= Items_CollectionChanged;
+                _viewModel = null;
+            }
+        }
+
+        protected override void OnPropertyChangedImpl(IViewModel vm, string name)
+        {
+            // Unlike the other views this does not check that the sender is the bound view model.
+            if (name == nameof(_viewModel.Model))
+            {
+                UpdateContent();
+                return;
+            }
+
+            if (name == nameof(_viewModel.Visible))
+            {
+                gameObject.SetActive(_viewModel.Visible);
+                return;
+            }
+        }
+    }
+
+    public class IPRGroupView : TalmeroView
+    {
+        [SerializeField]
+        private IPRView _iprView;
+        private readonly Dictionary<int, IPRView> _iprDictionary = new Dictionary<int, IPRView>();
+
+        private IPRGroupViewModel _viewModel;
+
+        private void DestroyIPRItems()
+        {
+            foreach (var kvp in _iprDictionary)
+                Destroy(kvp.Value.gameObject);
+            _iprDictionary.Clear();
+        }
+
+        private void CreateIPRItems()
+        {
+            if (_viewModel == null)
+                return;
+
+            DestroyIPRItems();
+
+            // Copies go under the template's parent so they share its layout.
+            var parent = _iprView.transform.parent;
+
+            foreach (var kvp in _viewModel.IPRDictionary)
+            {
+                var key = kvp.Key;
+                var iprVm = kvp.Value;
+
+                var view = Instantiate(_iprView, parent);
+                view.Bind(iprVm);
+                // The indexer overwrites rather than throws if a key repeats.
+                _iprDictionary[key] = view;
+            }
+        }
+
+        private void RemoveIPR(int key, IPRViewModel value)
+        {
+            if (_iprDictionary.TryGetValue(key, out var view))
+            {
+                // The old view is unbound before it is destroyed so it leaves no bindings on the
+                // view model.
+                view.UnbindAll();
+                Destroy(view.gameObject);
+                _iprDictionary.Remove(key);
+            }
+        }
+
+        private void AddOrReplaceIPR(int key, IPRViewModel value)
+        {
+            var parent = _iprView.transform.parent;
+
+            if (_iprDictionary.TryGetValue(key, out var view))
+            {
+                // An existing view for the key is reused and rebound instead of being recreated.
+                view.UnbindAll();
+                view.Bind(value);
+            }
+            else
+            {
+                var instance = Instantiate(_iprView, parent);
+                instance.Bind(value);
+                _iprDictionary[key] = instance;
+            }
+        }
+
+
+        private void IPRDictionary_CollectionChanged(object sender, DictionaryChangedEventArgs<int, IPRViewModel> e)
+        {
+            switch (e.Action)
+            {
+                case DictionaryChangeType.Add:
+                case DictionaryChangeType.Set:
+                    foreach (var addedItem in e.NewItems)
+                    {
+                        AddOrReplaceIPR(addedItem.Key, addedItem.Value);
+                    }
+                    break;
+
+                case DictionaryChangeType.Remove:
+                    foreach (var removedItem in e.OldItems)
+                    {
+                        RemoveIPR(removedItem.Key, removedItem.Value);
+                    }
+                    break;
+
+                case DictionaryChangeType.Clear:
+                    DestroyIPRItems();
+                    break;
+
+                case DictionaryChangeType.Replace:
+                    // Replace rebuilds every entry from the view model's dictionary.
+                    CreateIPRItems();
+                    break;
+            }
+
+        }
+
+        protected override bool BindImpl(IViewModel viewModel)
+        {
+            if (viewModel is IPRGroupViewModel vm)
+            {
+                _viewModel = vm;
+                _viewModel.IPRDictionary.CollectionChanged -= IPRDictionary_CollectionChanged;
+                _viewModel.IPRDictionary.CollectionChanged += IPRDictionary_CollectionChanged;
+                return true;
+            }
+            return false;
+        }
+
+        protected override void InitializeViewImpl()
+        {
+            if (_viewModel == null)
+                return;
+            gameObject.SetActive(_viewModel.Visible);
+            // The template view stays hidden; only its copies are shown.
+            _iprView.gameObject.SetActive(false);
+            CreateIPRItems();
+        }
+
+        protected override void OnPropertyChangedImpl(IViewModel vm, string name)
+        {
+            if (vm != _viewModel)
+                return;
+            if (name == nameof(_viewModel.Visible))
+            {
+                gameObject.SetActive(_viewModel.Visible);
+                return;
+            }
+        }
+
+        protected override void UnbindImpl(IViewModel viewModel)
+        {
+            if (_viewModel == viewModel)
+            {
+                _viewModel.IPRDictionary.CollectionChanged -= IPRDictionary_CollectionChanged;
+                _viewModel = null;
+            }
+        }
+    }
+
+    public class IPRItemView : TalmeroView
+    {
+        [SerializeField]
+        private TalmeroText _iprValueText;
+
+        [SerializeField]
+        private TalmeroToggleButton _iprInfoToggle;
+
+        [SerializeField]
+        private TalmeroText _totalValue;
+
+        [SerializeField]
+        private TalmeroText _cumulativeValue;
+
+        [SerializeField]
+        private TalmeroText _tooltip;
+
+        [SerializeField]
+        private LineRenderer _lineRender;
+
+        [SerializeField]
+        private BillboardView _billboard;
+
+        [SerializeField]
+        private Canvas _canvas;
+
+        [SerializeField]
+        private CanvasGroup _canvasGroup;
+
+        [SerializeField]
+        private Camera _targetCamera;
+
+        [SerializeField]
+        private TalmeroToggleUI _iprTextWindow;
+
+        private IPRItemViewModel _viewModel;
+
+        private void UpdatePosition()
+        {
+            // Line runs from the Start/End midpoint out by Width along Direction, with the label
+            // canvas at its end.
+            var start = (_viewModel.Start + _viewModel.End) * 0.5f;
+            var end = start + _viewModel.Direction * (float)_viewModel.Width;
+            _lineRender.SetPosition(0, start.Convert());
+            _lineRender.SetPosition(1, end.Convert());
+            _canvas.transform.position = end.Convert();
+        }
+        private void UpdateLayer()
+        {
+            var camera = SingletonBase<TalmeroUnityCameraManager>.Instance.GetCamera(_viewModel.Camera);
+            _billboard.SetCamera(camera?.Camera);
+            _canvas.transform.ChangeLayerRecursively(_viewModel.Camera.GetArrowCanvasLayer());
+            _lineRender.transform.ChangeLayerRecursively(_viewModel.Camera.GetArrowLineLayer());
+            _canvas.worldCamera = camera?.Camera;
+            _targetCamera = camera?.Camera;
+        }
+        private void TestFade()
+        {
+            if (_targetCamera == null) return;
+
+            if (_viewModel == null || !_viewModel.Visible) return;
+
+            // Same fade rule as the editable label: side views test the horizontal direction
+            // against the view, top views test the full direction.
+            Vector3 normal = _viewModel.Direction.Convert();
+            normal.y = 0f;
+            normal.Normalize();
+
+            Vector3 viewDir = _targetCamera.transform.forward;
+
+            // Above the 0.8 threshold on |cos| the camera is treated as looking from the top.
+            bool fromTop = Mathf.Abs(Vector3.Dot(viewDir, Vector3.up)) > 0.8f;
+
+            if (fromTop)
+            {
+                normal = _viewModel.Direction.Convert();
+                bool inside = Vector3.Dot(normal, viewDir) > 0f;
+                _canvasGroup.alpha = 1;
+                _canvas.gameObject.SetActive(inside);
+                _lineRender.gameObject.SetActive(inside);
+            }
+            else
+            {
+                float angle = Mathf.Acos(Mathf.Clamp(Vector3.Dot(normal, viewDir), -1f, 1f)) * Mathf.Rad2Deg;
+
+                // Shown only when the horizontal angle passes about 102 degrees (0.2 of the way
+                // from 90 to 150).
+                bool baseVisible = Mathf.InverseLerp(90, 150, angle) > 0.2f;
+                _canvas.gameObject.SetActive(baseVisible);
+                _lineRender.gameObject.SetActive(baseVisible);
+            }
+        }
+
+        private void Update()
+        {
+            TestFade();
+        }
+
+        protected override bool BindImpl(IViewModel viewModel)
+        {
+            if (viewModel is IPRItemViewModel vm)
+            {
+                _iprValueText.Bind(vm.IPRValueText);
+                _totalValue.Bind(vm.TotalValueText);
+                _cumulativeValue.Bind(vm.CumulativeValueText);
+                _tooltip.Bind(vm.ToolTipText);
+                _iprTextWindow.Bind(vm.IPRTextWindow);
+                _viewModel = vm;
+                return true;
+            }
+            return false;
+        }
+
+        protected override void InitializeViewImpl()
+        {
+            UpdatePosition();
+            UpdateLayer();
+            _billboard.UpdateBillboard();
+            gameObject.SetActive(_viewModel.Visible);
+            TestFade();
+        }
+
+        protected override void OnPropertyChangedImpl(IViewModel vm, string name)
+        {
+            if (vm != _viewModel)
+                return;
+            if (name == nameof(_viewModel.Start) || name == nameof(_viewModel.End) ||
+                name == nameof(_viewModel.Direction) || name == nameof(_viewModel.Width))
+            {
+                UpdatePosition();
+                return;
+            }
+            if (name == nameof(_viewModel.CoordinateSpace))
+            {
+                UpdateLayer();
+                return;
+            }
+            if (name == nameof(_viewModel.Visible))
+            {
+                gameObject.SetActive(_viewModel.Visible);
+                return;
+            }
+        }
+
+        protected override void UnbindImpl(IViewModel viewModel)
+        {
+            if (viewModel is IPRItemViewModel vm)
+            {
+                _iprValueText.Unbind(vm.IPRValueText);
+                _totalValue.Unbind(vm.TotalValueText);
+                _cumulativeValue.Unbind(vm.CumulativeValueText);
+                _tooltip.Unbind(vm.ToolTipText);
+                _iprTextWindow.Unbind(vm.IPRTextWindow);
+                _viewModel = null;
+            }
+        }
+    }
+
+    public class IPRView : TalmeroView
+    {
+        [SerializeField]
+        private IPRItemView _baseItem;
+
+        [SerializeField]
+        private GameObject _upper;
+
+        [SerializeField]
+        private GameObject _lower;
+
+        private readonly List<IPRItemView> _items = new List<IPRItemView>();
+
+        private IPRViewModel _viewModel;
+
+        private void DestroyIPRItems()
+        {
+            foreach (var item in _items)
+                Destroy(item.gameObject);
+            _items.Clear();
+        }
+
+        private void CreateIPRItems()
+        {
+            if (_viewModel == null)
+                return;
+
+            DestroyIPRItems();
+
+            foreach (var item in _viewModel.Items)
+            {
+                // Non-Upper items go under the lower jaw parent.
+                var t = item.Model == ModelType.Upper ? _upper.transform : _lower.transform;
+
+                var instance = Instantiate(_baseItem, t);
+                instance.Bind(item);
+                _items.Add(instance);
+            }
+
+        }
+
+        private void Items_CollectionChanged(object sender, CollectionChangedEventArgs<IPRItemViewModel> e)
+        {
+            switch (e.Action)
+            {
+                case CollectionChangeType.Add:
+                case CollectionChangeType.Set:
+                    // Add, Set, Remove and Move all rebuild the full item list.
+                    CreateIPRItems();
+                    break;
+                case CollectionChangeType.Remove:
+                    CreateIPRItems();
+                    break;
+                case CollectionChangeType.Move:
+                    CreateIPRItems();
+                    break;
+                case CollectionChangeType.Clear:
+                    DestroyIPRItems();
+                    break;
+            }
+        }
+
+        private void UpdateContent()
+        {
+            if (_viewModel == null)
+                return;
+
+            _upper.SetActive(_viewModel.Model.HasFlag(ModelType.Upper));
+            _lower.SetActive(_viewModel.Model.HasFlag(ModelType.Lower));
+        }
+
+        protected override void InitializeViewImpl()
+        {
+            gameObject.SetActive(_viewModel.Visible);
+            CreateIPRItems();
+            UpdateContent();
+        }
+
+        protected override bool BindImpl(IViewModel viewModel)
+        {
+            if (viewModel is IPRViewModel vm)
+            {
+                _viewModel = vm;
+                _viewModel.Items.CollectionChanged -= Items_CollectionChanged;
+                _viewModel.Items.CollectionChanged += Items_CollectionChanged;
+                return true;
+            }
+            return false;
+        }
+
+        protected override void UnbindImpl(IViewModel viewModel)
+        {
+            if (_viewModel == viewModel)
+            {
+                _viewModel.Items.CollectionChanged -= Items_CollectionChanged;
+                _viewModel = null;
+            }
+        }
+
+        protected override void OnPropertyChangedImpl(IViewModel vm, string name)
+        {
+            if (name == nameof(_viewModel.Model))
+            {
+                UpdateContent();
+                return;
+            }
+
+            if (name == nameof(_viewModel.Visible))
+            {
+                gameObject.SetActive(_viewModel.Visible);
+                return;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Names a sprite by group and key; it is only valid when both are non-empty.
+    /// </summary>
+    [System.Serializable]
+    public struct ProgressSpinnerToken
+    {
+        /// <summary>Atlas에서 꺼낼 그룹 이름</summary>
+        public string spriteGroup;
+
+        /// <summary>그룹 내 스프라이트 키</summary>
+        public string spriteKey;
+
+        /// <summary>둘 다 채워져 있으면 유효</summary>
+        public bool IsValid => !string.IsNullOrEmpty(spriteGroup) && !string.IsNullOrEmpty(spriteKey);
+    }
+}

@@ -1,0 +1,192 @@
+#region
+
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+#endregion
+
+namespace Talmero.App.View
+{
+    /// <summary>
+    /// Attachment editor with size and shift inputs, undo, redo and delete, and a camera preview.
+    /// Item views are pre-placed under the container, one per AttachType, and are bound rather than
+    /// instantiated.
+    /// </summary>
+    public class AttachmentView : TalmeroView
+    {
+        [SerializeField] private RawImage _previewImage;
+        
+        [SerializeField] private Transform _attachmentItemContainer;
+        [SerializeField] private List<AttachmentItemView> _attachList = new List<AttachmentItemView>();
+        
+        [SerializeField] private TalmeroNumericUpDownView _widthInput;
+        [SerializeField] private TalmeroNumericUpDownView _heightInput;
+        [SerializeField] private TalmeroNumericUpDownView _depthInput;
+        [SerializeField] private TalmeroNumericUpDownView _shiftInput;
+        [SerializeField] private TalmeroButton _undoButton;
+        [SerializeField] private TalmeroButton _redoButton;
+        [SerializeField] private TalmeroButton _deleteButton;
+        
+        private AttachmentViewModel _attachmentViewModel;
+
+        protected override void OnValidate()
+        {
+            base.OnValidate();
+            
+            // In edit mode only, the item list is refreshed from the hierarchy whenever inspector
+            // values change.
+            if (Application.isPlaying) { return; }
+
+            UpdateAttachItemViewList_EditorOnly();
+        }
+
+        private void UpdateAttachItemViewList_EditorOnly()
+        {
+            _attachList.Clear();
+            if (_attachmentItemContainer == null) return;
+            // Includes inactive children, so hidden items still get bound.
+            _attachmentItemContainer.GetComponentsInChildren(true, _attachList);
+        }
+        #region MVVM Handling
+
+        protected override void InitializeComponentImpl()
+        {
+            UpdateAttachItemViewList_EditorOnly();
+        }
+        
+        protected override bool BindImpl(IViewModel viewModel)
+        {
+            if (viewModel is AttachmentViewModel vm)
+            {
+                // The view model is kept so Unbind can detach exactly the handlers and controls
+                // attached here.
+                _attachmentViewModel = vm;
+                _attachmentViewModel.AttachItemsPropChanged += OnAttachItemsChanged;
+                _attachmentViewModel.AttachItemsPropReset += OnAttachItemsChanged;
+                
+                _widthInput.Bind(vm.WidthInput);
+                _heightInput.Bind(vm.HeightInput);
+                _depthInput.Bind(vm.DepthInput);
+                _shiftInput.Bind(vm.ShiftInput);
+                
+                _undoButton.Bind(vm.UndoButton);
+                _redoButton.Bind(vm.RedoButton);
+                _deleteButton.Bind(vm.DeleteButton);
+                return true;
+            }
+
+            return false;
+        }
+
+        protected override void InitializeViewImpl()
+        {
+            InitializeAttachItems();
+        }
+
+        protected override void OnEnableImpl()
+        {
+            // The preview camera renders into _previewImage only while this view is enabled.
+            // OnDisableImpl undoes both steps.
+            var wourCam = Talmero.Core.SingletonBase<TalmeroUnityCameraManager>.Instance.GetCamera(CameraType.AttachView);
+            if (wourCam == null) return;
+            
+            wourCam.Controller.SetUITarget(_previewImage.GetComponent<RectTransform>());
+            wourCam.Activated = true;
+        }
+        
+        protected override void OnDisableImpl()
+        {
+            var wourCam = Talmero.Core.SingletonBase<TalmeroUnityCameraManager>.Instance.GetCamera(CameraType.AttachView);
+            if (wourCam == null) return;
+            
+            wourCam.Controller.SetUITarget(null);
+            wourCam.Activated = false;
+        }
+
+        protected override void UnbindImpl(IViewModel viewModel)
+        {
+            // Only the view model that was bound here is detached. Any other argument does
+            // nothing.
+            if (viewModel == _attachmentViewModel)
+            {
+                _attachmentViewModel.AttachItemsPropChanged -= OnAttachItemsChanged;
+                _attachmentViewModel.AttachItemsPropReset -= OnAttachItemsChanged;
+                
+                _widthInput.Unbind(_attachmentViewModel.WidthInput);
+                _heightInput.Unbind(_attachmentViewModel.HeightInput);
+                _depthInput.Unbind(_attachmentViewModel.DepthInput);
+                _shiftInput.Unbind(_attachmentViewModel.ShiftInput);
+                
+                _undoButton.Unbind(_attachmentViewModel.UndoButton);
+                _redoButton.Unbind(_attachmentViewModel.RedoButton);
+                _deleteButton.Unbind(_attachmentViewModel.DeleteButton);
+
+                _attachmentViewModel = null;
+            }
+        }
+        
+        private void OnAttachItemsChanged(object sender, Talmero.Core.CollectionChangedEventArgs<AttachItemViewModel> args)
+        {
+            switch (args.Action)
+            {
+                case Talmero.Core.CollectionChangeType.Add:
+                    foreach (AttachItemViewModel item in args.NewItems)
+                    {
+                        AddAttachItem(item);
+                    }
+                    break;
+                
+                // ClearAll only unbinds the item views. They stay in the scene for later binds.
+                case Talmero.Core.CollectionChangeType.ClearAll:
+                    ResetAllAttachItemViews();
+                    break;
+                
+                case Talmero.Core.CollectionChangeType.Reset:
+                    InitializeAttachItems();
+                    break;
+            }
+        }
+        #endregion
+        
+        private void InitializeAttachItems(IReadOnlyList<AttachItemViewModel> models)
+        {
+            foreach (var item in models)
+            {
+                AddAttachItem(item);
+            }
+        }
+
+        private void AddAttachItem(AttachItemViewModel model)
+        {
+            // The first view with a matching AttachType is used. With no match, only an error is
+            // logged.
+            var itemView = _attachList.Find(view => view.AttachType == model.AttachType);
+            if (itemView != null)
+            {
+                itemView.Bind(model);
+                return;
+            }
+            
+            Talmero.Core.TalmeroDebug.LogError($"There is no AttachitemView. {model.AttachType}");
+        }
+
+        private void ResetAllAttachItemViews()
+        {
+            foreach (var itemView in _attachList)
+            {
+                itemView.UnbindAll();
+            }
+        }
+
+        /// <summary>
+        /// Unbinds all items before rebinding, so items absent from the new list end up unbound.
+        /// Requires a bound view model.
+        /// </summary>
+        private void InitializeAttachItems()
+        {
+            ResetAllAttachItemViews();
+            InitializeAttachItems(_attachmentViewModel.AttachItems);
+        }
+    }
+}
