@@ -17,8 +17,8 @@ namespace Talmero.App
         {
             return theme switch
             {
-                TalmeroTheme.Default => "td",
-                TalmeroTheme.Dark => "tl",
+                TalmeroTheme.Dark => "td",
+                TalmeroTheme.Light => "tl",
                 _ => throw new ArgumentException($"Unsupported theme: {theme}"),
             };
         }
@@ -28,7 +28,7 @@ namespace Talmero.App
         /// has not found any theme locale yet.
         /// </summary>
         private static Dictionary<TalmeroTheme, Locale> _localeDictionary = new();
-        public static TalmeroTheme DefaultTheme = TalmeroTheme.Default;
+        public static TalmeroTheme DefaultTheme = TalmeroTheme.Dark;
 
         public static bool Initialized()
         {
@@ -43,9 +43,9 @@ namespace Talmero.App
             foreach (var locale in LocalizationSettings.AvailableLocales.Locales)
             {
                 if (locale.Identifier.Code == "td")
-                    _localeDictionary[TalmeroTheme.Default] = locale;
-                else if (locale.Identifier.Code == "tl")
                     _localeDictionary[TalmeroTheme.Dark] = locale;
+                else if (locale.Identifier.Code == "tl")
+                    _localeDictionary[TalmeroTheme.Light] = locale;
             }
         }
 

@@ -4,7 +4,6 @@ namespace Talmero.App
 {
     public enum TalmeroTransition { None, Color, Sprite }
     public enum SelectionState { Normal, Highlighted, Pressed, Disabled }
-    public enum TooltipCorner { BottomRight, BottomLeft, TopRight, TopLeft }
 
     public struct UIEffectData
     {

@@ -81,5 +81,5 @@ namespace Talmero.Core
         public string PropertyName { get; }
     }
 
-    public enum CollectionChangeType { Add, Remove, Replace, Reset, Property }
+    public enum CollectionChangeType { Add, Remove, Replace, Reset, Property, ItemChanged, Clear }
 }

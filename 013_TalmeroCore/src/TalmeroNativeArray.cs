@@ -121,6 +121,19 @@ namespace Talmero.Core
             return new TalmeroNativeArrayWrapper<T>(_handle, _length);
         }
 
+        /// <summary>
+        /// Copies the elements into a managed array; a disposed array gives an empty one.
+        /// </summary>
+        unsafe public T[] ToArray()
+        {
+            if (Disposed() || _length == 0)
+            {
+                return Array.Empty<T>();
+            }
+
+            return new Span<T>(_handle, _length).ToArray();
+        }
+
         //nullcheck
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         unsafe private bool Disposed() => _handle == null;

@@ -69,6 +69,19 @@ namespace Talmero.Core
                 throw new ArgumentOutOfRangeException(nameof(length), "Length must be greater than or equal to zero.");
             }
         }
+        /// <summary>
+        /// Copies the viewed elements into a managed array; an invalid view gives an empty one.
+        /// </summary>
+        public T[] ToArray()
+        {
+            if (Invalid || _length == 0)
+            {
+                return Array.Empty<T>();
+            }
+
+            return new Span<T>(_handle, _length).ToArray();
+        }
+
         public TalmeroNativeArrayWrapper<U> Reinterpret<U>() where U : unmanaged
         {
             long totalBytes = (long)_length * _sizeof;

@@ -1,0 +1,9 @@
+namespace Talmero.App
+{
+    /// <summary>
+    /// Marks a theme asset (TalmeroThemeDatabase and its kinds).
+    /// </summary>
+    public interface IThemeData
+    {
+    }
+}

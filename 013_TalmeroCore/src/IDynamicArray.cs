@@ -1,0 +1,9 @@
+namespace Talmero.Core
+{
+    /// <summary>
+    /// Marks the growable arrays (BlockArray, IndexedList). Nothing is called through it.
+    /// </summary>
+    public interface IDynamicArray<T>
+    {
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+
+namespace Talmero.Core
+{
+    /// <summary>
+    /// Ray from origin along direction. Sequential: the native engine takes it by value.
+    /// </summary>
+    [Serializable]
+    public struct Ray3d
+    {
+        public Vector3d origin;
+        public Vector3d direction;
+
+        /// <summary>
+        /// The direction is normalised unless normalize is false.
+        /// </summary>
+        public Ray3d(Vector3d origin, Vector3d direction, bool normalize = true)
+        {
+            this.origin = origin;
+            this.direction = normalize ? direction.Normalized : direction;
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+
+namespace Talmero.Core
+{
+    /// <summary>
+    /// 2D int vector: screen positions and (before, after) counts.
+    /// </summary>
+    [Serializable]
+    public struct Vector2i : IEquatable<Vector2i>
+    {
+        public int x;
+        public int y;
+
+        public Vector2i(int x, int y)
+        {
+            this.x = x;
+            this.y = y;
+        }
+
+        public static Vector2i operator -(Vector2i a, Vector2i b) => new Vector2i(a.x - b.x, a.y - b.y);
+
+        public static bool operator ==(Vector2i a, Vector2i b) => a.x == b.x && a.y == b.y;
+        public static bool operator !=(Vector2i a, Vector2i b) => !(a == b);
+
+        public bool Equals(Vector2i other) => this == other;
+        public override bool Equals(object obj) => obj is Vector2i other && this == other;
+        public override int GetHashCode() => HashCode.Combine(x, y);
+        public override string ToString() => $"{x} {y}";
+    }
+}

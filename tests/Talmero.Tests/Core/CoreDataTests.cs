@@ -1,0 +1,112 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using NUnit.Framework;
+using Talmero.Core;
+
+namespace Talmero.Tests.Core
+{
+    /// <summary>
+    /// Part 013's data jobs: typed ids and bit sets, observable collections, settings files, file
+    /// utilities, tooth ids and encryption.
+    /// </summary>
+    public class CoreDataTests
+    {
+        private string _dir;
+
+        [SetUp]
+        public void SetUp()
+        {
+            _dir = Path.Combine(Path.GetTempPath(), "talmero-core-" + TestContext.CurrentContext.Test.ID);
+            Directory.CreateDirectory(_dir);
+        }
+
+        [TearDown]
+        public void TearDown() => Directory.Delete(_dir, true);
+
+        [Test]
+        public void BitSetEnumeratesTheIdsThatAreSet()
+        {
+            var set = new FaceBitSet(100);
+            set.Set(new FaceId(3)).Set(new FaceId(64)).Set(new FaceId(99));
+            set.Reset(new FaceId(64));
+
+            Assert.That(set.Count(), Is.EqualTo(2));
+            Assert.That(set.Select(id => id.ToIndex32()), Is.EqualTo(new[] { 3, 99 }));
+        }
+
+        [Test]
+        public void ObservableCollectionsRaiseTheirChanges()
+        {
+            var list = new TalmeroObservableList<string>();
+            var listActions = new List<CollectionChangeType>();
+            list.CollectionChanged += (_, e) => listActions.Add(e.Action);
+            list.Add("a");
+            list.NotifyItemChanged(0, "Name");
+            list.Remove("a");
+            list.Clear();
+
+            var dictionary = new TalmeroObservableDictionary<int, string>();
+            var dictionaryActions = new List<DictionaryChangeType>();
+            dictionary.CollectionChanged += (_, e) => dictionaryActions.Add(e.Action);
+            dictionary.Add(1, "a");
+            dictionary[1] = "b";
+            dictionary.Remove(1);
+
+            Assert.That(listActions, Is.EqualTo(new[] { CollectionChangeType.Add, CollectionChangeType.ItemChanged, CollectionChangeType.Remove, CollectionChangeType.Clear }));
+            Assert.That(dictionaryActions, Is.EqualTo(new[] { DictionaryChangeType.Add, DictionaryChangeType.Replace, DictionaryChangeType.Remove }));
+        }
+
+        [Test]
+        public void SettingsFileIsWrittenAndReadBack()
+        {
+            var setting = new InputKeySetting { directoryPath = _dir };
+            setting.keyData = new Dictionary<string, Dictionary<string, string>> { ["View"] = new() { ["Top"] = "F1" } };
+            Assert.That(setting.Write(), Is.True);
+
+            var read = new InputKeySetting { directoryPath = _dir };
+            Assert.That(read.Read(), Is.True);
+            Assert.That(read.keyData["View"]["Top"], Is.EqualTo("F1"));
+        }
+
+        [Test]
+        public void FolderIsCopiedZippedAndHashed()
+        {
+            var source = Path.Combine(_dir, "source");
+            Directory.CreateDirectory(Path.Combine(source, "sub"));
+            File.WriteAllText(Path.Combine(source, "sub", "a.txt"), "abc");
+
+            Assert.That(IOUtils.CopyDirectory(source, Path.Combine(_dir, "copy")), Is.EqualTo(IOResult.Success));
+            IOUtils.CreateZip(source, Path.Combine(_dir, "a.zip"));
+            IOUtils.ExtractZip(Path.Combine(_dir, "a.zip"), Path.Combine(_dir, "unzipped"));
+
+            var file = Path.Combine(_dir, "unzipped", "sub", "a.txt");
+            Assert.That(File.ReadAllText(Path.Combine(_dir, "copy", "sub", "a.txt")), Is.EqualTo("abc"));
+            Assert.That(IOUtils.GetFileHash(file, HashType.MD5), Is.EqualTo("900150983cd24fb0d6963f7d28e17f72"));
+            Assert.That(IOUtils.GetFileHash(file, HashType.XXHash32), Is.EqualTo("852579327"));
+        }
+
+        [Test]
+        public void ToothIdKnowsItsJawSideAndNames()
+        {
+            var tooth = new ToothId(11);
+
+            Assert.That(tooth.Jaw, Is.EqualTo(ModelType.Upper));
+            Assert.That(new ToothId(36).Jaw, Is.EqualTo(ModelType.Lower));
+            Assert.That(tooth.ToTypeString(ToothNumberingType.Universal), Is.EqualTo("8"));
+            Assert.That(ToothId.Generate(19).Valid, Is.False);
+            Assert.That(tooth.Next, Is.EqualTo(new ToothId(21)));
+        }
+
+        [Test]
+        public void AesRoundTripGivesBackTheText()
+        {
+            const string key = "0123456789abcdef0123456789abcdef";
+            const string iv = "0123456789abcdef";
+            var cipher = EncryptionUtils.EncryptAES256("patient 42", key, iv);
+
+            Assert.That(cipher, Is.Not.EqualTo("patient 42"));
+            Assert.That(EncryptionUtils.DecryptAES256(cipher, key, iv), Is.EqualTo("patient 42"));
+        }
+    }
+}
