@@ -1,6 +1,7 @@
 using Talmero.Core;
 using System;
 using System.IO;
+using static Talmero.CMesh.CMeshReader;
 
 namespace Talmero.CMesh
 {

@@ -208,7 +208,7 @@ namespace Talmero.CMesh
         /// Releases an array the library handed out. Call it exactly once per array.
         /// </summary>
         [DllImport("CMesh.dll", CallingConvention = CallingConvention.Cdecl)]
-        internal static extern void Talmero_ReleaseVectorArrayOutput(TalmeroVectorArray array);
+        internal static extern void Talmero_ReleaseVectorArrayOutput(TalmeroVectorArray<byte> array);
 
         /// <summary>
         /// Paths are passed as raw bytes with no length argument, so the caller must encode the

@@ -63,7 +63,7 @@ namespace Talmero.CMesh
                 return;
 
             // 調用 C++ 提供的釋放函數
-            CMethod.Talmero_ReleaseVectorArrayOutput(new TalmeroVectorArray
+            CMethod.Talmero_ReleaseVectorArrayOutput(new TalmeroVectorArray<byte>
             {
                 _data = _data,
                 _size = _size,
