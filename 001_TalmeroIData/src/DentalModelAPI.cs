@@ -83,7 +83,7 @@ public static class DentalModelAPI
             throw new System.NotSupportedException("CreateWaterTightDentalModel is only supported for CMesh type.");
 
         // The MeshType check above is what makes this cast non-null.
-        var result = CMeshDentalModelAPI.CreateWaterTightDentalMesh(mesh as CMeshData, flags, ref newFlags, progress);
+        var result = CMeshDentalModelAPI.CreateWaterTightDentalMesh(mesh as CMeshData, flags, out newFlags, progress);
         return result == null ? null : new CMeshData(result);
     }
 

@@ -17,5 +17,7 @@ public enum FillHoleMode
     Minimal,
     MinimalAndSubdivide,
     MinimalAndRemesh,
-    MinimalAndRemeshNearby
+    MinimalAndRemeshNearby,
+    Fan,
+    Hybrid,
 }

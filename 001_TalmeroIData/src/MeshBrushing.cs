@@ -57,7 +57,7 @@ namespace Talmero.IData
         public void SetBrushMode(BrushMode mode)
         {
             DisposeException();
-            _brushing.SetBrushMode(mode);
+            _brushing.SetBrushMode((CBrushMode)mode);
         }
 
         public double GetBrushRadius()
@@ -75,7 +75,7 @@ namespace Talmero.IData
         public BrushMode GetBrushMode()
         {
             DisposeException();
-            return _brushing.GetBrushMode();
+            return (BrushMode)_brushing.GetBrushMode();
         }
 
         public bool RunBrush()

@@ -97,6 +97,7 @@ namespace Talmero.IData
                 newT2 = ret.newT2,
                 newE1 = ret.newE1,
                 newE2 = ret.newE2,
+                newE3 = ret.newE3,
             };
             return ret.success;
 
@@ -118,6 +119,7 @@ namespace Talmero.IData
                 newT2 = ret.newT2,
                 newE1 = ret.newE1,
                 newE2 = ret.newE2,
+                newE3 = ret.newE3,
             };
             return ret.success;
         }

@@ -25,9 +25,9 @@ namespace Talmero.IData
                 throw new ArgumentNullException(nameof(mesh), "Mesh cannot be null.");
             }
 
-            // Mesh3D is rejected before the type check, so it gets NotImplementedException rather
+            // DMesh is rejected before the type check, so it gets NotImplementedException rather
             // than NotSupportedException.
-            if (mesh.MeshType == MeshType.Mesh3D)
+            if (mesh.MeshType == MeshType.DMesh)
             {
                 throw new NotImplementedException("Geodesic path calculation is not implemented for Mesh3D type.");
             }

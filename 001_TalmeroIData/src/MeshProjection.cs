@@ -98,7 +98,7 @@ namespace Talmero.IData
             Index3<VertId> vertices = CMeshQuery.GetFaceVerts(_mesh, mmp.id);
             // The barycentric coordinates are taken relative to the face's vertices in
             // GetFaceVerts order 0, 1 and 2.
-            mmp.bary = TalmeroMath.BarycentricCoords(mmp.position, CMeshQuery.GetVertex(_mesh, vertices[0]), CMeshQuery.GetVertex(_mesh, vertices[1]), CMeshQuery.GetVertex(_mesh, vertices[2]));
+            mmp.bary = Triangle3.BarycentricCoords(mmp.position, CMeshQuery.GetVertex(_mesh, vertices[0]), CMeshQuery.GetVertex(_mesh, vertices[1]), CMeshQuery.GetVertex(_mesh, vertices[2]));
             return mmp;
         }
 

@@ -21,8 +21,8 @@ namespace Talmero.IData
             // consecutive ints. A face count of N needs a buffer of 3N ints.
             renderData.faces = faces.Reinterpret<Vector3i>();
             renderData.normals = normals;
-            renderData.fMapMtoR = fMapUtoC;
-            renderData.fMapRtoM = fMapCtoU;
+            renderData.fMapMtoR = fMapCtoU;
+            renderData.fMapRtoM = fMapUtoC;
             // The render type is passed to the native side as its integer value, so the enum order
             // must stay in step with what FillRenderData expects.
             return CMeshQuery.FillRenderData(mesh, ref renderData, (int)type);

@@ -137,7 +137,7 @@ namespace Talmero.IData
             Vector3d v0 = mesh.GetVertex(fv.a);
             Vector3d v1 = mesh.GetVertex(fv.b);
             Vector3d v2 = mesh.GetVertex(fv.c);
-            return TalmeroMath.BarycentricCoords(pointInFace, v0, v1, v2);
+            return Triangle3.BarycentricCoords(pointInFace, v0, v1, v2);
 	    }
 
 		/// <summary>
@@ -238,8 +238,8 @@ namespace Talmero.IData
                     indices.Add(idx);
 
                     indices.Add(idx + 1);
-                    indices.Add(nextIdx);
                     indices.Add(nextIdx + 1);
+                    indices.Add(nextIdx);
                 }
             }
 

@@ -43,14 +43,18 @@ namespace Talmero.IData
     }
 
     /// <summary>
-    /// Every member throws NotImplementedException, so MeshWriter.WriteMesh with an .obj path fails
-    /// at write time.
+    /// Writes OBJ files to a path. The stream and multi-mesh overloads are not available.
     /// </summary>
     public class OBJWrite : IMeshWrite
     {
         public bool Write(string path, IMesh mesh, bool overwrite)
         {
-            throw new NotImplementedException();
+            if (mesh is CMeshData cmesh)
+            {
+                return CMesh.CMeshWriter.WriteMesh(cmesh.Mesh, path, CMesh.CMeshReader.MeshFileType.OBJ, overwrite);
+            }
+
+            throw new NotSupportedException("Mesh type is not supported for OBJ writing.");
         }
 
         public bool Write(Stream stream, IMesh mesh)

@@ -46,14 +46,18 @@ namespace Talmero.IData
     }
 
     /// <summary>
-    /// Every member throws NotImplementedException, so writing a .ply path through MeshWriter fails
-    /// at write time.
+    /// Writes PLY files to a path. The stream and multi-mesh overloads are not available.
     /// </summary>
     public class PLYWrite : IMeshWrite
     {
         public bool Write(string path, IMesh mesh, bool overwrite)
         {
-            throw new NotImplementedException();
+            if (mesh is CMeshData cmesh)
+            {
+                return CMesh.CMeshWriter.WriteMesh(cmesh.Mesh, path, CMesh.CMeshReader.MeshFileType.PLY, overwrite);
+            }
+
+            throw new NotSupportedException("Mesh type is not supported for PLY writing.");
         }
 
         public bool Write(Stream stream, IMesh mesh)

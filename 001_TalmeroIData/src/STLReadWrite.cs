@@ -83,7 +83,7 @@ namespace Talmero.IData
         /// </summary>
         bool WriteCMesh(string path, CMeshData cmesh, bool overwrite)
         {
-            return CMeshWriter.WriteMesh(cmesh.Mesh, path, CMesh.MeshFileType.STL, overwrite);
+            return CMeshWriter.WriteMesh(cmesh.Mesh, path, CMesh.CMeshReader.MeshFileType.STL, overwrite);
         }
     }
 }

@@ -84,7 +84,7 @@ namespace Talmero.IData
         /// </summary>
         bool WriteCMesh(string path, CMeshData cmesh, bool overwrite)
         {
-            return CMesh.CMeshWriter.WriteMesh(cmesh.Mesh, path, CMesh.MeshFileType.VTM, overwrite);
+            return CMesh.CMeshWriter.WriteMesh(cmesh.Mesh, path, CMesh.CMeshReader.MeshFileType.VTM, overwrite);
         }
     }
 }

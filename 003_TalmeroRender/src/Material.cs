@@ -72,10 +72,8 @@ public class MaterialHandler : SingletonBase<MaterialHandler>
     /// <returns>Material instance.</returns>
     public MaterialObject CreateOrFindMaterial(string materialName, int instanceId = -1)
     {
-        // The key keeps the caller's instance ID as given. A negative value other than -1
-        // therefore files the list under that value, while the object reports -1, and later
-        // lookups by -1 will not find it.
-        var materialKey = (materialName, instanceId);
+        // Any negative ID means a unique instance and is keyed as -1, the ID the object reports.
+        var materialKey = (materialName, instanceId < 0 ? -1 : instanceId);
         MaterialObject? materialObject = null;
         
         // Handle unique instances (instanceId = -1)

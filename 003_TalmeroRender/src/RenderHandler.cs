@@ -382,7 +382,7 @@ namespace Talmero.Render
             if (fullPathList.Length == 1)
             { 
                 // A single-segment path makes the node a root.
-                newObject.SetParent(null, true, true); 
+                rootList.Add(newObject);
             }
             else
             {

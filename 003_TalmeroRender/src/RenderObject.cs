@@ -794,13 +794,12 @@ public abstract class RenderObject
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         get
         {
-            // Row-vector convention: the local TRS is multiplied on the left of the parent's
-            // matrix, so for a parent at (10,0,0) and a child at local (1,0,0) the child lands at
-            // world (11,0,0).
+            // Column-vector convention: the parent's matrix is applied after the local TRS, so for
+            // a parent at (10,0,0) and a child at local (1,0,0) the child lands at world (11,0,0).
             Matrix4x4d matrix = Matrix4x4d.TRS(ref _position, ref _rotation, ref _scale);
             if (Parent != null)
             {
-                return matrix * Parent.LocalToWorld;
+                return Parent.LocalToWorld * matrix;
             }
 
             return matrix;
@@ -995,9 +994,7 @@ public abstract class RenderObject
     {
         Vector3d worldPos = GetWorldPosition();
         Vector3d direction = worldPos - point;
-        // This overload takes the angle in radians (AxisAngleR), while Rotate(axis, angle) uses
-        // AxisAngleD.
-        Quaterniond rotation = Quaterniond.AxisAngleR(axis, angle);
+        Quaterniond rotation = Quaterniond.AxisAngleD(axis, angle);
         direction = rotation * direction;
         Vector3d newWorldPos = point + direction;
         // Position is set first; the rotation is then applied on top of the current world

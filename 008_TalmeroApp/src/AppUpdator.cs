@@ -817,7 +817,7 @@ namespace Talmero.App
             }
 
             // Move .part to the final file
-            IOResult moveResult = IOUtils.MoveFile(partPath, filePath, overwrite: true, createFolder: true, closeStreamOptions: false);
+            IOResult moveResult = IOUtils.MoveFile(partPath, filePath, createDirectoryIfNotExist: true, overwrite: true);
             if (moveResult != IOResult.Success)
             {
                 IOUtils.DeleteFile(partPath, true);

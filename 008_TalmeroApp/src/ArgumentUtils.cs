@@ -1,4 +1,5 @@
 using System;
+using Talmero.Core;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 

@@ -213,13 +213,13 @@ namespace Talmero.App
                     {
                         attachData.mesh = MeshReader.ReadMesh(stlPath);
                         attachData.filePath = stlPath;
-                        attachData.sha256Hash = IOUtils.GetFileHash(stlPath);
+                        attachData.sha256Hash = IOUtils.GetFileHash(stlPath, HashType.SHA256);
                     }
                     else if (System.IO.File.Exists(vtmPath))
                     {
                         attachData.mesh = MeshReader.ReadMesh(vtmPath);
                         attachData.filePath = vtmPath;
-                        attachData.sha256Hash = IOUtils.GetFileHash(vtmPath);
+                        attachData.sha256Hash = IOUtils.GetFileHash(vtmPath, HashType.SHA256);
                     }
                     if (source == AttachSource.Custom)
                     {

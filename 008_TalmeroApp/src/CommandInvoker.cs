@@ -205,7 +205,7 @@ namespace Talmero.App
         /// Fire-and-forget entry point. Every exception is logged and swallowed, so callers never
         /// see a failure. A CommandSequence takes the sequence path instead.
         /// </summary>
-        public static async UniTask InvokeCommand(ICommand command)
+        public static async UniTask InvokeCommand(this ICommand command)
         {
             // RelayCommand는 별도 경로
             if (command is CommandSequence relay)

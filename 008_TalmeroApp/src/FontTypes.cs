@@ -1,7 +1,7 @@
 namespace Talmero.App
 {
     /// <summary>
-    /// None means no weight is given.
+    /// None means no font is given (or none matched).
     /// </summary>
     public enum FontTypes
     {
@@ -12,5 +12,10 @@ namespace Talmero.App
         Regular,
         Light,
         ExtraBold,
+        Thin,
+        Text,
+        English,
+        KRText,
+        FOT_M,
     }
 }

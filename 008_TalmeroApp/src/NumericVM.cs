@@ -269,14 +269,14 @@ namespace Talmero.App
 		public ICommand UpTickCommand()
 		{
 			if (NumericType == NumericType.Float) return ValueChangeCommand(ValueFloat + _floatTick);
-			if (NumericType == NumericType.Int) return ValueChangeCommand(ValueInt + _intTick);
+			if (NumericType == NumericType.Integer) return ValueChangeCommand(ValueInt + _intTick);
 			return null;
 		}
 
 		public ICommand DownTickCommand()
 		{
 			if (NumericType == NumericType.Float) return ValueChangeCommand(ValueFloat - _floatTick);
-			if (NumericType == NumericType.Int) return ValueChangeCommand(ValueInt - _intTick);
+			if (NumericType == NumericType.Integer) return ValueChangeCommand(ValueInt - _intTick);
 			return null;
 		}
 

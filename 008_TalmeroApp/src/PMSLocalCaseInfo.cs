@@ -7,7 +7,7 @@ namespace Talmero.App
 	/// <summary>
 	/// 로컬 케이스 정보 SQLITE3 애셋 클래스
 	/// </summary>
-	[SQLite3Table("case_info")]
+	[SQLite3Table("case_info", 0)]
 	public class PMSLocalCaseInfo : SQLite3Instance, ICaseInfo
 	{
 		[SQLite3Element("id", Constraints = SQLite3Constraint.PrimaryKey | SQLite3Constraint.AutoIncrement)]

@@ -6,7 +6,7 @@ namespace Talmero.App
 	/// <summary>
 	/// 로컬 첨부파일 정보 SQLITE3 애셋 클래스
 	/// </summary>
-	[SQLite3Table("file_info")]
+	[SQLite3Table("file_info", 0)]
 	public class PMSLocalFileInfo : SQLite3Instance, IPMSFileInfo
 	{
 		[SQLite3Element("id", Constraints = SQLite3Constraint.PrimaryKey | SQLite3Constraint.AutoIncrement)]

@@ -5,7 +5,7 @@ namespace Talmero.App
 	/// <summary>
 	/// 로컬 기관 정보 SQLITE3 애셋 클래스
 	/// </summary>
-	[SQLite3Table("org_info")]
+	[SQLite3Table("org_info", 0)]
 	public class PMSLocalOrganizationInfo : SQLite3Instance, IPMSOrganizationInfo
 	{
 		[SQLite3Element("id", Constraints = SQLite3Constraint.PrimaryKey | SQLite3Constraint.AutoIncrement)]

@@ -8,7 +8,7 @@ namespace Talmero.App
     /// Local SQLite row for a patient; ID and OrgID are local keys, while the server IDs link the
     /// row to the web service record.
     /// </summary>
-    [SQLite3Table("patient_info")]
+    [SQLite3Table("patient_info", 0)]
     public class PMSLocalPatientInfo : SQLite3Instance, IPatientInfo
     {
         [SQLite3Element("org_server_id")] public string OrganizationServerID { get; set; } = default;

@@ -72,11 +72,11 @@ namespace Talmero.App
 					// The .stl file takes precedence when both files exist.
 					if (File.Exists(stlPath))
 					{
-						data.mesh = MeshReader.ReadMesh(stlPath, MeshType.Stl);
+						data.mesh = MeshReader.ReadMesh(stlPath, MeshType.CMesh);
 						data.filePath = stlPath;
 					} else if (File.Exists(vtmPath))
 					{
-						data.mesh = MeshReader.ReadMesh(vtmPath, MeshType.Stl);
+						data.mesh = MeshReader.ReadMesh(vtmPath, MeshType.CMesh);
 						data.filePath = vtmPath;
 					}
 
@@ -186,8 +186,8 @@ namespace Talmero.App
 		{
 			return where switch
 			{
-				 ModelType.UpperJaw => _teethUpperNames,
-				 ModelType.LowerJaw => _teethLowerNames,
+				 ModelType.Upper => _teethUpperNames,
+				 ModelType.Lower => _teethLowerNames,
 				 ModelType.Both     => _teethNames,
 				 _ => throw new ArgumentOutOfRangeException(nameof(where), where, null)
 			};

@@ -171,7 +171,7 @@ namespace Talmero.App
             {
                 throw new InvalidDataException($"SellafenOrthoLoader: Invalid ModelType for LoadOriginMesh: {where}");
             }
-            return MeshReader.ReadMesh(filePath, MeshType.Stl);
+            return MeshReader.ReadMesh(filePath, MeshType.CMesh);
         }
 
         private IMesh LoadPrepareMesh(string path, ModelType where)
@@ -190,7 +190,7 @@ namespace Talmero.App
             {
                 throw new InvalidDataException($"SellafenOrthoLoader: Invalid ModelType for LoadPrepareMesh: {where}");
             }
-            return MeshReader.ReadMesh(filePath, MeshType.Stl);
+            return MeshReader.ReadMesh(filePath, MeshType.CMesh);
         }
 
         private Dictionary<ToothId, ToothInfo> LoadTeethData(string path)
@@ -233,7 +233,7 @@ namespace Talmero.App
                             continue;
                         }
                     }
-                    var mesh = MeshReader.ReadMesh(meshFilePath, MeshType.Stl);
+                    var mesh = MeshReader.ReadMesh(meshFilePath, MeshType.CMesh);
                     // A read failure is logged and the tooth is left out, instead of aborting the
                     // load as the crown meshes in LoadTeethDataImpl do.
                     if (mesh == null)
@@ -252,7 +252,7 @@ namespace Talmero.App
             var unerruptedPath = Path.Combine(path, "Unerupted.vtm");
             if (File.Exists(unerruptedPath))
             {
-                var unerruptedMesh = MeshReader.ReadMesh(unerruptedPath, MeshType.Stl);
+                var unerruptedMesh = MeshReader.ReadMesh(unerruptedPath, MeshType.CMesh);
                 // A failed read is logged but the null is still returned, so callers cannot tell a
                 // failed read from a missing file.
                 if (unerruptedMesh == null)
@@ -269,7 +269,7 @@ namespace Talmero.App
             var bonePath = Path.Combine(path, "Bone.vtm");
             if (File.Exists(bonePath))
             {
-                var boneMesh = MeshReader.ReadMesh(bonePath, MeshType.Stl);
+                var boneMesh = MeshReader.ReadMesh(bonePath, MeshType.CMesh);
                 if (boneMesh == null)
                 {
                     TalmeroDebug.LogError($"SellafenOrthoLoader: Failed to read bone mesh: {bonePath}");
@@ -324,13 +324,13 @@ namespace Talmero.App
                 // The full-resolution bone is kept as loaded. Only the deep copy is decimated to
                 // 150000 triangles, so the render copy never shares geometry with the original.
                 cbctInfo.upperRenderBone = upperBone.DeepCopy();
-                MeshAPI.DecimationMesh(cbctInfo.upperRenderBone, DecimationMode.ToTriangleCount, 150000, true, true, null);
+                MeshAPI.DecimationMesh(cbctInfo.upperRenderBone, DecimationMode.TargetFaceCount, 150000, true, true, null);
             }
             if (lowerBone != null)
             {
                 cbctInfo.lowerBone = lowerBone;
                 cbctInfo.lowerRenderBone = lowerBone.DeepCopy();
-                MeshAPI.DecimationMesh(cbctInfo.lowerRenderBone, DecimationMode.ToTriangleCount, 150000, true, true, null);
+                MeshAPI.DecimationMesh(cbctInfo.lowerRenderBone, DecimationMode.TargetFaceCount, 150000, true, true, null);
             }
             cbctInfo.mergedToothMeshes = mergedMeshes;
             // Without CBCT_data.json, the positions, rotations, scales and registration matrices
@@ -402,7 +402,7 @@ namespace Talmero.App
                     }
 
                     var jsonObjects = SerializeObject.Deserialize(File.ReadAllText(jsonfilePath));
-                    var mesh= MeshReader.ReadMesh(meshFilePath, MeshType.Stl);
+                    var mesh= MeshReader.ReadMesh(meshFilePath, MeshType.CMesh);
                     if (mesh == null)
                     {
                         throw new InvalidDataException($"SellafenOrthoLoader: Failed to read tooth mesh: {meshFilePath}");
@@ -780,8 +780,8 @@ namespace Talmero.App
                 {
                     throw new InvalidDataException($"SellafenOrthoLoader: Gingiva Lower mesh file not found: {gingivaLowerPath}");
                 }
-                stagingMeshInfo.gingivaUpper = MeshReader.ReadMesh(gingivaUpperPath, MeshType.Stl);
-                stagingMeshInfo.gingivaLower = MeshReader.ReadMesh(gingivaLowerPath, MeshType.Stl);
+                stagingMeshInfo.gingivaUpper = MeshReader.ReadMesh(gingivaUpperPath, MeshType.CMesh);
+                stagingMeshInfo.gingivaLower = MeshReader.ReadMesh(gingivaLowerPath, MeshType.CMesh);
             }
             var teethData = stagingMeshInfo.teethData;
             var toothBoundary = stagingMeshInfo.toothBoundary;
@@ -801,7 +801,7 @@ namespace Talmero.App
                     {
                         throw new InvalidDataException($"SellafenOrthoLoader: Tooth mesh file not found: {toothPath}");
                     }
-                    teethData[toothId] = MeshReader.ReadMesh(toothPath, MeshType.Stl);
+                    teethData[toothId] = MeshReader.ReadMesh(toothPath, MeshType.CMesh);
                 }
                 var jToothData = kvp.Value;
                 JArray toothBoundaryArray = jToothData["matched_tooth_boundary"] as JArray;

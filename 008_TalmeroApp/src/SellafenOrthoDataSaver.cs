@@ -217,7 +217,7 @@ namespace Talmero.App
                     ["generationTime"] = JToken.FromObject(step.generationTime),
                     ["labels"] = SaveStepLabels(step.labels),
                     ["infoContainers"] = SaveInfoContainersToJObject(step.infoContainers),
-                    ["step_ipr_data"] = JArray.FromObject(step.iprData ?? new List<TreatmentIPRInfo>()),
+                    ["step_ipr_data"] = SerializeObject.SerializeJArray(step.iprData ?? new List<TreatmentIPRInfo>()),
                 };
 
                 if (step.stepStatus == TreatmentStepType.Pontic)
@@ -388,7 +388,8 @@ namespace Talmero.App
                     ["attachLocalPosition"] = ConvertVector3dToJObject(attach.attachLocalPosition),
                     ["attachLocalRotation"] = ConvertQuaterniondToJObject(attach.attachLocalRotation),
                     ["attachLocalScale"] = ConvertVector3dToJObject(attach.attachLocalScale, false),
-                    ["attachDeltaRotate"] = ConvertVector3dToJObject(attach.attachDeltaRotate),
+                    // Euler angles mirror as the loader reads them: x and y negated, z kept.
+                    ["attachDeltaRotate"] = ConvertVector3dToJObject(new Vector3d(-attach.attachDeltaRotate.x, -attach.attachDeltaRotate.y, attach.attachDeltaRotate.z), false),
                     ["attachDeltaTranslate"] = ConvertVector3dToJObject(attach.attachDeltaTranslate)
                 };
 

@@ -59,7 +59,7 @@ namespace Talmero.App
                 // The header lookup uses the dictionary's own key comparison, so a server sending
                 // "content-type" in another casing leaves contentType empty and the body is kept
                 // as raw text.
-                if (res.ResponseHeaders.ContainsKey("Content-Type"))
+                if (res.ResponseHeaders?.ContainsKey("Content-Type") == true)
                 {
                     contentType = res.ResponseHeaders["Content-Type"];
                 }

@@ -85,7 +85,7 @@ namespace Talmero.App
                     return OMSRestResult.Success;
 
                 // Case: Remote Server Error
-                case TalmeroRequestStatus.Failed:
+                case TalmeroRequestStatus.HttpError:
                     TalmeroDebug.LogError($"Request failed \n Status code : {statusCode}");
                     // 只有在伺服器返回 HTTP 錯誤碼時才有意義
                     if (statusCode >= 500) break;
@@ -109,7 +109,7 @@ namespace Talmero.App
                     break;
 
                 // Case: Local Network Error (DNS fail, No internet, Connection reset)
-                case TalmeroRequestStatus.ConnectionError:
+                case TalmeroRequestStatus.NetworkError:
                     var lowerError = message.ToLowerInvariant();
                     TalmeroDebug.LogError("Request failed with Connection Error: " + lowerError);
                     // The most common is Aborted and Timeout
@@ -119,7 +119,7 @@ namespace Talmero.App
                     return OMSRestResult.REQUEST_ERROR;
 
                 // Case: Local JSON Parsing error (from TalmeroNetworking)
-                case TalmeroRequestStatus.DataProcessingError:
+                case TalmeroRequestStatus.DecodeError:
                     TalmeroDebug.LogError("Data processing error: " + message);
                     return OMSRestResult.PARSE_ERROR;
 

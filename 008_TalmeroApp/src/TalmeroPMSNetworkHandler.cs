@@ -78,7 +78,7 @@ namespace Talmero.App
                 // Prepare text and content type
                 string text = response.RawText ?? string.Empty;
                 string contentType = string.Empty;
-                if (response.ResponseHeaders.ContainsKey("Content-Type"))
+                if (response.ResponseHeaders?.ContainsKey("Content-Type") == true)
                 {
                     contentType = response.ResponseHeaders["Content-Type"];
                 }

@@ -183,13 +183,13 @@ namespace Talmero.App
 
 			switch (res.Status)
 			{
-				case TalmeroRequestStatus.SUCCESS:
+				case TalmeroRequestStatus.Success:
 				{
 					TalmeroDebug.Log($"Request success \n Status code : {statusCode}");
 					return PMSRestResult.Success;
 				}
 
-				case TalmeroRequestStatus.ERROR:
+				case TalmeroRequestStatus.HttpError:
 				{
 					var body = res.RawText;
 					TalmeroDebug.LogError($"Request failed \n Status code : {statusCode}\n Body : {body}");
@@ -219,7 +219,7 @@ namespace Talmero.App
 					return PMSRestResult.UNKNOWN_ERROR;
 				}
 
-				case TalmeroRequestStatus.CONNECTION_ERROR:
+				case TalmeroRequestStatus.NetworkError:
 				{
 					// The message is lower-cased so the keyword checks below ignore case;
 					// ErrorMessage null was already turned into an empty string.
@@ -237,7 +237,7 @@ namespace Talmero.App
 					return PMSRestResult.REQUEST_ERROR;
 				}
 
-				case TalmeroRequestStatus.PARSE_ERROR:
+				case TalmeroRequestStatus.DecodeError:
 				{
 					TalmeroDebug.LogError("Data processing error: " + message);
 					return PMSRestResult.PARSE_ERROR;

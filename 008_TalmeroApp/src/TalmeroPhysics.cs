@@ -183,7 +183,7 @@ namespace Talmero.App
 			hitInfo = default;
 			if (renderObject.Mesh == null) return false;
 
-			if (renderObject.Mesh.Raycast(r, ref hitInfo))
+			if (renderObject.Mesh.Raycast(r, out hitInfo))
 			{
 				var localToWorld = renderObject.LocalToWorld;
 				// The hit point takes the full 3x4 transform, translation included. The normal

@@ -153,7 +153,7 @@ namespace Talmero.App
 
                 // In Int format the value is rounded after clamping, e.g. 42.6 becomes 43.
                 // Math.Round uses banker's rounding, so 2.5 becomes 2.
-                if (_valueFormat == NumericType.Int)
+                if (_valueFormat == NumericType.Integer)
                     newValue = (float)Math.Round(newValue);
 
                 Value = newValue;
@@ -171,7 +171,7 @@ namespace Talmero.App
             value = TalmeroMath.Clamp(value, MinValue, MaxValue);
 
 
-            if (_valueFormat == NumericType.Int)
+            if (_valueFormat == NumericType.Integer)
                 value = (float)Math.Round(value);
 
             Value = value;

@@ -7,6 +7,10 @@ namespace Talmero.App
     /// </summary>
     public enum TalmeroTheme
     {
-        Dark, Light
+        Dark, Light,
+        /// <summary>
+        /// No theme applied yet.
+        /// </summary>
+        None
     }
 }

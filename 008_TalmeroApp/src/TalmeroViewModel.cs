@@ -102,10 +102,10 @@ namespace Talmero.App
         /// <typeparam name="T">속성 타입</typeparam>
         /// <param name="field">설정할 필드</param>
         /// <param name="value">새 값</param>
-        /// <param name="propertyName">속성 이름</param>
+        /// <param name="propertyName">속성 이름 (생략하면 호출한 속성의 이름)</param>
         /// <param name="checkEquality">동일성 체크 여부</param>
         /// <returns>변경 여부</returns>
-        protected bool SetProperty<T>(ref T field, T value, string propertyName, bool checkEquality = true)
+        protected bool SetProperty<T>(ref T field, T value, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null, bool checkEquality = true)
         {
             // 서로 같은 값이면 갱신하지 않음
             if (checkEquality && System.Collections.Generic.EqualityComparer<T>.Default.Equals(field, value))

@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Talmero.Core;
 using Console = Talmero.Core.TalmeroDebug;
 
 namespace Talmero.App

@@ -111,7 +111,7 @@ public static class TreatmentUtils
                 repreE = eid;
             }
 
-            MeshAPI.FillHole(gingivaMesh, repreE, FillHoleMode.Fan, FillHoleMetric.Area);
+            MeshAPI.FillHole(gingivaMesh, repreE, FillHoleMode.Fan, FillHoleMetric.MinArea);
         }
 
         // Boundary loops are searched again after the sockets are filled: any remaining hole that
@@ -128,7 +128,7 @@ public static class TreatmentUtils
                 continue;
             }
             MeshAPI.FillHole(gingivaMesh, 
-                edges[0], FillHoleMode.Hybrid, FillHoleMetric.Area);
+                edges[0], FillHoleMode.Hybrid, FillHoleMetric.MinArea);
             ignoreCount++;
         }
 
@@ -169,7 +169,7 @@ public static class TreatmentUtils
                 repreE = eid;
             }
 
-            MeshAPI.FillHole(gingivaMesh, repreE, FillHoleMode.Fan, FillHoleMetric.Area);
+            MeshAPI.FillHole(gingivaMesh, repreE, FillHoleMode.Fan, FillHoleMetric.MinArea);
         }
 
         var bdEdges = MeshUtils.GetBoundaryLoops(gingivaMesh, false);
@@ -181,7 +181,7 @@ public static class TreatmentUtils
                 continue;
             }
             MeshAPI.FillHole(gingivaMesh, 
-                edges[0], FillHoleMode.Hybrid, FillHoleMetric.Area);
+                edges[0], FillHoleMode.Hybrid, FillHoleMetric.MinArea);
             ignoreCount++;
         }
 
@@ -196,9 +196,9 @@ public static class TreatmentUtils
         
         foreach (var step in info.stepList)
         {
-            // In Pre and ExtractionTooth steps, a tooth of this jaw that has mesh data but no
+            // In Origin and ExtractionTooth steps, a tooth of this jaw that has mesh data but no
             // entry in the step counts as extracted. Other step types are ignored.
-            if (step.stepStatus == TreatmentStepType.Pre)
+            if (step.stepStatus == TreatmentStepType.Origin)
             {
                 foreach (var kv in originData.teethData)
                 {
@@ -233,7 +233,7 @@ public static class TreatmentUtils
     {
         var extracted = new HashSet<ToothId>();
 
-        if (step.stepStatus == TreatmentStepType.Pre)
+        if (step.stepStatus == TreatmentStepType.Origin)
         {
             foreach (var kv in originData.teethData)
             {

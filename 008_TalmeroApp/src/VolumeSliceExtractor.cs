@@ -130,10 +130,10 @@ namespace Talmero.App
         /// </summary>
         static double ReadVoxel(nint buffer, VoxelType type, long index) => type switch
         {
-            VoxelType.Sint16 => System.Runtime.InteropServices.Marshal.ReadInt16(buffer, (int)(index * 2)),
-            VoxelType.Uint16 => (ushort)System.Runtime.InteropServices.Marshal.ReadInt16(buffer, (int)(index * 2)),
-            VoxelType.Byte => System.Runtime.InteropServices.Marshal.ReadByte(buffer, (int)index),
-            VoxelType.Float => System.BitConverter.Int32BitsToSingle(
+            VoxelType.Int16 => System.Runtime.InteropServices.Marshal.ReadInt16(buffer, (int)(index * 2)),
+            VoxelType.UInt16 => (ushort)System.Runtime.InteropServices.Marshal.ReadInt16(buffer, (int)(index * 2)),
+            VoxelType.UInt8 => System.Runtime.InteropServices.Marshal.ReadByte(buffer, (int)index),
+            VoxelType.Float32 => System.BitConverter.Int32BitsToSingle(
                 System.Runtime.InteropServices.Marshal.ReadInt32(buffer, (int)(index * 4))),
             _ => throw new System.NotSupportedException($"지원하지 않는 VoxelType입니다: {type}"),
         };

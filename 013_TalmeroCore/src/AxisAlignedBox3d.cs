@@ -19,6 +19,12 @@ namespace Talmero.Core
 
         public Vector3d Diagonal => Max - Min;
         public Vector3d Extents => (Max - Min) * 0.5;
+        public Vector3d Center => (Min + Max) * 0.5;
+
+        /// <summary>
+        /// The longest side.
+        /// </summary>
+        public double MaxDim => Math.Max(Max.x - Min.x, Math.Max(Max.y - Min.y, Max.z - Min.z));
 
         public override string ToString() => $"[{Min}] - [{Max}]";
     }

@@ -22,6 +22,10 @@ namespace Talmero.Core
         }
 
         public static Colorf green => new Colorf(0f, 0.5f, 0f);
+        public static Colorf lime => new Colorf(0f, 1f, 0f);
+        public static Colorf red => new Colorf(1f, 0f, 0f);
+        public static Colorf skyBlue => new Colorf(0.529f, 0.808f, 0.922f);
+        public static Colorf lightSkyBlue => new Colorf(0.529f, 0.808f, 0.98f);
 
         public override string ToString() => $"{r} {g} {b} {a}";
     }

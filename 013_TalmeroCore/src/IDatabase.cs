@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Talmero.Core
 {
     /// <summary>
@@ -8,6 +10,7 @@ namespace Talmero.Core
         bool InsertData<T>(T data);
         bool UpdateData<T>(T data);
         bool DeleteData<T>(T data);
+        List<T> Reads<T>(string query) where T : class, new();
     }
 
     /// <summary>
@@ -33,5 +36,7 @@ namespace Talmero.Core
         None = 0,
         NotNull = 1 << 0,
         PrimaryKey = 1 << 1,
+        AutoIncrement = 1 << 2,
+        Nullable = 1 << 3,
     }
 }

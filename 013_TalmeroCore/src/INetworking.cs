@@ -11,8 +11,17 @@ namespace Talmero.Core
         TalmeroResponse Request(TalmeroRequest request);
     }
 
+    /// <summary>
+    /// How a request ended: HttpError is a server's error status, NetworkError a failure to reach
+    /// it, DecodeError a reply that could not be read.
+    /// </summary>
     public enum TalmeroRequestStatus
     {
+        InProgress,
         Success,
+        NetworkError,
+        HttpError,
+        DecodeError,
+        Cancelled,
     }
 }

@@ -1,13 +1,15 @@
 namespace Talmero.Core
 {
     /// <summary>
-    /// Which jaw a model or tooth belongs to.
+    /// Which jaws a model or tooth belongs to; Both is the two jaws together.
     /// </summary>
+    [System.Flags]
     public enum ModelType
     {
-        Unknown,
-        Upper,
-        Lower,
+        Unknown = 0,
+        Upper = 1 << 0,
+        Lower = 1 << 1,
+        Both = Upper | Lower,
     }
 
     public enum ToothNumberingType

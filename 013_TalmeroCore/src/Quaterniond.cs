@@ -21,6 +21,143 @@ namespace Talmero.Core
             this.w = w;
         }
 
+        public static Quaterniond Identity => new Quaterniond(0, 0, 0, 1);
+
+        /// <summary>
+        /// The rotated x, y and z axes.
+        /// </summary>
+        public Vector3d AxisX => this * Vector3d.AxisX;
+        public Vector3d AxisY => this * Vector3d.AxisY;
+        public Vector3d AxisZ => this * Vector3d.AxisZ;
+
+        /// <summary>
+        /// The opposite rotation of a unit quaternion.
+        /// </summary>
+        public static Quaterniond Inverse(Quaterniond q) => new Quaterniond(-q.x, -q.y, -q.z, q.w);
+
+        /// <summary>
+        /// Rotation by angle radians about the axis.
+        /// </summary>
+        public static Quaterniond AxisAngleR(Vector3d axis, double angle)
+        {
+            Vector3d n = axis.Normalized * Math.Sin(angle / 2);
+            return new Quaterniond(n.x, n.y, n.z, Math.Cos(angle / 2));
+        }
+
+        /// <summary>
+        /// Rotation by angle degrees about the axis.
+        /// </summary>
+        public static Quaterniond AxisAngleD(Vector3d axis, double angle) => AxisAngleR(axis, angle * Math.PI / 180.0);
+
+        /// <summary>
+        /// Rotation by the angles in degrees: about z first, then x, then y.
+        /// </summary>
+        public static Quaterniond EulerAngles(Vector3d degrees)
+            => AxisAngleD(Vector3d.AxisY, degrees.y) * AxisAngleD(Vector3d.AxisX, degrees.x) * AxisAngleD(Vector3d.AxisZ, degrees.z);
+
+        /// <summary>
+        /// The rotation t of the way from a to b along the shorter arc.
+        /// </summary>
+        public static Quaterniond Slerp(Quaterniond a, Quaterniond b, float t)
+        {
+            double cos = a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+            if (cos < 0)
+            {
+                b = new Quaterniond(-b.x, -b.y, -b.z, -b.w);
+                cos = -cos;
+            }
+            double wa = 1 - t, wb = t;
+            if (cos < 0.9995)
+            {
+                double angle = Math.Acos(cos), sin = Math.Sin(angle);
+                wa = Math.Sin((1 - t) * angle) / sin;
+                wb = Math.Sin(t * angle) / sin;
+            }
+            var q = new Quaterniond(wa * a.x + wb * b.x, wa * a.y + wb * b.y, wa * a.z + wb * b.z, wa * a.w + wb * b.w);
+            double length = Math.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
+            return new Quaterniond(q.x / length, q.y / length, q.z / length, q.w / length);
+        }
+
+        /// <summary>
+        /// The angles in degrees, each in 0..360, that EulerAngles turns back into this rotation.
+        /// </summary>
+        public Vector3d GetEuler()
+        {
+            // Entries of the rotation matrix R = Ry * Rx * Rz that the angles are read from.
+            double m02 = 2 * (x * z + w * y), m12 = 2 * (y * z - w * x), m22 = 1 - 2 * (x * x + y * y);
+            double m10 = 2 * (x * y + w * z), m11 = 1 - 2 * (x * x + z * z);
+            double m00 = 1 - 2 * (y * y + z * z), m20 = 2 * (x * z - w * y);
+            double ax = Math.Asin(Math.Clamp(-m12, -1.0, 1.0)), ay, az;
+            if (Math.Abs(m12) < 0.999999)
+            {
+                ay = Math.Atan2(m02, m22);
+                az = Math.Atan2(m10, m11);
+            }
+            else
+            {
+                ay = Math.Atan2(-m20, m00);
+                az = 0;
+            }
+            static double Degrees(double r) => (r * 180.0 / Math.PI + 360.0) % 360.0;
+            return new Vector3d(Degrees(ax), Degrees(ay), Degrees(az));
+        }
+
+        /// <summary>
+        /// a after b: the rotation b, then a.
+        /// </summary>
+        public static Quaterniond operator *(Quaterniond a, Quaterniond b) => new Quaterniond(
+            a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
+            a.w * b.y - a.x * b.z + a.y * b.w + a.z * b.x,
+            a.w * b.z + a.x * b.y - a.y * b.x + a.z * b.w,
+            a.w * b.w - a.x * b.x - a.y * b.y - a.z * b.z);
+
+        /// <summary>
+        /// The rotation that turns the z axis to forward and the y axis as near to up as it can.
+        /// </summary>
+        public static Quaterniond LookRotation(Vector3d forward, Vector3d up)
+        {
+            Vector3d z = forward.Normalized;
+            Vector3d x = Vector3d.Cross(up, z).Normalized;
+            Vector3d y = Vector3d.Cross(z, x);
+            return FromAxes(x, y, z);
+        }
+
+        /// <summary>
+        /// The rotation whose matrix has the columns x, y and z (orthonormal, right-handed).
+        /// </summary>
+        private static Quaterniond FromAxes(Vector3d x, Vector3d y, Vector3d z)
+        {
+            double trace = x.x + y.y + z.z;
+            if (trace > 0)
+            {
+                double s = Math.Sqrt(trace + 1.0) * 2;
+                return new Quaterniond((y.z - z.y) / s, (z.x - x.z) / s, (x.y - y.x) / s, 0.25 * s);
+            }
+            if (x.x > y.y && x.x > z.z)
+            {
+                double s = Math.Sqrt(1.0 + x.x - y.y - z.z) * 2;
+                return new Quaterniond(0.25 * s, (y.x + x.y) / s, (z.x + x.z) / s, (y.z - z.y) / s);
+            }
+            if (y.y > z.z)
+            {
+                double s = Math.Sqrt(1.0 + y.y - x.x - z.z) * 2;
+                return new Quaterniond((y.x + x.y) / s, 0.25 * s, (z.y + y.z) / s, (z.x - x.z) / s);
+            }
+            double t = Math.Sqrt(1.0 + z.z - x.x - y.y) * 2;
+            return new Quaterniond((z.x + x.z) / t, (z.y + y.z) / t, 0.25 * t, (x.y - y.x) / t);
+        }
+
+        /// <summary>
+        /// Rotates the vector.
+        /// </summary>
+        public static Vector3d operator *(Quaterniond q, Vector3d v)
+        {
+            // v + 2w(u x v) + 2u x (u x v), with u the vector part.
+            var u = new Vector3d(q.x, q.y, q.z);
+            var t = Vector3d.Cross(u, v) * 2;
+            return v + t * q.w + Vector3d.Cross(u, t);
+        }
+
         public override string ToString() => $"{x} {y} {z} {w}";
     }
 }

@@ -19,5 +19,11 @@ namespace Talmero.Core
             this.origin = origin;
             this.direction = normalize ? direction.Normalized : direction;
         }
+
+        /// <summary>
+        /// The ray in the matrix's target space, its direction normalised.
+        /// </summary>
+        public Ray3d Transform(Matrix4x4d matrix)
+            => new Ray3d(matrix.Multiply3x4(origin), matrix.MultiplyVector(direction));
     }
 }

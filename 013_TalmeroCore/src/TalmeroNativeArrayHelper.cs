@@ -46,8 +46,8 @@ namespace Talmero.Core
         public static void SetAllocateFunction(Func<int, int, nint> func)
         {
             // Set once, because memory from one allocator must be freed by the matching
-            // deallocator.
-            if (_allocateFunc != null)
+            // deallocator. Null clears it, so that another may be set.
+            if (_allocateFunc != null && func != null)
             {
                 throw new InvalidOperationException("Allocate function is already set. It cannot be changed after the first assignment.");
             }
@@ -55,7 +55,7 @@ namespace Talmero.Core
         }
         public static void SetDeallocateFunction(Action<nint> func)
         {
-            if (_deallocateFunc != null)
+            if (_deallocateFunc != null && func != null)
             {
                 throw new InvalidOperationException("Deallocate function is already set. It cannot be changed after the first assignment.");
             }
@@ -63,7 +63,7 @@ namespace Talmero.Core
         }
         public static void SetMemcpyFunction(Action<nint, nint, int, int> func)
         {
-            if (_memcpyAction != null)
+            if (_memcpyAction != null && func != null)
             {
                 throw new InvalidOperationException("Memcpy function is already set. It cannot be changed after the first assignment.");
             }

@@ -17,6 +17,15 @@ namespace Talmero.Core
             this.y = y;
         }
 
+        /// <summary>
+        /// Fractions are truncated toward zero: 2.9 becomes 2.
+        /// </summary>
+        public Vector2i(float x, float y)
+        {
+            this.x = (int)x;
+            this.y = (int)y;
+        }
+
         public static Vector2i operator -(Vector2i a, Vector2i b) => new Vector2i(a.x - b.x, a.y - b.y);
 
         public static bool operator ==(Vector2i a, Vector2i b) => a.x == b.x && a.y == b.y;

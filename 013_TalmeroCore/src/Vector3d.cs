@@ -21,12 +21,18 @@ namespace Talmero.Core
 
         private const double Epsilon = 1e-12;
 
+        /// <summary>
+        /// All three components take the value.
+        /// </summary>
+        public Vector3d(double value) : this(value, value, value) { }
+
         public static Vector3d Zero => new Vector3d(0, 0, 0);
         public static Vector3d Max => new Vector3d(double.MaxValue, double.MaxValue, double.MaxValue);
         public static Vector3d One => new Vector3d(1, 1, 1);
         public static Vector3d AxisX => new Vector3d(1, 0, 0);
         public static Vector3d AxisY => new Vector3d(0, 1, 0);
         public static Vector3d AxisZ => new Vector3d(0, 0, 1);
+        public static Vector3d AxisYm => new Vector3d(0, -1, 0);
 
         /// <summary>
         /// 0 is x, 1 is y, any other index is z.
@@ -89,7 +95,7 @@ namespace Talmero.Core
             return Math.Acos(Math.Clamp(cos, -1.0, 1.0)) * (180.0 / Math.PI);
         }
 
-        public static Vector3d Lerp(Vector3d a, Vector3d b, double t) => a + (b - a) * t;
+        public static Vector3d Lerp(in Vector3d a, in Vector3d b, double t) => a + (b - a) * t;
 
         public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.x - b.x, a.y - b.y, a.z - b.z);

@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using NUnit.Framework;
+using Talmero.Core;
+using Talmero.IData;
+
+namespace Talmero.Tests.IData
+{
+    /// <summary>
+    /// Part 001's volume and point files: a DICOM series, NIfTI written and read back, points files.
+    /// </summary>
+    public class VolumeTests
+    {
+        private string _dir;
+
+        [SetUp]
+        public void SetUp()
+        {
+            _dir = Path.Combine(Path.GetTempPath(), "talmero-volume-" + Guid.NewGuid());
+            Directory.CreateDirectory(_dir);
+        }
+
+        [TearDown]
+        public void TearDown() => Directory.Delete(_dir, true);
+
+        /// <summary>
+        /// Two 3x2 slices of signed 16-bit voxels, 5 mm apart, written in reverse order of position.
+        /// Voxel values are slice * 100 + index.
+        /// </summary>
+        private string WriteSeries()
+        {
+            var series = Path.Combine(_dir, "series");
+            Directory.CreateDirectory(series);
+            WriteSlice(Path.Combine(series, "a.dcm"), 5.0, 1);
+            WriteSlice(Path.Combine(series, "b.dcm"), 0.0, 0);
+            return series;
+        }
+
+        private static void WriteSlice(string path, double z, int slice)
+        {
+            using var writer = new BinaryWriter(File.Create(path));
+            writer.Write(new byte[128]);
+            writer.Write(Encoding.ASCII.GetBytes("DICM"));
+            void Element(ushort group, ushort element, string vr, byte[] value)
+            {
+                writer.Write(group);
+                writer.Write(element);
+                writer.Write(Encoding.ASCII.GetBytes(vr));
+                if (vr == "OW") { writer.Write((ushort)0); writer.Write(value.Length); }
+                else writer.Write((ushort)value.Length);
+                writer.Write(value);
+            }
+            byte[] Text(string s) => Encoding.ASCII.GetBytes(s.Length % 2 == 0 ? s : s + " ");
+            byte[] Short(ushort v) => BitConverter.GetBytes(v);
+            Element(0x0002, 0x0010, "UI", Encoding.ASCII.GetBytes("1.2.840.10008.1.2.1\0"));
+            Element(0x0020, 0x000E, "UI", Text("1.2.3"));
+            Element(0x0020, 0x0032, "DS", Text($"0\\0\\{z}"));
+            Element(0x0020, 0x0037, "DS", Text("1\\0\\0\\0\\1\\0"));
+            Element(0x0028, 0x0010, "US", Short(2));
+            Element(0x0028, 0x0011, "US", Short(3));
+            Element(0x0028, 0x0030, "DS", Text("0.5\\0.5"));
+            Element(0x0028, 0x0100, "US", Short(16));
+            Element(0x0028, 0x0103, "US", Short(1));
+            var pixels = new byte[12];
+            for (int i = 0; i < 6; i++) BitConverter.GetBytes((short)(slice * 100 + i)).CopyTo(pixels, i * 2);
+            Element(0x7FE0, 0x0010, "OW", pixels);
+        }
+
+        private static short[] Voxels(IVolume volume)
+        {
+            var voxels = new short[volume.VoxelCount];
+            volume.CopyVoxelsTo(voxels);
+            return voxels;
+        }
+
+        [Test]
+        public void DicomSeriesIsReadInPositionOrder()
+        {
+            using var volume = VolumeReader.ReadVolume(WriteSeries());
+
+            Assert.That(volume.Dimension, Is.EqualTo(new Vector3i(3, 2, 2)));
+            Assert.That(volume.Space, Is.EqualTo(new Vector3d(0.5, 0.5, 5)));
+            Assert.That(volume.VoxelType, Is.EqualTo(VoxelType.Int16));
+            Assert.That(Voxels(volume), Is.EqualTo(new short[] { 0, 1, 2, 3, 4, 5, 100, 101, 102, 103, 104, 105 }));
+        }
+
+        [Test]
+        public void NiftiVolumeIsWrittenAndReadBack()
+        {
+            using var volume = VolumeReader.ReadVolume(WriteSeries());
+            var path = Path.Combine(_dir, "volume.nii.gz");
+            VolumeWriter.WriteVolume(path, volume);
+
+            using var read = VolumeReader.ReadVolume(path);
+            Assert.That(read.Dimension, Is.EqualTo(volume.Dimension));
+            Assert.That(read.Space, Is.EqualTo(volume.Space));
+            Assert.That(read.Origin, Is.EqualTo(volume.Origin));
+            Assert.That(Voxels(read), Is.EqualTo(Voxels(volume)));
+        }
+
+        [Test]
+        public void PointsFileIsWrittenAndReadBack()
+        {
+            var path = Path.Combine(_dir, "points.txt");
+            var points = new List<Vector3d> { new(1, 2, 3), new(-4.5, 0, 6.25) };
+            PointsWrite.Write(path, points);
+            File.AppendAllText(path, "not a point\n");
+
+            Assert.That(PointsRead.ReadPoints(path), Is.EqualTo(points));
+        }
+    }
+}
