@@ -180,9 +180,7 @@ namespace Talmero.App
 
             try
             {
-                // This call resolves to this same override, so it recurses into itself instead of
-                // reaching a base implementation.
-                return DeleteQuery<T>(query);
+                return DeleteQueryInternal<T>(query);
             }
             catch (Exception e)
             {

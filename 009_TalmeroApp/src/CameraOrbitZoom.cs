@@ -71,12 +71,12 @@ namespace Talmero.App
 
 
         [Header("camera key setting")]
-        [SerializeField] private TalmeroKeyCode _cameraYawingKeyCode = TalmeroKeyCode.LEFT_ALT;
-        [SerializeField] private TalmeroMouseButton _cameraPanButton = TalmeroMouseButton.MIDDLE;
+        [SerializeField] private TalmeroKeyCode _cameraYawingKeyCode = TalmeroKeyCode.LeftAlt;
+        [SerializeField] private TalmeroMouseButton _cameraPanButton = TalmeroMouseButton.Middle;
 
-        [SerializeField] private TalmeroMouseButton _cameraRotateButton = TalmeroMouseButton.RIGHT;
+        [SerializeField] private TalmeroMouseButton _cameraRotateButton = TalmeroMouseButton.Right;
 
-        [SerializeField] private TalmeroMouseButton _cameraPickButton = TalmeroMouseButton.MIDDLE;
+        [SerializeField] private TalmeroMouseButton _cameraPickButton = TalmeroMouseButton.Middle;
 
         #endregion
         #region 阻尼
@@ -490,7 +490,7 @@ namespace Talmero.App
 
         private void OnKeyboardEvent(TalmeroKeyCode code, TalmeroInputStatus status) {
             if(code ==  _cameraYawingKeyCode) {
-                // Both Down and Press keep yaw mode on; only Up turns it off.
+                // Both Down and Held keep yaw mode on; only Up turns it off.
                 _rotateYawingCamera = status != TalmeroInputStatus.Up;
             }
         }
@@ -539,7 +539,7 @@ namespace Talmero.App
                     _mousePick = true;
                 }
             }
-            else if(status == TalmeroInputStatus.Press) {
+            else if(status == TalmeroInputStatus.Held) {
                 if(button == _cameraRotateButton) {
                     _mouseRotationPressed = true;
                 }

@@ -29,17 +29,13 @@ namespace Talmero.App
             Quaternion rotation = GetRotation(dir);
             ctrl.SetCameraRotation(in rotation, immediately, forced, true);
         }
-        /// <summary>
-        /// The forced flag is accepted but never passed on. The focal point is always set with
-        /// autoLock off and useLock on.
-        /// </summary>
         public static void SetCameraTargetPos(CameraOrbitZoom ctrl, Vector3d center, bool immediately = false, bool forced = false)
         {
-            ctrl.SetCameraFocalPoint(center.Convert(), immediately, autoLock: false, useLock: true);
+            ctrl.SetCameraFocalPoint(center.Convert(), immediately, forced);
         }
         public static void SetCameraTargetPos(CameraOrbitZoom ctrl, Vector3 center, bool immediately = false, bool forced = false)
         {
-            ctrl.SetCameraFocalPoint(center, immediately, autoLock: false, useLock: true);
+            ctrl.SetCameraFocalPoint(center, immediately, forced);
         }
         /// <summary>
         /// Home always resets to the front view with a zoom of 53. Both projection branches pass
@@ -47,7 +43,7 @@ namespace Talmero.App
         /// </summary>
         public static void Home(CameraOrbitZoom ctrl, bool immediately = false, bool forced = false)
         {
-            SetCameraDirection(ctrl, CameraRotation.FrontView, immediately, forced);
+            SetCameraDirection(ctrl, CameraRotation.Front, immediately, forced);
 
             if (ctrl.Camera.orthographic == true)
             {
@@ -94,7 +90,7 @@ namespace Talmero.App
                 case CameraRotation.Top_Front:
                     return GetRotation(-45.0f, 0.0f, 0.0f);
                 case CameraRotation.Bottom_Front:
-                    return GetRotation(0, 45.0f, 0);
+                    return GetRotation(45.0f, 0.0f, 0.0f);
                 case CameraRotation.LeftBottom_Left_LH:
                     return GetRotation(0, -135.0f, 0.0f);
                 case CameraRotation.LeftBottom_Left_RH:
@@ -111,7 +107,7 @@ namespace Talmero.App
                     return GetRotation(0, 90.0f, -45.0f);
                 case CameraRotation.RightTop:
                     return GetRotation(0, 90.0f, 45.0f);
-                case CameraRotation.FrontView:
+                case CameraRotation.Front:
                     return GetRotation(0, 0, 0);
                 case CameraRotation.Left:
                     return GetRotation(0, -90.0f, 0);
@@ -121,7 +117,7 @@ namespace Talmero.App
                     return GetRotation(-90.0f, 0, 0);
                 case CameraRotation.Bottom:
                     return GetRotation(90.0f, 0, 0);
-                case CameraRotation.BackView:
+                case CameraRotation.Back:
                     return GetRotation(0, 180.0f, 0);
                 // Unlisted enum values fall back to identity, which gives the same result as
                 // FrontView.

@@ -151,10 +151,10 @@ namespace Talmero.App
             if (canvas == null)
             {
                 TalmeroDebug.LogError($"CanvasManager: CanvasChange failed. Target canvas {name} not found.");
-                return CanvasChangeResult.NOT_FOUND;
+                return CanvasChangeResult.InvalidCanvas;
             }
 
-            var result = CanvasChangeResult.FAIL;
+            var result = CanvasChangeResult.Failed;
 
             // 변경 캔버스가 메인 UI 타입 또는 서브 UI 타입인지 확인
             MainCanvas<TName> mainUiCanvas = canvas as MainCanvas<TName>;
@@ -198,10 +198,10 @@ namespace Talmero.App
         {
             // 이전 작업이 아직 끝나지 않았으면 수행을 무시한다.
             if (_inProgress)
-                return CanvasChangeResult.FAIL_PREVIOUS_CHANGING;
+                return CanvasChangeResult.InProgress;
 
             // 이전 작업 화면이랑 동일한 화면이라면 무시한다.
-            if (_activateMainCanvas == canvas) return CanvasChangeResult.ALREADY_OPENED;
+            if (_activateMainCanvas == canvas) return CanvasChangeResult.Same;
 
             // 작업 중 상태로 전환 (이전 작업 화면이 대기스택에 진입할 때까지 작업 보류)
             _inProgress = true;
@@ -278,7 +278,7 @@ namespace Talmero.App
             // _inProgress is reset only on the normal path. An exception escaping CanvasInitialize
             // would leave it true, and every later main change would then return
             // FAIL_PREVIOUS_CHANGING.
-            return CanvasChangeResult.OK;
+            return CanvasChangeResult.Success;
         }
 
         private async UniTask<CanvasChangeResult> StartExtraCanvas(ExtraCanvas<TName> canvas)
@@ -286,15 +286,15 @@ namespace Talmero.App
             if (canvas == null)
             {
                 TalmeroDebug.LogError($"CanvasManager: StopExtraCanvas failed. canvas is null.");
-                return CanvasChangeResult.NOT_FOUND;
+                return CanvasChangeResult.InvalidCanvas;
             }
 
             // Opening an overlay that is already on is a no-op, so CanvasInitialize is not run
             // twice.
             if(canvas.IsOn)
-                return CanvasChangeResult.ALREADY_OPENED;
+                return CanvasChangeResult.Same;
 
-            var result = CanvasChangeResult.OK;
+            var result = CanvasChangeResult.Success;
             
             // 보조캔버스 활성화 실행
             int initResult = await canvas.CanvasInitialize();
@@ -309,13 +309,13 @@ namespace Talmero.App
                     if (startResultCode != 0)
                     {
                         TalmeroDebug.LogError($"CanvasManager: StartExtraCanvas failed. CanvasStartImpl returned {startResultCode}.");
-                        result = CanvasChangeResult.FAIL;
+                        result = CanvasChangeResult.Failed;
                     }
                 }
                 // 서브캔버스 활성화 실행 전에 오류가 발생한 경우
                 else
                 {
-                    result = CanvasChangeResult.INITIALIZE_EXCEPTION;
+                    result = CanvasChangeResult.InitializeFailed;
                 }
             }
             catch (NotImplementedException )
@@ -325,7 +325,7 @@ namespace Talmero.App
             catch (Exception ex)
             {
                 TalmeroDebug.LogError($"Error in UI Canvas: {ex}");
-                result = CanvasChangeResult.FAIL;
+                result = CanvasChangeResult.Failed;
             }
 
             // 서브캔버스를 활성화 한다. 이때 오류가 발생해도 활성화 처리 한다.
@@ -339,15 +339,15 @@ namespace Talmero.App
             if (canvas == null)
             {
                 TalmeroDebug.LogError($"CanvasManager: StopExtraCanvas failed. canvas is null.");
-                return CanvasChangeResult.NOT_FOUND;
+                return CanvasChangeResult.InvalidCanvas;
             }
 
             // Closing an overlay that is already off also reports ALREADY_OPENED. Callers cannot
             // tell this case apart from an open request made on an open canvas.
             if(!canvas.IsOn)
-                return CanvasChangeResult.ALREADY_OPENED;
+                return CanvasChangeResult.Same;
             
-            var result = CanvasChangeResult.OK;
+            var result = CanvasChangeResult.Success;
             try
             {
                 int startResultCode = await canvas.CanvasStop();
@@ -356,13 +356,13 @@ namespace Talmero.App
                 if (startResultCode != 0)
                 {
                     TalmeroDebug.LogError($"CanvasManager: StopExtraCanvas failed. CanvasStartImpl returned {startResultCode}.");
-                    result = CanvasChangeResult.FAIL;
+                    result = CanvasChangeResult.Failed;
                 }
             }
             catch (Exception ex)
             {
                 TalmeroDebug.LogError($"Error in UI Canvas: {ex}");
-                result = CanvasChangeResult.FAIL;
+                result = CanvasChangeResult.Failed;
             }
 
             // The overlay is hidden even when CanvasStop fails or throws.
@@ -443,6 +443,7 @@ namespace Talmero.App
             }
 
             SnapShotTime timer = new SnapShotTime();
+            _targetLocale = locale;
             TalmeroView.globalLocale = locale;
             var appliedViews = 0;
             foreach (var canvas in _mainCanvasList)

@@ -23,7 +23,7 @@ namespace Talmero.App {
         /// <param name="target"></param>
         /// <param name="code"></param>
         /// <returns></returns>
-        public static bool SetColorFromCode(this Color target, string code) {
+        public static bool SetColorFromCode(ref this Color target, string code) {
             // TryParseHtmlString accepts a leading '#' and also named colours, and returns false
             // for anything else. The result tells the caller whether the code parsed.
             if(ColorUtility.TryParseHtmlString(code, out Color color)) {
@@ -55,7 +55,7 @@ namespace Talmero.App {
         /// <param name="target"></param>
         /// <param name="code"></param>
         /// <returns></returns>
-        public static bool SetColor32FromCode(this Color32 target, string code) {
+        public static bool SetColor32FromCode(ref this Color32 target, string code) {
             // The parsed Color is narrowed to Color32 on assignment, so each channel ends up as a
             // byte from 0 to 255.
             if(ColorUtility.TryParseHtmlString(code, out Color color)) {

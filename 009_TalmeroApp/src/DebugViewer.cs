@@ -46,7 +46,7 @@ namespace Talmero.App
 
         void KeyEvent(TalmeroKeyCode key, TalmeroInputStatus stat)
         {
-            if (stat == TalmeroInputStatus.KeyDown)
+            if (stat == TalmeroInputStatus.Down)
             {
                 if (key == TalmeroKeyCode.F12)
                 {

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using Cysharp.Threading.Tasks;
 using Talmero.Core;
-using Talmero.Utils;
 
 /// <summary>
 /// OSのファイル・フォルダ選択機能を呼び出す

@@ -32,7 +32,7 @@ namespace Talmero.App
         }
 
         /// <summary>
-        /// Reverse lookup; an unlisted asset logs an error and yields Regular, and a null asset
+        /// Reverse lookup; an unlisted asset logs an error and yields None, and a null asset
         /// throws while building the message.
         /// </summary>
         public FontTypes FindFontTypes(TMP_FontAsset fontAsset)
@@ -44,7 +44,7 @@ namespace Talmero.App
             }
 
             TalmeroDebug.LogError($"{fontAsset.name} fontType for the given TMP_FontAsset not supported");
-            return FontTypes.Regular;
+            return FontTypes.None;
         }
     }
 }

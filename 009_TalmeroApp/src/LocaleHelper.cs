@@ -33,11 +33,12 @@ namespace Talmero.App
 
         public static FontTypes GetFontTypesForEditor(string localeCode, TMP_FontAsset fontAsset)
         {
-            // Outside the editor this always returns Regular without touching the database.
+            // Outside the editor this always returns None (no match) without touching the
+            // database.
             if (!Application.isEditor)
             {
                 TalmeroDebug.LogError($"GetFontAsset with localeCode is only available in Editor mode.");
-                return FontTypes.Regular;
+                return FontTypes.None;
             }
 
             InitFontDatabase();

@@ -369,7 +369,7 @@ namespace Talmero.App
                     }
                     if ((ele.Constraint & SQLite3Constraint.PrimaryKey) != 0)
                     {
-                        if ((ele.Constraint & SQLite3Constraint.AutoIncrement) != 0 && ele.DataType == SQLite3DataType.integer)
+                        if ((ele.Constraint & SQLite3Constraint.AutoIncrement) != 0 && ele.DataType == SQLite3DataType.INTEGER)
                         {
                             constraint = ",PRIMARY KEY(\"" + ele.Name + "\" AUTOINCREMENT)";
                         }
@@ -608,7 +608,7 @@ namespace Talmero.App
             // Build SQL column name parts
             try
             {
-                var tableInfo = GetOrCreateTableTypeCache<T>();
+                var tableInfo = GetOrCreateTableTypeCache(data.GetType());
                 if (tableInfo == null)
                 {
                     return false;
@@ -624,7 +624,7 @@ namespace Talmero.App
                 {
                     if ((tableInfo.Elements[i].Constraint & SQLite3Constraint.PrimaryKey) != 0 &&
                         (tableInfo.Elements[i].Constraint & SQLite3Constraint.AutoIncrement) != 0 &&
-                        tableInfo.Elements[i].DataType == SQLite3DataType.integer &&
+                        tableInfo.Elements[i].DataType == SQLite3DataType.INTEGER &&
                         IsNegative(tableInfo.Elements[i].GetValue(data)))
                     {
                         autoIncrementeIndex = i;
@@ -715,7 +715,7 @@ namespace Talmero.App
             // Build SQL string
             try
             {
-                var tableInfo = GetOrCreateTableTypeCache<T>();
+                var tableInfo = GetOrCreateTableTypeCache(data.GetType());
                 if (tableInfo == null)
                 {
                     return false;
@@ -785,7 +785,7 @@ namespace Talmero.App
                     return false;
                 }
 
-                var tableInfo = GetOrCreateTableTypeCache<T>();
+                var tableInfo = GetOrCreateTableTypeCache(data.GetType());
                 if (tableInfo == null)
                 {
                     return false;

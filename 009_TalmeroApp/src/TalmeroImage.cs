@@ -91,9 +91,9 @@ namespace Talmero.App
         /// These setters reapply the current theme with force, so a key change shows at once even
         /// if the theme itself did not change.
         /// </summary>
-        public void SetColorThemeKey(string group, string key) { _colorGroup = group; _colorKey = key; ApplyTheme(_currentTheme, force: true); }
-        public void SetOutlineThemeKey(string group, string key) { _outlineGroup = group; _outlineKey = key; ApplyTheme(_currentTheme, force: true); }
-        public void SetSpriteThemeKey(string group, string key) { _spriteGroup = group; _spriteKey = key; ApplyTheme(_currentTheme, force: true); }
+        public void SetColorThemeKey(string group, string key) { _colorGroup = group; _colorKey = key; ApplyTheme(_currentTheme, forced: true); }
+        public void SetOutlineThemeKey(string group, string key) { _outlineGroup = group; _outlineKey = key; ApplyTheme(_currentTheme, forced: true); }
+        public void SetSpriteThemeKey(string group, string key) { _spriteGroup = group; _spriteKey = key; ApplyTheme(_currentTheme, forced: true); }
         /// <summary>
         /// Skips the rebuild when the border type is unchanged; otherwise the mesh is marked dirty
         /// so ModifyMesh runs with the new type.

@@ -109,7 +109,7 @@ namespace Talmero.App
             // A bound view model overrides the serialized type, range and value.
             NumericType numericType = _vm != null ? _vm.NumericType : _numericType;
             _slider.SetSliderType(numericType);
-            if(numericType == NumericType.Int)
+            if(numericType == NumericType.Integer)
             {
                 var min = _vm != null ? _vm.MinValueInt : _intMinValue;
                 var max = _vm != null ? _vm.MaxValueInt : _intMaxValue;
@@ -134,7 +134,7 @@ namespace Talmero.App
             if (_slider == null)
                 return;
             NumericType numericType = _vm != null ? _vm.NumericType : _numericType;
-            if (numericType == NumericType.Int)
+            if (numericType == NumericType.Integer)
             {
                 var value = _vm != null ? _vm.ValueInt : _intValue;
                 _slider.SetSliderValue(value);
@@ -162,7 +162,7 @@ namespace Talmero.App
                 str = str.Replace(postFix, "");
             }
 
-            if (numericType == NumericType.Int)
+            if (numericType == NumericType.Integer)
             {
                 if (!int.TryParse(str, out var val)) val = _vm != null ? _vm.ValueInt : _intValue;
 
@@ -194,11 +194,11 @@ namespace Talmero.App
             float floatValue = _vm != null ? _vm.ValueFloat : _floatValue;
             int intValue = _vm != null ? _vm.ValueInt : _intValue;
             int decimalPlaces = _vm != null ? _vm.DecimalPlaces : _floatDecimalPlaces;
-            TMPro.TMP_InputField.ContentType contentType = numericType == NumericType.Int ? TMPro.TMP_InputField.ContentType.IntegerNumber : TMPro.TMP_InputField.ContentType.DecimalNumber;
+            TMPro.TMP_InputField.ContentType contentType = numericType == NumericType.Integer ? TMPro.TMP_InputField.ContentType.IntegerNumber : TMPro.TMP_InputField.ContentType.DecimalNumber;
             string postFix = _vm != null ? _vm.PostFix : _postFix;
             // The "N" format inserts group separators; float.TryParse reads the text back using
             // the current culture.
-            string value_str = numericType == NumericType.Int ? intValue.ToString() : floatValue.ToString("N" + decimalPlaces.ToString());
+            string value_str = numericType == NumericType.Integer ? intValue.ToString() : floatValue.ToString("N" + decimalPlaces.ToString());
             _inputField.SetContentType(contentType);
 
             string final = value_str;
@@ -227,14 +227,14 @@ namespace Talmero.App
             {
                 if (btn == _upButton)
                 {
-                    if (_numericType == NumericType.Int)
+                    if (_numericType == NumericType.Integer)
                         SetIntValue(_intValue + _intUpTick);
                     else if (_numericType == NumericType.Float)
                         SetFloatValue(_floatValue + _floatUpTick);
                 }
                 else if (btn == _downButton)
                 {
-                    if (_numericType == NumericType.Int)
+                    if (_numericType == NumericType.Integer)
                         SetIntValue(_intValue - _intDownTick);
                     else if (_numericType == NumericType.Float)
                         SetFloatValue(_floatValue - _floatDownTick);
@@ -289,7 +289,7 @@ namespace Talmero.App
         {
             if (_vm == null)
             {
-                if(_numericType == NumericType.Int)
+                if(_numericType == NumericType.Integer)
                     SetIntValue((int)value);
                 else if(_numericType == NumericType.Float)
                     SetFloatValue(value);
@@ -301,7 +301,7 @@ namespace Talmero.App
             {
                 _vm.ValueChangeCommand(value).InvokeCommand().Forget();
             }
-            if (_vm.NumericType == NumericType.Int)
+            if (_vm.NumericType == NumericType.Integer)
             {
                 _vm.ValueChangeCommand((int)value).InvokeCommand().Forget();
             }

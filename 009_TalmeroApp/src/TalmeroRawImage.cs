@@ -74,14 +74,14 @@ namespace Talmero.App
 
             switch (vm.CurrentImageSource)
             {
-                case TalmeroImageVM.ImageSource.Compressed:
+                case TalmeroImageVM.ImageSource.File:
                     // The 2x2 size is a placeholder; LoadImage resizes the texture to the decoded
                     // image.
                     _texture = new Texture2D(2, 2);
                     _texture.LoadImage(vm.ImageData);
                     break;
 
-                case TalmeroImageVM.ImageSource.Raw:
+                case TalmeroImageVM.ImageSource.RawDataByte:
                     // Raw data must be exactly Width x Height RGBA32 bytes, e.g. 4x2 needs 32
                     // bytes.
                     _texture = new Texture2D(vm.Width, vm.Height, TextureFormat.RGBA32, mipChain: false);
@@ -89,7 +89,7 @@ namespace Talmero.App
                     _texture.Apply();
                     break;
 
-                case TalmeroImageVM.ImageSource.Planar:
+                case TalmeroImageVM.ImageSource.RawDataFloat:
                     // Planar data is read as linear RGBAFloat, 16 bytes per pixel, e.g. 4x2 needs
                     // 128 bytes.
                     _texture = new Texture2D(vm.Width, vm.Height, TextureFormat.RGBAFloat, mipChain: false, linear: true);

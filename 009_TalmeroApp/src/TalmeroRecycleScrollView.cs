@@ -136,7 +136,7 @@ namespace Talmero.App
         {
             // In-place updates are left to each bound item view; any structural change rebuilds
             // the whole window.
-            if (e.Action == CollectionChangeType.Update) return;
+            if (e.Action == CollectionChangeType.ItemChanged) return;
             if (e.Action == CollectionChangeType.Clear) ScrollToTop();
             RebuildAll();
         }

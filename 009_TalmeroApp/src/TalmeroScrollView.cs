@@ -129,14 +129,14 @@ namespace Talmero.App
                 return;
             }
             
-            // Reorder and revision cannot be applied one by one, so the whole list is rebuilt.
-            if (e.Action == CollectionChangeType.Reorder)
+            // A reorder (Reset) or a replaced item cannot be applied one by one, so the whole list is rebuilt.
+            if (e.Action == CollectionChangeType.Reset)
             {
                 BuildItemList();
                 return;
             }
 
-            if(e.Action == CollectionChangeType.Revision)
+            if(e.Action == CollectionChangeType.Replace)
             {
                 BuildItemList();
                 return;

@@ -275,7 +275,7 @@ namespace Talmero.App
             onPointerEnter?.Invoke(this);
 
             ICommand command =
-         _selectableCommandVM?.GetCommand(TalmeroSelectableCommandVM.SelectionState.Highlighted);
+         _selectableCommandVM?.GetCommand(TalmeroSelectableCommandVM.SelectionState.Enter);
 
             // Fire-and-forget: the handler returns before the command completes.
             if (command != null)
@@ -299,7 +299,7 @@ namespace Talmero.App
             onPointerExit?.Invoke(this);
 
             ICommand command =
-             _selectableCommandVM?.GetCommand(TalmeroSelectableCommandVM.SelectionState.Normal);
+             _selectableCommandVM?.GetCommand(TalmeroSelectableCommandVM.SelectionState.Exit);
 
             if (command != null)
                 CommandInvoker.InvokeCommand(command).Forget();
@@ -319,7 +319,7 @@ namespace Talmero.App
             onPointerDown?.Invoke(this);
 
             ICommand command =
-                _selectableCommandVM?.GetCommand(TalmeroSelectableCommandVM.SelectionState.Pressed);
+                _selectableCommandVM?.GetCommand(TalmeroSelectableCommandVM.SelectionState.Down);
 
             if (command != null)
                 CommandInvoker.InvokeCommand(command).Forget();
@@ -344,7 +344,7 @@ namespace Talmero.App
             onPointerUp?.Invoke(this);
 
             ICommand command =
-             _selectableCommandVM?.GetCommand(TalmeroSelectableCommandVM.SelectionState.Released);
+             _selectableCommandVM?.GetCommand(TalmeroSelectableCommandVM.SelectionState.Up);
 
             if (command != null)
                 CommandInvoker.InvokeCommand(command).Forget();

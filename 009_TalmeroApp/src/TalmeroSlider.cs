@@ -10,7 +10,7 @@ namespace Talmero.App
     public class TalmeroSlider : TalmeroSelectableView
     {
         [SerializeField] protected Slider _slider;
-        [SerializeField] protected NumericType _valueFormat = NumericType.FLOAT;
+        [SerializeField] protected NumericType _valueFormat = NumericType.Float;
 
         public Slider UnitySlider => _slider;
 
@@ -73,16 +73,16 @@ namespace Talmero.App
         /// </summary>
         internal virtual void SetSliderValue(float value)
         {
-            if (_valueFormat == NumericType.INT)
+            if (_valueFormat == NumericType.Integer)
                 _slider.SetValueWithoutNotify(Mathf.RoundToInt(value));
-            else if(_valueFormat == NumericType.FLOAT)
+            else if(_valueFormat == NumericType.Float)
                 _slider.SetValueWithoutNotify(value);
         }
         
         internal virtual void SetSliderType(NumericType valueType)
         {
             _valueFormat = valueType;
-            _slider.wholeNumbers = _valueFormat == NumericType.INT;
+            _slider.wholeNumbers = _valueFormat == NumericType.Integer;
             
             // Unbound, the slider's own value is re-snapped; bound, the view model's value wins.
             if(_vm == null)
@@ -141,6 +141,10 @@ namespace Talmero.App
                     SetSliderType(sliderVm.ValueFormat);
                     break;
 
+                case "MinValue":
+                    _slider.minValue = sliderVm.MinValue;
+                    break;
+
                 case "MaxValue":
                     _slider.maxValue = sliderVm.MaxValue;
                     break;
@@ -179,6 +183,7 @@ namespace Talmero.App
         protected override void InitializeViewImpl()
         {
             var sliderVm = _vm;
+            _slider.minValue = sliderVm.MinValue;
             _slider.maxValue = sliderVm.MaxValue;
             _slider.interactable = sliderVm.Interactable;
             _slider.gameObject.SetActive(sliderVm.Visible);

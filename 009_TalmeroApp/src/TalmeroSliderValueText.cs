@@ -40,7 +40,7 @@ namespace Talmero.App
             
             if(_text == null || _slider == null) return;
 
-            if(_valueFormat == NumericType.INT) 
+            if(_valueFormat == NumericType.Integer) 
                 RefreshText((int)_slider.value);
             else 
                 RefreshText(_slider.value);

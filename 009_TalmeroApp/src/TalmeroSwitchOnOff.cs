@@ -165,9 +165,9 @@ namespace Talmero.App
         protected void Animate()
         {
             if(_isOn)
-                AnimateTo(0f).Forget();
-            else
                 AnimateTo(1f).Forget();
+            else
+                AnimateTo(0f).Forget();
         }
     }
 }

@@ -79,8 +79,8 @@ namespace Talmero.App
                 _text = GetComponent<TextMeshProUGUI>();
 
                 var editorFont = LocaleHelper.GetFontTypesForEditor(_currentLocale, _text.font);
-                // Default means no match was found, so the serialized font type is kept.
-                if (editorFont != FontTypes.Default)
+                // None means no match was found, so the serialized font type is kept.
+                if (editorFont != FontTypes.None)
                     _localeFontType = editorFont;
 
                 _textColor = _text.color;
@@ -92,10 +92,10 @@ namespace Talmero.App
             // updates apply them.
             if (!Application.isPlaying)
             {
-                if(_localeFontType == FontTypes.Default)
+                if(_localeFontType == FontTypes.None)
                 {
                     var editorFont = LocaleHelper.GetFontTypesForEditor(_currentLocale, _text.font);
-                    if (editorFont != FontTypes.Default)
+                    if (editorFont != FontTypes.None)
                         _localeFontType = editorFont;
                 }
 
@@ -148,7 +148,7 @@ namespace Talmero.App
             var fontType = themeData.font;
             var fontSize = themeData.fontSize;
 
-            if (fontType == FontTypes.Default)
+            if (fontType == FontTypes.None)
             {
                 Talmero.Core.TalmeroDebug.LogError($"[TalmeroTextFontThemeData] Font type is None. FontGroup={_fontGroup}, FontKey={_fontKey}", this);
                 fontType = FontTypes.Text;

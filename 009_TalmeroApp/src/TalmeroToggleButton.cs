@@ -1,4 +1,5 @@
 using System;
+using Talmero.Core;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.UI;

@@ -434,12 +434,12 @@ namespace Talmero.App
                     SetText();
                     break;
 
-                case nameof(TalmeroSelectableVM.Enabled):
+                case nameof(TalmeroViewModel.Enabled):
                     // Enabled turns off only the text renderer; Visible below turns off the whole
                     // GameObject.
                     _text.enabled = _vm.Enabled;
                     break;
-                case nameof(TalmeroSelectableVM.Visible):
+                case nameof(TalmeroViewModel.Visible):
                     _text.gameObject.SetActive(_vm.Visible);
                     break;
             }

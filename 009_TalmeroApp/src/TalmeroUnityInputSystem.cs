@@ -99,10 +99,10 @@ namespace Talmero.App
                 TalmeroMouseButton.Left,
                 TalmeroMouseButton.Right,
                 TalmeroMouseButton.Middle,
-                TalmeroMouseButton.Fourth,
-                TalmeroMouseButton.Fifth,
-                TalmeroMouseButton.Sixth,
-                TalmeroMouseButton.Seventh,
+                TalmeroMouseButton.Button3,
+                TalmeroMouseButton.Button4,
+                TalmeroMouseButton.Button5,
+                TalmeroMouseButton.Button6,
             };
 
             // keystatus

@@ -126,7 +126,7 @@ namespace Talmero.App
             }
             else
             {
-                APILogging(request.Url, request.Method, request.LogPrefix);
+                APILogging(request.Url, request.Method, request.LogPrefix, ex);
                 return new TalmeroResponse()
                 {
                     Status = ToTalmeroStatus(req.result),

@@ -347,6 +347,19 @@ namespace Talmero.App
         }
 
         /// <summary>
+        /// 바인딩된 뷰 모델 중 T 타입인 첫 번째를 가져옵니다. 없으면 null.
+        /// </summary>
+        public T GetViewModel<T>() where T : TalmeroViewModel
+        {
+            foreach (var viewModel in _bindViewModels)
+            {
+                if (viewModel is T typed)
+                    return typed;
+            }
+            return null;
+        }
+
+        /// <summary>
         /// 지정된 테마를 이 뷰에 적용합니다.
         /// </summary>
         /// <param name="theme">적용할 테마</param>

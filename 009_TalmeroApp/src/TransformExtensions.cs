@@ -34,7 +34,7 @@ namespace Talmero.App {
                     recip = 1.0f / (4.0f * qy);
                     qx = (m.m01 + m.m10) * recip;
                     qz = (m.m12 + m.m21) * recip;
-                    qw = (m.m21 - m.m12) * recip;
+                    qw = (m.m02 - m.m20) * recip;
                 } else if (m.m22 >= m.m00 && m.m22 >= m.m11) { // z diagonal index is greatest
                     qz = Mathf.Sqrt(1.0f - m.m00 - m.m11 + m.m22) / 2.0f;
                     recip = 1.0f / (4.0f * qz);

@@ -17,6 +17,12 @@ namespace Talmero.Core
             Max = new Vector3d(xmax, ymax, zmax);
         }
 
+        public AxisAlignedBox3d(Vector3d min, Vector3d max)
+        {
+            Min = min;
+            Max = max;
+        }
+
         public Vector3d Diagonal => Max - Min;
         public Vector3d Extents => (Max - Min) * 0.5;
         public Vector3d Center => (Min + Max) * 0.5;

@@ -38,5 +38,6 @@ namespace Talmero.Core
         PrimaryKey = 1 << 1,
         AutoIncrement = 1 << 2,
         Nullable = 1 << 3,
+        Unique = 1 << 4,
     }
 }

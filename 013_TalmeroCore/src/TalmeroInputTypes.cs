@@ -54,6 +54,7 @@ namespace Talmero.Core
         event Action<Vector2i, Vector2i> mouseMoveEvents;
         event Action<Vector2f, Vector2i> mouseWheelEvents;
         bool MouseOverUI { get; }
+        Vector2i MousePosition { get; }
     }
 
     /// <summary>

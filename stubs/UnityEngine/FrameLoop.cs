@@ -23,6 +23,11 @@ namespace UnityEngine
         /// </summary>
         internal static event Action Updating;
 
+        /// <summary>
+        /// The end of the frame, after the posted work: objects given to Destroy go then.
+        /// </summary>
+        internal static event Action Ending;
+
         public static bool IsMainThread => SynchronizationContext.Current == MainThreadContext;
 
         /// <summary>
@@ -34,12 +39,14 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// One frame: the clock advances, the frame waits resume, the behaviours update, and the
-        /// work posted to the main thread runs.
+        /// One frame: the clock and the simulated input advance, the frame waits resume, the
+        /// behaviours start and update, the work posted to the main thread runs, and the objects
+        /// destroyed in the frame go.
         /// </summary>
         public static void RunFrame()
         {
             Time.Advance();
+            Input.Advance();
             List<Action> due;
             lock (_lock)
             {
@@ -50,6 +57,7 @@ namespace UnityEngine
                 Run(action);
             Updating?.Invoke();
             MainThreadContext.RunPending();
+            Ending?.Invoke();
         }
 
         internal static void Run(Action action)

@@ -8,8 +8,19 @@ namespace UnityEngine
         private static readonly Stopwatch _clock = Stopwatch.StartNew();
 
         public static int frameCount { get; private set; }
+
+        /// <summary>
+        /// Seconds since start, at the beginning of this frame.
+        /// </summary>
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
+        public static float unscaledTime => time;
+        public static float unscaledDeltaTime => deltaTime;
+
+        /// <summary>
+        /// Seconds since start, now (it moves within a frame).
+        /// </summary>
+        public static float realtimeSinceStartup => (float)_clock.Elapsed.TotalSeconds;
 
         internal static void Advance()
         {

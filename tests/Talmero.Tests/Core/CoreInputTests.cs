@@ -26,6 +26,7 @@ namespace Talmero.Tests.Core
             public event Action<Vector2i, Vector2i> mouseMoveEvents;
             public event Action<Vector2f, Vector2i> mouseWheelEvents;
             public bool MouseOverUI => false;
+            public Vector2i MousePosition => default;
             public void Press(TalmeroKeyCode key) => keyEvents?.Invoke(key, TalmeroInputStatus.Down);
         }
 

@@ -1,0 +1,94 @@
+// A small replacement for Cysharp.Threading.Tasks (UniTask): the extension members that await the
+// engine stand-in's operations (web requests, scene loads, localization start-up). They resume on
+// the main thread's frame loop (UnityEngine.FrameLoop), as the engine's player loop does.
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.ResourceManagement.AsyncOperations;
+
+namespace Cysharp.Threading.Tasks
+{
+    /// <summary>
+    /// A web request that did not succeed (connection, HTTP or data error).
+    /// </summary>
+    public class UnityWebRequestException : Exception
+    {
+        public UnityWebRequestException(UnityWebRequest unityWebRequest) : base(unityWebRequest.error)
+        {
+            UnityWebRequest = unityWebRequest;
+            Result = unityWebRequest.result;
+            Error = unityWebRequest.error;
+            ResponseCode = unityWebRequest.responseCode;
+        }
+
+        public UnityWebRequest UnityWebRequest { get; }
+        public UnityWebRequest.Result Result { get; }
+        public string Error { get; }
+        public long ResponseCode { get; }
+    }
+
+    public static class UnityAsyncExtensions
+    {
+        /// <summary>
+        /// Completes at the first frame at which the request is done, reporting its progress once a
+        /// frame before that. Throws UnityWebRequestException (message: the request's error) when
+        /// the request did not succeed. On cancellation the request is aborted at once and the task
+        /// throws OperationCanceledException at the next frame.
+        /// </summary>
+        public static UniTask ToUniTask(this UnityWebRequestAsyncOperation asyncOperation, IProgress<float> progress = null,
+            PlayerLoopTiming timing = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
+        {
+            var request = asyncOperation.webRequest;
+            var source = new TaskCompletionSource();
+            var registration = cancellationToken.Register(request.Abort);
+
+            void Poll()
+            {
+                if (cancellationToken.IsCancellationRequested)
+                {
+                    registration.Dispose();
+                    source.TrySetCanceled(cancellationToken);
+                    return;
+                }
+                if (!asyncOperation.isDone)
+                {
+                    progress?.Report(asyncOperation.progress);
+                    FrameLoop.OnNextFrame(Poll);
+                    return;
+                }
+                registration.Dispose();
+                if (request.result == UnityWebRequest.Result.Success) source.TrySetResult();
+                else source.TrySetException(new UnityWebRequestException(request));
+            }
+
+            FrameLoop.OnNextFrame(Poll);
+            return new UniTask(source.Task);
+        }
+
+        /// <summary>
+        /// Resumes at the first frame at which the operation is done (at once if it already is).
+        /// </summary>
+        public static UniTask.Awaiter GetAwaiter(this AsyncOperation asyncOperation)
+        {
+            if (asyncOperation is UnityWebRequestAsyncOperation webOperation) return webOperation.ToUniTask().GetAwaiter();
+            if (asyncOperation.isDone) return UniTask.CompletedTask.GetAwaiter();
+
+            var source = new TaskCompletionSource();
+            void Poll()
+            {
+                if (asyncOperation.isDone) source.TrySetResult();
+                else FrameLoop.OnNextFrame(Poll);
+            }
+            FrameLoop.OnNextFrame(Poll);
+            return new UniTask(source.Task).GetAwaiter();
+        }
+
+        /// <summary>
+        /// The stand-in's loading operations are complete from the start.
+        /// </summary>
+        public static UniTask<T>.Awaiter GetAwaiter<T>(this AsyncOperationHandle<T> handle)
+            => UniTask.FromResult(handle.Result).GetAwaiter();
+    }
+}
