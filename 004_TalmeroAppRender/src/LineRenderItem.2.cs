@@ -116,23 +116,21 @@ namespace Talmero.App.Render
             if (_lineRenderer == null)
                 throw new NullReferenceException("LineRenderer is not initialized.");
             TalmeroObservableList<Vector3d> list = sender as TalmeroObservableList<Vector3d>;
-            if (e.Action == CollectionChangeType.Refresh)
+            if (e.Action == CollectionChangeType.Clear)
             {
-                // A refresh empties the renderer; points that are still in the list are not
-                // re-read here.
+                // A clear empties the renderer; no point is left in the list to re-read.
                 _lineRenderer.positionCount = 0;
             }
             else if (e.Action == CollectionChangeType.Replace)
             {
                 SetFromList(_lineRenderer, list);
             }
-            else if (e.Action == CollectionChangeType.Add)
+            else if (e.Action == CollectionChangeType.ItemChanged)
             {
-                // Add writes into an existing slot without growing positionCount, so the slot at
-                // that index must already exist.
+                // A point changed in place is written into its existing slot.
                 _lineRenderer.SetPosition(e.Indices[0], e.NewItems[0].Convert());
             }
-            else if (e.Action == CollectionChangeType.InsertRange)
+            else if (e.Action == CollectionChangeType.Add)
             {
                 bool needRebuild = false;
                 // A single inserted item whose index falls inside the current positions shifts the
@@ -164,7 +162,7 @@ namespace Talmero.App.Render
                     }
                 }
             }
-            else if (e.Action == CollectionChangeType.SetItem)
+            else if (e.Action == CollectionChangeType.Replace)
             {
                 _lineRenderer.SetPosition(e.Indices[0], e.NewItems[0].Convert());
             }

@@ -36,7 +36,7 @@ namespace Talmero.App.Render
         /// </summary>
         private bool _umeshDestroyInternal = true;
 
-        private RenderingMeshType _renderMeshType = RenderingMeshType.Face;
+        private RenderingMeshType _renderMeshType = RenderingMeshType.UniqueVertexNormalMesh;
 
 
         private bool _renderDataModified = false;
@@ -51,7 +51,7 @@ namespace Talmero.App.Render
 
         // Color related
         private bool _colorModified = false;
-        private MeshColorType _MeshColorType = MeshColorType.Disable;
+        private MeshColorType _MeshColorType = MeshColorType.None;
         private Color[] _colors = null;
 
 
@@ -163,11 +163,11 @@ namespace Talmero.App.Render
             }
             else if (action == MeshColorAction.Create)
             {
-                if (type == MeshColorType.FaceColor)
+                if (type == MeshColorType.Face)
                 {
                     CreateFaceColor();
                 }
-                else if (type == MeshColorType.VertexColor)
+                else if (type == MeshColorType.Vertex)
                 {
                     CreateVertexColor();
                 }
@@ -180,15 +180,15 @@ namespace Talmero.App.Render
 
         private void CommonAction(MeshActionType action)
         {
-            if (action == MeshActionType.ShapeChanged)
+            if (action == MeshActionType.UpdateMesh)
             {
                 UpdateMesh();
             }
-            else if (action == MeshActionType.ShapeForceUpdate)
+            else if (action == MeshActionType.UpdateMeshForced)
             {
                 UpdateMesh(true);
             }
-            else if (action == MeshActionType.RenderUpdate)
+            else if (action == MeshActionType.UpdateRender)
             {
                 UpdateRenderMesh();
             }
@@ -217,23 +217,23 @@ namespace Talmero.App.Render
         {
             switch(_MeshColorType)
             {
-                case MeshColorType.Disable:
-                    _renderMeshType = _flatShading ? RenderingMeshType.Flat : RenderingMeshType.Default;
+                case MeshColorType.None:
+                    _renderMeshType = _flatShading ? RenderingMeshType.UniqueVertexMesh : RenderingMeshType.SharedVertexMesh;
                     break;
-                case MeshColorType.VertexColor:
-                    _renderMeshType = RenderingMeshType.Default;
+                case MeshColorType.Vertex:
+                    _renderMeshType = RenderingMeshType.SharedVertexMesh;
                     if (_flatShading)
                     {
                         TalmeroDebug.LogError($"UpdateRenderType: Cannot use vertex color in flat shading mode.");
                     }
                     break;
-                case MeshColorType.FaceColor:
-                    // Face colours need three unshared vertices per face, which the Face and Flat
+                case MeshColorType.Face:
+                    // Face colours need three unshared vertices per face, which the UniqueVertex
                     // layouts provide.
-                    _renderMeshType = _flatShading ? RenderingMeshType.Flat : RenderingMeshType.Face;
+                    _renderMeshType = _flatShading ? RenderingMeshType.UniqueVertexMesh : RenderingMeshType.UniqueVertexNormalMesh;
                     break;
                 default:
-                    _renderMeshType = RenderingMeshType.Default;
+                    _renderMeshType = RenderingMeshType.SharedVertexMesh;
                     break;
             }
         }
@@ -297,10 +297,10 @@ namespace Talmero.App.Render
 
             timer.SnapShot("assign colors");
 
-            // Smooth and Face layouts carry precomputed normals; the other layouts let Unity work
+            // The VertexNormal layouts carry precomputed normals; the other layouts let Unity work
             // them out from the triangles.
-            if(_renderMeshType == RenderingMeshType.Smooth ||
-                _renderMeshType == RenderingMeshType.Face)
+            if(_renderMeshType == RenderingMeshType.SharedVertexNormalMesh ||
+                _renderMeshType == RenderingMeshType.UniqueVertexNormalMesh)
             {
                 _umesh.SetNormals(data.normals, 0, data.VertexLength);
             }
@@ -376,7 +376,7 @@ namespace Talmero.App.Render
             if (_flatShading != set)
             {
                 _flatShading = set;
-                if (_MeshColorType == MeshColorType.VertexColor && _flatShading)
+                if (_MeshColorType == MeshColorType.Vertex && _flatShading)
                 {
                     Debug.LogError($"FlatShading: Cannot use vertex color in flat shading mode. Colors will be cleared.");
                     _flatShading = false;
@@ -463,7 +463,7 @@ namespace Talmero.App.Render
             // then passes null to Unity.
             _colorModified = _colors != null;
             _colors = null;
-            _MeshColorType = MeshColorType.Disable;
+            _MeshColorType = MeshColorType.None;
             UpdateRenderType();
         }
 
@@ -479,7 +479,7 @@ namespace Talmero.App.Render
             MeshInfo meshInfo = Mesh.GetMeshInfo();
             int vertexCount = meshInfo.rawVertexCount;
             _colors = new Color[vertexCount];
-            _MeshColorType = MeshColorType.VertexColor;
+            _MeshColorType = MeshColorType.Vertex;
             UpdateRenderType();
             UpdateMesh();
             return true;
@@ -493,7 +493,7 @@ namespace Talmero.App.Render
             // e.g. 10 faces give 30 colours.
             int colorCount = info.validFaceCount * 3;
             _colors = new Color[colorCount];
-            _MeshColorType = MeshColorType.FaceColor;
+            _MeshColorType = MeshColorType.Face;
 
             UpdateRenderType();
             UpdateMesh();
@@ -551,7 +551,7 @@ namespace Talmero.App.Render
             // them.
             Array.Clear(_colors, 0, _colors.Length);
 
-            if (_MeshColorType == MeshColorType.FaceColor)
+            if (_MeshColorType == MeshColorType.Face)
             {
                 NativeArray<int> faceMapRenderToMesh = _renderData.faceMapRenderToMesh;
                 int renderFaceLength = _renderData.FaceLength;
@@ -568,7 +568,7 @@ namespace Talmero.App.Render
                     }
                 }
             }
-            else if (_MeshColorType == MeshColorType.VertexColor)
+            else if (_MeshColorType == MeshColorType.Vertex)
             {
                 int renderVertexCount = _renderData.VertexLength;
                 foreach (int id in idList)
@@ -601,7 +601,7 @@ namespace Talmero.App.Render
             }
             Color uColor = color.Convert();
 
-            if (_MeshColorType == MeshColorType.FaceColor)
+            if (_MeshColorType == MeshColorType.Face)
             {
                 NativeArray<int> faceMapRenderToMesh = _renderData.faceMapRenderToMesh;
                 int renderFaceLength = _renderData.FaceLength;
@@ -616,7 +616,7 @@ namespace Talmero.App.Render
                     }
                 }
             }
-            else if (_MeshColorType == MeshColorType.VertexColor)
+            else if (_MeshColorType == MeshColorType.Vertex)
             {
                 int renderVertexCount = _renderData.VertexLength;
                 foreach (int id in idList)

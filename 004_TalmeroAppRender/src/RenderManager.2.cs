@@ -178,15 +178,15 @@ namespace Talmero.App.Render
 
         private void EmptyRenderEvent(RenderHandlerEventArgs<EmptyObject> args)
         {
-            if (args.Notification == NodeNotification.Added)
+            if (args.Notification == NodeNotification.Add)
             {
                 AddEvent(args.Value as EmptyObject, new EmptyItem(args.Value as EmptyObject));
             }
-            else if (args.Notification == NodeNotification.Deleted)
+            else if (args.Notification == NodeNotification.Remove)
             {
                 RemoveEvent(args.Notification, args.Value);
             }
-            else if (args.Notification == NodeNotification.Replaced)
+            else if (args.Notification == NodeNotification.Replace)
             {
                 // Replacing an empty node with another empty node is not supported and throws.
                 throw new NotImplementedException("EmptyObject does not support Replace operation.");
@@ -195,15 +195,15 @@ namespace Talmero.App.Render
 
         private void MeshRenderEvent(RenderHandlerEventArgs<MeshRenderObject> args)
         {
-            if (args.Notification == NodeNotification.Added)
+            if (args.Notification == NodeNotification.Add)
             {
                 AddEvent(args.Value as MeshRenderObject, new MeshRenderItem(args.Value as MeshRenderObject, (GameObject)null));
             }
-            else if (args.Notification == NodeNotification.Deleted)
+            else if (args.Notification == NodeNotification.Remove)
             {
                 RemoveEvent(args.Notification, args.Value);
             }
-            else if (args.Notification == NodeNotification.Replaced)
+            else if (args.Notification == NodeNotification.Replace)
             {
                 MeshReplaceEvent(args.Value as MeshRenderObject, args.ReplaceValue);
             }
@@ -211,15 +211,15 @@ namespace Talmero.App.Render
 
         private void LineRenderEvent(RenderHandlerEventArgs<LineRenderObject> args)
         {
-            if (args.Notification == NodeNotification.Added)
+            if (args.Notification == NodeNotification.Add)
             {
                 AddEvent(args.Value as LineRenderObject, new LineRenderItem(args.Value as LineRenderObject, null));
             }
-            else if (args.Notification == NodeNotification.Deleted)
+            else if (args.Notification == NodeNotification.Remove)
             {
                 RemoveEvent(args.Notification, args.Value);
             }
-            else if (args.Notification == NodeNotification.Replaced)
+            else if (args.Notification == NodeNotification.Replace)
             {
                 ReplaceEvent(args.Value as LineRenderObject, args.ReplaceValue);
             }
@@ -227,15 +227,15 @@ namespace Talmero.App.Render
 
         private void SplineRenderEvent(RenderHandlerEventArgs<SplineRenderObject> args)
         {
-            if (args.Notification == NodeNotification.Added)
+            if (args.Notification == NodeNotification.Add)
             {
                 AddEvent(args.Value as SplineRenderObject, new SplineRenderItem(args.Value as SplineRenderObject, null));
             }
-            else if (args.Notification == NodeNotification.Deleted)
+            else if (args.Notification == NodeNotification.Remove)
             {
                 RemoveEvent(args.Notification, args.Value);
             }
-            else if (args.Notification == NodeNotification.Replaced)
+            else if (args.Notification == NodeNotification.Replace)
             {
                 ReplaceEvent(args.Value as SplineRenderObject, args.ReplaceValue);
             }
@@ -243,15 +243,15 @@ namespace Talmero.App.Render
 
         private void VolumeRenderEvent(RenderHandlerEventArgs<VolumeRenderObject> args)
         {
-            if (args.Notification == NodeNotification.Added)
+            if (args.Notification == NodeNotification.Add)
             {
                 AddEvent(args.Value as VolumeRenderObject, new VolumeRenderItem(args.Value as VolumeRenderObject, (GameObject)null));
             }
-            else if (args.Notification == NodeNotification.Deleted)
+            else if (args.Notification == NodeNotification.Remove)
             {
                 RemoveEvent(args.Notification, args.Value);
             }
-            else if (args.Notification == NodeNotification.Replaced)
+            else if (args.Notification == NodeNotification.Replace)
             {
                 ReplaceEvent(args.Value as VolumeRenderObject, args.ReplaceValue);
             }
@@ -259,15 +259,15 @@ namespace Talmero.App.Render
 
         private void BoxRenderEvent(RenderHandlerEventArgs<BoxRenderObject> args)
         {
-            if (args.Notification == NodeNotification.Added)
+            if (args.Notification == NodeNotification.Add)
             {
                 AddEvent(args.Value as BoxRenderObject, new BoxRenderItem(args.Value as BoxRenderObject));
             }
-            else if (args.Notification == NodeNotification.Deleted)
+            else if (args.Notification == NodeNotification.Remove)
             {
                 RemoveEvent(args.Notification, args.Value);
             }
-            else if (args.Notification == NodeNotification.Replaced)
+            else if (args.Notification == NodeNotification.Replace)
             {
                 ReplaceEvent(args.Value as BoxRenderObject, args.ReplaceValue);
             }
@@ -275,15 +275,15 @@ namespace Talmero.App.Render
 
         private void SphereRenderEvent(RenderHandlerEventArgs<SphereRenderObject> args)
         {
-            if (args.Notification == NodeNotification.Added)
+            if (args.Notification == NodeNotification.Add)
             {
                 AddEvent(args.Value as SphereRenderObject, new SphereRenderItem(args.Value as SphereRenderObject));
             }
-            else if (args.Notification == NodeNotification.Deleted)
+            else if (args.Notification == NodeNotification.Remove)
             {
                 RemoveEvent(args.Notification, args.Value);
             }
-            else if (args.Notification == NodeNotification.Replaced)
+            else if (args.Notification == NodeNotification.Replace)
             {
                 ReplaceEvent(args.Value as SphereRenderObject, args.ReplaceValue);
             }
@@ -291,15 +291,15 @@ namespace Talmero.App.Render
 
         private void CylinderRenderEvent(RenderHandlerEventArgs<CylinderRenderObject> args)
         {
-            if (args.Notification == NodeNotification.Added)
+            if (args.Notification == NodeNotification.Add)
             {
                 AddEvent(args.Value as CylinderRenderObject, new CylinderRenderItem(args.Value as CylinderRenderObject));
             }
-            else if (args.Notification == NodeNotification.Deleted)
+            else if (args.Notification == NodeNotification.Remove)
             {
                 RemoveEvent(args.Notification, args.Value);
             }
-            else if (args.Notification == NodeNotification.Replaced)
+            else if (args.Notification == NodeNotification.Replace)
             {
                 ReplaceEvent(args.Value as CylinderRenderObject, args.ReplaceValue);
             }

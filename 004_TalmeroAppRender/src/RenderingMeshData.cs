@@ -162,7 +162,7 @@ namespace Talmero.App.Render
 
             // Face-based modes unshare vertices, giving each triangle its own three corners; 100
             // valid faces need 300 vertices regardless of the raw vertex count.
-            if (type == RenderingMeshType.Mesh_VertexFace || type == RenderingMeshType.Mesh_Face)
+            if (type == RenderingMeshType.UniqueVertexNormalMesh || type == RenderingMeshType.UniqueVertexMesh)
             {
                 this._vertexLength = _validFaceCount * 3;
             }
@@ -190,7 +190,7 @@ namespace Talmero.App.Render
 
                 // Normals are allocated only for modes with vertex shading; in other modes the
                 // buffer may be absent or left from a previous mode.
-                if (type == RenderingMeshType.Mesh_VertexFace || type == RenderingMeshType.Mesh_VertexOnly)
+                if (type == RenderingMeshType.UniqueVertexNormalMesh || type == RenderingMeshType.SharedVertexNormalMesh)
                 {
                     if (!this.normals.IsCreated || (this.normals.Length < this._vertexLength))
                     {
@@ -217,28 +217,28 @@ namespace Talmero.App.Render
 
 
 
-                // Sized by the valid face count.
-                if (!this.faceMapMeshToRender.IsCreated || (this.faceMapMeshToRender.Length < _validFaceCount))
+                // Indexed by mesh face id, so sized by the raw face count.
+                if (!this.faceMapMeshToRender.IsCreated || (this.faceMapMeshToRender.Length < _rawFaceCount))
                 {
                     if (this.faceMapMeshToRender.IsCreated)
                     {
                         this.faceMapMeshToRender.Dispose();
                     }
 
-                    this.faceMapMeshToRender = new NativeArray<int>(_validFaceCount, Allocator.Persistent,
+                    this.faceMapMeshToRender = new NativeArray<int>(_rawFaceCount, Allocator.Persistent,
                         NativeArrayOptions.UninitializedMemory);
                 }
 
-                // Sized by the raw face count, unlike the other map, so both counts must be kept
-                // current.
-                if (!this.faceMapRenderToMesh.IsCreated || (this.faceMapRenderToMesh.Length < _rawFaceCount))
+                // Indexed by render face, so sized by the valid face count, unlike the other map;
+                // both counts must be kept current.
+                if (!this.faceMapRenderToMesh.IsCreated || (this.faceMapRenderToMesh.Length < _validFaceCount))
                 {
                     if (this.faceMapRenderToMesh.IsCreated)
                     {
                         this.faceMapRenderToMesh.Dispose();
                     }
 
-                    this.faceMapRenderToMesh = new NativeArray<int>(_rawFaceCount, Allocator.Persistent,
+                    this.faceMapRenderToMesh = new NativeArray<int>(_validFaceCount, Allocator.Persistent,
                         NativeArrayOptions.UninitializedMemory);
                 }
             }

@@ -10,7 +10,7 @@ namespace Talmero.App.Render
     {
         [SerializeField]
         private MeshRenderer _renderer;
-        public SphereRenderItem(RenderObject obj) : base(obj, null)
+        public SphereRenderItem(RenderObject obj) : base(obj, (GameObject)null)
         { }
         public SphereRenderItem(RenderObject obj, GameObject unityObj) : base(obj, unityObj)
         { }

@@ -137,17 +137,18 @@ namespace Talmero.App.Render
         }
 
         /// <summary>
-        /// Resize and Update both force a re-upload; other action types are ignored.
+        /// UpdateVolumeForced and UpdateVolume both force a re-upload; other action types are
+        /// ignored.
         /// </summary>
         private void OnVolumeAction(VolumeActionType type)
         {
             switch (type)
             {
-                case VolumeActionType.Resize:
-                case VolumeActionType.Update:
+                case VolumeActionType.UpdateVolumeForced:
+                case VolumeActionType.UpdateVolume:
                     _volumeDirty = true;
                     break;
-                case VolumeActionType.MaterialChanged:
+                case VolumeActionType.UpdateRender:
                     _materialDirty = true;
                     break;
             }
@@ -251,7 +252,7 @@ namespace Talmero.App.Render
             // and then kept until the item is destroyed.
             if (_noiseTexture == null)
             {
-                _noiseTexture = NoiseTextureGenerator.Generate(NoiseTextureSize, NoiseTextureSize);
+                _noiseTexture = NoiseVolumeGenerator.Generate(NoiseTextureSize, NoiseTextureSize);
             }
             if (_transferFunction == null)
             {
@@ -297,9 +298,9 @@ namespace Talmero.App.Render
 
             switch (mode)
             {
-                case VolumeRenderMode.Dvr: material.EnableKeyword("MODE_DVR"); break;
-                case VolumeRenderMode.Mip: material.EnableKeyword("MODE_MIP"); break;
-                case VolumeRenderMode.Surface: material.EnableKeyword("MODE_SURF"); break;
+                case VolumeRenderMode.DirectVolumeRendering: material.EnableKeyword("MODE_DVR"); break;
+                case VolumeRenderMode.MaximumIntensityProjection: material.EnableKeyword("MODE_MIP"); break;
+                case VolumeRenderMode.IsosurfaceRendering: material.EnableKeyword("MODE_SURF"); break;
             }
         }
 

@@ -8,5 +8,8 @@ namespace Talmero.App
         Unknown,
         SellafenViewer,
         DioViewer,
+        Standard,
+        Extended,
+        Sales,
     }
 }

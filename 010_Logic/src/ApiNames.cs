@@ -4,16 +4,16 @@ using StringTables;
 public static class ApiNames
 {
 	/// <summary>
-	/// Any variant other than Alternate, including values added later, falls through to the
+	/// Any variant other than PMS, including values added later, falls through to the
 	/// standard path string.
 	/// </summary>
-	public static string SelectApiPath(ApiTarget a)
+	public static string SelectApiPath(OrthoSession a)
 	{
-		if (ApiSettings.ApiVariant() != ApiVariant.Alternate)
+		if (ApiSettings.ApiVariant() != ApiVariant.PMS)
 		{
-			return a.GetString201();
+			return a.Key;
 		}
-		return a.GetString197();
+		return a.Code;
 	}
 
 	/// <summary>
@@ -24,7 +24,7 @@ public static class ApiNames
 	{
 		get
 		{
-			if (ApiSettings.ApiVariant() != ApiVariant.Alternate)
+			if (ApiSettings.ApiVariant() != ApiVariant.PMS)
 			{
 				return ApiSettings.StandardApiName();
 			}
@@ -32,12 +32,12 @@ public static class ApiNames
 		}
 	}
 
-	public static string SelectApiLabel(ApiTarget a)
+	public static string SelectApiLabel(OrthoSession a)
 	{
-		if (ApiSettings.ApiVariant() != ApiVariant.Alternate)
+		if (ApiSettings.ApiVariant() != ApiVariant.PMS)
 		{
-			return a.GetString201();
+			return a.Key;
 		}
-		return a.GetString197();
+		return a.Code;
 	}
 }

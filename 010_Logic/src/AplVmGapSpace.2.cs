@@ -77,10 +77,10 @@ public class InterproximalGapViewModel : TalmeroViewModel
         Visible = false;
     }
 
-    public void BindController(RenderTarget target)
+    public void BindController(TreatmentViewManager target)
     {
         _target = target;
-        ActiveModelKind = _target.ActiveModelType;
+        ActiveModelKind = _target.CurrentModelType;
         _target.ModelTypeChanged -= OnModelTypeChanged;
         _target.ModelTypeChanged += OnModelTypeChanged;
     }
@@ -104,7 +104,7 @@ public class InterproximalGapViewModel : TalmeroViewModel
             GapLabelViewModel label = new GapLabelViewModel(modelType);
             label.Step = step;
             // The overlap state is kept separately in IsFlagged because the text loses the sign.
-            label.IsFlagged = gap.IsOverlapping();
+            label.IsFlagged = gap.IsOverlapping;
             // The magnitude is shown, so a negative signed distance (overlap) reads the same as a
             // gap; for example -0.25 becomes 0.3 with away-from-zero rounding.
             double distance = Math.Round(Math.Abs(gap.SignedDistance), 1, MidpointRounding.AwayFromZero);
@@ -175,6 +175,6 @@ public class InterproximalGapViewModel : TalmeroViewModel
         return (point1, point2);
     }
 
-    RenderTarget _target;
+    TreatmentViewManager _target;
     ModelType _activeModelKind = ModelType.Both;
 }

@@ -13,20 +13,20 @@ public class ScreenLayerViewModel : TalmeroViewModel
     {
     }
 
-    public void BindController(RenderTarget target)
+    public void BindController(TreatmentViewManager target)
     {
         _target = target;
-        _modelType = _target.ActiveModelType;
+        _modelType = _target.CurrentModelType;
         // Unsubscribing before subscribing keeps repeated binds to the same target from delivering
         // each event twice.
         _target.StepChanged -= OnStepChanged;
         _target.StepChanged += OnStepChanged;
-        _target.ViewTypeChanged -= OnViewTypeChanged;
-        _target.ViewTypeChanged += OnViewTypeChanged;
+        _target.SlotViewChanged -= OnViewTypeChanged;
+        _target.SlotViewChanged += OnViewTypeChanged;
         _target.ModelTypeChanged -= OnModelTypeChanged;
         _target.ModelTypeChanged += OnModelTypeChanged;
-        _target.ScreenLayerModeChanged -= OnScreenLayerModeChanged;
-        _target.ScreenLayerModeChanged += OnScreenLayerModeChanged;
+        _target.ScreenLayerChanged -= OnScreenLayerModeChanged;
+        _target.ScreenLayerChanged += OnScreenLayerModeChanged;
     }
 
     public void SetLayersVisible(bool visible)
@@ -77,7 +77,7 @@ public class ScreenLayerViewModel : TalmeroViewModel
     {
         if (_target == null)
             return;
-        if (_target.GetScreen(screenIndex) == null)
+        if (_target.GetSlot(screenIndex) == null)
             return;
 
         // -1 means single-layer mode, where only the layer keyed by this screen index is rebuilt
@@ -93,7 +93,7 @@ public class ScreenLayerViewModel : TalmeroViewModel
             // Ipr flag; a removed layer is skipped by the lookup.
             IprOverlayViewModel layer;
             if (layers.TryGetValue(screenIndex, out layer))
-                layer.Visible = viewType.HasFlag(ViewType.Ipr);
+                layer.Visible = viewType.HasFlag(ViewType.IPR);
         }
         else
         {
@@ -110,7 +110,7 @@ public class ScreenLayerViewModel : TalmeroViewModel
 
                 IprOverlayViewModel layer;
                 if (layers.TryGetValue(i, out layer))
-                    layer.Visible = viewType.HasFlag(ViewType.Ipr);
+                    layer.Visible = viewType.HasFlag(ViewType.IPR);
             }
         }
     }
@@ -119,12 +119,12 @@ public class ScreenLayerViewModel : TalmeroViewModel
     {
         if (_target == null)
             return;
-        if (_target.GetScreen(screenIndex) == null)
+        if (_target.GetSlot(screenIndex) == null)
             return;
 
         IprOverlayViewModel layer;
         if (layers.TryGetValue(screenIndex, out layer))
-            layer.Visible = viewType.HasFlag(ViewType.Ipr);
+            layer.Visible = viewType.HasFlag(ViewType.IPR);
     }
 
     void OnModelTypeChanged(ModelType modelType)
@@ -138,17 +138,17 @@ public class ScreenLayerViewModel : TalmeroViewModel
             layer.ActiveModelType = _modelType;
     }
 
-    void OnScreenLayerModeChanged(int screenIndex, RenderTarget.ScreenLayerMode mode)
+    void OnScreenLayerModeChanged(int screenIndex, TreatmentViewManager.ScreenLayerMode mode)
     {
         if (_target == null)
             return;
-        if (_target.GetScreen(screenIndex) == null)
+        if (_target.GetSlot(screenIndex) == null)
             return;
 
-        if (mode == RenderTarget.ScreenLayerMode.Multi)
+        if (mode == TreatmentViewManager.ScreenLayerMode.Jaw)
         {
             // This step info may be null, and it is passed on to every layer as it is.
-            TreatmentStepInfo stepInfo = _target.GetScreen(screenIndex)?.StepInfo;
+            TreatmentStepInfo stepInfo = _target.GetSlot(screenIndex)?.stepInfo;
             for (int i = 0; i < LayerCount; i++)
                 UpdateLayer(i, stepInfo, LayerModelType(i));
             _multiLayerSource = screenIndex;
@@ -161,7 +161,7 @@ public class ScreenLayerViewModel : TalmeroViewModel
         _multiLayerSource = -1;
     }
 
-    RenderTarget _target;
+    TreatmentViewManager _target;
     ModelType _modelType = ModelType.Both;
     int _multiLayerSource = -1;
 }

@@ -13,10 +13,10 @@ public class AttachController
 {
     private AttachmentListViewModel listViewModel;
     private bool inputActive;
-    private AttachSelection selection;
+    private ToothSelector selection;
     private MeshRenderObject cursorObject;
     private MeshRenderObject previewObject;
-    private AttachRenderInfo draggedAttach;
+    private ToothRenderData draggedAttach;
     private Vector3d dragStartNormal;
     private bool dragStarted;
     private Vector2i dragStartScreenPos;
@@ -60,7 +60,7 @@ public class AttachController
         AttachMoveInfo info = attachMoveInfo.Value;
         Vector3d scale = info.newScale;
         
-        var mesh = SingletonBase<AttachManager>.Instance.GetMesh(info.attachRenderInfo.btg, false);
+        var mesh = SingletonBase<AttachManager>.Instance.GetMesh(info.attachRenderInfo.AttachmentRecord, false);
 
         if (mesh == null)
         {
@@ -134,7 +134,7 @@ public class AttachController
 
     private void ShowAttachPreview(AttachmentViewModel a)
     {   
-        RenderHandler r = SingletonBase<AppContext>.Instance.io().hn();
+        RenderHandler r = SingletonBase<OrthoSessionManager>.Instance.GetFirst().Renderer;
                 
         IMesh mesh = SingletonBase<AttachManager>.Instance.GetMesh(a.Label, a.AttachSource, false);
         
@@ -146,14 +146,14 @@ public class AttachController
         if (cursorObject == null)
         {
             cursorObject = r.CreateObject<MeshRenderObject>(StringTable.GetString20());
-            cursorObject.Layer = LayerMasks.bok(TalmeroLayer.Attach_Cursor_01);
+            cursorObject.Layer = LayerUtility.GetLayer(TalmeroLayer.HUD1);
             cursorObject.SetUseCollider(false, true);
         }
         
         if (previewObject == null)
         {
             previewObject = r.CreateObject<MeshRenderObject>(StringTable.GetString21());
-            previewObject.Layer = LayerMasks.bok(TalmeroLayer.Attach_Transparent_01);
+            previewObject.Layer = LayerUtility.GetLayer(TalmeroLayer.Preview);
             previewObject.SetUseCollider(false, true);
         }
 
@@ -177,7 +177,7 @@ public class AttachController
 
         if (camera != null)
         {
-            camera.SetCameraRotation(CameraRotation.BackwardAngle);
+            camera.SetCameraRotation(CameraRotation.Back);
             camera.OrthographicSize = 4f;
         }
     }
@@ -207,7 +207,7 @@ public class AttachController
                 sa.SelectToggle.IsOn = false;
             }
 
-            SingletonBase<AppContext>.Instance.io().hx().jh();
+            SingletonBase<OrthoSessionManager>.Instance.GetFirst().Display.NotifyClearSelection();
             
             if (a.IsOn == false)
             {
@@ -242,21 +242,21 @@ public class AttachController
                 return;
             }
             
-            if (TalmeroInput.IsMouseOverUI() || TalmeroPhysics.RaycastView(ref viewHit, float.MaxValue, LayerMasks.bor(false)))
+            if (TalmeroInput.IsMouseOverUI() || TalmeroPhysics.RaycastView(out viewHit, float.MaxValue, LayerUtility.GetViewLayerMask(false)))
             {
                 return;
             }
 
             TalmeroHitInfo startHit = default;
             
-            if (TalmeroPhysics.Raycast(ref startHit, float.MaxValue, ToothLayerMask) == false)
+            if (TalmeroPhysics.Raycast(out startHit, float.MaxValue, ToothLayerMask) == false)
             {
                 return;
             }
             
-            ToothId startToothId = selection.ix().my(startHit.renderObject);
+            ToothId startToothId = selection.CurrentModel.FindToothId(startHit.renderObject);
             
-            if(startToothId.Invalid || startToothId != draggedAttach.bte)
+            if(startToothId.Invalid || startToothId != draggedAttach.SelectedTooth)
             {
                 return;
             }
@@ -268,19 +268,19 @@ public class AttachController
             dragStarted = true;
         }
 
-        if (TalmeroInput.IsMouseOverUI() || TalmeroPhysics.RaycastView(ref viewHit, float.MaxValue, LayerMasks.bor(false)))
+        if (TalmeroInput.IsMouseOverUI() || TalmeroPhysics.RaycastView(out viewHit, float.MaxValue, LayerUtility.GetViewLayerMask(false)))
         {
             return;
         }
         
-        if (TalmeroPhysics.Raycast(ref hit, float.MaxValue, ToothLayerMask) == false)
+        if (TalmeroPhysics.Raycast(out hit, float.MaxValue, ToothLayerMask) == false)
         {
             return;
         }
 
-        ToothId toothId = selection.ix().my(hit.renderObject);
+        ToothId toothId = selection.CurrentModel.FindToothId(hit.renderObject);
 
-        if (toothId.Invalid || toothId != draggedAttach.bte)
+        if (toothId.Invalid || toothId != draggedAttach.SelectedTooth)
         {
             return;
         }
@@ -294,7 +294,7 @@ public class AttachController
             return;
         }
 
-        var toothAxis = draggedAttach.btf.toothAxis.Inverse;
+        var toothAxis = draggedAttach.ToothRecord.toothAxis.Inverse;
 
         var targetRot = dragStartInfo.newLocalRotation;
 
@@ -307,7 +307,7 @@ public class AttachController
 
         // The stored z offset is reapplied along the attachment's own z axis so an offset set
         // earlier survives the drag.
-        var d = draggedAttach.btg.attachDeltaTranslate.z;
+        var d = draggedAttach.AttachmentRecord.attachDeltaTranslate.z;
         
         // The hit point is moved from mesh space into tooth-axis space, which is the space the
         // attachment position is stored in.
@@ -359,22 +359,22 @@ public class AttachController
         TalmeroViewHitInfo viewHit = default;
         TalmeroHitInfo hit = default;
         
-        if (TalmeroInput.IsMouseOverUI() || TalmeroPhysics.RaycastView(ref viewHit, float.MaxValue, LayerMasks.bor(false)))
+        if (TalmeroInput.IsMouseOverUI() || TalmeroPhysics.RaycastView(out viewHit, float.MaxValue, LayerUtility.GetViewLayerMask(false)))
         {
             return;
         }
         
-        if (TalmeroPhysics.Raycast(ref hit, float.MaxValue, ToothLayerMask))
+        if (TalmeroPhysics.Raycast(out hit, float.MaxValue, ToothLayerMask))
         {
             // Hovering over an existing attachment hides the cursor so a click there starts a drag
             // rather than placing a new one.
-            if (selection.ix().mz(hit.renderObject) != null)
+            if (selection.CurrentModel.FindAttachmentByObject(hit.renderObject) != null)
             {
                 HideCursor();
                 return;
             }
 
-            ToothId toothId = selection.ix().my(hit.renderObject);
+            ToothId toothId = selection.CurrentModel.FindToothId(hit.renderObject);
 
             if (toothId.Invalid)
             {
@@ -433,17 +433,17 @@ public class AttachController
         TalmeroViewHitInfo viewHit = default;
         TalmeroHitInfo hit = default;
 
-        if (TalmeroInput.IsMouseOverUI() || TalmeroPhysics.RaycastView(ref viewHit, float.MaxValue, LayerMasks.bor(false)))
+        if (TalmeroInput.IsMouseOverUI() || TalmeroPhysics.RaycastView(out viewHit, float.MaxValue, LayerUtility.GetViewLayerMask(false)))
         {
             return;
         }
         
-        if (TalmeroPhysics.Raycast(ref hit, float.MaxValue, ToothLayerMask) == false)
+        if (TalmeroPhysics.Raycast(out hit, float.MaxValue, ToothLayerMask) == false)
         {
             return;
         }
 
-        AttachRenderInfo ai = selection.ix().mz(hit.renderObject);
+        ToothRenderData ai = selection.CurrentModel.FindAttachmentByObject(hit.renderObject);
 
         if (ai == null)
         {
@@ -460,11 +460,11 @@ public class AttachController
         
         // Attachment colliders are switched off during the drag so the tooth raycast hits the
         // tooth surface and not the attachment being moved; EndDrag switches them back on.
-        foreach (var t in selection.ix().lu())
+        foreach (var t in selection.CurrentModel.AttachmentList)
         {
-            if (t.bth != null)
+            if (t.Mesh != null)
             {
-                t.bth.SetUseCollider(false, true);
+                t.Mesh.SetUseCollider(false, true);
             }
         }
     }
@@ -483,7 +483,7 @@ public class AttachController
 
         inputActive = true;
         TalmeroInput.SetInputActions(StringTable.GetString26(), OnInputButton, OnInputPress, null, OnPointerMove);
-        selection = SingletonBase<AppContext>.Instance.io().hx();
+        selection = SingletonBase<OrthoSessionManager>.Instance.GetFirst().Display;
         TalmeroInput.ActivateInputHandler(StringTable.GetString27());
     }
 
@@ -494,7 +494,7 @@ public class AttachController
             return;
         }
 
-        if (b == TalmeroInputStatus.Began)
+        if (b == TalmeroInputStatus.Down)
         {
             if (!HasCursorMesh)
             {
@@ -514,7 +514,7 @@ public class AttachController
             return;
         }
 
-        if (b == TalmeroInputStatus.Ended)
+        if (b == TalmeroInputStatus.Up)
         {
             EndDrag();
             return;
@@ -553,7 +553,7 @@ public class AttachController
 
         var w2l = b.WorldToLocal;
 
-        IMesh mesh =  selection.ix().btn.MeshInfo.teethData.TryGetValue(a, out var v) ? v : null;
+        IMesh mesh =  selection.CurrentModel.stepInfo.MeshInfo.teethData.TryGetValue(a, out var v) ? v : null;
 
         if (mesh == null)
         {
@@ -574,7 +574,7 @@ public class AttachController
 
         MeshRaycastInfo raycastInfo = default;
 
-        if (mesh.Raycast(c, ref raycastInfo, double.MaxValue))
+        if (mesh.Raycast(c, out raycastInfo, double.MaxValue))
         {
             return true;
         }
@@ -585,7 +585,7 @@ public class AttachController
     private void AddAttachmentItem(AttachType type)
     {
         // This type is never listed as a toggle.
-        if (type == AttachType.Benure_02_Iii)
+        if (type == AttachType.Custom)
         {
             return;
         }
@@ -600,16 +600,16 @@ public class AttachController
         listViewModel.Attachments.Add(tt);
     }
 
-    private AttachMoveInfo CreateMoveInfo(AttachRenderInfo a)
+    private AttachMoveInfo CreateMoveInfo(ToothRenderData a)
     {
         return new AttachMoveInfo()
         {
             attachRenderInfo = a,
-            newLocalPosition = a.btg.attachLocalPosition,
-            newLocalRotation = a.btg.attachLocalRotation,
-            newScale = a.btg.attachLocalScale,
-            newDeltaRotate = a.btg.attachDeltaRotate,
-            newDeltaTranslate = a.btg.attachDeltaTranslate
+            newLocalPosition = a.AttachmentRecord.attachLocalPosition,
+            newLocalRotation = a.AttachmentRecord.attachLocalRotation,
+            newScale = a.AttachmentRecord.attachLocalScale,
+            newDeltaRotate = a.AttachmentRecord.attachDeltaRotate,
+            newDeltaTranslate = a.AttachmentRecord.attachDeltaTranslate
         };
     }
 
@@ -663,7 +663,7 @@ public class AttachController
             return null;
         }
 
-        TreatmentToothAttachInfo attachInfo = attachMoveInfo.Value.attachRenderInfo.btg;
+        TreatmentToothAttachInfo attachInfo = attachMoveInfo.Value.attachRenderInfo.AttachmentRecord;
         AttachMoveInfo info = attachMoveInfo.Value;
         // Only the change between old and new value is applied, along the attachment's current
         // local z axis; the same change is added to the stored z delta translate, so a move from
@@ -683,22 +683,22 @@ public class AttachController
         TalmeroViewHitInfo viewHit = default;
         TalmeroHitInfo hit = default;
 
-        if (TalmeroInput.IsMouseOverUI() || TalmeroPhysics.RaycastView(ref viewHit, float.MaxValue, LayerMasks.bor(false)))
+        if (TalmeroInput.IsMouseOverUI() || TalmeroPhysics.RaycastView(out viewHit, float.MaxValue, LayerUtility.GetViewLayerMask(false)))
         {
             return;
         }
         
-        if (TalmeroPhysics.Raycast(ref hit, float.MaxValue, ToothLayerMask) == false)
+        if (TalmeroPhysics.Raycast(out hit, float.MaxValue, ToothLayerMask) == false)
         {
             return;
         }
 
-        if (selection.ix().mz(hit.renderObject) != null)
+        if (selection.CurrentModel.FindAttachmentByObject(hit.renderObject) != null)
         {
             return;
         }
 
-        ToothId toothId = selection.ix().my(hit.renderObject);
+        ToothId toothId = selection.CurrentModel.FindToothId(hit.renderObject);
 
         if (toothId.Invalid)
         {
@@ -819,12 +819,12 @@ public class AttachController
     {
         get
         {
-            if (selection?.ix() == null)
+            if (selection?.CurrentModel == null)
             {
                 return -1;
             }
 
-            return 1 << selection.ix().btl;
+            return 1 << selection.CurrentModel.RenderLayer;
         }
     }
 
@@ -847,14 +847,14 @@ public class AttachController
     {
         a = null;
 
-        ApiTarget ii = SingletonBase<AppContext>.Instance.io();
+        OrthoSession ii = SingletonBase<OrthoSessionManager>.Instance.GetFirst();
 
-        if (ii.hx().@is() != AttachSelection.SelectMode.Manual)
+        if (ii.Display.Mode != ToothSelector.SelectMode.Attach)
         {
             return null;
         }
 
-        AttachRenderInfo ai = ii.hx().iu().FirstOrDefault();
+        ToothRenderData ai = ii.Display.SelectedAttachments.FirstOrDefault();
 
         if (ai == null)
         {
@@ -864,11 +864,11 @@ public class AttachController
         return new AttachMoveInfo()
         {
             attachRenderInfo = ai,
-            newLocalPosition = ai.btg.attachLocalPosition,
-            newLocalRotation = ai.btg.attachLocalRotation,
-            newScale = ai.btg.attachLocalScale,
-            newDeltaRotate = ai.btg.attachDeltaRotate,
-            newDeltaTranslate = ai.btg.attachDeltaTranslate
+            newLocalPosition = ai.AttachmentRecord.attachLocalPosition,
+            newLocalRotation = ai.AttachmentRecord.attachLocalRotation,
+            newScale = ai.AttachmentRecord.attachLocalScale,
+            newDeltaRotate = ai.AttachmentRecord.attachDeltaRotate,
+            newDeltaTranslate = ai.AttachmentRecord.attachDeltaTranslate
         };
     }
 
@@ -886,7 +886,7 @@ public class AttachController
 
         inputActive = true;
         TalmeroInput.SetInputActions(StringTable.GetString28(), OnInputButton, OnInputPress, null, OnPointerMove);
-        selection = SingletonBase<AppContext>.Instance.io().hx();
+        selection = SingletonBase<OrthoSessionManager>.Instance.GetFirst().Display;
         TalmeroInput.ActivateInputHandler(StringTable.GetString28());
     }
 
@@ -913,11 +913,11 @@ public class AttachController
 
         // Restores the colliders turned off in BeginDrag; the drag state resets even if no
         // movement happened.
-        foreach (var t in selection.ix().lu())
+        foreach (var t in selection.CurrentModel.AttachmentList)
         {
-            if (t.bth != null)
+            if (t.Mesh != null)
             {
-                t.bth.SetUseCollider(true, true);
+                t.Mesh.SetUseCollider(true, true);
             }
         }
 

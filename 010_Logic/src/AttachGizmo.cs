@@ -32,7 +32,7 @@ public class AttachGizmo : TalmeroViewModelSimple
     private AttachGizmoViewModel hoveredView;
     private AttachGizmoViewModel selectedView;
     private Vector2i startScreenPos;
-    private AttachRenderInfo attachRenderInfo;
+    private ToothRenderData attachRenderInfo;
     private TreatmentStepInfo currentInfo;
     private Vector3d attachLocalPosition;
     private Quaterniond attachLocalRotation;
@@ -72,7 +72,7 @@ public class AttachGizmo : TalmeroViewModelSimple
         if (Visible) return;
         TalmeroInput.ActivateInputHandler(TalmeroInputHandlers.TreatmentAttachGizmo);
         Visible = true;
-        TalmeroInput.SetInputActions(InputActionTypes.TreatmentAttachGizmo, OnKeyDown, OnLeftMouseDown, null,
+        TalmeroInput.SetInputActions(TalmeroInputHandlers.TreatmentAttachGizmo, OnKeyDown, OnLeftMouseDown, null,
             OnMouseMove);
         Reset();
     }
@@ -89,7 +89,7 @@ public class AttachGizmo : TalmeroViewModelSimple
 
     public readonly TalmeroToggleVM ToggleViewModel = new TalmeroToggleVM();
 
-    public AttachRenderInfo CurrentAttachSource => attachRenderInfo;
+    public ToothRenderData CurrentAttachSource => attachRenderInfo;
 
     #region Cleanup
 
@@ -130,7 +130,7 @@ public class AttachGizmo : TalmeroViewModelSimple
         }
 
         var viewHitInfo = default(TalmeroViewHitInfo);
-        if (TalmeroPhysics.RaycastView(ref viewHitInfo, float.MaxValue, LayerMasks.bor(false)))
+        if (TalmeroPhysics.RaycastView(out viewHitInfo, float.MaxValue, LayerUtility.GetViewLayerMask(false)))
         {
             var newHoveredView = viewHitInfo.hitView.GetViewModel<AttachGizmoViewModel>();
             if (newHoveredView == null)
@@ -153,7 +153,7 @@ public class AttachGizmo : TalmeroViewModelSimple
         {
             // Presses over UI are ignored so they don't start a drag.
             if (TalmeroInput.IsMouseOverUI()) return;
-            if (TalmeroPhysics.RaycastView(ref viewHitInfo, float.MaxValue, LayerMasks.bor(false)))
+            if (TalmeroPhysics.RaycastView(out viewHitInfo, float.MaxValue, LayerUtility.GetViewLayerMask(false)))
             {
                 var newHoveredView = viewHitInfo.hitView.GetViewModel<AttachGizmoViewModel>();
                 OnLeftMousePress(newHoveredView);
@@ -343,7 +343,7 @@ public class AttachGizmo : TalmeroViewModelSimple
 
     public bool IsInteractive
     {
-        set => SetProperty(ref _clickToAttach, value, TalmeroGlobalProperties.UserSettingFileName, true);
+        set => SetProperty(ref _clickToAttach, value, nameof(IsInteractive), true);
         get => _clickToAttach;
     }
 
@@ -395,7 +395,7 @@ public class AttachGizmo : TalmeroViewModelSimple
     private void OnMoveBegin(Vector2i startPos)
     {
         if (attachRenderInfo == null) return;
-        var attachInfo = attachRenderInfo.btg;
+        var attachInfo = attachRenderInfo.AttachmentRecord;
         attachLocalPosition = attachInfo.attachLocalPosition;
         attachLocalRotation = attachInfo.attachLocalRotation;
         attachLocalScale = attachInfo.attachLocalScale;
@@ -512,9 +512,9 @@ public class AttachGizmo : TalmeroViewModelSimple
     /// Shown only for exactly one selected attach with a known step. infos[0] is read after the
     /// Visible check, so an empty list never gets indexed.
     /// </summary>
-    public void ShowForSelection(AttachSelection eventContext, TreatmentStepInfo newInfo)
+    public void ShowForSelection(ToothSelector eventContext, TreatmentStepInfo newInfo)
     {
-        var infos = eventContext.GetCurrentRenderInfo();
+        var infos = eventContext.SelectedAttachments;
         if (infos.Count == 1 && newInfo != null)
         {
             ShowToothGizmo();
@@ -542,14 +542,14 @@ public class AttachGizmo : TalmeroViewModelSimple
     /// The gizmo frame is step transform, then tooth axis, then the attach's position and rotation,
     /// with unit scale, so handle size does not follow attach scale.
     /// </summary>
-    private void AdjustGizmoTransform(AttachRenderInfo renderInfo, TreatmentStepInfo stepInfo)
+    private void AdjustGizmoTransform(ToothRenderData renderInfo, TreatmentStepInfo stepInfo)
     {
-        var attachInfo = renderInfo.btg;
-        var toothAxis = renderInfo.btf.toothAxis;
+        var attachInfo = renderInfo.AttachmentRecord;
+        var toothAxis = renderInfo.ToothRecord.toothAxis;
         var scale = Vector3d.One;
         var attachMatrix = Matrix4x4d.TRS(ref attachInfo.attachLocalPosition, ref attachInfo.attachLocalRotation,
             ref scale);
-        var stepTransform = TreatmentTransformUtils.GenerateTransform(stepInfo.infoContainers[renderInfo.bte]);
+        var stepTransform = TreatmentTransformUtils.GenerateTransform(stepInfo.infoContainers[renderInfo.SelectedTooth]);
         GizmoTransform = stepTransform * toothAxis * attachMatrix;
     }
 
@@ -565,7 +565,7 @@ public class AttachGizmo : TalmeroViewModelSimple
         var isSelected = hoveredView == selectedView;
         hoveredView.SelectedMeshState = isSelected
             ? MeshSelectState.Selected
-            : MeshSelectState.Hovered;
+            : MeshSelectState.Hover;
     }
 
     #region AxisVM

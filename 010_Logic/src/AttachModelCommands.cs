@@ -17,7 +17,7 @@ public class AttachEditCommand : ViewCommandBase
     public static AttachEditCommand CreateFromSelection()
     {
         // 選択中の付加物を取得
-        var result = SingletonBase<AppContext>.Instance.GetPresenter().GetAttachSelection().GetSelected();
+        var result = SingletonBase<OrthoSessionManager>.Instance.GetFirst().Display.SelectedAttachments;
         if (result.Count == 0)
         {
             TalmeroDebug.LogWarning(StringTable.GetString173());
@@ -35,14 +35,14 @@ public class AttachEditCommand : ViewCommandBase
 
     public EditAction Action { get; private set; }
 
-    public AttachRenderInfo Attach { get; private set; }
+    public ToothRenderData Attach { get; private set; }
 
     public AttachAddInfo AddInfo { get; private set; }
 
     /// <summary>
     /// This constructor always creates a Remove action, and AddInfo stays null.
     /// </summary>
-    public AttachEditCommand(AttachRenderInfo attach)
+    public AttachEditCommand(ToothRenderData attach)
     {
         this.Attach = attach;
         Action = EditAction.Remove;
@@ -90,31 +90,31 @@ public class AttachEditCommandHandler : ICommandHandler<AttachEditCommand>
         }
 
         // 選択を解除
-        if (command.Presenter.GetAttachSelection().GetSelected().Count > 0)
+        if (command.Presenter.Display.SelectedAttachments.Count > 0)
         {
-            command.Presenter.GetAttachSelection().ClearSelection();
+            command.Presenter.Display.NotifyClearSelection();
         }
 
         var point = command.Attach;
-        if (!currentStepInfo.infoContainers.TryGetValue(point.toothId, out var toothInfo))
+        if (!currentStepInfo.infoContainers.TryGetValue(point.SelectedTooth, out var toothInfo))
         {
-            TalmeroDebug.LogError(string.Format(StringTable.GetString178(), point.toothId));
+            TalmeroDebug.LogError(string.Format(StringTable.GetString178(), point.SelectedTooth));
             return UniTask.CompletedTask;
         }
         // Removes the attachment whose fetchInfo matches; if nothing matches, the list is left
         // unchanged and the views are still refreshed.
-        toothInfo.attachInfos.Remove(point.fetchInfo);
+        toothInfo.attachInfos.Remove(point.AttachmentRecord);
 
         // 表示を更新
-        var renderTarget = command.Presenter.GetRenderTarget();
+        var renderTarget = command.Presenter.Context;
         // Every view that has step data is redrawn with its current view type, so all on-screen
         // panels show the edited step; empty slots are skipped.
-        for (int i = 0; i < renderTarget.GetViewCount(); i++)
+        for (int i = 0; i < renderTarget.SlotCount; i++)
         {
-            var viewInfo = renderTarget.GetViewInfo(i);
-            if (viewInfo?.StepInfo != null)
+            var viewInfo = renderTarget.GetSlot(i);
+            if (viewInfo?.stepInfo != null)
             {
-                renderTarget.UpdateView(viewInfo.StepInfo, i, viewInfo.ViewType);
+                renderTarget.ApplyStepToSlot(viewInfo.stepInfo, i, viewInfo.CurrentView);
             }
         }
 
@@ -180,13 +180,13 @@ public class AttachEditCommandHandler : ICommandHandler<AttachEditCommand>
             });
 
         // 表示を更新
-        var renderTarget = command.Presenter.GetRenderTarget();
-        for (int i = 0; i < renderTarget.GetViewCount(); i++)
+        var renderTarget = command.Presenter.Context;
+        for (int i = 0; i < renderTarget.SlotCount; i++)
         {
-            var viewInfo = renderTarget.GetViewInfo(i);
-            if (viewInfo?.StepInfo != null)
+            var viewInfo = renderTarget.GetSlot(i);
+            if (viewInfo?.stepInfo != null)
             {
-                renderTarget.UpdateView(viewInfo.StepInfo, i, viewInfo.ViewType);
+                renderTarget.ApplyStepToSlot(viewInfo.stepInfo, i, viewInfo.CurrentView);
             }
         }
 

@@ -142,7 +142,7 @@ public class MovementSettingsViewModel : TalmeroViewModel
 	/// </summary>
 	public readonly TalmeroNumericVM ScaleNumeric = new TalmeroNumericVM()
 	{
-		NumericType = NumericType.FloatType,
+		NumericType = NumericType.Float,
 		MinValueFloat = 0.1f,
 		MaxValueFloat = 1f,
 		ValueFloat = 0.5f,
@@ -152,7 +152,7 @@ public class MovementSettingsViewModel : TalmeroViewModel
 
 	public readonly TalmeroNumericVM RatioNumeric = new TalmeroNumericVM()
 	{
-		NumericType = NumericType.FloatType,
+		NumericType = NumericType.Float,
 		MinValueFloat = 0.1f,
 		MaxValueFloat = 1f,
 		ValueFloat = 0.5f,
@@ -165,7 +165,7 @@ public class MovementSettingsViewModel : TalmeroViewModel
 	/// </summary>
 	public readonly TalmeroNumericVM TranslationXNumeric = new TalmeroNumericVM()
 	{
-		NumericType = NumericType.FloatType,
+		NumericType = NumericType.Float,
 		MinValueFloat = -10f,
 		MaxValueFloat = 10f,
 		PostFix = GetString434()
@@ -173,7 +173,7 @@ public class MovementSettingsViewModel : TalmeroViewModel
 
 	public readonly TalmeroNumericVM TranslationYNumeric = new TalmeroNumericVM()
 	{
-		NumericType = NumericType.FloatType,
+		NumericType = NumericType.Float,
 		MinValueFloat = -10f,
 		MaxValueFloat = 10f,
 		PostFix = GetString434()
@@ -181,7 +181,7 @@ public class MovementSettingsViewModel : TalmeroViewModel
 
 	public readonly TalmeroNumericVM TranslationZNumeric = new TalmeroNumericVM()
 	{
-		NumericType = NumericType.FloatType,
+		NumericType = NumericType.Float,
 		MinValueFloat = -10f,
 		MaxValueFloat = 10f,
 		PostFix = GetString434()
@@ -192,7 +192,7 @@ public class MovementSettingsViewModel : TalmeroViewModel
 	/// </summary>
 	public readonly TalmeroNumericVM RotationXNumeric = new TalmeroNumericVM()
 	{
-		NumericType = NumericType.FloatType,
+		NumericType = NumericType.Float,
 		MinValueFloat = -180f,
 		MaxValueFloat = 180f,
 		PostFix = GetString435()
@@ -200,7 +200,7 @@ public class MovementSettingsViewModel : TalmeroViewModel
 
 	public readonly TalmeroNumericVM RotationYNumeric = new TalmeroNumericVM()
 	{
-		NumericType = NumericType.FloatType,
+		NumericType = NumericType.Float,
 		MinValueFloat = -180f,
 		MaxValueFloat = 180f,
 		PostFix = GetString435()
@@ -208,7 +208,7 @@ public class MovementSettingsViewModel : TalmeroViewModel
 
 	public readonly TalmeroNumericVM RotationZNumeric = new TalmeroNumericVM()
 	{
-		NumericType = NumericType.FloatType,
+		NumericType = NumericType.Float,
 		MinValueFloat = -180f,
 		MaxValueFloat = 180f,
 		PostFix = GetString435()
@@ -235,8 +235,8 @@ public class ViewOptionsViewModel : TalmeroViewModel
 
 	public ViewOptionsViewModel()
 	{
-		FirstViewToggle.clickCommandFunc = PlanEditCommand.va;
-		SecondViewToggle.clickCommandFunc = PlanEditCommand.vb;
+		FirstViewToggle.clickCommandFunc = PlanEditCommand.CreateChangeMovements;
+		SecondViewToggle.clickCommandFunc = PlanEditCommand.CreateChangeAttachments;
 		ThirdViewToggle.clickCommandFunc = EditIprCommand.CreateToggle;
 
 		// The options panel starts hidden.

@@ -169,23 +169,23 @@ public class CaseFileBase
     {
         // All paths sit under the case storage root, with a folder chosen by the active service
         // variant. Any variant other than the two handled here throws instead of returning a path.
-        string weAppDataPath = AppData.Instance.GetDataPath().GetCaseStoragePath();
+        string weAppDataPath = AppData.Instance.AppPaths.BaseDirectory;
         // An empty or null sub-path returns the variant's default folder. Otherwise the sub-path
         // is placed directly under the variant folder.
         if (string.IsNullOrEmpty(subPath))
         {
-            if (ApiSettings.ApiVariant() == ApiVariant.PMS_WEB)
+            if (ApiSettings.ApiVariant() == ApiVariant.PMS)
                 return Path.Combine(weAppDataPath, StringTable.GetString35(), StringTable.GetString36());
-            else if (ApiSettings.ApiVariant() == ApiVariant.OMS_LOCAL)
+            else if (ApiSettings.ApiVariant() == ApiVariant.OMS)
                 return Path.Combine(weAppDataPath, StringTable.GetString37(), StringTable.GetString38());
             else
                 throw new InvalidOperationException(StringTable.GetString39());
         }
         else
         {
-            if (ApiSettings.ApiVariant() == ApiVariant.PMS_WEB)
+            if (ApiSettings.ApiVariant() == ApiVariant.PMS)
                 return Path.Combine(weAppDataPath, StringTable.GetString40(), subPath);
-            else if (ApiSettings.ApiVariant() == ApiVariant.OMS_LOCAL)
+            else if (ApiSettings.ApiVariant() == ApiVariant.OMS)
                 return Path.Combine(weAppDataPath, StringTable.GetString41(), subPath);
             else
                 throw new InvalidOperationException(StringTable.GetString42());
@@ -199,21 +199,21 @@ public class CaseFileBase
     /// <returns>工作目录（包括子级目录）</returns>
     protected string GetUploadFilePath(string subPath)
     {
-        string weAppDataPath = AppData.Instance.GetDataPath().GetCaseStoragePath();
+        string weAppDataPath = AppData.Instance.AppPaths.BaseDirectory;
         if (string.IsNullOrEmpty(subPath))
         {
-            if (ApiSettings.ApiVariant() == ApiVariant.PMS_WEB)
+            if (ApiSettings.ApiVariant() == ApiVariant.PMS)
                 return Path.Combine(weAppDataPath, StringTable.GetString47(), StringTable.GetString48());
-            else if (ApiSettings.ApiVariant() == ApiVariant.OMS_LOCAL)
+            else if (ApiSettings.ApiVariant() == ApiVariant.OMS)
                 return Path.Combine(weAppDataPath, StringTable.GetString49(), StringTable.GetString50());
             else
                 throw new InvalidOperationException(StringTable.GetString51());
         }
         else
         {
-            if (ApiSettings.ApiVariant() == ApiVariant.PMS_WEB)
+            if (ApiSettings.ApiVariant() == ApiVariant.PMS)
                 return Path.Combine(weAppDataPath, StringTable.GetString52(), subPath);
-            else if (ApiSettings.ApiVariant() == ApiVariant.OMS_LOCAL)
+            else if (ApiSettings.ApiVariant() == ApiVariant.OMS)
                 return Path.Combine(weAppDataPath, StringTable.GetString53(), subPath);
             else
                 throw new InvalidOperationException(StringTable.GetString54());
@@ -229,21 +229,21 @@ public class CaseFileBase
     {
         // The work path uses the same variant folder whether or not a sub-path is given. Only the
         // last segment changes.
-        string weAppDataPath = AppData.Instance.GetDataPath().GetCaseStoragePath();
+        string weAppDataPath = AppData.Instance.AppPaths.BaseDirectory;
         if (string.IsNullOrEmpty(subPath))
         {
-            if (ApiSettings.ApiVariant() == ApiVariant.PMS_WEB)
+            if (ApiSettings.ApiVariant() == ApiVariant.PMS)
                 return Path.Combine(weAppDataPath, StringTable.GetString59(), StringTable.GetString60());
-            else if (ApiSettings.ApiVariant() == ApiVariant.OMS_LOCAL)
+            else if (ApiSettings.ApiVariant() == ApiVariant.OMS)
                 return Path.Combine(weAppDataPath, StringTable.GetString61(), StringTable.GetString60());
             else
                 throw new InvalidOperationException(StringTable.GetString62());
         }
         else
         {
-            if (ApiSettings.ApiVariant() == ApiVariant.PMS_WEB)
+            if (ApiSettings.ApiVariant() == ApiVariant.PMS)
                 return Path.Combine(weAppDataPath, StringTable.GetString59(), subPath);
-            else if (ApiSettings.ApiVariant() == ApiVariant.OMS_LOCAL)
+            else if (ApiSettings.ApiVariant() == ApiVariant.OMS)
                 return Path.Combine(weAppDataPath, StringTable.GetString61(), subPath);
             else
                 throw new InvalidOperationException(StringTable.GetString62());
@@ -260,7 +260,7 @@ public class CaseFileBase
     {
         // The comparison uses SHA-256 and plain string equality, so the hash the server sends must
         // use the same text form, including letter case, for a match to be found.
-        if (File.Exists(filePath) && IOUtils.GetFileHash(filePath, HashType.Sha256) == fileHash)
+        if (File.Exists(filePath) && IOUtils.GetFileHash(filePath, HashType.SHA256) == fileHash)
         {
             return true;
         }
@@ -284,7 +284,7 @@ public class CaseFileBase
         // The hash is computed from the local file right before sending and written into the
         // fetched record, so the service stores the hash of exactly these bytes. Later downloads
         // compare against this value to decide whether to skip.
-        fileInfo.FileHash = IOUtils.GetFileHash(uploadFile, HashType.Sha256);
+        fileInfo.FileHash = IOUtils.GetFileHash(uploadFile, HashType.SHA256);
 
         var result = await SingletonBase<TalmeroOMSApiManager>.Instance.UploadCaseFileAsync(fileInfo, uploadFile, prescriptionId);
 
@@ -385,7 +385,7 @@ public class CaseFileBase
         var fileInfo = await GetPMSWebWorkingFileAsync(patientId, caseId);
         if (fileInfo is null) return false;
 
-        fileInfo.FileHash = IOUtils.GetFileHash(uploadFile, HashType.Sha256);
+        fileInfo.FileHash = IOUtils.GetFileHash(uploadFile, HashType.SHA256);
 
         var result = await SingletonBase<TalmeroPMSApiManager>.Instance.UploadCaseFileAsync(fileInfo, uploadFile);
 

@@ -23,7 +23,7 @@ public class ModelViewCommandHandler : ICommandHandler<ModelViewCommand>
         var treatmentVM = SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentViewModel>();
         // The view flags are rebuilt from that shared model, so the result follows its current
         // toggle state.
-        command.Presenter.GetRenderTarget().SetViewType(TreatmentHelpers.GetViewFlags(treatmentVM));
+        command.Presenter.Context.ApplyViewToAllSlots(TreatmentHelpers.GetViewFlags(treatmentVM));
         
         return UniTask.CompletedTask;
     }

@@ -38,7 +38,7 @@ public class DisplayStateCommandHandler : ICommandHandler<DisplayStateCommand>
         treatmentViewModel.ModelTypeOneToggle.IsOn = command.ModelTypes.HasFlag(ModelType.Upper);
         treatmentViewModel.ModelTypeTwoToggle.IsOn = command.ModelTypes.HasFlag(ModelType.Lower);
 
-        command.Presenter.GetRenderTarget().SetModelType(command.ModelTypes);
+        command.Presenter.Context.SetModelType(command.ModelTypes);
     }
     
     private void SetCameraRotation(DisplayStateCommand command, TreatmentViewModel treatmentViewModel)
@@ -51,22 +51,22 @@ public class DisplayStateCommandHandler : ICommandHandler<DisplayStateCommand>
         switch (command.ChangeKind)
         {
             case DisplayStateChangeKind.ViewRight:
-                r = CameraRotation.ViewUpperRight;
+                r = CameraRotation.Right;
                 break;
             case DisplayStateChangeKind.ViewFront:
-                r = CameraRotation.ViewUpperFront;
+                r = CameraRotation.Front;
                 break;
             case DisplayStateChangeKind.ViewBack:
-                r = CameraRotation.ViewUpperBack;
+                r = CameraRotation.Back;
                 break;
             case DisplayStateChangeKind.ViewLeft:
-                r = CameraRotation.ViewUpperLeft;
+                r = CameraRotation.Left;
                 break;
             case DisplayStateChangeKind.ViewBottom:
-                r = CameraRotation.ViewUpperBottom;
+                r = CameraRotation.Bottom;
                 break;
             case DisplayStateChangeKind.ViewTop:
-                r = CameraRotation.ViewUpperTop;
+                r = CameraRotation.Top;
                 break;
             default:
                 // Only the six view kinds are routed here; any other kind is a routing error.
@@ -109,17 +109,17 @@ public class DisplayStateCommandHandler : ICommandHandler<DisplayStateCommand>
         
         var modelState = planListViewModel.planHeaders[0];
         modelState.ScreenMode = SimulationViewModel.ScreenType.SingleView;
-        command.Presenter.GetRenderTarget().SetStepIndex(modelState.SelectedStepIndex);
+        command.Presenter.Context.SetScreenLayer(modelState.SelectedStepIndex);
         // The jaw visibility is restored from the toggles, because multi view forces both jaws on.
-        command.Presenter.GetRenderTarget().SetModelType(GetModelOnOffState(treatmentViewModel));
-        var renderTarget = command.Presenter.GetRenderTarget();
+        command.Presenter.Context.SetModelType(GetModelOnOffState(treatmentViewModel));
+        var renderTarget = command.Presenter.Context;
         var viewType = TreatmentHelpers.GetViewFlags(treatmentViewModel);
-        renderTarget.ChangeView(null, 1, viewType);
+        renderTarget.ApplyStepToSlot(null, 1, viewType);
         
         // Camera 0 is set to the front angle and the single-view zoom only when the layout
         // actually changes, so the user's angle and zoom survive re-selecting the same layout.
         if(!isMulti)
-            SetRotationAndZoom(0, CameraRotation.ViewUpperFront,
+            SetRotationAndZoom(0, CameraRotation.Front,
                 SingletonBase<CameraZoomController>.Instance.ResolveZoomForView(CameraZoomView.Single));
     }
     
@@ -153,17 +153,17 @@ public class DisplayStateCommandHandler : ICommandHandler<DisplayStateCommand>
         UpdateEditButtons(treatmentViewModel, true);
         
         modelState.ScreenMode = SimulationViewModel.ScreenType.DualView;
-        command.Presenter.GetRenderTarget().SetStepIndex(modelState.SelectedStepIndex);
-        command.Presenter.GetRenderTarget().SetModelType(GetModelOnOffState(treatmentViewModel));
-        var renderTarget = command.Presenter.GetRenderTarget();
+        command.Presenter.Context.SetScreenLayer(modelState.SelectedStepIndex);
+        command.Presenter.Context.SetModelType(GetModelOnOffState(treatmentViewModel));
+        var renderTarget = command.Presenter.Context;
 
-        // The FifthTooth flag is cleared in dual view, whatever the model's toggles say.
-        var viewType = TreatmentHelpers.GetViewFlags(treatmentViewModel) & (~ViewType.FifthTooth);
+        // The Collision flag is cleared in dual view, whatever the model's toggles say.
+        var viewType = TreatmentHelpers.GetViewFlags(treatmentViewModel) & (~ViewType.Collision);
         // An empty step list passes null, the same value single and multi view pass.
         TreatmentStepInfo stepInfo = modelState.Steps.Count > 0 ? modelState.Steps[0].StepInfo : null;
-        renderTarget.ChangeView(stepInfo, 1, viewType);
+        renderTarget.ApplyStepToSlot(stepInfo, 1, viewType);
         if(!isDual)
-            SetRotationAndZoom(0, CameraRotation.ViewUpperFront,
+            SetRotationAndZoom(0, CameraRotation.Front,
                 SingletonBase<CameraZoomController>.Instance.ResolveZoomForView(CameraZoomView.Dual));
     }
     
@@ -172,7 +172,7 @@ public class DisplayStateCommandHandler : ICommandHandler<DisplayStateCommand>
     /// </summary>
     private ModelType GetModelOnOffState(TreatmentViewModel treatmentViewModel)
     {
-        ModelType type = ModelType.None;
+        ModelType type = ModelType.Unknown;
 
         if (treatmentViewModel.ModelTypeOneToggle.IsOn)
         {
@@ -218,22 +218,22 @@ public class DisplayStateCommandHandler : ICommandHandler<DisplayStateCommand>
         
         var modelState = planListViewModel.planHeaders[0];
         modelState.ScreenMode = SimulationViewModel.ScreenType.MultiView;
-        var renderTarget = command.Presenter.GetRenderTarget();
+        var renderTarget = command.Presenter.Context;
         var viewType = TreatmentHelpers.GetViewFlags(treatmentViewModel);
         // The view is changed before the step index and jaw flags are applied.
-        renderTarget.ChangeView(null, 1, viewType);
-        command.Presenter.GetRenderTarget().SetMultiViewStepIndex(modelState.SelectedStepIndex);
+        renderTarget.ApplyStepToSlot(null, 1, viewType);
+        command.Presenter.Context.SetJawLayer(modelState.SelectedStepIndex);
         // Both jaws are always shown in multi view, whatever the toggles hold.
-        command.Presenter.GetRenderTarget().SetModelType(ModelType.Upper | ModelType.Lower);
+        command.Presenter.Context.SetModelType(ModelType.Upper | ModelType.Lower);
         if (!isMulti)
         {
             // All five cameras share one zoom and get one fixed angle each, indexed 0 to 4.
             var zoom = SingletonBase<CameraZoomController>.Instance.ResolveZoomForView(CameraZoomView.Multi);
-            SetRotationAndZoom(0, CameraRotation.ViewUpperLeft, zoom);
-            SetRotationAndZoom(1, CameraRotation.ViewUpperFront, zoom);
-            SetRotationAndZoom(2, CameraRotation.ViewUpperRight, zoom);
-            SetRotationAndZoom(3, CameraRotation.ViewUpperBottom, zoom);
-            SetRotationAndZoom(4, CameraRotation.ViewUpperTop, zoom);
+            SetRotationAndZoom(0, CameraRotation.Left, zoom);
+            SetRotationAndZoom(1, CameraRotation.Front, zoom);
+            SetRotationAndZoom(2, CameraRotation.Right, zoom);
+            SetRotationAndZoom(3, CameraRotation.Bottom, zoom);
+            SetRotationAndZoom(4, CameraRotation.Top, zoom);
         }
     }
 

@@ -3,6 +3,7 @@ using Cysharp.Threading.Tasks;
 using Talmero.App;
 using Talmero.App.Logic;
 using Talmero.Core;
+using StringTables;
 
 /// <summary>
 /// Applies one tooth movement command to the active step of the plan, then refreshes the movement
@@ -18,7 +19,7 @@ public class EditToothMoveCommandHandler : ICommandHandler<TreatmentMoveCommand>
 
         // Edits apply only while teeth are the selection mode; any other mode leaves the step
         // untouched and nothing is refreshed.
-        if (command.Presenter.GetSelection().GetSelectModeType() != AttachSelection.SelectMode.Teeth)
+        if (command.Presenter.Display.Mode != ToothSelector.SelectMode.Tooth)
             return;
 
         foreach (var toothMoveInfo in command.ToothMoves)
@@ -27,7 +28,7 @@ public class EditToothMoveCommandHandler : ICommandHandler<TreatmentMoveCommand>
             {
                 PerformTransformForSetting(command.MoveType, step.StepInfo, toothMoveInfo);
             }
-            else if (command.MoveMode == TreatmentMoveMode.Move)
+            else if (command.MoveMode == TreatmentMoveMode.Add)
             {
                 PerformTransformForTranslationAndRotation(command.MoveType, step.StepInfo, toothMoveInfo);
             }
@@ -41,7 +42,7 @@ public class EditToothMoveCommandHandler : ICommandHandler<TreatmentMoveCommand>
         // come first.
         await CommandInvoker.InvokeCommand(step.CreateStepAction());
 
-        TreatmentPlanHelper.NotifyStepRefreshed(command.Presenter.GetSelection(), step.StepInfo);
+        TreatmentPlanHelper.NotifyStepRefreshed(command.Presenter.Display, step.StepInfo);
 
         // Gap data is refreshed last so it sees the final tooth positions.
         await CommandInvoker.InvokeCommand(new EditIprCommand(EditIPRActionType.Refresh));
@@ -75,7 +76,7 @@ public class EditToothMoveCommandHandler : ICommandHandler<TreatmentMoveCommand>
         }
         else
         {
-            (Vector3d translation, Vector3d rotation) = TreatmentTransformUtils.GetUIRepresentationTransform(treatmentToothInfo, CoordType.Jaw);
+            (Vector3d translation, Vector3d rotation) = TreatmentTransformUtils.GetUIRepresentationTransform(treatmentToothInfo, StringTable.GetString72());
 
             // Single-axis edits add newValue minus oldValue, so several teeth each shift by the
             // same amount from their own values. For example, old 1.0 and new 1.5 adds 0.5.
@@ -107,7 +108,7 @@ public class EditToothMoveCommandHandler : ICommandHandler<TreatmentMoveCommand>
             // rotation center, so the stored pose uses the same center as the values shown.
             var treatmentQuaterniond = Quaterniond.EulerAngles(rotation);
 
-            var newCenter = treatmentToothInfo.rotCenterDict[CoordType.Jaw];
+            var newCenter = treatmentToothInfo.rotCenterDict[StringTable.GetString72()];
 
             (translation , treatmentQuaterniond) = TreatmentTransformUtils.ChangeRotationCenter(treatmentToothInfo.toothAxis, translation, treatmentQuaterniond, newCenter, 0);
 
@@ -142,7 +143,7 @@ public class EditToothMoveCommandHandler : ICommandHandler<TreatmentMoveCommand>
         }
         else
         {
-            (Vector3d translation, Vector3d rotation) = TreatmentTransformUtils.GetUIRepresentationTransform(treatmentToothInfo, CoordType.Jaw);
+            (Vector3d translation, Vector3d rotation) = TreatmentTransformUtils.GetUIRepresentationTransform(treatmentToothInfo, StringTable.GetString72());
 
             // The whole jaw-space transform is read first so the axes that are not edited keep
             // their current values.
@@ -171,7 +172,7 @@ public class EditToothMoveCommandHandler : ICommandHandler<TreatmentMoveCommand>
 
             var treatmentQuaterniond = Quaterniond.EulerAngles(rotation);
 
-            var newCenter = treatmentToothInfo.rotCenterDict[CoordType.Jaw];
+            var newCenter = treatmentToothInfo.rotCenterDict[StringTable.GetString72()];
             (translation , treatmentQuaterniond) = TreatmentTransformUtils.ChangeRotationCenter(treatmentToothInfo.toothAxis, translation, treatmentQuaterniond, newCenter, 0);
 
             treatmentToothInfo.translation = translation;

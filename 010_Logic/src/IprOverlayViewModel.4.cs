@@ -27,7 +27,7 @@ public partial class IprOverlayViewModel : TalmeroViewModel
         {
             var (tNum1, tNum2) = toothPair;
 
-            ModelType targetModelType = ModelType.Space;
+            ModelType targetModelType = ModelType.Unknown;
             if (tNum1.IsUpper && tNum2.IsUpper)
             {
                 targetModelType = ModelType.Upper;

@@ -237,7 +237,7 @@ public class PlanCommandHandler : ICommandHandler<PlanCommand>
             return;
         }
 
-        var renderTarget = command.Presenter.GetRenderTarget();
+        var renderTarget = command.Presenter.Context;
 
         // 比較モードをON/OFFする際に、既存の表示パネルを初期化する
         var withCompareMode = command.CompareChecked;
@@ -251,7 +251,7 @@ public class PlanCommandHandler : ICommandHandler<PlanCommand>
             await CommandInvoker.InvokeCommand(command1);
         }
 
-        planListVM.ActiveButton = withCompareMode ? ButtonType.Compare : ButtonType.None;
+        planListVM.ActiveButton = withCompareMode ? ButtonType.Compare : ButtonType.Select;
 
         // 比較中は表示切替できない
         treatmentVM.DisplayModeToggle.Interactable = !withCompareMode;
@@ -301,7 +301,7 @@ public class PlanCommandHandler : ICommandHandler<PlanCommand>
                     {
                         // A slot of -1 means no view was assigned, so only real slots are released
                         // before the index is cleared.
-                        renderTarget.UpdateView(null, target.SelectedStepIndex, ViewType.Unused);
+                        renderTarget.ApplyStepToSlot(null, target.SelectedStepIndex, ViewType.None);
                     }
                     target.SelectedStepIndex = -1;
                     target.AutoPlayToggle.IsOn = false;

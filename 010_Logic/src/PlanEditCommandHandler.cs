@@ -21,10 +21,10 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
         }
 
         ///----- 操作
-        switch ( command.type )
+        switch ( command.EditType )
         {
             case ViewerEditType.EditStart:
-                await EditPlan( command.Presenter, command.item, vm );
+                await EditPlan( command.Presenter, command.Plan, vm );
                 break;
 
             case ViewerEditType.EditChangeMovements:
@@ -44,11 +44,11 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
                 break;
 
             case ViewerEditType.Delete:
-                await EditPlanDelete( command.Presenter, vm, command.item );
+                await EditPlanDelete( command.Presenter, vm, command.Plan );
                 break;
 
             default:
-                TalmeroDebug.LogError( string.Format( StringTable.GetString207(), command.type ) );
+                TalmeroDebug.LogError( string.Format( StringTable.GetString207(), command.EditType ) );
                 break;
         }
     }
@@ -61,7 +61,7 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
     private readonly AttachController m_attachController = new AttachController();
     private readonly ToothEditController m_toothEditController = new ToothEditController();
 
-    private async UniTask EditPlan( ApiTarget data, TreatmentPlanItemViewModel item, TreatmentPlanListViewModel vm )
+    private async UniTask EditPlan( OrthoSession data, TreatmentPlanItemViewModel item, TreatmentPlanListViewModel vm )
     {
         TreatmentPlanItemViewModel activePlan = vm.GetActivePlan();
         if ( item == null || activePlan != item )
@@ -81,12 +81,12 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
             TreatmentPlanInfo newPlan = TreatmentPlanHelper.CreateViewerPlan( item.PlanInfo );
             // The copy's index is the list count taken before the add, so it becomes the last
             // entry; for a patient with three plans the copy gets index 3.
-            newPlan.SetIndex( data.GetPatientInfo().PlanList.Count );
-            newPlan.SetParentData( data.GetPatientInfo() );
-            data.GetPatientInfo().PlanList.Add( newPlan );
-            // The store is committed before the list view model inserts the item, so the view
-            // never shows a plan that has not been stored.
-            await data.GetPlanStore().CommitAsync();
+            newPlan.SetIndex( data.TreatmentData.PlanList.Count );
+            newPlan.SetParentData( data.TreatmentData );
+            data.TreatmentData.PlanList.Add( newPlan );
+            // A session keeps its plans in memory only, and the save job writes the whole plan
+            // list; there is no plan store to commit to.
+            // await data.GetPlanStore().CommitAsync();
             targetPlanItem = vm.InsertPlan( newPlan, item );
         }
         else if ( mode == EditMode.Edit )
@@ -129,7 +129,7 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
         // m_currentEditPlanItem and m_currentEditMode, which EditStart sets.
         await CommandInvoker.InvokeCommand( targetPlanItem.CreateActionCommand() );
         await CommandInvoker.InvokeCommand( new DisplayStateCommand( DisplayStateChangeKind.SingleView ) );
-        UpdateStepSelection( data.GetSelection() );
+        UpdateStepSelection( data.Display );
         await EditStart( data, vm, mode, targetPlanItem );
         await ApplyCurrentEditType( data );
         if ( runProgress )
@@ -161,7 +161,7 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
     /// <summary>
     /// 編集開始/開始シーケンス
     /// </summary>
-    private UniTask EditStart( ApiTarget data, TreatmentPlanListViewModel vm, EditMode mode, TreatmentPlanItemViewModel targetItem )
+    private UniTask EditStart( OrthoSession data, TreatmentPlanListViewModel vm, EditMode mode, TreatmentPlanItemViewModel targetItem )
     {
         //----- 前準備
         vm.ActiveButton = Talmero.App.Logic.ButtonType.Edit;
@@ -171,8 +171,8 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
 
         foreach ( TreatmentPlanItemViewModel item in vm.plans )
         {
-            item.PlanHeader.ShowPlanningButton.IsOn = false;
-            item.PlanHeader.ItemButton.Interactable = false;
+            item.PlanToggleButton.IsOn = false;
+            item.PlanHeader.AutoPlayToggle.Interactable = false;
         }
 
         m_currentEditMode = mode;
@@ -185,8 +185,8 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
 
         // Removing before adding keeps a single registration when editing is started again without
         // a finish in between; a second registration would run every selection update twice.
-        data.GetSelection().RemoveChangedListener( OnSelectionChanged );
-        data.GetSelection().AddChangedListener( OnSelectionChanged );
+        data.Display.SelectionChanged -= OnSelectionChanged;
+        data.Display.SelectionChanged += OnSelectionChanged;
 
         // The same remove-then-add pattern keeps exactly one handler per jaw toggle across
         // repeated edit starts.
@@ -197,8 +197,8 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
 
         // These commands are fire-and-forget, so EditStart completes before the canvases have
         // finished switching.
-        CommandInvoker.InvokeCommand( new ChangeCanvasCommand( CanvasName.TreatmentStepViewModel, true ) ).Forget();
-        CommandInvoker.InvokeCommand( new ChangeCanvasCommand( CanvasName.IPRSheetViewModel, true ) ).Forget();
+        CommandInvoker.InvokeCommand( new ChangeCanvasCommand( CanvasName.Gizmo, true ) ).Forget();
+        CommandInvoker.InvokeCommand( new ChangeCanvasCommand( CanvasName.EditIPR, true ) ).Forget();
         CommandInvoker.InvokeCommand( new EditIprCommand( EditIPRActionType.Toggle ) ).Forget();
         return UniTask.CompletedTask;
     }
@@ -206,10 +206,10 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
     /// <summary>
     /// 編集開始/終了シーケンス
     /// </summary>
-    private void EditFinish( ApiTarget data, TreatmentPlanListViewModel vm )
+    private void EditFinish( OrthoSession data, TreatmentPlanListViewModel vm )
     {
         //----- 後片付け
-        vm.ActiveButton = IsAnyItemVisibility( vm ) ? Talmero.App.Logic.ButtonType.Confirm : Talmero.App.Logic.ButtonType.Edit;
+        vm.ActiveButton = IsAnyItemVisibility( vm ) ? Talmero.App.Logic.ButtonType.SelectWithApprove : Talmero.App.Logic.ButtonType.Edit;
         vm.InteractableToggle.Interactable = true;
 
         // All edit state is reset here, so EditView returns early until a new EditStart runs, and
@@ -224,8 +224,8 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
 
         foreach ( TreatmentPlanItemViewModel item in vm.plans )
         {
-            item.PlanHeader.ItemButton.Interactable = true;
-            item.PlanHeader.ShowPlanningButton.IsOn = true;
+            item.PlanHeader.AutoPlayToggle.Interactable = true;
+            item.PlanToggleButton.IsOn = true;
         }
 
         //----- イベント登録削除
@@ -233,15 +233,15 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
         tvm.DisplayModeToggle.Interactable = true;
         tvm.AltDisplayToggle.Interactable = true;
 
-        data.GetSelection().RemoveChangedListener( OnSelectionChanged );
-        data.GetSelection().ClearDisplay();
+        data.Display.SelectionChanged -= OnSelectionChanged;
+        data.Display.ResetAndDeactivate();
 
         tvm.ModelTypeOneToggle.PropertyChanged -= UpperToggleChanged;
         tvm.ModelTypeTwoToggle.PropertyChanged -= LowerToggleChanged;
 
-        CommandInvoker.InvokeCommand( new ChangeCanvasCommand( CanvasName.TreatmentStepViewModel, false ) ).Forget();
+        CommandInvoker.InvokeCommand( new ChangeCanvasCommand( CanvasName.Gizmo, false ) ).Forget();
         CommandInvoker.InvokeCommand( new EditIprCommand( EditIPRActionType.Clear ) ).Forget();
-        CommandInvoker.InvokeCommand( new ChangeCanvasCommand( CanvasName.IPRSheetViewModel, false ) ).Forget();
+        CommandInvoker.InvokeCommand( new ChangeCanvasCommand( CanvasName.EditIPR, false ) ).Forget();
     }
 
     private bool IsAnyItemVisibility( TreatmentPlanListViewModel vm )
@@ -266,7 +266,7 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
         ToothGizmoViewModel2 toothGizmo = SingletonBase<ViewModelManager>.Instance.GetViewModel<ToothGizmoViewModel2>();
         AttachGizmo attachGizmo = SingletonBase<ViewModelManager>.Instance.GetViewModel<AttachGizmo>();
         bool flag = ( sender as TalmeroToggleVM ).IsOn;
-        AttachSelection selection = SingletonBase<AppContext>.Instance.GetApiTarget().GetSelection();
+        ToothSelector selection = SingletonBase<OrthoSessionManager>.Instance.GetFirst().Display;
         UpdateToothFocus( toothGizmo, selection, ModelType.Upper, flag );
         UpdateAttachFocus( attachGizmo, selection, ModelType.Upper, flag );
     }
@@ -276,12 +276,12 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
         ToothGizmoViewModel2 toothGizmo = SingletonBase<ViewModelManager>.Instance.GetViewModel<ToothGizmoViewModel2>();
         AttachGizmo attachGizmo = SingletonBase<ViewModelManager>.Instance.GetViewModel<AttachGizmo>();
         bool flag = ( sender as TalmeroToggleVM ).IsOn;
-        AttachSelection selection = SingletonBase<AppContext>.Instance.GetApiTarget().GetSelection();
+        ToothSelector selection = SingletonBase<OrthoSessionManager>.Instance.GetFirst().Display;
         UpdateToothFocus( toothGizmo, selection, ModelType.Lower, flag );
         UpdateAttachFocus( attachGizmo, selection, ModelType.Lower, flag );
     }
 
-    private void UpdateToothFocus( ToothGizmoViewModel2 gizmo, AttachSelection selection, ModelType type, bool on )
+    private void UpdateToothFocus( ToothGizmoViewModel2 gizmo, ToothSelector selection, ModelType type, bool on )
     {
         // This only acts when exactly one tooth is selected; multi-selection and empty selection
         // are ignored.
@@ -295,9 +295,9 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
         gizmo.ApplyToothSelectionCopy( selection, null );
     }
 
-    private void UpdateAttachFocus( AttachGizmo gizmo, AttachSelection selection, ModelType type, bool on )
+    private void UpdateAttachFocus( AttachGizmo gizmo, ToothSelector selection, ModelType type, bool on )
     {
-        if ( gizmo.CurrentAttachSource == null || gizmo.CurrentAttachSource.Tooth.Jaw != type ) return;
+        if ( gizmo.CurrentAttachSource == null || gizmo.CurrentAttachSource.SelectedTooth.Jaw != type ) return;
         if ( on )
         {
             UpdateStepSelection( selection );
@@ -309,7 +309,7 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
     /// <summary>
     /// 編集モード終了のシーケンス
     /// </summary>
-    private async UniTask EditPlanAccept( ApiTarget data, TreatmentPlanListViewModel vm )
+    private async UniTask EditPlanAccept( OrthoSession data, TreatmentPlanListViewModel vm )
     {
         TreatmentPlanItemViewModel planItem = m_currentEditPlanItem;
         // The trailing empty attach step is removed before EditFinish clears
@@ -323,7 +323,7 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
     /// <summary>
     /// 編集モード終了のシーケンス
     /// </summary>
-    private async UniTask EditPlanCancel( ApiTarget data, TreatmentPlanListViewModel vm )
+    private async UniTask EditPlanCancel( OrthoSession data, TreatmentPlanListViewModel vm )
     {
         TreatmentPlanItemViewModel planItem = m_currentEditPlanItem;
         // A cancelled Create deletes the copy that was made when editing started. A cancelled Edit
@@ -347,7 +347,7 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
     /// The current view-option toggles choose the type. Because m_currentEditType was reset to None
     /// by the last finish, a None result here makes EditView return without changes.
     /// </summary>
-    private async UniTask ApplyCurrentEditType( ApiTarget data )
+    private async UniTask ApplyCurrentEditType( OrthoSession data )
     {
         ViewOptionsViewModel options = SingletonBase<ViewModelManager>.Instance.GetViewModel<ViewOptionsViewModel>();
         EditType type = EditType.None;
@@ -365,7 +365,7 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
     /// <summary>
     /// 編集モードの移動量/アタッチメント変更シーケンス
     /// </summary>
-    private async UniTask EditView( ApiTarget data, EditType type )
+    private async UniTask EditView( OrthoSession data, EditType type )
     {
         // Re-requesting the active type is a no-op, so the step jump and display setup run only
         // when the type actually changes.
@@ -374,11 +374,11 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
             return;
         }
 
-        data.GetSelection().DetachAll();
+        data.Display.ResetAndDeactivate();
 
         // This always jumps to the last Movements step. FindLastStep returns null when the plan
         // has none, and the call then fails.
-        await CommandInvoker.InvokeCommand( FindLastStep( m_currentEditPlanItem, TreatmentStepType.Movements ).CreateStepAction() );
+        await CommandInvoker.InvokeCommand( FindLastStep( m_currentEditPlanItem, TreatmentStepType.Transform ).CreateStepAction() );
 
         ViewOptionsViewModel options = SingletonBase<ViewModelManager>.Instance.GetViewModel<ViewOptionsViewModel>();
         options.FirstViewToggle.IsOn = type == EditType.Movements;
@@ -386,31 +386,35 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
 
         if ( type == EditType.Movements )
         {
-            data.GetSelection().ShowMovementsColor( m_currentEditPlanItem.PlanHeader.CurrentStepIndex );
-            data.GetSelection().ShowMeasurementText( true );
-            data.GetSelection().ShowMovementText( true );
-            data.GetSelection().ShowWarpAction( true );
+            data.Display.BeginToothSelect( m_currentEditPlanItem.PlanHeader.SelectedStepIndex );
+            // ToothSelector has no measurement-text, movement-text or warp display, and nothing in
+            // this program draws them, so these three calls are left out.
+            // data.Display.ShowMeasurementText( true );
+            // data.Display.ShowMovementText( true );
+            // data.Display.ShowWarpAction( true );
             m_toothEditController.SetToothChartSource( options.MovementSettings );
-            m_toothEditController.ActivateToothInput( m_currentEditPlanItem.PlanHeader.CurrentStepIndex );
+            m_toothEditController.ActivateToothInput( m_currentEditPlanItem.PlanHeader.SelectedStepIndex );
             m_attachController.DisableMoveInput();
         }
         else if ( type == EditType.Attachments )
         {
-            data.GetSelection().ShowAttachShapeColor( m_currentEditPlanItem.PlanHeader.CurrentStepIndex );
-            data.GetSelection().ShowMeasurementText( true );
-            data.GetSelection().ShowMovementText( false );
-            data.GetSelection().ShowWarpAction( false );
+            data.Display.BeginAttachSelect( m_currentEditPlanItem.PlanHeader.SelectedStepIndex );
+            // ToothSelector has no measurement-text, movement-text or warp display, and nothing in
+            // this program draws them, so these three calls are left out.
+            // data.Display.ShowMeasurementText( true );
+            // data.Display.ShowMovementText( false );
+            // data.Display.ShowWarpAction( false );
             m_attachController.SetViewModel( options.AttachmentSettings );
             m_toothEditController.DeactivateToothInput();
             m_attachController.EnableMoveInput();
         }
         else
         {
-            data.GetSelection().ClearDisplay();
+            data.Display.ResetAndDeactivate();
             m_toothEditController.DeactivateToothInput();
             m_attachController.DisableMoveInput();
         }
-        UpdateSelectionPreview( data.GetSelection() );
+        UpdateSelectionPreview( data.Display );
         // The type is recorded only after the display has been set up, so an exception above
         // leaves the previous type in place and the switch can be retried.
         m_currentEditType = type;
@@ -433,22 +437,22 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
     /// Preview, tooth chart and step notification are refreshed in that order on every selection
     /// change while editing.
     /// </summary>
-    private void OnSelectionChanged( AttachSelection selection )
+    private void OnSelectionChanged( ToothSelector selection )
     {
-        if ( selection.GetSelectMode() == AttachSelection.SelectMode.ToothSelect )
+        if ( selection.Mode == ToothSelector.SelectMode.Tooth )
         {
-            TalmeroDebug.Log( string.Format( StringTable.GetString210(), selection.GetSelectedTeeth().FirstOrDefault() ) );
+            TalmeroDebug.Log( string.Format( StringTable.GetString210(), selection.SelectedTeeth.FirstOrDefault() ) );
         }
-        else if ( selection.GetSelectMode() == AttachSelection.SelectMode.AttachSelect )
+        else if ( selection.Mode == ToothSelector.SelectMode.Attach )
         {
-            TalmeroDebug.Log( string.Format( StringTable.GetString211(), selection.GetSelectedAttachments().FirstOrDefault() ) );
+            TalmeroDebug.Log( string.Format( StringTable.GetString211(), selection.SelectedAttachments.FirstOrDefault() ) );
         }
         UpdateSelectionPreview( selection );
         UpdateToothChartSelection( selection );
         UpdateStepSelection( selection );
     }
 
-    private void UpdateSelectionPreview( AttachSelection selection )
+    private void UpdateSelectionPreview( ToothSelector selection )
     {
         ViewOptionsViewModel options = SingletonBase<ViewModelManager>.Instance.GetViewModel<ViewOptionsViewModel>();
         if ( options == null )
@@ -457,23 +461,23 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
             return;
         }
 
-        if ( selection.GetSelectMode() == AttachSelection.SelectMode.ToothSelect )
+        if ( selection.Mode == ToothSelector.SelectMode.Tooth )
         {
-            List<ToothId> teeth = selection.GetSelectedTeeth().ToList();
+            List<ToothId> teeth = selection.SelectedTeeth.ToList();
             // FindSelectedRow is dereferenced without a check, so this assumes a row is selected
             // whenever teeth are selected during editing.
             TreatmentStepViewModel step = m_currentEditPlanItem.FindSelectedRow();
             TreatmentPlanHelper.ShowToothSelectionPreview( options.MovementSettings, step.StepInfo, teeth );
             return;
         }
-        if ( selection.GetSelectMode() == AttachSelection.SelectMode.AttachSelect )
+        if ( selection.Mode == ToothSelector.SelectMode.Attach )
         {
-            List<AttachRenderInfo> attachments = selection.GetSelectedAttachments().ToList();
+            List<ToothRenderData> attachments = selection.SelectedAttachments.ToList();
             TreatmentPlanHelper.UpdateAttachFieldState( options.AttachmentSettings, attachments.FirstOrDefault() );
         }
     }
 
-    private void UpdateToothChartSelection( AttachSelection selection )
+    private void UpdateToothChartSelection( ToothSelector selection )
     {
         ToothChartViewModel chart = SingletonBase<ViewModelManager>.Instance.GetViewModel<ToothChartViewModel>();
         if ( chart == null )
@@ -488,7 +492,7 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
         {
             pair.Value.SelectionToggle.IsOn = false;
         }
-        foreach ( ToothId id in selection.GetSelectedTeeth() )
+        foreach ( ToothId id in selection.SelectedTeeth )
         {
             ToothViewModel tooth = chart.GetToothViewModel( id );
             if ( tooth != null )
@@ -498,7 +502,7 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
         }
     }
 
-    private void UpdateStepSelection( AttachSelection selection )
+    private void UpdateStepSelection( ToothSelector selection )
     {
         if ( m_currentEditPlanItem == null )
         {
@@ -512,7 +516,7 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
     /// <summary>
     /// 編集モードの削除シーケンス
     /// </summary>
-    private async UniTask EditPlanDelete( ApiTarget data, TreatmentPlanListViewModel vm, TreatmentPlanItemViewModel item )
+    private async UniTask EditPlanDelete( OrthoSession data, TreatmentPlanListViewModel vm, TreatmentPlanItemViewModel item )
     {
         ResultMessageBox messageBox = MessageBoxFactory.CreateResultMessageBox();
         messageBox.SetInformation( StringTable.GetString144(), StringTable.GetString202() );
@@ -526,7 +530,7 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
         }
     }
 
-    private async UniTask DeletePlan( ApiTarget data, TreatmentPlanListViewModel vm, TreatmentPlanItemViewModel item )
+    private async UniTask DeletePlan( OrthoSession data, TreatmentPlanListViewModel vm, TreatmentPlanItemViewModel item )
     {
         // Only copies that have a parent can be deleted; original plans are refused with an error.
         if ( !item.HasParent || item.ParentPlan == null )
@@ -541,12 +545,12 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
             await CommandInvoker.InvokeCommand( item.ParentPlan.CreateActionCommand() );
         }
         vm.RemovePlan( item.PlanInfo );
-        data.GetPatientInfo().PlanList.Remove( item.PlanInfo );
-        // The plan is removed from both the view model and the patient list before it is disposed,
-        // and only then is the store committed.
+        data.TreatmentData.PlanList.Remove( item.PlanInfo );
+        // The plan is removed from both the view model and the patient list before it is disposed.
+        // There is no plan store to commit to; the save job writes the plan list.
         item.PlanInfo.Dispose();
-        data.GetPlanStore().Commit();
-        vm.ActiveButton = IsAnyItemVisibility( vm ) ? Talmero.App.Logic.ButtonType.Confirm : Talmero.App.Logic.ButtonType.Edit;
+        // data.GetPlanStore().Commit();
+        vm.ActiveButton = IsAnyItemVisibility( vm ) ? Talmero.App.Logic.ButtonType.SelectWithApprove : Talmero.App.Logic.ButtonType.Edit;
     }
 
     private enum EditMode

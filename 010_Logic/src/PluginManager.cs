@@ -129,15 +129,15 @@ public class OrthoImportHandler : CaseFileBase, ICommandHandler<FlagCommand>
             return;
         }
 
-        // Only the Web and Oms variants can apply data; any other variant logs and stops before
+        // Only the PMS and OMS variants can apply data; any other variant logs and stops before
         // the view is touched.
-        if (ApiSettings.ApiVariant() == ApiVariant.Web)
+        if (ApiSettings.ApiVariant() == ApiVariant.PMS)
         {
-            SingletonBase<AppContext>.Instance.ApplyPmsData(wkData, ApiSettings.PatientId(), ApiSettings.AlternateApiName());
+            SingletonBase<OrthoSessionManager>.Instance.TryAddVariantOne(wkData, ApiSettings.PatientId(), ApiSettings.AlternateApiName());
         }
-        else if (ApiSettings.ApiVariant() == ApiVariant.Oms)
+        else if (ApiSettings.ApiVariant() == ApiVariant.OMS)
         {
-            SingletonBase<AppContext>.Instance.ApplyOmsData(wkData, ApiSettings.StandardApiName());
+            SingletonBase<OrthoSessionManager>.Instance.TryAddVariantTwo(wkData, ApiSettings.StandardApiName());
         }
         else
         {
@@ -148,17 +148,18 @@ public class OrthoImportHandler : CaseFileBase, ICommandHandler<FlagCommand>
         // 그림이 저장되는 폴더를 조정하기 위해서 여기에 둔다.
         SingletonBase<AttachManager>.Instance.SetCustomAttachDirectory(wkData.CustomAttachDirectory);
 
-        var apiTarget = SingletonBase<AppContext>.Instance.GetApiTarget();
-        apiTarget.Prepare();
-        // The preprocess level must be set before PreprocessAsync, and view models are bound only
-        // after it completes.
-        apiTarget.GetRenderTarget().SetPreprocessLevel(5);
+        var apiTarget = SingletonBase<OrthoSessionManager>.Instance.GetFirst();
+        // A session needs no preparation of its own; its view manager is set up below.
+        // apiTarget.Prepare();
+        // The five display slots must exist before LoadTreatmentAsync, and view models are bound
+        // only after it completes.
+        apiTarget.Context.AddSlots(5);
 
-        await apiTarget.GetRenderTarget().PreprocessAsync();
+        await apiTarget.Context.LoadTreatmentAsync();
 
         // 데이터 전달
-        SingletonBase<ViewModelManager>.Instance.GetViewModel<ScreenLayerViewModel>().BindController(apiTarget.GetRenderTarget());
-        SingletonBase<ViewModelManager>.Instance.GetViewModel<InterproximalGapViewModel>().BindController(apiTarget.GetRenderTarget());
+        SingletonBase<ViewModelManager>.Instance.GetViewModel<ScreenLayerViewModel>().BindController(apiTarget.Context);
+        SingletonBase<ViewModelManager>.Instance.GetViewModel<InterproximalGapViewModel>().BindController(apiTarget.Context);
 
         var treatmentPlanModel = SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentPlanListViewModel>();
         // Plans are added in the order of the parsed plan list.
@@ -189,7 +190,7 @@ public class OrthoImportHandler : CaseFileBase, ICommandHandler<FlagCommand>
             // Up to 5 delete attempts, passing 50 between them; a folder already gone counts as
             // success, any other result stops the update and keeps the old hash.
             var result = IOUtils.DeleteFolderRetry(ptInfoReaderDir, 5, 50, false);
-            if (result != IOResult.Success && result != IOResult.NotFound)
+            if (result != IOResult.Success && result != IOResult.NotExist)
             {
                 TalmeroDebug.LogError(string.Format(StringTable.GetString116(), result));
 
@@ -206,17 +207,17 @@ public class OrthoImportHandler : CaseFileBase, ICommandHandler<FlagCommand>
 
     async UniTask<bool> DownloadWkFileAsync(string wkFilePath)
     {
-        if (ApiSettings.ApiVariant() == ApiVariant.Web)
+        if (ApiSettings.ApiVariant() == ApiVariant.PMS)
         {
             return await DownloadPmsFile(wkFilePath, ApiSettings.PatientId(), ApiSettings.AlternateApiName());
         }
 
-        if (ApiSettings.ApiVariant() == ApiVariant.Oms)
+        if (ApiSettings.ApiVariant() == ApiVariant.OMS)
         {
             return await DownloadOmsFile(wkFilePath, ApiSettings.StandardApiName());
         }
 
-        // Variants other than Web and Oms never download, so the caller reports a failed download.
+        // Variants other than PMS and OMS never download, so the caller reports a failed download.
         return false;
     }
 
@@ -227,7 +228,7 @@ public class OrthoImportHandler : CaseFileBase, ICommandHandler<FlagCommand>
     {
         var treatmentPlanModel = SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentPlanListViewModel>();
 
-        if (ApiSettings.ApiVariant() == ApiVariant.Oms)
+        if (ApiSettings.ApiVariant() == ApiVariant.OMS)
         {
             var (result, patientInfo, _) = await SingletonBase<TalmeroOMSApiManager>.Instance.GetCaseDetailAsync(ApiSettings.StandardApiName());
             if (result == OMSRestResult.Success)
@@ -241,7 +242,7 @@ public class OrthoImportHandler : CaseFileBase, ICommandHandler<FlagCommand>
                 treatmentPlanModel.SetPatientHeader(StringTable.GetString115(), StringTable.GetString115(), StringTable.GetString115());
             }
         }
-        else if (ApiSettings.ApiVariant() == ApiVariant.Web)
+        else if (ApiSettings.ApiVariant() == ApiVariant.PMS)
         {
             var (result, patientInfo) = await SingletonBase<TalmeroPMSApiManager>.Instance.GetPatientAsync(ApiSettings.PatientId());
             if (result == PMSRestResult.Success)

@@ -8,7 +8,6 @@ using Talmero.Render;
 
 using Talmero.App;
 using Talmero.App.Logic;
-using Talmero.App.Logic.Core;
 
 using StringTables;
 
@@ -162,10 +161,10 @@ public class ProgressCommandHandler : CaseFileBase,
     private async UniTask SaveData()
     {
         // 接続先の取得
-        ApiTarget apiTarget = AppContext.Instance.GetApiTarget();
+        OrthoSession apiTarget = SingletonBase<OrthoSessionManager>.Instance.GetFirst();
 
         // オーダ中の治療計画を取得
-        SellafenOrthoData sellafenData = apiTarget.GetSellafenOrthoData();
+        SellafenOrthoData sellafenData = apiTarget.Data;
 
         // An empty path from the API target falls back to a fixed folder name, so dataDir is never
         // built from an empty segment.
@@ -249,22 +248,22 @@ public class ProgressCommandHandler : CaseFileBase,
 
         // ファイルアップロード
         bool fileResult = false;
-        // Only the WK and PtBws variants upload; any other variant leaves fileResult false and is
+        // Only the PMS and OMS variants upload; any other variant leaves fileResult false and is
         // reported as an upload failure.
-        if (ApiSettings.ApiVariant() == ApiVariant.WK)
+        if (ApiSettings.ApiVariant() == ApiVariant.PMS)
         {
             fileResult =
                 await UploadPmsFile(
                     wkZipFilePath,
-                    apiTarget.GetPatientNo(),
-                    apiTarget.GetPlanNo());
+                    apiTarget.Name,
+                    apiTarget.Code);
         }
-        else if (ApiSettings.ApiVariant() == ApiVariant.PtBws)
+        else if (ApiSettings.ApiVariant() == ApiVariant.OMS)
         {
             fileResult =
                 await UploadOmsFile(
                     wkZipFilePath,
-                    apiTarget.GetOrderNo());
+                    apiTarget.Key);
         }
 
         if (!fileResult)
@@ -278,13 +277,11 @@ public class ProgressCommandHandler : CaseFileBase,
         // The uploaded zip is moved aside with up to 5 retries, 50 ms apart, overwriting any
         // earlier copy.
         var moveResult = IOUtils.MoveFileRetry(
-            sourcePath: wkZipFilePath,
-            destPath: wktmpZipFilePath,
+            soureFile: wkZipFilePath,
+            destinationFile: wktmpZipFilePath,
             retryCount: 5,
-            delayMilliseconds: 50,
-            overWrite: true, 
-            deleteEmptyDirectory: true,
-            useSetIncrement: false
+            sleepTimeMS: 50,
+            overwrite: true
             );
         // On a failed move no hash is written, so the hash file keeps describing the previous
         // moved zip.
@@ -294,7 +291,7 @@ public class ProgressCommandHandler : CaseFileBase,
             return;
         }
         // The hash is taken from the moved copy, the file that now sits at the tmp path.
-        var wkzipHash = IOUtils.GetFileHash(wktmpZipFilePath);
+        var wkzipHash = IOUtils.GetFileHash(wktmpZipFilePath, HashType.SHA256);
         File.WriteAllText(wkHashFilePath, wkzipHash);//ハッシュファイルの保存
     }
 

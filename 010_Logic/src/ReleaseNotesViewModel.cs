@@ -29,7 +29,7 @@ public class ReleaseNotesViewModel : TalmeroViewModel {
 	/// <summary>
 	/// Progress is a fraction from 0 to 1; for example, 0.25 means a quarter done.
 	/// </summary>
-	public readonly TalmeroSliderVM ProgressSlider = new TalmeroSliderVM() { ValueFormat = NumericType.DecimalPoint, MaxValue = 1, MinValue = 0, Value = 0 };
+	public readonly TalmeroSliderVM ProgressSlider = new TalmeroSliderVM() { ValueFormat = NumericType.Float, MaxValue = 1, MinValue = 0, Value = 0 };
 	public const string ReleaseNotesUrl = "https://releasenotes.example/release-notes";
 	public ReleaseNotesViewModel() {
 		// The screen starts hidden.

@@ -27,20 +27,20 @@ public class ToggleFunctionCommandHandler : ICommandHandler<ToggleFunctionComman
     {
         // The render target is looked up once, before the feature checks, so it is fetched even
         // when no branch matches.
-        var renderTarget = command.Presenter.GetRenderTarget();
+        var renderTarget = command.Presenter.Context;
 
         if (command.Function == FunctionType.Attachment)
         {
             command.Model.AttachmentToggle.IsOn = command.Enabled;
             // The toggle must be set before the view flags are read, since the flags are derived
             // from the model's toggles.
-            renderTarget.SetViewType(TreatmentHelpers.GetViewFlags(command.Model));
+            renderTarget.ApplyViewToAllSlots(TreatmentHelpers.GetViewFlags(command.Model));
         }
         
         if (command.Function == FunctionType.Pontic)
         {
             command.Model.PonticToggle.IsOn = command.Enabled;
-            renderTarget.SetViewType(TreatmentHelpers.GetViewFlags(command.Model));
+            renderTarget.ApplyViewToAllSlots(TreatmentHelpers.GetViewFlags(command.Model));
         }
         
         if (command.Function == FunctionType.IPR)
@@ -49,7 +49,7 @@ public class ToggleFunctionCommandHandler : ICommandHandler<ToggleFunctionComman
             // Reduction also shows or hides the screen layers, keeping them in step with the
             // toggle.
             SingletonBase<ViewModelManager>.Instance.GetViewModel<ScreenLayerViewModel>().SetLayersVisible(command.Enabled);
-            renderTarget.SetViewType(TreatmentHelpers.GetViewFlags(command.Model));
+            renderTarget.ApplyViewToAllSlots(TreatmentHelpers.GetViewFlags(command.Model));
         }
         
         if (command.Function == FunctionType.TeethMovement)
@@ -64,13 +64,13 @@ public class ToggleFunctionCommandHandler : ICommandHandler<ToggleFunctionComman
         if (command.Function == FunctionType.Occlusion)
         {
             command.Model.OcclusionToggle.IsOn = command.Enabled;
-            renderTarget.SetViewType(TreatmentHelpers.GetViewFlags(command.Model));
+            renderTarget.ApplyViewToAllSlots(TreatmentHelpers.GetViewFlags(command.Model));
         }
         
         if (command.Function == FunctionType.Unerupted)
         {
             command.Model.UneruptedToggle.IsOn = command.Enabled;
-            renderTarget.SetViewType(TreatmentHelpers.GetViewFlags(command.Model));
+            renderTarget.ApplyViewToAllSlots(TreatmentHelpers.GetViewFlags(command.Model));
         }
 
         // Every branch runs synchronously, so the task is already complete.

@@ -117,8 +117,8 @@ public class SimulationViewModel : TalmeroViewModel
 			for (int i = 0; i < stage.stepList.Count; i++)
 			{
 				TreatmentStepInfo step = stage.stepList[i];
-				bool isInitial = step.stepStatus == TreatmentStepType.Initial;
-				bool isNormal = step.stepStatus == TreatmentStepType.Normal;
+				bool isInitial = step.stepStatus == TreatmentStepType.Origin;
+				bool isNormal = step.stepStatus == TreatmentStepType.Transform;
 				if (!isInitial && !isNormal)
 				{
 					continue;
@@ -138,7 +138,7 @@ public class SimulationViewModel : TalmeroViewModel
 				// Index is set after Add, so listeners of the collection change see the item
 				// before its index and label are set.
 				stepVM.Index = stepIdx;
-				stepVM.ChangedJaws = ModelType.None;
+				stepVM.ChangedJaws = ModelType.Unknown;
 				stepVM.DisplayJaws = ModelType.Upper | ModelType.Lower;
 				stepIdx++;
 			}
@@ -157,7 +157,7 @@ public class SimulationViewModel : TalmeroViewModel
 			TreatmentStepInfo prevStep = _steps[i - 1].StepInfo;
 			TreatmentStepInfo curStep = _steps[i].StepInfo;
 
-			ModelType changedJaws = ModelType.None;
+			ModelType changedJaws = ModelType.Unknown;
 			if (HasToothChanges(prevStep, curStep, ModelType.Upper))
 			{
 				changedJaws |= ModelType.Upper;

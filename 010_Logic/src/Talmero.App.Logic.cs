@@ -116,14 +116,14 @@ public class TreatmentViewModel : TalmeroViewModel
     {
         // Starts from None so that hiding both jaws sends an empty model type rather than keeping
         // an earlier one.
-        ModelType modelType = ModelType.None;
+        ModelType modelType = ModelType.Unknown;
         if (ModelTypeTwoToggle.IsOn)
         {
-            modelType |= ModelType.BottomJaw;
+            modelType |= ModelType.Lower;
         }
         if (ModelTypeOneToggle.IsOn == false)
         {
-            modelType |= ModelType.UpperJaw;
+            modelType |= ModelType.Upper;
         }
         return new DisplayStateCommand(modelType);
     }
@@ -134,14 +134,14 @@ public class TreatmentViewModel : TalmeroViewModel
     /// </summary>
     ICommand ModelTypeTwoToggleClickCommand()
     {
-        ModelType modelType = ModelType.None;
+        ModelType modelType = ModelType.Unknown;
         if (ModelTypeOneToggle.IsOn)
         {
-            modelType |= ModelType.UpperJaw;
+            modelType |= ModelType.Upper;
         }
         if (ModelTypeTwoToggle.IsOn == false)
         {
-            modelType |= ModelType.BottomJaw;
+            modelType |= ModelType.Lower;
         }
         return new DisplayStateCommand(modelType);
     }
@@ -155,7 +155,7 @@ public class TreatmentViewModel : TalmeroViewModel
         // The model type is set before the camera view because the sequence runs in order. Bottom
         // view shows the upper jaw only.
         CommandSequence sequence = new CommandSequence(
-            new DisplayStateCommand(ModelType.UpperJaw),
+            new DisplayStateCommand(ModelType.Upper),
             new DisplayStateCommand(DisplayStateChangeKind.ViewBottom)
         );
         return sequence;
@@ -169,7 +169,7 @@ public class TreatmentViewModel : TalmeroViewModel
     {
         // Top view shows the bottom jaw only, set before the camera moves.
         CommandSequence sequence = new CommandSequence(
-            new DisplayStateCommand(ModelType.BottomJaw),
+            new DisplayStateCommand(ModelType.Lower),
             new DisplayStateCommand(DisplayStateChangeKind.ViewTop)
             );
         return sequence;
@@ -180,7 +180,7 @@ public class TreatmentViewModel : TalmeroViewModel
         // Right, front, back and left views all switch to the Mesh model type before moving the
         // camera.
         CommandSequence sequence = new CommandSequence(
-            new DisplayStateCommand(ModelType.Mesh),
+            new DisplayStateCommand(ModelType.Both),
             new DisplayStateCommand(DisplayStateChangeKind.ViewRight)
         );
         return sequence;
@@ -189,7 +189,7 @@ public class TreatmentViewModel : TalmeroViewModel
     ICommand FrontViewButtonClickCommand()
     {
         CommandSequence sequence = new CommandSequence(
-            new DisplayStateCommand(ModelType.Mesh),
+            new DisplayStateCommand(ModelType.Both),
             new DisplayStateCommand(DisplayStateChangeKind.ViewFront)
         );
         return sequence;
@@ -198,7 +198,7 @@ public class TreatmentViewModel : TalmeroViewModel
     ICommand BackViewButtonClickCommand()
     {
         CommandSequence sequence = new CommandSequence(
-            new DisplayStateCommand(ModelType.Mesh),
+            new DisplayStateCommand(ModelType.Both),
             new DisplayStateCommand(DisplayStateChangeKind.ViewBack)
         );
         return sequence;
@@ -207,7 +207,7 @@ public class TreatmentViewModel : TalmeroViewModel
     ICommand LeftViewButtonClickCommand()
     {
         CommandSequence sequence = new CommandSequence(
-            new DisplayStateCommand(ModelType.Mesh),
+            new DisplayStateCommand(ModelType.Both),
             new DisplayStateCommand(DisplayStateChangeKind.ViewLeft)
         );
         return sequence;
@@ -217,13 +217,13 @@ public class TreatmentViewModel : TalmeroViewModel
     {
         // IsOn is read as the state before the click. A toggle that is on therefore returns to
         // Default, and one that is off enters its mode.
-        return new DisplayStateCommand(DisplayModeToggle.IsOn ? DisplayStateChangeKind.Default : DisplayStateChangeKind.DisplayMode);
+        return new DisplayStateCommand(DisplayModeToggle.IsOn ? DisplayStateChangeKind.SingleView : DisplayStateChangeKind.MultiView);
     }
 
     ICommand AltDisplayToggleClickCommand()
     {
         // Same inversion as the display mode toggle, with AltDisplay as the alternate state.
-        return new DisplayStateCommand(AltDisplayToggle.IsOn ? DisplayStateChangeKind.Default : DisplayStateChangeKind.AltDisplay);
+        return new DisplayStateCommand(AltDisplayToggle.IsOn ? DisplayStateChangeKind.SingleView : DisplayStateChangeKind.DualView);
     }
 
     /// <summary>
@@ -322,35 +322,35 @@ public class TreatmentViewModel : TalmeroViewModel
         ICommand command = null;
         // At most one branch runs per key. A key whose button or toggle is not interactable
         // produces no command.
-        if (key_target == HeaderFunctionKey.F1 && ModelTypeOneToggle.Interactable)
+        if (key_target == HeaderFunctionKey.UpperOnOff && ModelTypeOneToggle.Interactable)
         {
             command = ModelTypeOneToggleClickCommand();
         }
-        else if (key_target == HeaderFunctionKey.F3 && BottomViewButton.Interactable)
+        else if (key_target == HeaderFunctionKey.UpperBottomView && BottomViewButton.Interactable)
         {
             command = BottomViewButtonClickCommand();
         }
-        else if (key_target == HeaderFunctionKey.F2 && ModelTypeTwoToggle.Interactable)
+        else if (key_target == HeaderFunctionKey.LowerOnOff && ModelTypeTwoToggle.Interactable)
         {
             command = ModelTypeTwoToggleClickCommand();
         }
-        else if (key_target == HeaderFunctionKey.F8 && TopViewButton.Interactable)
+        else if (key_target == HeaderFunctionKey.LowerTopView && TopViewButton.Interactable)
         {
             command = TopViewButtonClickCommand();
         }
-        else if (key_target == HeaderFunctionKey.F4 && RightViewButton.Interactable)
+        else if (key_target == HeaderFunctionKey.Right && RightViewButton.Interactable)
         {
             command = RightViewButtonClickCommand();
         }
-        else if (key_target == HeaderFunctionKey.F5 && FrontViewButton.Interactable)
+        else if (key_target == HeaderFunctionKey.Front && FrontViewButton.Interactable)
         {
             command = FrontViewButtonClickCommand();
         }
-        else if (key_target == HeaderFunctionKey.F6 && BackViewButton.Interactable)
+        else if (key_target == HeaderFunctionKey.Back && BackViewButton.Interactable)
         {
             command = BackViewButtonClickCommand();
         }
-        else if (key_target == HeaderFunctionKey.F7 && LeftViewButton.Interactable)
+        else if (key_target == HeaderFunctionKey.Left && LeftViewButton.Interactable)
         {
             command = LeftViewButtonClickCommand();
         }

@@ -19,7 +19,7 @@ public class ThemeLocaleCommandHandler :
     /// </summary>
     public UniTask Handle(ThemeLocaleCommand command)
     {
-        var config = AppData.Instance.GetAppConfig();
+        var config = AppData.Instance.Config;
         // Both differences are measured before the config is overwritten, since after assignment
         // they would always compare equal.
         bool switchLocale = config.locale != command.Locale;

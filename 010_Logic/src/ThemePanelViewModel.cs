@@ -89,7 +89,7 @@ public class ThemePanelViewModel : TalmeroViewModel
 
 	public void ShowPanel()
 	{
-		var curConfig = SingletonBase<AppData>.Instance.gm();
+		var curConfig = SingletonBase<AppData>.Instance.Config;
 
 		// A configured locale that is not in the list gives -1, which is mapped to the first
 		// entry.

@@ -204,7 +204,7 @@ public class ToothEditController
         TreatmentToothEditFunctionKey functionKey = (TreatmentToothEditFunctionKey)key;
         switch (functionKey)
         {
-            case TreatmentToothEditFunctionKey.左平:
+            case TreatmentToothEditFunctionKey.LeftCtrl:
                 if (state == TalmeroInputStatus.Down)
                 {
                     this.IsFlipXZ = true;
@@ -214,7 +214,7 @@ public class ToothEditController
                     this.IsFlipXZ = false;
                 }
                 break;
-            case TreatmentToothEditFunctionKey.右平:
+            case TreatmentToothEditFunctionKey.LeftAlt:
                 if (state == TalmeroInputStatus.Down)
                 {
                     this.IsFlipYZBoolean = true;
@@ -224,10 +224,10 @@ public class ToothEditController
                     this.IsFlipYZBoolean = false;
                 }
                 break;
-            case TreatmentToothEditFunctionKey.上移:
-            case TreatmentToothEditFunctionKey.下移:
-            case TreatmentToothEditFunctionKey.后窜:
-            case TreatmentToothEditFunctionKey.前窜:
+            case TreatmentToothEditFunctionKey.UpArrow:
+            case TreatmentToothEditFunctionKey.DownArrow:
+            case TreatmentToothEditFunctionKey.LeftArrow:
+            case TreatmentToothEditFunctionKey.RightArrow:
                 OnKeysKeyItemChanged(functionKey, state);
                 break;
         }
@@ -266,7 +266,7 @@ public class ToothEditController
             inputingTick = nowTick;
             ProcessInGlobalPosKeyEditComm(functionKey);
         }
-        else if (state == TalmeroInputStatus.Repeat)
+        else if (state == TalmeroInputStatus.Held)
         {
             // Repeats from a key other than the one last pressed are dropped, so only one key
             // drives continuous editing.
@@ -306,12 +306,12 @@ public class ToothEditController
     /// <param name="functionKey">功能键</param>
     private void ProcessInGlobalPosKeyEditComm(TreatmentToothEditFunctionKey functionKey)
     {
-        ApiTarget tVD = SingletonBase<AppContext>.Instance.GetCurTarget();
+        OrthoSession tVD = SingletonBase<OrthoSessionManager>.Instance.GetFirst();
         if (tVD == null) return;
-        AttachSelection tSelectionManager = tVD.GetSelection();
+        ToothSelector tSelectionManager = tVD.Display;
         // Only teeth picked in selection mode are edited. Other modes ignore the keys.
-        if (tSelectionManager.GetSelectMode() != AttachSelection.SelectMode.Selection) return; //【只处理选中模式下的编辑】
-        IReadOnlyList<ToothId> toothIdList = tSelectionManager.GetSelectedToothIds();
+        if (tSelectionManager.Mode != ToothSelector.SelectMode.Tooth) return; //【只处理选中模式下的编辑】
+        IReadOnlyList<ToothId> toothIdList = tSelectionManager.SelectedTeeth;
         if (toothIdList.Count == 0) return; //【无编辑对象，直接返回】
 
         TreatmentStepViewModel rootVM = SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentPlanListViewModel>()?.GetActiveRow();
@@ -332,16 +332,16 @@ public class ToothEditController
             Vector3d selectedDir;
             switch (functionKey)
             {
-                case TreatmentToothEditFunctionKey.前窜:
+                case TreatmentToothEditFunctionKey.RightArrow:
                     selectedDir = axisX;
                     break;
-                case TreatmentToothEditFunctionKey.下移:
+                case TreatmentToothEditFunctionKey.DownArrow:
                     selectedDir = axisY * -1;
                     break;
-                case TreatmentToothEditFunctionKey.上移:
+                case TreatmentToothEditFunctionKey.UpArrow:
                     selectedDir = axisY;
                     break;
-                // The default branch handles 后窜 here, so its direction is -axisX.
+                // The default branch handles LeftArrow here, so its direction is -axisX.
                 default:
                     selectedDir = axisX * -1;
                     break;
@@ -351,15 +351,15 @@ public class ToothEditController
         }
         else if (IsFlipXZ) //处理单牙旋转
         {
-            // Rotation applies only when exactly one tooth is selected, and only the 前窜 and 后窜
+            // Rotation applies only when exactly one tooth is selected, and only the RightArrow and LeftArrow
             // keys rotate.
             if (toothIdList.Count != 1) return;
-            if (!(functionKey == TreatmentToothEditFunctionKey.后窜 || functionKey == TreatmentToothEditFunctionKey.前窜))
+            if (!(functionKey == TreatmentToothEditFunctionKey.LeftArrow || functionKey == TreatmentToothEditFunctionKey.RightArrow))
             {
                 return;
             }
 
-            Vector3d selectedDir = functionKey == TreatmentToothEditFunctionKey.前窜 ? axisZ : axisZ * -1;
+            Vector3d selectedDir = functionKey == TreatmentToothEditFunctionKey.RightArrow ? axisZ : axisZ * -1;
             ConditionFlipXZProcess(rootVM.StepInfo, toothIdList[0], selectedDir);
         }
     }
@@ -593,14 +593,14 @@ public class ToothEditController
     /// <returns>移动命令，如果未处于选择模式或无选中的牙则返回 null</returns>
     private ICommand VecGMove(float newValue, float oldValue, TreatmentMoveType type)
     {
-        ApiTarget tVD = SingletonBase<AppContext>.Instance.GetCurTarget();
+        OrthoSession tVD = SingletonBase<OrthoSessionManager>.Instance.GetFirst();
         // A null result means no command is run for this value change, because there is no target,
         // no selection mode, or no selected tooth.
         if (tVD == null) return null;
-        if (tVD.GetSelection().GetSelectMode() != AttachSelection.SelectMode.Selection) return null;
+        if (tVD.Display.Mode != ToothSelector.SelectMode.Tooth) return null;
         // The selection is copied into a list so the command keeps the teeth that were selected at
         // this moment.
-        var toothIdList = tVD.GetSelection().GetSelectedToothIds().ToList();
+        var toothIdList = tVD.Display.SelectedTeeth.ToList();
         if (toothIdList.Count == 0) return null;
 
         // With one tooth the box value is set directly. With several teeth, each tooth receives

@@ -102,7 +102,7 @@ public class ToothGizmoViewModel2 : TalmeroViewModelSimple {
     if (hoveredHandle is null) return;
     // A handle that is still held keeps the locked look after the pointer leaves it.
     var anchor = hoveredHandle == activeHandle;
-    hoveredHandle.MeshSelect = anchor ? MeshSelectState.Locked : MeshSelectState.None;
+    hoveredHandle.MeshSelect = anchor ? MeshSelectState.Selected : MeshSelectState.Normal;
     hoveredHandle = null;
   }
 
@@ -110,19 +110,19 @@ public class ToothGizmoViewModel2 : TalmeroViewModelSimple {
     if (hoveredHandle == yField) return;
     ClearHover();
     hoveredHandle = yField;
-    var anchor = hoveredHandle == activeHandle ? MeshSelectState.Locked : MeshSelectState.Selected;
+    var anchor = hoveredHandle == activeHandle ? MeshSelectState.Selected : MeshSelectState.Hover;
     hoveredHandle.MeshSelect = anchor;
   }
 
   private void SetActiveHandle(ToothGizmoViewModel yField) {
     if (activeHandle == yField) return;
     if (activeHandle is not null) {
-      activeHandle.MeshSelect = MeshSelectState.None;
+      activeHandle.MeshSelect = MeshSelectState.Normal;
     }
 
     activeHandle = yField;
     if (activeHandle != null) {
-      activeHandle.MeshSelect = MeshSelectState.Locked;
+      activeHandle.MeshSelect = MeshSelectState.Selected;
       activeHandle.Visible = true;
       // The press position is recorded before BeginDrag so the drag snapshot matches the moment of
       // the press.
@@ -154,8 +154,8 @@ public class ToothGizmoViewModel2 : TalmeroViewModelSimple {
     ResetHandles();
   }
 
-  public void ApplyToothSelectionCopy(AttachSelection selection, TreatmentStepInfo tsi) {
-    var teeth = selection.GetSelectedTeeth();
+  public void ApplyToothSelectionCopy(ToothSelector selection, TreatmentStepInfo tsi) {
+    var teeth = selection.SelectedTeeth;
     // The gizmo is offered for exactly one tooth with a step; otherwise it is hidden and the
     // earlier selection and step are kept.
     if (teeth.Count == 1 && tsi != null) {
@@ -194,8 +194,8 @@ public class ToothGizmoViewModel2 : TalmeroViewModelSimple {
     ResetHandles();
   }
 
-  public void ApplyToothSelection(AttachSelection selection, TreatmentStepInfo tsi) {
-    var teeth = selection.GetSelectedTeeth();
+  public void ApplyToothSelection(ToothSelector selection, TreatmentStepInfo tsi) {
+    var teeth = selection.SelectedTeeth;
     if (teeth.Count == 1 && tsi != null) {
       Show();
     } else {
@@ -220,9 +220,9 @@ public class ToothGizmoViewModel2 : TalmeroViewModelSimple {
     // Visibility is frozen while a handle is held, so handles do not vanish mid-drag.
     if (!autoHideGizmos || !Visible || activeHandle is not null) return;
     var forward = TalmeroCameraManager.Instance.MainCamera.Forward;
-    var axisX = GizmoTransform.MultiplyVector(ref Vector3d.AxisX).Normalized;
-    var axisY = GizmoTransform.MultiplyVector(ref Vector3d.AxisY).Normalized;
-    var axisZ = GizmoTransform.MultiplyVector(ref Vector3d.AxisZ).Normalized;
+    var axisX = GizmoTransform.MultiplyVector(Vector3d.AxisX).Normalized;
+    var axisY = GizmoTransform.MultiplyVector(Vector3d.AxisY).Normalized;
+    var axisZ = GizmoTransform.MultiplyVector(Vector3d.AxisZ).Normalized;
     var dotY = Math.Abs(Vector3d.Dot(axisY, forward));
     var dotX = Math.Abs(Vector3d.Dot(axisX, forward));
     var dotZ = Math.Abs(Vector3d.Dot(axisZ, forward));
@@ -246,9 +246,9 @@ public class ToothGizmoViewModel2 : TalmeroViewModelSimple {
   public void UpdateHandleVisibilityFromView() {
     if (!autoHideGizmos || !Visible || activeHandle is not null) return;
     var forward = TalmeroCameraManager.Instance.MainCamera.Forward;
-    var axisX = GizmoTransform.MultiplyVector(ref Vector3d.AxisX).Normalized;
-    var axisY = GizmoTransform.MultiplyVector(ref Vector3d.AxisY).Normalized;
-    var axisZ = GizmoTransform.MultiplyVector(ref Vector3d.AxisZ).Normalized;
+    var axisX = GizmoTransform.MultiplyVector(Vector3d.AxisX).Normalized;
+    var axisY = GizmoTransform.MultiplyVector(Vector3d.AxisY).Normalized;
+    var axisZ = GizmoTransform.MultiplyVector(Vector3d.AxisZ).Normalized;
     var dotY = Math.Abs(Vector3d.Dot(axisY, forward));
     var dotX = Math.Abs(Vector3d.Dot(axisX, forward));
     var dotZ = Math.Abs(Vector3d.Dot(axisZ, forward));
@@ -314,8 +314,8 @@ public class ToothGizmoViewModel2 : TalmeroViewModelSimple {
     var vmin = double.MaxValue;
     var vmax = double.MinValue;
 
-    var axis = gen.MultiplyVector(ref Vector3d.AxisX).Normalized;
-    var dragPoint = gen.Multiply3x4(ref Vector3d.Zero);
+    var axis = gen.MultiplyVector(Vector3d.AxisX).Normalized;
+    var dragPoint = gen.Multiply3x4(Vector3d.Zero);
     foreach (var vertId in mesh.VertexIter()) {
       var v = mesh.GetVertex(vertId);
       var v2 = v - dragPoint;
@@ -461,7 +461,7 @@ public class ToothGizmoViewModel2 : TalmeroViewModelSimple {
     if (wc == TalmeroInputStatus.Down) {
       if (TalmeroInput.IsMouseOverUI()) return;
       // A press that misses every handle does not change the active handle.
-      if (TalmeroPhysics.RaycastView(ref hitInfo, float.MaxValue, LayerMasks.GetGizmoMask(false))) {
+      if (TalmeroPhysics.RaycastView(out hitInfo, float.MaxValue, LayerUtility.GetViewLayerMask(false))) {
         var handle = hitInfo.hitView.GetViewModel<ToothGizmoViewModel>();
         SetActiveHandle(handle);
       }
@@ -476,7 +476,7 @@ public class ToothGizmoViewModel2 : TalmeroViewModelSimple {
       UpdateDrag(newPos, delta);
     } else {
       TalmeroViewHitInfo hitInfo = default;
-      if (TalmeroPhysics.RaycastView(ref hitInfo, float.MaxValue, LayerMasks.GetGizmoMask(false))) {
+      if (TalmeroPhysics.RaycastView(out hitInfo, float.MaxValue, LayerUtility.GetViewLayerMask(false))) {
         var handle = hitInfo.hitView.GetViewModel<ToothGizmoViewModel>();
         if (handle is null) {
           ClearHover();

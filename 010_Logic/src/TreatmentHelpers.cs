@@ -1,7 +1,6 @@
 using Talmero.App;
 using Talmero.App.Logic;
 using Talmero.IData;
-using Talmero.IData.Packet.TreatmentPlan;
 using System;
 
 /// <summary>
@@ -48,27 +47,27 @@ public static class TreatmentHelpers
         // the dropdown's base view.
         if (stepRenderVm.AttachmentToggle.IsOn)
         {
-            type |= ViewType.PreviewTeeth;
+            type |= ViewType.Attach;
         }
 
         if (stepRenderVm.PonticToggle.IsOn)
         {
-            type |= ViewType.PreviewMaxillaryTeeth;
+            type |= ViewType.Pontic;
         }
 
         if (stepRenderVm.IprToggle.IsOn)
         {
-            type |= ViewType.PreviewMandibularTeeth;
+            type |= ViewType.IPR;
         }
 
         if (stepRenderVm.OcclusionToggle.IsOn)
         {
-            type |= ViewType.PreviewCFM;
+            type |= ViewType.Collision;
         }
 
         if (stepRenderVm.UneruptedToggle.IsOn)
         {
-            type |= ViewType.PreviewMandibularNerve;
+            type |= ViewType.UneruptedTeeth;
         }
 
         return type;
@@ -83,22 +82,22 @@ public static class TreatmentHelpers
         switch (index)
         {
             case 0:
-                return ViewType.ModelTeeth | ViewType.Cbct;
+                return ViewType.Tooth | ViewType.Gingiva | ViewType.Bone;
 
             case 1:
-                return ViewType.Dental | ViewType.DentalTeeth;
+                return ViewType.Simple;
 
             case 2:
-                return ViewType.ModelTeeth;
+                return ViewType.Tooth;
 
             case 3:
-                return ViewType.ModelTeeth | ViewType.ModelMandibularTeeth;
+                return ViewType.Tooth | ViewType.TrsBone;
 
             case 4:
-                return ViewType.ModelTeeth | ViewType.ModelMaxillaryTeeth;
+                return ViewType.Tooth | ViewType.TrsGingiva;
 
             default:
-                return ViewType.Dental | ViewType.DentalTeeth;
+                return ViewType.Simple;
         }
     }
     /// <summary>
@@ -164,14 +163,14 @@ public static class TreatmentHelpers
         return stage.stepList[index + 1];
     }
     /// <summary>
-    /// Any of the mandibular model, CBCT or mandibular nerve flags makes the camera frame the wider
+    /// Any of the bone, translucent bone or unerupted-teeth flags makes the camera frame the wider
     /// CBCT view.
     /// </summary>
     public static CameraZoomTarget GetCameraZoomTargetAlt(TreatmentViewModel stepRenderVM)
     {
         var viewType = GetViewFlags(stepRenderVM);
 
-        if ((viewType & (ViewType.ModelMandibularTeeth | ViewType.Cbct | ViewType.PreviewMandibularNerve)) != 0)
+        if ((viewType & (ViewType.TrsBone | ViewType.Bone | ViewType.UneruptedTeeth)) != 0)
         {
             return CameraZoomTarget.WithCbct;
         }

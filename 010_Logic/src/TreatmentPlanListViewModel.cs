@@ -51,11 +51,13 @@ public class TreatmentPlanListViewModel : TalmeroViewModel
     public TreatmentPlanListViewModel()
     {
         InteractableToggle.clickCommandFunc = CompareToggleClickCommandFunc;
-        NewPlanButton.clickCommandFunc = ReviewCommand.CreateReturnLab;
-        EditPlanButton.clickCommandFunc = ReviewCommand.CreateApproved;
+        // Lab review (return, approve), print and share have no command, handler or server call
+        // in this program, so those four buttons stay without a command.
+        // NewPlanButton.clickCommandFunc = ReviewCommand.CreateReturnLab;
+        // EditPlanButton.clickCommandFunc = ReviewCommand.CreateApproved;
         DeletePlanButton.clickCommandFunc = PlanEditCommand.CreateDelete;
-        PrintPlanButton.clickCommandFunc = PlanEditCommand.CreatePrint;
-        SharePlanButton.clickCommandFunc = PlanEditCommand.CreateShare;
+        // PrintPlanButton.clickCommandFunc = PlanEditCommand.CreatePrint;
+        // SharePlanButton.clickCommandFunc = PlanEditCommand.CreateShare;
         CloseButton.clickCommandFunc = CloseClickCommandFunc;
     }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Cysharp.Threading.Tasks;
 using Talmero.App.Logic;
 
@@ -13,11 +14,11 @@ public class TreatmentSimulationCommandHandler : Talmero.App.ICommandHandler<Sim
     /// and the step label from that toggle. It is also the callback a running simulation invokes
     /// for each step it reaches.
     /// </summary>
-    private void SyncCommandViewModel(RenderTarget a, Talmero.App.TreatmentStepInfo b, SimulationViewModel c)
+    private void SyncCommandViewModel(TreatmentViewManager a, Talmero.App.TreatmentStepInfo b, SimulationViewModel c)
     {
         var type = TreatmentHelpers.GetViewFlags(Talmero.Core.SingletonBase<Talmero.App.ViewModelManager>.Instance.GetViewModel<TreatmentViewModel>());
 
-        a.lo(b, c.SelectedStepIndex, type);
+        a.ApplyStepToSlot(b, c.SelectedStepIndex, type);
 
         // When b is not among c.Steps the toggles stay as they were, so the index below still
         // reflects the previous selection.
@@ -197,7 +198,7 @@ public class TreatmentSimulationCommandHandler : Talmero.App.ICommandHandler<Sim
             }
         }
 
-        return new TreatmentSimulation(a.Target, a.Presenter.hv(), steps, SyncCommandViewModel);
+        return new TreatmentSimulation(a.Target, a.Presenter.Context, steps, SyncCommandViewModel);
     }
 
     private async global::Cysharp.Threading.Tasks.UniTask TakeStep(SimulationCommand a)
@@ -208,7 +209,7 @@ public class TreatmentSimulationCommandHandler : Talmero.App.ICommandHandler<Sim
 
         if (a.CommandType == SimulationCommand.SimulationCommandType.SelectStep)
         {
-            SyncCommandViewModel(a.Presenter.hv(), a.Step, a.Target);
+            SyncCommandViewModel(a.Presenter.Context, a.Step, a.Target);
         }
         else
         {
@@ -217,7 +218,7 @@ public class TreatmentSimulationCommandHandler : Talmero.App.ICommandHandler<Sim
             // view is left unchanged.
             if (target != null)
             {
-                SyncCommandViewModel(a.Presenter.hv(), target, a.Target);
+                SyncCommandViewModel(a.Presenter.Context, target, a.Target);
             }
         }
     }

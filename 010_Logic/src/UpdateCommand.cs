@@ -1,5 +1,4 @@
 using Talmero.App;
-using Talmero.App.Core;
 
 
 /// <summary>

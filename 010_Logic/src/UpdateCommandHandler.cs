@@ -59,7 +59,7 @@ public class UpdateCommandHandler : ICommandHandler<UpdateCommand>
             var token = TalmeroApplication.LifetimeToken;
             // The channel is chosen again on every check, so the updater is initialized each time
             // before it is queried.
-            var channel = ApiSettings.bnn() ? AppUpdateChannel.Beta : AppUpdateChannel.Stable;
+            var channel = ApiSettings.IsExperimental() ? AppUpdateChannel.Beta : AppUpdateChannel.Release;
             AppUpdator.Instance.InitializeUpdator(SellafenProduct.Ortho, channel);
 
             var result = await AppUpdator.Instance.CheckUpdateAsync(token);
@@ -84,7 +84,7 @@ public class UpdateCommandHandler : ICommandHandler<UpdateCommand>
                     model.SelectFirstToggle();
                     model.Visible = true;
                     break;
-                case UpdateCheckResult.UpdateRequired:
+                case UpdateCheckResult.Ready:
                     ApplyCheckSuccessCommon(model);
                     // A required update opens the dialog on the third toggle only, instead of the
                     // first as for an optional update.
@@ -134,13 +134,13 @@ public class UpdateCommandHandler : ICommandHandler<UpdateCommand>
 
             switch (status)
             {
-                case UpdateStatus.Downloaded:
+                case UpdateStatus.DownloadSuccess:
                     model.SelectThirdToggleOnly();
                     break;
-                case UpdateStatus.Cancelled:
+                case UpdateStatus.DownloadCanceled:
                     model.Visible = false;
                     break;
-                case UpdateStatus.InsufficientDiskSpace:
+                case UpdateStatus.InsufficientSpace:
                     model.Visible = false;
                     await ShowDiskSpaceAlert();
                     break;

@@ -10,10 +10,10 @@ public class ViewCommandBase : ICommand
 {
     public string Log => StringTable.GetString30();
     public bool Logging => false;
-    public ApiTarget Presenter { get; protected set; }
+    public OrthoSession Presenter { get; protected set; }
     
     public ViewCommandBase()
     {
-        Presenter = SingletonBase<AppContext>.Instance.GetApiTarget();
+        Presenter = SingletonBase<OrthoSessionManager>.Instance.GetFirst();
     }
 }

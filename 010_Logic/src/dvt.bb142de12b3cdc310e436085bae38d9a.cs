@@ -68,15 +68,15 @@ public class AttachMoveCommandHandler : ICommandHandler<AttachMoveCommand>
 
         // Only acts while the selection is in attachment mode; other modes leave the command
         // ignored.
-        if (command.Presenter.GetAttachSelection().GetSelectMode() != AttachSelection.SelectMode.Attach)
+        if (command.Presenter.Display.Mode != ToothSelector.SelectMode.Attach)
         {
             return UniTask.CompletedTask;
         }
 
         var moveInfo = command.MoveInfo;
         var renderInfo = command.MoveInfo.attachRenderInfo;
-        var attachInfo = command.MoveInfo.attachRenderInfo.attachInfo;
-        var renderObject = command.MoveInfo.attachRenderInfo.renderObject;
+        var attachInfo = command.MoveInfo.attachRenderInfo.AttachmentRecord;
+        var renderObject = command.MoveInfo.attachRenderInfo.Mesh;
         
         // Depth offsets beyond ±4 are rejected whole: nothing is written, but the panels are still
         // refreshed so they show the unchanged values again.
@@ -84,7 +84,7 @@ public class AttachMoveCommandHandler : ICommandHandler<AttachMoveCommand>
         {
             TalmeroDebug.LogWarning(string.Format(StringTable.GetString185(), moveInfo.newDeltaTranslate.z));
 
-            TreatmentPlanHelper.NotifyStepRefreshed(command.Presenter.GetAttachSelection(), activeStep.StepInfo);
+            TreatmentPlanHelper.NotifyStepRefreshed(command.Presenter.Display, activeStep.StepInfo);
             TreatmentPlanHelper.UpdateAttachFieldState(viewOptions.AttachmentSettings, renderInfo);
 
             return UniTask.CompletedTask;
@@ -102,12 +102,12 @@ public class AttachMoveCommandHandler : ICommandHandler<AttachMoveCommand>
         var unitScale = Vector3d.One;
         var localMatrix = Matrix4x4d.TRS(ref attachInfo.attachLocalPosition, ref attachInfo.attachLocalRotation, ref unitScale);
         // Local pose is relative to the tooth axis; the product gives the attachment's world pose.
-        var worldMatrix = renderInfo.toothInfo.toothAxis * localMatrix;
+        var worldMatrix = renderInfo.ToothRecord.toothAxis * localMatrix;
 
         renderObject.SetLocalPositionAndRotation(worldMatrix.ExtractPosition(), worldMatrix.ExtractRotation());
         renderObject.LocalScale = attachInfo.attachLocalScale;
 
-        TreatmentPlanHelper.NotifyStepRefreshed(command.Presenter.GetAttachSelection(), activeStep.StepInfo);
+        TreatmentPlanHelper.NotifyStepRefreshed(command.Presenter.Display, activeStep.StepInfo);
         TreatmentPlanHelper.UpdateAttachFieldState(viewOptions.AttachmentSettings, renderInfo);
 
         return UniTask.CompletedTask;

@@ -20,13 +20,13 @@ public class EditIprCommandHandler : ICommandHandler<EditIprCommand>
 
         // Model kind is only updated when the presenter offers a gap context; otherwise the
         // previous kind stays.
-        if (command.Presenter?.GetGapContext() != null)
+        if (command.Presenter?.Context != null)
         {
-            iprOperation.ActiveModelKind = command.Presenter.GetGapContext().GetModelKind();
+            iprOperation.ActiveModelKind = command.Presenter.Context.CurrentModelType;
         }
 
-        List<InterproximalGapInfo> result = m_interproxiaGap.Calculate(activeStep.StepInfo);
-        iprOperation.BuildGapLabels(activePlan.PlanHeader.ModelIndex, activeStep.StepInfo, result);
+        List<InterproximalGapInfo> result = m_interproxiaGap.GetInterproximalGaps(activeStep.StepInfo);
+        iprOperation.BuildGapLabels(activePlan.PlanHeader.SelectedStepIndex, activeStep.StepInfo, result);
     }
 
     public UniTask Handle(EditIprCommand command)
@@ -56,7 +56,7 @@ public class EditIprCommandHandler : ICommandHandler<EditIprCommand>
                 break;
             // Clears calculator state and labels and hides them regardless of the toggle.
             case EditIPRActionType.Clear:
-                m_interproxiaGap.Clear();
+                m_interproxiaGap.ClearCaches();
                 iprOperation.ClearLabels();
                 iprOperation.Visible = false;
                 break;

@@ -31,7 +31,7 @@ public class InterproximalGapCalculator
 			Mesh = m;
 			Projection = new MeshProjection(m);
 			Vector3i[] tris = null;
-			MeshAPI.ExtractMeshData(m, ref Vertices, ref tris);
+			MeshAPI.ExtractMeshData(m, out Vertices, out tris);
 			Projection.Project(m.GetBoundingBox().Center);
 		}
 	}

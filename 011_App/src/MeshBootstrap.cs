@@ -15,7 +15,7 @@ public static class MeshBootstrap
     {
         EventDispatcher.SetSynchronizationContext(syncContext);
 
-        MeshAPI.Initialize(MeshType.Dalmevia);
+        MeshAPI.Initialize(MeshType.CMesh);
     }
 
 
@@ -26,6 +26,6 @@ public static class MeshBootstrap
     {
         EventDispatcher.SetSynchronizationContext(syncContext);
 
-        MeshAPI.Initialize(MeshType.Dalmevia);
+        MeshAPI.Initialize(MeshType.CMesh);
     }
 }

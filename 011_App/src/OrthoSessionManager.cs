@@ -76,12 +76,12 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     }
 
     /// <summary>
-    /// Clinic/patient sessions are allowed only in the AutoManaged API variant; in any other
+    /// Clinic/patient sessions are allowed only in the PMS API variant; in any other
     /// variant nothing is added.
     /// </summary>
     public bool TryAddVariantOne(SellafenOrthoData model, string clinicKey, string patientKey)
     {
-        if (AppEnvironment.GetApiVariant() != ApiVariant.AutoManaged)
+        if (ApiSettings.ApiVariant() != ApiVariant.PMS)
         {
             TalmeroDebug.LogError("SellafenOrthoModel :: Failed AddClinic :: clinic model is only support autoManaged mode");
             return false;
@@ -112,11 +112,11 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     }
 
     /// <summary>
-    /// Same rule as TryAddVariantOne: AutoManaged only, no duplicate data.
+    /// Same rule as TryAddVariantOne: PMS only, no duplicate data.
     /// </summary>
     public bool TryAddVariantOneAlt(SellafenOrthoData model, string clinicKey, string patientKey)
     {
-        if (AppEnvironment.GetApiVariant() != ApiVariant.AutoManaged)
+        if (ApiSettings.ApiVariant() != ApiVariant.PMS)
         {
             TalmeroDebug.LogError("SellafenOrthoModel :: Failed AddPatient :: patient model is only support autoManaged mode");
             return false;
@@ -179,7 +179,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     /// </summary>
     public bool TryAddVariantOneSecond(SellafenOrthoData model, string clinicKey, string patientKey)
     {
-        if (AppEnvironment.GetApiVariant() != ApiVariant.AutoManaged)
+        if (ApiSettings.ApiVariant() != ApiVariant.PMS)
         {
             TalmeroDebug.LogError(EncodedStrings.GetString51());
             return false;
@@ -272,7 +272,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     /// </summary>
     public bool TryAddVariantOneThird(SellafenOrthoData model, string clinicKey, string patientKey)
     {
-        if (AppEnvironment.GetApiVariant() != ApiVariant.AutoManaged)
+        if (ApiSettings.ApiVariant() != ApiVariant.PMS)
         {
             TalmeroDebug.LogError(EncodedStrings.GetString63());
             return false;
@@ -307,7 +307,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     /// </summary>
     public bool TryAddVariantOneFourth(SellafenOrthoData model, string clinicKey, string patientKey)
     {
-        if (AppEnvironment.GetApiVariant() != ApiVariant.AutoManaged)
+        if (ApiSettings.ApiVariant() != ApiVariant.PMS)
         {
             TalmeroDebug.LogError(EncodedStrings.GetString66());
             return false;
@@ -338,11 +338,11 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     }
 
     /// <summary>
-    /// Key-based sessions through this method are allowed only in the Serial API variant.
+    /// Key-based sessions through this method are allowed only in the OMS API variant.
     /// </summary>
     public bool TryAddVariantTwo(SellafenOrthoData model, string serialKey)
     {
-        if (AppEnvironment.GetApiVariant() != ApiVariant.Serial)
+        if (ApiSettings.ApiVariant() != ApiVariant.OMS)
         {
             TalmeroDebug.LogError(EncodedStrings.GetString69());
             return false;

@@ -52,6 +52,36 @@ public partial class ToothColorizer : IDisposable
         return null;
     }
     
+    /// <summary>
+    /// Occlusion colors for every tooth of the shown step: cached distances are reused while a
+    /// tooth's pose hash still matches, and only the other teeth are measured again.
+    /// </summary>
+    private Dictionary<ToothId, Colorf[]> CalcPointDistTrs(ViewType viewType)
+    {
+        var distances = new Dictionary<ToothId, double[]>();
+        var stepInfo = _result.stepInfo;
+        if (stepInfo == null)
+            return UpdateNormal(distances);
+
+        var toothList = new List<ToothData>();
+        var toothListNeedCompute = new List<ToothData>();
+        foreach (var pair in stepInfo.infoContainers)
+        {
+            IMesh mesh = GetRenderObject(pair.Key, viewType)?.Mesh;
+            if (mesh == null)
+                continue;
+            var toothData = new ToothData(pair.Key, pair.Value, mesh, TreatmentTransformUtils.GenerateTransform(pair.Value));
+            toothList.Add(toothData);
+            if (TryGetCachedOcclusion(pair.Value, mesh, GetHashOcclusion(pair.Value), out var cachedDist))
+                distances[pair.Key] = cachedDist;
+            else
+                toothListNeedCompute.Add(toothData);
+        }
+
+        ComputeOcclusionDistances(toothListNeedCompute, toothList, distances);
+        return UpdateNormal(distances);
+    }
+
     #region
     /// <summary>
     /// 각 치아의 정점에서 주변 치아 표면까지의 부호 거리를 계산하여 캐시에 저장합니다.
@@ -234,7 +264,7 @@ public partial class ToothColorizer : IDisposable
 
     public void ClearAllOcclusionCaches()
     {
-        var stepInfo = _result.currentData;
+        var stepInfo = _result.stepInfo;
         if (stepInfo == null)
             return;
 
@@ -246,7 +276,7 @@ public partial class ToothColorizer : IDisposable
     
     public void InvalidateToothOcclusion(ToothId toothId)
     {
-        var stepInfo = _result.currentData;
+        var stepInfo = _result.stepInfo;
         if (stepInfo == null)
             return;
             
@@ -349,8 +379,8 @@ public partial class ToothColorizer : IDisposable
         {
             // Both render forms are restored whatever viewType is. The null-conditional handles
             // teeth that return no object.
-            _result.CreateTooth(toothId)?.ColorAction(MeshColorAction.RestoreAll, MeshColorType.Vertex);
-            _result.GetOrCreateChildMesh(toothId)?.ColorAction(MeshColorAction.RestoreAll, MeshColorType.Vertex);
+            _result.CreateTooth(toothId)?.ColorAction(MeshColorAction.Clear, MeshColorType.Vertex);
+            _result.GetOrCreateChildMesh(toothId)?.ColorAction(MeshColorAction.Clear, MeshColorType.Vertex);
         }
     }
 
@@ -377,7 +407,7 @@ public partial class ToothColorizer : IDisposable
             {
                 // The current vertex colors are backed up before they are overwritten, so that
                 // ResetToothColors can bring them back with RestoreAll.
-                renderObj.ColorAction(MeshColorAction.Backup, MeshColorType.Vertex);
+                renderObj.ColorAction(MeshColorAction.Create, MeshColorType.Vertex);
                 renderObj.SetColors(entry.Value, MeshColorType.Vertex);
             }
         }
@@ -409,7 +439,7 @@ public partial class ToothColorizer : IDisposable
             WorldBounds = ComputeWorldBounds(mesh, transform);
             LocalVertices = null;
             LocalFaces = null;
-            MeshAPI.ExtractMeshData(mesh, ref LocalVertices, ref LocalFaces);
+            MeshAPI.ExtractMeshData(mesh, out LocalVertices, out LocalFaces);
 
             // 투영 구조 미리 준비
             Vector3d center = mesh.GetBoundingBox().Center;

@@ -387,8 +387,8 @@ public class ToothScene : IDisposable
         // The root is shown only while a treatment step is assigned. The jaw groups follow the
         // Maxilla and Mandible flags independently, so a combined flag value shows both.
         sellafenRootNode.Visible = stepInfo != null;
-        upperModelNode.Visible = modelType.HasFlag(ModelType.Maxilla);
-        lowerModelNode.Visible = modelType.HasFlag(ModelType.Mandible);
+        upperModelNode.Visible = modelType.HasFlag(ModelType.Upper);
+        lowerModelNode.Visible = modelType.HasFlag(ModelType.Lower);
     }
                 
     /// <summary>
@@ -396,30 +396,30 @@ public class ToothScene : IDisposable
     /// container.
     /// </summary>
     public RenderObject ResolveContainer(ModelType modelType) {
-        return (modelType == ModelType.Maxilla ? upperTeethNode : lowerTeethNode);
+        return (modelType == ModelType.Upper ? upperTeethNode : lowerTeethNode);
     }
         
     /// <summary>
     /// Only the exact single-jaw values match; anything else returns null.
     /// </summary>
     public MeshRenderObject SelectJawMesh(ModelType modelType) {
-        if (modelType == ModelType.Maxilla)
+        if (modelType == ModelType.Upper)
             return upperToothRenderMesh;
-        if (modelType == ModelType.Mandible)
+        if (modelType == ModelType.Lower)
             return lowerToothRenderMesh;
         return null;
     }
     public MeshRenderObject GetUneruptedMesh(ModelType modelType) {
-        if (modelType == ModelType.Maxilla)
+        if (modelType == ModelType.Upper)
             return upperCbctUneruptedTeethMesh;
-        if (modelType == ModelType.Mandible)
+        if (modelType == ModelType.Lower)
             return lowerCbctUneruptedTeethMesh;
         return null;
     }
     public MeshRenderObject SelectCbctMesh(ModelType modelType) {
-        if (modelType == ModelType.Maxilla)
+        if (modelType == ModelType.Upper)
             return upperCbctRenderBoneMesh;
-        if (modelType == ModelType.Mandible)
+        if (modelType == ModelType.Lower)
             return lowerCbctRenderBoneMesh;
         return null;
     }

@@ -491,14 +491,14 @@ public class ToothSelector : IDisposable
 
             // A hit on a view-layer object takes priority, so the click never reaches the model
             // behind it.
-            if (TalmeroPhysics.RaycastView(ref viewHitInfo, float.MaxValue, LayerUtility.GetViewLayerMask(false)))
+            if (TalmeroPhysics.RaycastView(out viewHitInfo, float.MaxValue, LayerUtility.GetViewLayerMask(false)))
             {
                 return;
             }
 
             // A hit on the scene layer whose object maps to no tooth gives an invalid ID, which
             // ProcessTooth treats as an empty click.
-            if (TalmeroPhysics.Raycast(ref hitInfo, float.MaxValue, LayerMask))
+            if (TalmeroPhysics.Raycast(out hitInfo, float.MaxValue, LayerMask))
             {
                 ToothId toothId = _scene.FindToothId(hitInfo.renderObject);
                 ProcessTooth(toothId);
@@ -523,8 +523,8 @@ public class ToothSelector : IDisposable
         TalmeroViewHitInfo viewHitInfo = default;
 
         // The pointer counts as over a tooth only when no view-layer object lies in front of it.
-        if (!TalmeroPhysics.RaycastView(ref viewHitInfo, float.MaxValue, LayerUtility.GetViewLayerMask(false))
-            && TalmeroPhysics.Raycast(ref hitInfo, float.MaxValue, LayerMask))
+        if (!TalmeroPhysics.RaycastView(out viewHitInfo, float.MaxValue, LayerUtility.GetViewLayerMask(false))
+            && TalmeroPhysics.Raycast(out hitInfo, float.MaxValue, LayerMask))
         {
             ToothId toothId = _scene.FindToothId(hitInfo.renderObject);
             if (toothId.Invalid)
@@ -556,12 +556,12 @@ public class ToothSelector : IDisposable
         if (status == TalmeroInputStatus.Down)
         {
             // UIの上にマウスがある場合は切る
-            if (TalmeroInput.IsMouseOverUI() || TalmeroPhysics.RaycastView(ref viewHitInfo, float.MaxValue, LayerUtility.GetViewLayerMask(false)))
+            if (TalmeroInput.IsMouseOverUI() || TalmeroPhysics.RaycastView(out viewHitInfo, float.MaxValue, LayerUtility.GetViewLayerMask(false)))
             {
                 return;
             }
 
-            if (TalmeroPhysics.Raycast(ref hitInfo, float.MaxValue, LayerMask))
+            if (TalmeroPhysics.Raycast(out hitInfo, float.MaxValue, LayerMask))
             {
                 ToothRenderData attachment = _scene.FindAttachmentByObject(hitInfo.renderObject);
                 ProcessAttachment(attachment);
@@ -585,8 +585,8 @@ public class ToothSelector : IDisposable
         TalmeroHitInfo hitInfo = default;
         TalmeroViewHitInfo viewHitInfo = default;
 
-        if (!TalmeroPhysics.RaycastView(ref viewHitInfo, float.MaxValue, LayerUtility.GetViewLayerMask(false))
-            && TalmeroPhysics.Raycast(ref hitInfo, float.MaxValue, LayerMask))
+        if (!TalmeroPhysics.RaycastView(out viewHitInfo, float.MaxValue, LayerUtility.GetViewLayerMask(false))
+            && TalmeroPhysics.Raycast(out hitInfo, float.MaxValue, LayerMask))
         {
             ToothRenderData attachment = _scene.FindAttachmentByObject(hitInfo.renderObject);
             if (attachment == null)
@@ -618,7 +618,7 @@ public class ToothSelector : IDisposable
         _hoveredToothId = toothId;
 
         // A selected tooth keeps its selected look while hovered.
-        MeshSelectState selectState = _selectedToothIds.Contains(_hoveredToothId) ? MeshSelectState.Selected : MeshSelectState.Hovered;
+        MeshSelectState selectState = _selectedToothIds.Contains(_hoveredToothId) ? MeshSelectState.Selected : MeshSelectState.Hover;
         _scene.AssignToothState(_hoveredToothId, selectState);
     }
 
@@ -647,7 +647,7 @@ public class ToothSelector : IDisposable
         UnhoverAttachment();
         _hoveredAttachment = attachment;
 
-        MeshSelectState selectState = _selectedAttachs.Contains(_hoveredAttachment) ? MeshSelectState.Selected : MeshSelectState.Hovered;
+        MeshSelectState selectState = _selectedAttachs.Contains(_hoveredAttachment) ? MeshSelectState.Selected : MeshSelectState.Hover;
         _scene.SetAttachmentSelection(_hoveredAttachment, selectState);
     }
 
@@ -921,7 +921,7 @@ public class ToothSelector : IDisposable
     private bool IsValidOnScene(ToothId toothId)
     {
         // With no info table, every tooth counts as present.
-        Dictionary<ToothId, TreatmentToothInfo> infoContainers = _scene?.Model?.infoContainers;
+        Dictionary<ToothId, TreatmentToothInfo> infoContainers = _scene?.stepInfo?.infoContainers;
 
         if (infoContainers == null)
         {
@@ -945,7 +945,7 @@ public class ToothSelector : IDisposable
             if (!inputToothIds.Contains(old))
             {
                 changed = true;
-                var state = old == _hoveredToothId ? MeshSelectState.Hovered : MeshSelectState.Normal;
+                var state = old == _hoveredToothId ? MeshSelectState.Hover : MeshSelectState.Normal;
                 _scene.AssignToothState(old, state);
             }
         }

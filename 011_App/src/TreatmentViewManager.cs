@@ -141,8 +141,8 @@ public class TreatmentViewManager : IDisposable
                 TreatmentStepInfo lastStep = null;
                 foreach (var steps in stages.stepList)
                 {
-                    SetDeformationInfo(stages, steps, lastStep, ModelType.Max);
-                    SetDeformationInfo(stages, steps, lastStep, ModelType.Mand);
+                    SetDeformationInfo(stages, steps, lastStep, ModelType.Upper);
+                    SetDeformationInfo(stages, steps, lastStep, ModelType.Lower);
                     lastStep = steps;
                 }
             }
@@ -181,9 +181,9 @@ public class TreatmentViewManager : IDisposable
         // Every other step reuses the deformation of the step before it in the same stage, so a
         // chain of ordinary steps after one TRS step shares a single instance whose reference
         // count rises by one per step that points to it.
-        var deformationDictionary = jaw == ModelType.Max ? _gum_up_deformation : _gum_low_deformation;
-        bool isCurTemp = step.stepStatus == TreatmentStepType.Temporary;
-        bool isCurTRS = step.stepStatus == TreatmentStepType.TRS;
+        var deformationDictionary = jaw == ModelType.Upper ? _gum_up_deformation : _gum_low_deformation;
+        bool isCurTemp = step.stepStatus == TreatmentStepType.Origin;
+        bool isCurTRS = step.stepStatus == TreatmentStepType.ExtractionTooth;
         
         if (isCurTemp || isCurTRS)
         {
@@ -375,17 +375,17 @@ public class TreatmentViewManager : IDisposable
         switch (viewport)
         {
             case 0:
-                return TalmeroLayer.Viewport0;
+                return TalmeroLayer.Screen1;
             case 1:
-                return TalmeroLayer.Viewport1;
+                return TalmeroLayer.Screen2;
             case 2:
-                return TalmeroLayer.Viewport2;
+                return TalmeroLayer.Screen3;
             case 3:
-                return TalmeroLayer.Viewport3;
+                return TalmeroLayer.Screen4;
             case 4:
-                return TalmeroLayer.Viewport4;
+                return TalmeroLayer.Screen5;
             case 5:
-                return TalmeroLayer.Viewport5;
+                return TalmeroLayer.Screen6;
             default:
                 TalmeroDebug.LogError(string.Format(EncodedStrings.GetString92(), viewport));
                 return default;
@@ -423,8 +423,8 @@ public class TreatmentViewManager : IDisposable
             return;
         // Jaw mode places the upper and lower groups on separate jaw layers, unlike screen mode,
         // which gives both the scene's own render layer.
-        viewType.UpperGroup.SetLayerRecursively(LayerUtility.GetLayer(TalmeroLayer.MaxJaw));
-        viewType.LowerGroup.SetLayerRecursively(LayerUtility.GetLayer(TalmeroLayer.MandJaw));
+        viewType.UpperGroup.SetLayerRecursively(LayerUtility.GetLayer(TalmeroLayer.Upper));
+        viewType.LowerGroup.SetLayerRecursively(LayerUtility.GetLayer(TalmeroLayer.Lower));
         ScreenLayerChanged?.Invoke(viewport, ScreenLayerMode.Jaw);
     }
 
@@ -477,13 +477,13 @@ public class TreatmentViewManager : IDisposable
             return;
         // True when the requested step differs from the one already targeted. It only decides
         // whether a null step raises StepChanged.
-        bool isTargetViewportStep = viewportScreen.TargetTreatmentStep != stepInfo;
+        bool isTargetViewportStep = viewportScreen.stepInfo != stepInfo;
         bool isStepValid = stepInfo != null;
 
         // A null step hides the whole scene and clears the target. StepChanged is raised with null
         // only if the target actually changed, while a valid step raises it on every call.
         viewportScreen.RootNode.Visible = isStepValid;
-        viewportScreen.TargetTreatmentStep = stepInfo;
+        viewportScreen.stepInfo = stepInfo;
         viewportScreen.CurrentView = viewType;
 
         if (!isStepValid)
@@ -496,8 +496,8 @@ public class TreatmentViewManager : IDisposable
         // Passing true recomputes the gingiva deformation for this step. Deformations are keyed by
         // step, not by viewport, so two slots showing the same step share and reshape the same
         // instance.
-        SetUpdateRenderMesh(stepInfo, ModelType.Max, viewportScreen, viewType, true);
-        SetUpdateRenderMesh(stepInfo, ModelType.Mand, viewportScreen, viewType, true);
+        SetUpdateRenderMesh(stepInfo, ModelType.Upper, viewportScreen, viewType, true);
+        SetUpdateRenderMesh(stepInfo, ModelType.Lower, viewportScreen, viewType, true);
 
         SetUpdateRenderTooth(stepInfo, viewportScreen, viewType);
         SetUpdateRenderAttach(stepInfo, viewportScreen, viewType);
@@ -524,15 +524,15 @@ public class TreatmentViewManager : IDisposable
         if (!_is_inited)
             return;
         var viewportScreen = GetSlotOrNull(viewport);
-        if (viewportScreen == null || viewportScreen.TargetTreatmentStep == null)
+        if (viewportScreen == null || viewportScreen.stepInfo == null)
             return;
         viewportScreen.CurrentView = viewType;
-        var step = viewportScreen.TargetTreatmentStep;
+        var step = viewportScreen.stepInfo;
         
         // Passing false skips the deformation pass and changes only visibility and materials,
         // since the step and therefore the tooth transforms have not changed.
-        SetUpdateRenderMesh(step, ModelType.Max, viewportScreen, viewType, false);
-        SetUpdateRenderMesh(step, ModelType.Mand, viewportScreen, viewType, false);
+        SetUpdateRenderMesh(step, ModelType.Upper, viewportScreen, viewType, false);
+        SetUpdateRenderMesh(step, ModelType.Lower, viewportScreen, viewType, false);
         SetUpdateRenderTooth(step, viewportScreen, viewType);
         SetUpdateRenderAttach(step, viewportScreen, viewType);
         SetUpdateRenderPontics(step, viewportScreen, viewType);
@@ -573,13 +573,13 @@ public class TreatmentViewManager : IDisposable
     {
         // This indexer throws if the step has no deformation for this jaw, so it depends on
         // DeformationInfoAll having created an entry for every step.
-        GingivaMeshDeformation deformation = modelType == ModelType.Max ? 
+        GingivaMeshDeformation deformation = modelType == ModelType.Upper ? 
             _gum_up_deformation[stepInfo] : 
             _gum_low_deformation[stepInfo];
         
         var mesh = viewport.SelectJawMesh(modelType);
         mesh.Visible = viewType.HasFlag(ViewType.Gingiva) ||  viewType.HasFlag(ViewType.TrsGingiva);
-        MaterialType mt = modelType == ModelType.Max ? MaterialType.GumUpper : MaterialType.GumLower;
+        MaterialType mt = modelType == ModelType.Upper ? MaterialType.GingivaUpper : MaterialType.GingivaLower;
         mesh.SetMaterial(MaterialFactory.CreateMaterialForView(mt, viewType, 0));
 
         if (!updateDeformation)
@@ -653,14 +653,14 @@ public class TreatmentViewManager : IDisposable
     {
         bool isShow = viewType.HasFlag(ViewType.Bone) || viewType.HasFlag(ViewType.TrsBone);
 
-        var boundMax = viewport.SelectCbctMesh(ModelType.Max);
+        var boundMax = viewport.SelectCbctMesh(ModelType.Upper);
         if (boundMax != null)
         {
             boundMax.Visible = isShow;
             boundMax.SetMaterial(MaterialFactory.CreateMaterialForView(MaterialType.BoneUpper, viewType, 0));
         }
         
-        var boundMand = viewport.SelectCbctMesh(ModelType.Mand);
+        var boundMand = viewport.SelectCbctMesh(ModelType.Lower);
         if (boundMand != null)
         {
             boundMand.Visible = isShow;
@@ -720,14 +720,14 @@ public class TreatmentViewManager : IDisposable
 
     private void SetUpdateRenderUneruptedTeeth(ToothScene viewportScreen, ViewType viewType)
     {
-        var maxUneruptedTeethObj = viewportScreen.GetUneruptedMesh(ModelType.Max);
+        var maxUneruptedTeethObj = viewportScreen.GetUneruptedMesh(ModelType.Upper);
         if (maxUneruptedTeethObj != null)
         {
             maxUneruptedTeethObj.Visible = viewType.HasFlag(ViewType.UneruptedTeeth);
             maxUneruptedTeethObj.SetMaterial(MaterialFactory.CreateMaterialForView(MaterialType.ToothNormal, viewType, 0));
         }
         
-        var mandUneruptedTeethObj = viewportScreen.GetUneruptedMesh(ModelType.Mand);
+        var mandUneruptedTeethObj = viewportScreen.GetUneruptedMesh(ModelType.Lower);
         if (mandUneruptedTeethObj != null)
         {
             mandUneruptedTeethObj.Visible = viewType.HasFlag(ViewType.UneruptedTeeth);
@@ -755,7 +755,7 @@ public class TreatmentViewManager : IDisposable
         for (int i = 0; i < staging.stepList.Count; i++)
         {
             var step = staging.stepList[i];
-            if (step.stepStatus == TreatmentStepType.Attach)
+            if (step.stepStatus == TreatmentStepType.Attachment)
             {
                 previousStep = step;
                 isAttachStep = false;

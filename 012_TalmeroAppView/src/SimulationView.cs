@@ -278,11 +278,11 @@ namespace Talmero.App.View
                 _topWindow.SetActive(true);
                 _bottomWindow.SetActive(true);
                 ShowCameraSettingForTop((int)PlanningTopUnityScene.CameraIndex.PlanningTopCamera,
-                    ModelType.Center, _topLeftWindow);
+                    ModelType.Both, _topLeftWindow);
                 ShowCameraSettingForTop((int)PlanningTopUnityScene.CameraIndex.PlanningFrontCamera,
-                    ModelType.Center, _topFrontWindow);
+                    ModelType.Both, _topFrontWindow);
                 ShowCameraSettingForTop((int)PlanningTopUnityScene.CameraIndex.PlanningLeftCamera,
-                    ModelType.Center, _topRightWindow);
+                    ModelType.Both, _topRightWindow);
                 ShowCameraSettingForTop((int)PlanningTopUnityScene.CameraIndex.PlanningUpperCamera,
                     ModelType.Upper, _bottomUpperWindow);
                 ShowCameraSettingForTop((int)PlanningTopUnityScene.CameraIndex.PlanningLowerCamera,

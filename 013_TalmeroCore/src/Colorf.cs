@@ -26,6 +26,7 @@ namespace Talmero.Core
         public static Colorf red => new Colorf(1f, 0f, 0f);
         public static Colorf skyBlue => new Colorf(0.529f, 0.808f, 0.922f);
         public static Colorf lightSkyBlue => new Colorf(0.529f, 0.808f, 0.98f);
+        public static Colorf orangeRed => new Colorf(1f, 0.271f, 0f);
 
         public override string ToString() => $"{r} {g} {b} {a}";
     }

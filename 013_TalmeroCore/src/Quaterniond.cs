@@ -50,6 +50,27 @@ namespace Talmero.Core
         public static Quaterniond AxisAngleD(Vector3d axis, double angle) => AxisAngleR(axis, angle * Math.PI / 180.0);
 
         /// <summary>
+        /// The shortest rotation that turns direction from into direction to.
+        /// </summary>
+        public static Quaterniond FromToRotation(Vector3d from, Vector3d to)
+        {
+            Vector3d a = from.Normalized, b = to.Normalized;
+            double dot = a.x * b.x + a.y * b.y + a.z * b.z;
+            if (dot < -0.999999)
+            {
+                // Opposite directions: half a turn about any axis perpendicular to from.
+                Vector3d axis = Math.Abs(a.x) < 0.9 ? new Vector3d(0, a.z, -a.y) : new Vector3d(-a.z, 0, a.x);
+                return AxisAngleR(axis, Math.PI);
+            }
+            var q = new Quaterniond(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x, 1 + dot);
+            double length = Math.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
+            return new Quaterniond(q.x / length, q.y / length, q.z / length, q.w / length);
+        }
+
+        public bool EpsilonEqual(Quaterniond q, double epsilon)
+            => Math.Abs(x - q.x) <= epsilon && Math.Abs(y - q.y) <= epsilon && Math.Abs(z - q.z) <= epsilon && Math.Abs(w - q.w) <= epsilon;
+
+        /// <summary>
         /// Rotation by the angles in degrees: about z first, then x, then y.
         /// </summary>
         public static Quaterniond EulerAngles(Vector3d degrees)

@@ -25,5 +25,10 @@ namespace Talmero.Core
         /// </summary>
         public Ray3d Transform(Matrix4x4d matrix)
             => new Ray3d(matrix.Multiply3x4(origin), matrix.MultiplyVector(direction));
+
+        public Vector3d PointAt(double t) => origin + direction * t;
+
+        public static explicit operator Ray3d(Ray3f ray)
+            => new Ray3d((Vector3d)ray.origin, (Vector3d)ray.direction, false);
     }
 }

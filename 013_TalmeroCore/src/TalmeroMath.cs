@@ -13,6 +13,8 @@ namespace Talmero.Core
 
         public static bool EpsilonEqual(double a, double b, double epsilon) => Math.Abs(a - b) <= epsilon;
 
+        public static bool InRange(double value, double min, double max) => value >= min && value <= max;
+
         public static float Lerp(float a, float b, float t) => a + (b - a) * t;
 
         /// <summary>

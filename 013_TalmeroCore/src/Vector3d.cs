@@ -33,6 +33,10 @@ namespace Talmero.Core
         public static Vector3d AxisY => new Vector3d(0, 1, 0);
         public static Vector3d AxisZ => new Vector3d(0, 0, 1);
         public static Vector3d AxisYm => new Vector3d(0, -1, 0);
+        public static Vector3d AxisZm => new Vector3d(0, 0, -1);
+
+        public bool EpsilonEqual(Vector3d v, double epsilon)
+            => Math.Abs(x - v.x) <= epsilon && Math.Abs(y - v.y) <= epsilon && Math.Abs(z - v.z) <= epsilon;
 
         /// <summary>
         /// 0 is x, 1 is y, any other index is z.

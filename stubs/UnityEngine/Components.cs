@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (see README.md): cameras (with real projection maths), lights and
-// assets (materials, meshes, textures), which hold their values; nothing renders.
+// assets (materials, textures; meshes are in Meshes.cs), which hold their values; nothing renders.
 using System;
 using System.Collections.Generic;
 
@@ -148,40 +148,79 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// A material: its colour properties are held by name.
+    /// A material: its properties (colours, floats, ints, vectors, textures) and its enabled
+    /// shader keywords are held by name. With no shaders, the properties a material has are the
+    /// ones set on it: those of an asset are set on it as its shader would declare them.
     /// </summary>
     public class Material : Object
     {
         private readonly Dictionary<string, Color> _colors = new Dictionary<string, Color>();
+        private readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
+        private readonly Dictionary<string, int> _ints = new Dictionary<string, int>();
+        private readonly Dictionary<string, Vector4> _vectors = new Dictionary<string, Vector4>();
+        private readonly Dictionary<string, Texture> _textures = new Dictionary<string, Texture>();
+        private readonly Dictionary<string, bool> _keywords = new Dictionary<string, bool>();
 
         internal Material() { }
 
         /// <summary>
         /// True once the property has been set.
         /// </summary>
-        public bool HasProperty(string name) => _colors.ContainsKey(name);
+        public bool HasProperty(string name) => _colors.ContainsKey(name) || _floats.ContainsKey(name)
+            || _ints.ContainsKey(name) || _vectors.ContainsKey(name) || _textures.ContainsKey(name);
 
         public Color GetColor(string name) => _colors.TryGetValue(name, out var c) ? c : default;
         public void SetColor(string name, Color value) => _colors[name] = value;
-    }
 
-    /// <summary>
-    /// A mesh. Nothing is drawn, so it holds nothing.
-    /// </summary>
-    public class Mesh : Object
-    {
+        public float GetFloat(string name) => _floats.TryGetValue(name, out var f) ? f : 0f;
+        public void SetFloat(string name, float value) => _floats[name] = value;
+
+        public int GetInt(string name) => _ints.TryGetValue(name, out var i) ? i : 0;
+        public void SetInt(string name, int value) => _ints[name] = value;
+
+        public Vector4 GetVector(string name) => _vectors.TryGetValue(name, out var v) ? v : default;
+        public void SetVector(string name, Vector4 value) => _vectors[name] = value;
+
+        public Texture GetTexture(string name) => _textures.TryGetValue(name, out var t) ? t : null;
+        public void SetTexture(string name, Texture value) => _textures[name] = value;
+
+        public void EnableKeyword(string keyword) => _keywords[keyword] = true;
+        public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
+        public bool IsKeywordEnabled(string keyword) => _keywords.ContainsKey(keyword);
     }
 
     public enum TextureFormat
     {
         RGBA32 = 4,
         RGBAFloat = 20,
+        R8,
+        R16,
+        RFloat,
+    }
+
+    public enum TextureWrapMode
+    {
+        Repeat,
+        Clamp,
     }
 
     public class Texture : Object
     {
         public int width { get; internal set; }
         public int height { get; internal set; }
+        public TextureWrapMode wrapMode { get; set; }
+
+        /// <summary>
+        /// Bytes per texel of a format.
+        /// </summary>
+        internal static int TexelSize(TextureFormat format) => format switch
+        {
+            TextureFormat.R8 => 1,
+            TextureFormat.R16 => 2,
+            TextureFormat.RGBA32 or TextureFormat.RFloat => 4,
+            TextureFormat.RGBAFloat => 16,
+            _ => throw new ArgumentException($"Unknown texture format {format}.", nameof(format)),
+        };
     }
 
     /// <summary>
@@ -211,6 +250,50 @@ namespace UnityEngine
         public void LoadRawTextureData(byte[] data) => this.data = (byte[])data.Clone();
 
         public void Apply() { }
+    }
+
+    /// <summary>
+    /// A volume texture: holds its size, format and the texel bytes given to it.
+    /// </summary>
+    public sealed class Texture3D : Texture
+    {
+        public Texture3D(int width, int height, int depth, TextureFormat textureFormat, bool mipChain)
+        {
+            this.width = width;
+            this.height = height;
+            this.depth = depth;
+            format = textureFormat;
+        }
+
+        public int depth { get; }
+        public TextureFormat format { get; }
+
+        /// <summary>
+        /// False once Apply has been told to make it no longer readable.
+        /// </summary>
+        public bool isReadable { get; private set; } = true;
+
+        /// <summary>
+        /// The texels, x fastest, then y, then z.
+        /// </summary>
+        internal byte[] data { get; private set; }
+
+        /// <summary>
+        /// The data must fill the texture exactly, in elements of any type.
+        /// </summary>
+        public void SetPixelData<T>(T[] data, int mipLevel) where T : struct
+        {
+            if (mipLevel != 0) throw new ArgumentOutOfRangeException(nameof(mipLevel), "The texture has no mipmaps.");
+            var bytes = System.Runtime.InteropServices.MemoryMarshal.AsBytes(data.AsSpan()).ToArray();
+            if (bytes.LongLength != (long)width * height * depth * TexelSize(format))
+                throw new ArgumentException($"The data holds {bytes.LongLength} bytes; a {width}x{height}x{depth} {format} texture needs {(long)width * height * depth * TexelSize(format)}.", nameof(data));
+            this.data = bytes;
+        }
+
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
+        {
+            if (makeNoLongerReadable) isReadable = false;
+        }
     }
 
     public static class ImageConversion

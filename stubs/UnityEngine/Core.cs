@@ -71,10 +71,39 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, true);
 
+        private static int _lastEntityId;
+        private int _entityId;
+
+        /// <summary>
+        /// The object's id, the same for its whole life and different from every other object's.
+        /// </summary>
+        public EntityId GetEntityId()
+        {
+            if (_entityId == 0) _entityId = System.Threading.Interlocked.Increment(ref _lastEntityId);
+            return new EntityId(_entityId);
+        }
+
         /// <summary>
         /// The copy keeps its local position, rotation and scale under the new parent.
         /// </summary>
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, false);
+    }
+
+    /// <summary>
+    /// Names one object (see Object.GetEntityId).
+    /// </summary>
+    public readonly struct EntityId : IEquatable<EntityId>
+    {
+        private readonly int _id;
+
+        internal EntityId(int id) => _id = id;
+
+        public bool Equals(EntityId other) => _id == other._id;
+        public override bool Equals(object obj) => obj is EntityId other && Equals(other);
+        public override int GetHashCode() => _id;
+        public static bool operator ==(EntityId a, EntityId b) => a._id == b._id;
+        public static bool operator !=(EntityId a, EntityId b) => a._id != b._id;
+        public override string ToString() => _id.ToString();
     }
 
     /// <summary>
@@ -98,6 +127,26 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)_components[0];
+
+        /// <summary>
+        /// A game object with a mesh filter holding the built-in mesh of the shape, a mesh renderer
+        /// with the built-in default material and the shape's collider (a capsule for the
+        /// cylinder). The built-in assets are blank placeholders (see Resources).
+        /// </summary>
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var go = new GameObject(type.ToString());
+            go.AddComponent<MeshFilter>().sharedMesh = Resources.GetBuiltinResource<Mesh>(type + ".fbx");
+            go.AddComponent<MeshRenderer>().sharedMaterial = Resources.GetBuiltinResource<Material>("Default-Material.mat");
+            go.AddComponent(type switch
+            {
+                PrimitiveType.Sphere => typeof(SphereCollider),
+                PrimitiveType.Cylinder => typeof(CapsuleCollider),
+                _ => typeof(BoxCollider),
+            });
+            return go;
+        }
+
         public int layer { get; set; }
 
         public bool activeSelf => _activeSelf;
@@ -656,6 +705,26 @@ namespace UnityEngine
                 }
             }
             return (T)asset;
+        }
+
+        private static readonly Dictionary<(Type, string), Object> _builtin = new Dictionary<(Type, string), Object>();
+
+        /// <summary>
+        /// A built-in asset: a blank placeholder of the asked type named after the path, the same
+        /// object for every call with the same type and path.
+        /// </summary>
+        public static T GetBuiltinResource<T>(string path) where T : Object
+        {
+            lock (_builtin)
+            {
+                if (!_builtin.TryGetValue((typeof(T), path), out var asset) || asset == null)
+                {
+                    asset = (Object)Activator.CreateInstance(typeof(T), nonPublic: true);
+                    asset.name = path;
+                    _builtin[(typeof(T), path)] = asset;
+                }
+                return (T)asset;
+            }
         }
     }
 }

@@ -118,7 +118,7 @@ namespace UnityEngine
         public Vector3 up => rotation * Vector3.up;
         public Vector3 right => rotation * Vector3.right;
 
-        internal Matrix4x4 localToWorldMatrix
+        public Matrix4x4 localToWorldMatrix
         {
             get
             {
@@ -127,9 +127,9 @@ namespace UnityEngine
             }
         }
 
-        internal Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
+        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
 
-        internal Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
+        public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
 
         /// <summary>
         /// Rotates by the angle (degrees) about the axis, taken in local space.

@@ -309,8 +309,9 @@ CM_API bool Talmero_RaycastBruteForce(void* mesh, Ray3d ray, CRaycastHit* hit, d
 //   2 UniqueVertexMesh        vertices[3 * validFaceCount], three own corners per face
 //   3 UniqueVertexNormalMesh  as 2, plus normals[3 * validFaceCount] (vertex normal of each corner)
 // Render face r is the r-th valid face: fMapRtoM[r] = face id, fMapMtoR[face id] = r (-1 for
-// deleted faces); each map is written only within its own length. leftCoordinate mirrors x
-// (positions and normals) and reverses the winding, for a left-handed renderer. Returns false
+// deleted faces); each map is written only within its own length. leftCoordinate mirrors z
+// (positions and normals), as the C# side converts positions for the engine (MathExtension), and
+// reverses the winding, for a left-handed renderer. Returns false
 // when the type is unknown or a required buffer is missing or too short.
 CM_API bool Talmero_FillRenderMeshData(void* mesh, CMeshRenderingData d, int type, int leftCoordinate) {
     Mesh* m = M(mesh);
@@ -319,7 +320,7 @@ CM_API bool Talmero_FillRenderMeshData(void* mesh, CMeshRenderingData d, int typ
     int nVerts = unique ? 3 * m->nF : m->rawV();
     if (viewCount(d.vertices) < nVerts || viewCount(d.faces) < m->nF) return false;
     if (withNormals && viewCount(d.normals) < nVerts) return false;
-    auto out = [&](Vec3d p) { return Vec3f{(float)(left ? -p.x : p.x), (float)p.y, (float)p.z}; };
+    auto out = [&](Vec3d p) { return Vec3f{(float)p.x, (float)p.y, (float)(left ? -p.z : p.z)}; };
     std::vector<Vec3d> vn;
     if (withNormals) vn = m->vertexNormals();
     if (!unique) {

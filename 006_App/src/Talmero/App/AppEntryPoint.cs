@@ -363,7 +363,7 @@ namespace Talmero.App
 		private void ApplyCommandLineLogin()
 		{
 			// Mock 分支
-			if (AppSettings.GetApiVariant() == ApiVariant.Mock)
+			if (AppSettings.GetApiVariant() == ApiVariant.PMS)
 			{
 				// Each mock value replaces the stored login field only when it is non-empty; an
 				// empty value keeps what was already stored.
@@ -382,7 +382,7 @@ namespace Talmero.App
 			}
 
 			// Embedded 分支
-			if (AppSettings.GetApiVariant() == ApiVariant.Embedded)
+			if (AppSettings.GetApiVariant() == ApiVariant.OMS)
 			{
 				if (string.IsNullOrEmpty(AppSettings.GetEmbeddedExchangeCode()) == false)
 				{
@@ -492,7 +492,7 @@ namespace Talmero.App
 			}
 
 			await CommandInvoker.InvokeCommand(new SelectionCommand(CanvasName.DentistInfo, true));
-			await CommandInvoker.InvokeCommand(new RotateCommand(ModelType.Digital));
+			await CommandInvoker.InvokeCommand(new RotateCommand(ModelType.Both));
 			await CommandInvoker.InvokeCommand(new AlignCommand(cameraViewModel));
 			await CommandInvoker.InvokeCommand(new ScaleCommand(cameraViewModel, FunctionType.THREE_POINT_ALIGN, true));
 			await CommandInvoker.InvokeCommand(new ScaleCommand(cameraViewModel, FunctionType.FOUR_POINT_REGISTER, true));

@@ -7,7 +7,7 @@ namespace Talmero.App.Logic
     /// </summary>
     public struct AttachMoveInfo
     {
-        public AttachRenderInfo attachRenderInfo;
+        public ToothRenderData attachRenderInfo;
         public Vector3d newLocalPosition;
         public Quaterniond newLocalRotation;
         public Vector3d newScale;

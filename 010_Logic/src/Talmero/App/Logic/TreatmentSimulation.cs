@@ -14,12 +14,12 @@ namespace Talmero.App.Logic
     public sealed class TreatmentSimulation : IDisposable
     {
         private readonly SimulationViewModel treatmentStepRenderVm;
-        private readonly RenderTarget render;
+        private readonly TreatmentViewManager render;
         private CancellationTokenSource tokenSource;
         private UniTask simulationTask;
         private bool isDisposed;
         private bool isRunning;
-        private Action<RenderTarget, TreatmentStepInfo, SimulationViewModel> action;
+        private Action<TreatmentViewManager, TreatmentStepInfo, SimulationViewModel> action;
         public bool IsDisposed => isDisposed;
         public bool IsRunning => isRunning;
         public float SpeedMultiplier
@@ -31,7 +31,7 @@ namespace Talmero.App.Logic
         private float simulationSpeed = 1.0f;
         private List<TreatmentStepInfo> simulationList = new List<TreatmentStepInfo>();
 
-        public TreatmentSimulation(SimulationViewModel vm, RenderTarget render, List<TreatmentStepInfo> simulationList, Action<RenderTarget, TreatmentStepInfo, SimulationViewModel> select)
+        public TreatmentSimulation(SimulationViewModel vm, TreatmentViewManager render, List<TreatmentStepInfo> simulationList, Action<TreatmentViewManager, TreatmentStepInfo, SimulationViewModel> select)
         {
             treatmentStepRenderVm = vm ?? throw new ArgumentNullException(nameof(vm));
             this.render = render;

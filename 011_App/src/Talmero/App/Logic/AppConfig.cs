@@ -30,12 +30,19 @@ namespace Talmero.App.Logic
         /// <summary>
         /// Defaults below apply whenever no saved file is found or a field is absent from it.
         /// </summary>
-        public TalmeroTheme theme = TalmeroTheme.Work;
+        public TalmeroTheme theme = TalmeroTheme.Dark;
 
 
         public string locale = TalmeroLocale.KR;
 
         public bool autoUpdate = false;
+
+        /// <summary>
+        /// Not serialized: null until the logo download ends, then the logo file, or empty for the
+        /// built-in logo.
+        /// </summary>
+        [TalmeroIgnore]
+        public string AppLogoFilePath;
 
 
         public override string FileName => Constant.APP_CONFIG_NAME;

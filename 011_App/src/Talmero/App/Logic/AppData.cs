@@ -129,8 +129,8 @@ namespace Talmero.App.Logic
             _inputKeySetting.Read();
 
             // Both server configs get the same dev server from the environment on every Configure.
-            _PMSApiConfig.SetDevServer(AppEnvironment.GetDevServer());
-            _OMSApiConfig.SetDevServer(AppEnvironment.GetDevServer());
+            _PMSApiConfig.SetDevServer(ApiSettings.GetDevServer());
+            _OMSApiConfig.SetDevServer(ApiSettings.GetDevServer());
         }
         #endregion
     }
