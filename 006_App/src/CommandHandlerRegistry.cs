@@ -21,27 +21,24 @@ public static class CommandHandlerRegistry
         CommandInvoker.RegisterHandler<AsyncActionCommand>(new AsyncActionHandler());
 
         // 注册场景编辑命令处理器
-        CommandInvoker.RegisterHandler<SelectionCommand>(new SelectionCommandHandler());
+        CommandInvoker.RegisterHandler<ChangeCanvasCommand>(new ChangeCanvasCommandHandler());
         // Each command type maps to a single handler. A new handler instance is created every time
         // this method runs.
-        CommandInvoker.RegisterHandler<DeleteCommand>(new DeleteCommandHandler());
-        CommandInvoker.RegisterHandler<MoveCommand>(new MoveCommandHandler());
-        CommandInvoker.RegisterHandler<RotateCommand>(new RotateCommandHandler());
-        CommandInvoker.RegisterHandler<ScaleCommand>(new ScaleCommandHandler());
-        CommandInvoker.RegisterHandler<AlignCommand>(new AlignCommandHandler());
-        // This registration is keyed by LastItemCommandFactory rather than by a command class.
-        // Whatever dispatches that type is handled by MeasureCommandHandler.
-        CommandInvoker.RegisterHandler<LastItemCommandFactory>(new MeasureCommandHandler());
-        CommandInvoker.RegisterHandler<MarkCommand>(new MarkCommandHandler());
-        CommandInvoker.RegisterHandler<LabelCommand>(new LabelCommandHandler());
-        CommandInvoker.RegisterHandler<HighlightCommand>(new HighlightCommandHandler());
-        CommandInvoker.RegisterHandler<ZoomCommand>(new ZoomCommandHandler());
-        CommandInvoker.RegisterHandler<PanCommand>(new PanCommandHandler());
-        CommandInvoker.RegisterHandler<CropCommand>(new CropCommandHandler());
-        CommandInvoker.RegisterHandler<SnapCommand>(new SnapCommandHandler());
-        CommandInvoker.RegisterHandler<GuideCommand>(new GuideCommandHandler());
+        CommandInvoker.RegisterHandler<FlagCommand>(new OrthoImportHandler());
+        CommandInvoker.RegisterHandler<TreatmentMoveCommand>(new EditToothMoveCommandHandler());
+        CommandInvoker.RegisterHandler<DisplayStateCommand>(new DisplayStateCommandHandler());
+        CommandInvoker.RegisterHandler<ToggleFunctionCommand>(new ToggleFunctionCommandHandler());
+        CommandInvoker.RegisterHandler<ModelViewCommand>(new ModelViewCommandHandler());
+        CommandInvoker.RegisterHandler<PlanCommand>(new PlanCommandHandler());
+        CommandInvoker.RegisterHandler<AttachEditCommand>(new AttachEditCommandHandler());
+        CommandInvoker.RegisterHandler<UpdateCommand>(new UpdateCommandHandler());
+        CommandInvoker.RegisterHandler<EditIprCommand>(new EditIprCommandHandler());
+        CommandInvoker.RegisterHandler<SimulationCommand>(new TreatmentSimulationCommandHandler());
+        CommandInvoker.RegisterHandler<AttachMoveCommand>(new AttachMoveCommandHandler());
+        CommandInvoker.RegisterHandler<PlanEditCommand>(new PlanEditCommandHandler());
+        CommandInvoker.RegisterHandler<ThemeLocaleCommand>(new ThemeLocaleCommandHandler());
         // Every editing command used at runtime needs a registration here. Without one,
         // CommandInvoker has no handler for that command type.
-        CommandInvoker.RegisterHandler<ExportCommand>(new ExportCommandHandler());
+        CommandInvoker.RegisterHandler<SilentCommand>(new ProgressCommandHandler());
     }
 }

@@ -15,20 +15,24 @@ public static class InputSystemSetup
     public static void InitializeInputHandlers(TalmeroUnityInputSystem inputSys, InputKeySetting inputKeySetting)
     {
         // 注册额外的输入处理器
-        TalmeroInputInitializer.AddInputHandler<MouseInputHandler>(StringTables.LazyStringTable.GetLiteral38());
-        // Each handler type is registered under its own key from the string table, and all of them
+        TalmeroInputInitializer.AddInputHandler<HeaderFunctionKeyMapper>(StringTables.StringTable.GetString408());
+        // Each key mapper is registered under the handler name its users activate, and all of them
         // are added before Initialize runs.
-        TalmeroInputInitializer.AddInputHandler<KeyboardInputHandler>(StringTables.LazyStringTable.GetLiteral39());
-        TalmeroInputInitializer.AddInputHandler<TouchInputHandler>(StringTables.LazyStringTable.GetLiteral40());
-        TalmeroInputInitializer.AddInputHandler<PenInputHandler>(StringTables.LazyStringTable.GetLiteral41());
-        TalmeroInputInitializer.AddInputHandler<GestureInputHandler>(StringTables.LazyStringTable.GetLiteral42());
-        TalmeroInputInitializer.AddInputHandler<VoiceInputHandler>(StringTables.LazyStringTable.GetLiteral43());
+        TalmeroInputInitializer.AddInputHandler<TreatmentToothEditKeyMapper>(StringTables.StringTable.GetString69());
+        TalmeroInputInitializer.AddInputHandler<TreatmentToothGizmoKeyMapper>(StringTables.StringTable.GetString349());
+        TalmeroInputInitializer.AddInputHandler<TreatmentAttachGizmoKeyMapper>(TalmeroInputHandlers.TreatmentAttachGizmo);
+        TalmeroInputInitializer.AddInputHandler<TreatmentAttachEditKeyMapper>(StringTables.StringTable.GetString28());
+        TalmeroInputInitializer.AddInputHandler<ModelSelectFunctionKeyMapper>(Localization.EncodedStrings.GetString80());
+        // While a message box or the busy overlay is open, only the handler they name gets input:
+        // MessageBoxVM names "Empty", ProgressOverlay its own entry. Both are the empty mapper.
+        TalmeroInputInitializer.AddInputHandler<EmptyFunctionKeyMapper>("Empty");
+        TalmeroInputInitializer.AddInputHandler<EmptyFunctionKeyMapper>(StringTables.StringTable.GetString388());
         // Registration order follows the listing here. Any code that depends on handler order
         // relies on this sequence.
-        TalmeroInputInitializer.AddInputHandler<ScrollInputHandler>(StringTables.LazyStringTable.GetLiteral44());
+        TalmeroInputInitializer.AddInputHandler<ExampleFunctionKeyMapper>(StringTables.LazyStringTable.GetLiteral44());
         // This is the last handler registration. Linking to the Unity input system happens only
         // after Initialize has completed with the key settings.
-        TalmeroInputInitializer.AddInputHandler<ShortcutInputHandler>(StringTables.LazyStringTable.GetLiteral45());
+        TalmeroInputInitializer.AddInputHandler<TestFunctionKeyMapper>(StringTables.LazyStringTable.GetLiteral45());
 
         // 执行基础输入系统初始化
         TalmeroInputInitializer.Initialize(inputKeySetting);

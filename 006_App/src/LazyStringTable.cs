@@ -44,12 +44,6 @@ namespace StringTables
         public static string GetLiteral35() => "LazyStringTable.35";
         public static string GetLiteral36() => "LazyStringTable.36";
         public static string GetLiteral37() => "LazyStringTable.37";
-        public static string GetLiteral38() => "LazyStringTable.38";
-        public static string GetLiteral39() => "LazyStringTable.39";
-        public static string GetLiteral40() => "LazyStringTable.40";
-        public static string GetLiteral41() => "LazyStringTable.41";
-        public static string GetLiteral42() => "LazyStringTable.42";
-        public static string GetLiteral43() => "LazyStringTable.43";
         public static string GetLiteral44() => "LazyStringTable.44";
         public static string GetLiteral45() => "LazyStringTable.45";
     }

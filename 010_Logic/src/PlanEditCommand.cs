@@ -50,10 +50,4 @@ public class PlanEditCommand : ViewCommandBase
         var plan = ViewModelManager.Instance.GetViewModel<TreatmentPlanListViewModel>().GetActivePlan();
         return new PlanEditCommand(ViewerEditType.EditCancel, plan);
     }
-
-    public static PlanEditCommand CreateDelete()
-    {
-        var plan = ViewModelManager.Instance.GetViewModel<TreatmentPlanListViewModel>().GetActivePlan();
-        return new PlanEditCommand(ViewerEditType.Delete, plan);
-    }
 }

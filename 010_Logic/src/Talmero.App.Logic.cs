@@ -309,6 +309,19 @@ public class TreatmentViewModel : TalmeroViewModel
     }
 
     /// <summary>
+    /// Applies the dropdown's current view mode to the open case, as a dropdown click does; with
+    /// no case open there is nothing to apply it to.
+    /// </summary>
+    public void ApplyViewMode()
+    {
+        if (SingletonBase<OrthoSessionManager>.Instance.GetFirst() == null)
+        {
+            return;
+        }
+        CommandInvoker.InvokeCommand(new ModelViewCommand(this)).Forget();
+    }
+
+    /// <summary>
     /// Handles function-key input and runs the same commands as the matching header buttons.
     /// </summary>
     void OnButtonClicked(int key, TalmeroInputStatus status)

@@ -51,13 +51,13 @@ public class TreatmentPlanListViewModel : TalmeroViewModel
     public TreatmentPlanListViewModel()
     {
         InteractableToggle.clickCommandFunc = CompareToggleClickCommandFunc;
-        // Lab review (return, approve), print and share have no command, handler or server call
-        // in this program, so those four buttons stay without a command.
+        // Lab review (return to the lab, approve) has no command, handler or server call in this
+        // program, so those two buttons stay without a command.
         // NewPlanButton.clickCommandFunc = ReviewCommand.CreateReturnLab;
         // EditPlanButton.clickCommandFunc = ReviewCommand.CreateApproved;
-        DeletePlanButton.clickCommandFunc = PlanEditCommand.CreateDelete;
-        // PrintPlanButton.clickCommandFunc = PlanEditCommand.CreatePrint;
-        // SharePlanButton.clickCommandFunc = PlanEditCommand.CreateShare;
+        DeletePlanButton.clickCommandFunc = PlanEditCommand.CreateEditStart;
+        PrintPlanButton.clickCommandFunc = PlanEditCommand.CreateEditCancel;
+        SharePlanButton.clickCommandFunc = PlanEditCommand.CreateEditAccept;
         CloseButton.clickCommandFunc = CloseClickCommandFunc;
     }
 

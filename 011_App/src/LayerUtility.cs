@@ -24,4 +24,19 @@ public static class LayerUtility
         }
         return includeUI ? mask | 1 << GetLayer(TalmeroLayer.UI) : mask;
     }
+
+    /// <summary>
+    /// The layers of the labels drawn for one viewport slot (IPR and gap labels, whose Step is the
+    /// slot): the slot's own screen layer, which only the camera showing that slot renders. Slots
+    /// run 0 to 5, Screen1 to Screen6.
+    /// </summary>
+    public static int GetArrowCanvasLayer(this int viewport)
+    {
+        return GetLayer(TalmeroLayer.Screen1 + viewport);
+    }
+
+    public static int GetArrowLineLayer(this int viewport)
+    {
+        return GetLayer(TalmeroLayer.Screen1 + viewport);
+    }
 }

@@ -55,13 +55,13 @@ namespace Talmero.App.View
         [SerializeField]
         private TalmeroToggleUI _axisLine;
 
-        private TreatmentToothGizmoViewModel _viewModel;
+        private ToothGizmoViewModel2 _viewModel;
 
         private void UpdateCenterPosition()
         {
             if (_viewModel == null)
                 return;
-            var matrix = _viewModel.CenterTransform;
+            var matrix = _viewModel.GizmoTransform;
             var position = matrix.ExtractPosition();
             var rotation = matrix.ExtractRotation();
 
@@ -74,7 +74,7 @@ namespace Talmero.App.View
             if (_viewModel == null)
                 return;
             // The root centre sits Length units down the local Y axis from the gizmo centre.
-            _rootCenter.transform.localPosition = new Vector3(0, -_viewModel.Length, 0);
+            _rootCenter.transform.localPosition = new Vector3(0, -_viewModel.GizmoScale, 0);
         }
 
         private void Update()
@@ -82,30 +82,27 @@ namespace Talmero.App.View
             if (_viewModel == null)
                 return;
 
-            // Position is recomputed at most once per frame, and only after the view model flags
-            // it dirty.
-            if (!_viewModel._isDirtyPosition)
-                return;
-
-            _viewModel.UpdatePosition();
+            // The once-per-frame recompute of a dirty position (_isDirtyPosition, UpdatePosition)
+            // is left out: ToothGizmoViewModel2 sets GizmoTransform directly and the view follows
+            // its notification.
         }
 
         protected override bool BindImpl(IViewModel viewModel)
         {
-            if (viewModel is TreatmentToothGizmoViewModel vm)
+            if (viewModel is ToothGizmoViewModel2 vm)
             {
                 _viewModel = vm;
-                _rootCenter.Bind(_viewModel.RootCenter);
-                _axisLine.Bind(_viewModel.AxisLine);
-                _rotX.Bind(_viewModel.RotX);
-                _rotY1.Bind(_viewModel.RotY1);
-                _rotY2.Bind(_viewModel.RotY2);
-                _rotZ.Bind(_viewModel.RotZ);
-                _rotMesial.Bind(_viewModel.RotMesial);
-                _rotDistal.Bind(_viewModel.RotDistal);
-                _transX.Bind(_viewModel.TransX);
-                _transY.Bind(_viewModel.TransY);
-                _transZ.Bind(_viewModel.TransZ);
+                _rootCenter.Bind(_viewModel.ToggleOff);
+                _axisLine.Bind(_viewModel.ToggleOn);
+                _rotX.Bind(_viewModel.RotAxisXHandle);
+                _rotY1.Bind(_viewModel.RotAxisYHandle);
+                _rotY2.Bind(_viewModel.RotAxisYSecondHandle);
+                _rotZ.Bind(_viewModel.RotAxisZHandle);
+                _rotMesial.Bind(_viewModel.RotLeftHandle);
+                _rotDistal.Bind(_viewModel.RotRightHandle);
+                _transX.Bind(_viewModel.TrsAxisXHandle);
+                _transY.Bind(_viewModel.TrsAxisYHandle);
+                _transZ.Bind(_viewModel.TrsAxisZHandle);
                 return true;
             }
             return false;
@@ -115,17 +112,17 @@ namespace Talmero.App.View
         {
             if (_viewModel == viewModel)
             {
-                _rootCenter.Unbind(_viewModel.RootCenter);
-                _axisLine.Unbind(_viewModel.AxisLine);
-                _rotX.Unbind(_viewModel.RotX);
-                _rotY1.Unbind(_viewModel.RotY1);
-                _rotY2.Unbind(_viewModel.RotY2);
-                _rotZ.Unbind(_viewModel.RotZ);
-                _rotMesial.Unbind(_viewModel.RotMesial);
-                _rotDistal.Unbind(_viewModel.RotDistal);
-                _transX.Unbind(_viewModel.TransX);
-                _transY.Unbind(_viewModel.TransY);
-                _transZ.Unbind(_viewModel.TransZ);
+                _rootCenter.Unbind(_viewModel.ToggleOff);
+                _axisLine.Unbind(_viewModel.ToggleOn);
+                _rotX.Unbind(_viewModel.RotAxisXHandle);
+                _rotY1.Unbind(_viewModel.RotAxisYHandle);
+                _rotY2.Unbind(_viewModel.RotAxisYSecondHandle);
+                _rotZ.Unbind(_viewModel.RotAxisZHandle);
+                _rotMesial.Unbind(_viewModel.RotLeftHandle);
+                _rotDistal.Unbind(_viewModel.RotRightHandle);
+                _transX.Unbind(_viewModel.TrsAxisXHandle);
+                _transY.Unbind(_viewModel.TrsAxisYHandle);
+                _transZ.Unbind(_viewModel.TrsAxisZHandle);
                 _viewModel = null;
             }
         }
@@ -147,12 +144,12 @@ namespace Talmero.App.View
                 gameObject.SetActive(_viewModel.Visible);
                 return;
             }
-            if (name == nameof(_viewModel.Length))
+            if (name == StringTables.StringTable.GetString344())
             {
                 UpdateRootCenterPosition();
                 return;
             }
-            if (name == nameof(_viewModel.CenterTransform))
+            if (name == StringTables.StringTable.GetString341())
             {
                 UpdateCenterPosition();
                 return;
@@ -181,22 +178,22 @@ namespace Talmero.App.View
         private BillboardView _billboard;
 
         [SerializeField]
-        private Canvas _canvas;
+        private UnityEngine.Canvas _canvas;
 
         [SerializeField]
         private CanvasGroup _canvasGroup;
         [SerializeField]
         private Camera _targetCamera;
 
-        private EditIPRItemViewModel _viewModel;
+        private GapLabelViewModel _viewModel;
 
         private void UpdatePosition()
         {
             // The line starts at the midpoint of Start and End and runs Width units along
             // Direction; the label sits at the far end. For example Start (0,0,0), End (2,0,0),
             // Direction (0,1,0), Width 3 gives a line from (1,0,0) to (1,3,0).
-            var start = (_viewModel.Start + _viewModel.End) * 0.5f;
-            var end = start + _viewModel.Direction * (float)_viewModel.Width;
+            var start = (_viewModel.Point1 + _viewModel.Point2) * 0.5f;
+            var end = start + _viewModel.Direction * (float)_viewModel.Size;
             _lineRender.SetPosition(0, start.Convert());
             _lineRender.SetPosition(1, end.Convert());
             _canvas.transform.position = end.Convert();
@@ -206,19 +203,19 @@ namespace Talmero.App.View
         {
             // The camera may not be found, so every use below goes through ?. and passes null on
             // to the billboard, canvas and fade test, which then skips its work.
-            var camera = SingletonBase<TalmeroUnityCameraManager>.Instance.GetCamera(_viewModel.Camera);
+            var camera = SingletonBase<TalmeroUnityCameraManager>.Instance.GetCamera(_viewModel.Step);
             _billboard.SetCamera(camera?.Camera);
             // Canvas and line get separate layers from the coordinate space so each camera renders
             // only its own labels.
-            _canvas.transform.ChangeLayerRecursively(_viewModel.Camera.GetArrowCanvasLayer());
-            _lineRender.transform.ChangeLayerRecursively(_viewModel.Camera.GetArrowLineLayer());
+            _canvas.transform.ChangeLayerRecursively(_viewModel.Step.GetArrowCanvasLayer());
+            _lineRender.transform.ChangeLayerRecursively(_viewModel.Step.GetArrowLineLayer());
             _canvas.worldCamera = camera?.Camera;
             _targetCamera = camera?.Camera;
         }
         private void UpdateTextColorImpl()
         {
             if (_boxBorder != null)
-                _boxBorder.color = _viewModel.ConsiderOverlap ? _overlapColor : _gapColor;
+                _boxBorder.color = _viewModel.IsFlagged ? _overlapColor : _gapColor;
         }
 
         /// <summary>
@@ -279,9 +276,9 @@ namespace Talmero.App.View
 
         protected override bool BindImpl(IViewModel viewModel)
         {
-            if (viewModel is EditIPRItemViewModel vm)
+            if (viewModel is GapLabelViewModel vm)
             {
-                _valueText.Bind(vm.ValueText);
+                _valueText.Bind(vm.LabelText);
                 _viewModel = vm;
                 return true;
             }
@@ -304,18 +301,18 @@ namespace Talmero.App.View
         {
             if (vm != _viewModel)
                 return;
-            if (name == nameof(_viewModel.Start) || name == nameof(_viewModel.End) ||
-                name == nameof(_viewModel.Direction) || name == nameof(_viewModel.Width))
+            if (name == nameof(_viewModel.Point1) || name == nameof(_viewModel.Point2) ||
+                name == nameof(_viewModel.Direction) || name == nameof(_viewModel.Size))
             {
                 UpdatePosition();
                 return;
             }
-            if (name == nameof(_viewModel.ConsiderOverlap))
+            if (name == nameof(_viewModel.IsFlagged))
             {
                 UpdateTextColorImpl();
                 return;
             }
-            if (name == nameof(_viewModel.CoordinateSpace))
+            if (name == nameof(_viewModel.Step))
             {
                 UpdateLayer();
                 return;
@@ -329,9 +326,9 @@ namespace Talmero.App.View
 
         protected override void UnbindImpl(IViewModel viewModel)
         {
-            if (viewModel is EditIPRItemViewModel vm)
+            if (viewModel is GapLabelViewModel vm)
             {
-                _valueText.Unbind(vm.ValueText);
+                _valueText.Unbind(vm.LabelText);
                 _viewModel = null;
             }
         }
@@ -350,7 +347,7 @@ namespace Talmero.App.View
 
         private readonly List<EditIPRItemView> _items = new List<EditIPRItemView>();
 
-        private EditIPRViewModel _viewModel;
+        private InterproximalGapViewModel _viewModel;
 
         private void CreateEditIprItems()
         {
@@ -360,11 +357,11 @@ namespace Talmero.App.View
             // Items are rebuilt from scratch, so calling this twice never leaves duplicate labels.
             DestroyEditIprItems();
 
-            foreach (var item in _viewModel.Items)
+            foreach (var item in _viewModel.GapLabels)
             {
                 // Any item not marked Upper goes under the lower jaw parent, including combined or
                 // empty flags.
-                var t = item.Model == ModelType.Upper ? _upper.transform : _lower.transform;
+                var t = item.ModelKind == ModelType.Upper ? _upper.transform : _lower.transform;
 
                 var instance = Instantiate(_baseItem, t);
                 instance.Bind(item);
@@ -379,14 +376,14 @@ namespace Talmero.App.View
             _items.Clear();
         }
 
-        private void Items_CollectionChanged(object sender, CollectionChangedEventArgs<EditIPRItemViewModel> e)
+        private void Items_CollectionChanged(object sender, CollectionChangedEventArgs<GapLabelViewModel> e)
         {
             switch (e.Action)
             {
                 case CollectionChangeType.Add:
                 case CollectionChangeType.Remove:
-                case CollectionChangeType.Set:
-                case CollectionChangeType.Move:
+                case CollectionChangeType.Replace:
+                case CollectionChangeType.Reset:
                     // Any change other than Clear rebuilds the whole list instead of patching
                     // single items.
                     CreateEditIprItems();
@@ -403,8 +400,8 @@ namespace Talmero.App.View
                 return;
 
             // Both jaw groups can be shown at once since Model is tested as flags.
-            _upper.SetActive(_viewModel.Model.HasFlag(ModelType.Upper));
-            _lower.SetActive(_viewModel.Model.HasFlag(ModelType.Lower));
+            _upper.SetActive(_viewModel.ActiveModelKind.HasFlag(ModelType.Upper));
+            _lower.SetActive(_viewModel.ActiveModelKind.HasFlag(ModelType.Lower));
         }
 
         protected override void InitializeViewImpl()
@@ -419,12 +416,12 @@ namespace Talmero.App.View
 
         protected override bool BindImpl(IViewModel viewModel)
         {
-            if (viewModel is EditIPRViewModel vm)
+            if (viewModel is InterproximalGapViewModel vm)
             {
                 _viewModel = vm;
                 // Removing before adding keeps a rebind from subscribing the same handler twice.
-                _viewModel.Items.CollectionChanged -= Items_CollectionChanged;
-                _viewModel.Items.CollectionChanged += Items_CollectionChanged;
+                _viewModel.GapLabels.CollectionChanged -= Items_CollectionChanged;
+                _viewModel.GapLabels.CollectionChanged += Items_CollectionChanged;
                 return true;
             }
             return false;
@@ -434,7 +431,7 @@ namespace Talmero.App.View
         {
             if (viewModel == _viewModel)
             {
-                _viewModel.Items.CollectionChanged -= Items_CollectionChanged;
+                _viewModel.GapLabels.CollectionChanged -= Items_CollectionChanged;
                 _viewModel = null;
             }
         }
@@ -442,7 +439,7 @@ namespace Talmero.App.View
         protected override void OnPropertyChangedImpl(IViewModel vm, string name)
         {
             // Unlike the other views this does not check that the sender is the bound view model.
-            if (name == nameof(_viewModel.Model))
+            if (name == nameof(_viewModel.ActiveModelKind))
             {
                 UpdateContent();
                 return;
@@ -462,7 +459,7 @@ namespace Talmero.App.View
         private IPRView _iprView;
         private readonly Dictionary<int, IPRView> _iprDictionary = new Dictionary<int, IPRView>();
 
-        private IPRGroupViewModel _viewModel;
+        private ScreenLayerViewModel _viewModel;
 
         private void DestroyIPRItems()
         {
@@ -481,7 +478,7 @@ namespace Talmero.App.View
             // Copies go under the template's parent so they share its layout.
             var parent = _iprView.transform.parent;
 
-            foreach (var kvp in _viewModel.IPRDictionary)
+            foreach (var kvp in _viewModel.layers)
             {
                 var key = kvp.Key;
                 var iprVm = kvp.Value;
@@ -493,7 +490,7 @@ namespace Talmero.App.View
             }
         }
 
-        private void RemoveIPR(int key, IPRViewModel value)
+        private void RemoveIPR(int key, IprOverlayViewModel value)
         {
             if (_iprDictionary.TryGetValue(key, out var view))
             {
@@ -505,7 +502,7 @@ namespace Talmero.App.View
             }
         }
 
-        private void AddOrReplaceIPR(int key, IPRViewModel value)
+        private void AddOrReplaceIPR(int key, IprOverlayViewModel value)
         {
             var parent = _iprView.transform.parent;
 
@@ -524,12 +521,12 @@ namespace Talmero.App.View
         }
 
 
-        private void IPRDictionary_CollectionChanged(object sender, DictionaryChangedEventArgs<int, IPRViewModel> e)
+        private void IPRDictionary_CollectionChanged(object sender, DictionaryChangedEventArgs<int, IprOverlayViewModel> e)
         {
             switch (e.Action)
             {
                 case DictionaryChangeType.Add:
-                case DictionaryChangeType.Set:
+                case DictionaryChangeType.Replace:
                     foreach (var addedItem in e.NewItems)
                     {
                         AddOrReplaceIPR(addedItem.Key, addedItem.Value);
@@ -547,8 +544,8 @@ namespace Talmero.App.View
                     DestroyIPRItems();
                     break;
 
-                case DictionaryChangeType.Replace:
-                    // Replace rebuilds every entry from the view model's dictionary.
+                case DictionaryChangeType.Reset:
+                    // Reset rebuilds every entry from the view model's dictionary.
                     CreateIPRItems();
                     break;
             }
@@ -557,11 +554,11 @@ namespace Talmero.App.View
 
         protected override bool BindImpl(IViewModel viewModel)
         {
-            if (viewModel is IPRGroupViewModel vm)
+            if (viewModel is ScreenLayerViewModel vm)
             {
                 _viewModel = vm;
-                _viewModel.IPRDictionary.CollectionChanged -= IPRDictionary_CollectionChanged;
-                _viewModel.IPRDictionary.CollectionChanged += IPRDictionary_CollectionChanged;
+                _viewModel.layers.CollectionChanged -= IPRDictionary_CollectionChanged;
+                _viewModel.layers.CollectionChanged += IPRDictionary_CollectionChanged;
                 return true;
             }
             return false;
@@ -592,7 +589,7 @@ namespace Talmero.App.View
         {
             if (_viewModel == viewModel)
             {
-                _viewModel.IPRDictionary.CollectionChanged -= IPRDictionary_CollectionChanged;
+                _viewModel.layers.CollectionChanged -= IPRDictionary_CollectionChanged;
                 _viewModel = null;
             }
         }
@@ -622,7 +619,7 @@ namespace Talmero.App.View
         private BillboardView _billboard;
 
         [SerializeField]
-        private Canvas _canvas;
+        private UnityEngine.Canvas _canvas;
 
         [SerializeField]
         private CanvasGroup _canvasGroup;
@@ -633,24 +630,24 @@ namespace Talmero.App.View
         [SerializeField]
         private TalmeroToggleUI _iprTextWindow;
 
-        private IPRItemViewModel _viewModel;
+        private ToothMeasureViewModel _viewModel;
 
         private void UpdatePosition()
         {
             // Line runs from the Start/End midpoint out by Width along Direction, with the label
             // canvas at its end.
-            var start = (_viewModel.Start + _viewModel.End) * 0.5f;
-            var end = start + _viewModel.Direction * (float)_viewModel.Width;
+            var start = (_viewModel.Point1 + _viewModel.Point2) * 0.5f;
+            var end = start + _viewModel.Direction * (float)_viewModel.Size;
             _lineRender.SetPosition(0, start.Convert());
             _lineRender.SetPosition(1, end.Convert());
             _canvas.transform.position = end.Convert();
         }
         private void UpdateLayer()
         {
-            var camera = SingletonBase<TalmeroUnityCameraManager>.Instance.GetCamera(_viewModel.Camera);
+            var camera = SingletonBase<TalmeroUnityCameraManager>.Instance.GetCamera(_viewModel.Step);
             _billboard.SetCamera(camera?.Camera);
-            _canvas.transform.ChangeLayerRecursively(_viewModel.Camera.GetArrowCanvasLayer());
-            _lineRender.transform.ChangeLayerRecursively(_viewModel.Camera.GetArrowLineLayer());
+            _canvas.transform.ChangeLayerRecursively(_viewModel.Step.GetArrowCanvasLayer());
+            _lineRender.transform.ChangeLayerRecursively(_viewModel.Step.GetArrowLineLayer());
             _canvas.worldCamera = camera?.Camera;
             _targetCamera = camera?.Camera;
         }
@@ -698,13 +695,13 @@ namespace Talmero.App.View
 
         protected override bool BindImpl(IViewModel viewModel)
         {
-            if (viewModel is IPRItemViewModel vm)
+            if (viewModel is ToothMeasureViewModel vm)
             {
-                _iprValueText.Bind(vm.IPRValueText);
-                _totalValue.Bind(vm.TotalValueText);
-                _cumulativeValue.Bind(vm.CumulativeValueText);
-                _tooltip.Bind(vm.ToolTipText);
-                _iprTextWindow.Bind(vm.IPRTextWindow);
+                _iprValueText.Bind(vm.ValueText);
+                _totalValue.Bind(vm.ToothNumberText);
+                _cumulativeValue.Bind(vm.NoteText);
+                _tooltip.Bind(vm.DistanceText);
+                _iprTextWindow.Bind(vm.VisibilityToggle);
                 _viewModel = vm;
                 return true;
             }
@@ -724,13 +721,13 @@ namespace Talmero.App.View
         {
             if (vm != _viewModel)
                 return;
-            if (name == nameof(_viewModel.Start) || name == nameof(_viewModel.End) ||
-                name == nameof(_viewModel.Direction) || name == nameof(_viewModel.Width))
+            if (name == nameof(_viewModel.Point1) || name == nameof(_viewModel.Point2) ||
+                name == nameof(_viewModel.Direction) || name == nameof(_viewModel.Size))
             {
                 UpdatePosition();
                 return;
             }
-            if (name == nameof(_viewModel.CoordinateSpace))
+            if (name == nameof(_viewModel.Step))
             {
                 UpdateLayer();
                 return;
@@ -744,13 +741,13 @@ namespace Talmero.App.View
 
         protected override void UnbindImpl(IViewModel viewModel)
         {
-            if (viewModel is IPRItemViewModel vm)
+            if (viewModel is ToothMeasureViewModel vm)
             {
-                _iprValueText.Unbind(vm.IPRValueText);
-                _totalValue.Unbind(vm.TotalValueText);
-                _cumulativeValue.Unbind(vm.CumulativeValueText);
-                _tooltip.Unbind(vm.ToolTipText);
-                _iprTextWindow.Unbind(vm.IPRTextWindow);
+                _iprValueText.Unbind(vm.ValueText);
+                _totalValue.Unbind(vm.ToothNumberText);
+                _cumulativeValue.Unbind(vm.NoteText);
+                _tooltip.Unbind(vm.DistanceText);
+                _iprTextWindow.Unbind(vm.VisibilityToggle);
                 _viewModel = null;
             }
         }
@@ -769,7 +766,7 @@ namespace Talmero.App.View
 
         private readonly List<IPRItemView> _items = new List<IPRItemView>();
 
-        private IPRViewModel _viewModel;
+        private IprOverlayViewModel _viewModel;
 
         private void DestroyIPRItems()
         {
@@ -785,10 +782,10 @@ namespace Talmero.App.View
 
             DestroyIPRItems();
 
-            foreach (var item in _viewModel.Items)
+            foreach (var item in _viewModel.IprItems)
             {
                 // Non-Upper items go under the lower jaw parent.
-                var t = item.Model == ModelType.Upper ? _upper.transform : _lower.transform;
+                var t = item.ModelKind == ModelType.Upper ? _upper.transform : _lower.transform;
 
                 var instance = Instantiate(_baseItem, t);
                 instance.Bind(item);
@@ -797,19 +794,19 @@ namespace Talmero.App.View
 
         }
 
-        private void Items_CollectionChanged(object sender, CollectionChangedEventArgs<IPRItemViewModel> e)
+        private void Items_CollectionChanged(object sender, CollectionChangedEventArgs<ToothMeasureViewModel> e)
         {
             switch (e.Action)
             {
                 case CollectionChangeType.Add:
-                case CollectionChangeType.Set:
-                    // Add, Set, Remove and Move all rebuild the full item list.
+                case CollectionChangeType.Replace:
+                    // Add, Replace, Remove and Reset all rebuild the full item list.
                     CreateIPRItems();
                     break;
                 case CollectionChangeType.Remove:
                     CreateIPRItems();
                     break;
-                case CollectionChangeType.Move:
+                case CollectionChangeType.Reset:
                     CreateIPRItems();
                     break;
                 case CollectionChangeType.Clear:
@@ -823,8 +820,8 @@ namespace Talmero.App.View
             if (_viewModel == null)
                 return;
 
-            _upper.SetActive(_viewModel.Model.HasFlag(ModelType.Upper));
-            _lower.SetActive(_viewModel.Model.HasFlag(ModelType.Lower));
+            _upper.SetActive(_viewModel.ActiveModelType.HasFlag(ModelType.Upper));
+            _lower.SetActive(_viewModel.ActiveModelType.HasFlag(ModelType.Lower));
         }
 
         protected override void InitializeViewImpl()
@@ -836,11 +833,11 @@ namespace Talmero.App.View
 
         protected override bool BindImpl(IViewModel viewModel)
         {
-            if (viewModel is IPRViewModel vm)
+            if (viewModel is IprOverlayViewModel vm)
             {
                 _viewModel = vm;
-                _viewModel.Items.CollectionChanged -= Items_CollectionChanged;
-                _viewModel.Items.CollectionChanged += Items_CollectionChanged;
+                _viewModel.IprItems.CollectionChanged -= Items_CollectionChanged;
+                _viewModel.IprItems.CollectionChanged += Items_CollectionChanged;
                 return true;
             }
             return false;
@@ -850,14 +847,14 @@ namespace Talmero.App.View
         {
             if (_viewModel == viewModel)
             {
-                _viewModel.Items.CollectionChanged -= Items_CollectionChanged;
+                _viewModel.IprItems.CollectionChanged -= Items_CollectionChanged;
                 _viewModel = null;
             }
         }
 
         protected override void OnPropertyChangedImpl(IViewModel vm, string name)
         {
-            if (name == nameof(_viewModel.Model))
+            if (name == StringTables.StringTable.GetString364())
             {
                 UpdateContent();
                 return;

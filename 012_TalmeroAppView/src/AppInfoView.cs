@@ -22,14 +22,14 @@ namespace Talmero.App.View
 
         protected override bool BindImpl(IViewModel viewModel)
         {
-            var vm = viewModel as AppInfoViewModel;
+            var vm = viewModel as MessageDialogVM;
             if (vm != null)
             {
-                _appName.Bind(vm.AppName);
-                _appVersion.Bind(vm.AppVersion);
-                _appBuildDate.Bind(vm.AppBuildDate);
-                _modelName.Bind(vm.AppName);
-                _closeButton.Bind(vm.CloseButton);
+                _appName.Bind(vm.TitleVM);
+                _appVersion.Bind(vm.MessageVM);
+                _appBuildDate.Bind(vm.FooterVM);
+                _modelName.Bind(vm.TitleVM);
+                _closeButton.Bind(vm.ConfirmButton);
                 return true;
             }
 
@@ -38,20 +38,20 @@ namespace Talmero.App.View
 
         protected override void UnbindImpl(IViewModel viewModel)
         {
-            var vm = viewModel as AppInfoViewModel;
+            var vm = viewModel as MessageDialogVM;
             if (vm != null)
             {
-                _appName.Unbind(vm.AppName);
-                _appVersion.Unbind(vm.AppVersion);
-                _appBuildDate.Unbind(vm.AppBuildDate);
-                _modelName.Unbind(vm.AppName);
-                _closeButton.Unbind(vm.CloseButton);
+                _appName.Unbind(vm.TitleVM);
+                _appVersion.Unbind(vm.MessageVM);
+                _appBuildDate.Unbind(vm.FooterVM);
+                _modelName.Unbind(vm.TitleVM);
+                _closeButton.Unbind(vm.ConfirmButton);
             }
         }
 
         protected override void InitializeViewImpl()
         {
-            var vm = GetViewModel<AppInfoViewModel>();
+            var vm = GetViewModel<MessageDialogVM>();
             if (vm == null) return;
 
             // A null view model leaves the current active state unchanged.
@@ -60,10 +60,10 @@ namespace Talmero.App.View
         
         protected override void OnPropertyChangedImpl(IViewModel vm, string name)
         {
-            var infoVm = vm as AppInfoViewModel;
+            var infoVm = vm as MessageDialogVM;
             if (infoVm == null) return;
 
-            if (name == Visible_PropName)
+            if (name == nameof(infoVm.Visible))
             {
                 gameObject.SetActive(infoVm.Visible);
             }

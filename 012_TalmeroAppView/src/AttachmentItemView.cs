@@ -19,7 +19,7 @@ namespace Talmero.App.View
         public AttachType AttachType => _attachType;
         protected override bool BindImpl(IViewModel viewModel)
         {
-            var vm = viewModel as AttachItemViewModel;
+            var vm = viewModel as AttachmentViewModel;
             if (vm != null)
             {
                 // A mismatch refuses the bind, so a toggle never drives a different attachment
@@ -30,7 +30,7 @@ namespace Talmero.App.View
                     return false;
                 }
                 
-                _itemTog.Bind(vm.ItemTog);
+                _itemTog.Bind(vm.SelectToggle);
                 return true;
             }
 
@@ -39,10 +39,10 @@ namespace Talmero.App.View
 
         protected override void UnbindImpl(IViewModel viewModel)
         {
-            var vm = viewModel as AttachItemViewModel;
+            var vm = viewModel as AttachmentViewModel;
             if (vm != null)
             {
-                _itemTog.Unbind(vm.ItemTog);
+                _itemTog.Unbind(vm.SelectToggle);
             }
         }
     }

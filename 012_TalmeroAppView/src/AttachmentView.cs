@@ -28,7 +28,12 @@ namespace Talmero.App.View
         [SerializeField] private TalmeroButton _redoButton;
         [SerializeField] private TalmeroButton _deleteButton;
         
-        private AttachmentViewModel _attachmentViewModel;
+        private AttachmentListViewModel _attachmentViewModel;
+
+        /// <summary>
+        /// The camera AttachController renders the attachment preview with.
+        /// </summary>
+        private const int AttachViewCamera = 6;
 
         protected override void OnValidate()
         {
@@ -57,22 +62,23 @@ namespace Talmero.App.View
         
         protected override bool BindImpl(IViewModel viewModel)
         {
-            if (viewModel is AttachmentViewModel vm)
+            if (viewModel is AttachmentListViewModel vm)
             {
                 // The view model is kept so Unbind can detach exactly the handlers and controls
                 // attached here.
                 _attachmentViewModel = vm;
-                _attachmentViewModel.AttachItemsPropChanged += OnAttachItemsChanged;
-                _attachmentViewModel.AttachItemsPropReset += OnAttachItemsChanged;
+                // AttachmentsChanged carries the Reset too, so there is no separate reset event to
+                // subscribe.
+                _attachmentViewModel.AttachmentsChanged += OnAttachItemsChanged;
                 
-                _widthInput.Bind(vm.WidthInput);
-                _heightInput.Bind(vm.HeightInput);
-                _depthInput.Bind(vm.DepthInput);
-                _shiftInput.Bind(vm.ShiftInput);
+                _widthInput.Bind(vm.FirstRangeNumeric);
+                _heightInput.Bind(vm.SecondRangeNumeric);
+                _depthInput.Bind(vm.ThirdRangeNumeric);
+                _shiftInput.Bind(vm.OffsetNumeric);
                 
-                _undoButton.Bind(vm.UndoButton);
-                _redoButton.Bind(vm.RedoButton);
-                _deleteButton.Bind(vm.DeleteButton);
+                _undoButton.Bind(vm.AddAttachmentButton);
+                _redoButton.Bind(vm.RemoveAttachmentButton);
+                _deleteButton.Bind(vm.ApplyButton);
                 return true;
             }
 
@@ -88,7 +94,7 @@ namespace Talmero.App.View
         {
             // The preview camera renders into _previewImage only while this view is enabled.
             // OnDisableImpl undoes both steps.
-            var wourCam = Talmero.Core.SingletonBase<TalmeroUnityCameraManager>.Instance.GetCamera(CameraType.AttachView);
+            var wourCam = Talmero.Core.SingletonBase<TalmeroUnityCameraManager>.Instance.GetCamera(AttachViewCamera);
             if (wourCam == null) return;
             
             wourCam.Controller.SetUITarget(_previewImage.GetComponent<RectTransform>());
@@ -97,7 +103,7 @@ namespace Talmero.App.View
         
         protected override void OnDisableImpl()
         {
-            var wourCam = Talmero.Core.SingletonBase<TalmeroUnityCameraManager>.Instance.GetCamera(CameraType.AttachView);
+            var wourCam = Talmero.Core.SingletonBase<TalmeroUnityCameraManager>.Instance.GetCamera(AttachViewCamera);
             if (wourCam == null) return;
             
             wourCam.Controller.SetUITarget(null);
@@ -110,35 +116,34 @@ namespace Talmero.App.View
             // nothing.
             if (viewModel == _attachmentViewModel)
             {
-                _attachmentViewModel.AttachItemsPropChanged -= OnAttachItemsChanged;
-                _attachmentViewModel.AttachItemsPropReset -= OnAttachItemsChanged;
+                _attachmentViewModel.AttachmentsChanged -= OnAttachItemsChanged;
                 
-                _widthInput.Unbind(_attachmentViewModel.WidthInput);
-                _heightInput.Unbind(_attachmentViewModel.HeightInput);
-                _depthInput.Unbind(_attachmentViewModel.DepthInput);
-                _shiftInput.Unbind(_attachmentViewModel.ShiftInput);
+                _widthInput.Unbind(_attachmentViewModel.FirstRangeNumeric);
+                _heightInput.Unbind(_attachmentViewModel.SecondRangeNumeric);
+                _depthInput.Unbind(_attachmentViewModel.ThirdRangeNumeric);
+                _shiftInput.Unbind(_attachmentViewModel.OffsetNumeric);
                 
-                _undoButton.Unbind(_attachmentViewModel.UndoButton);
-                _redoButton.Unbind(_attachmentViewModel.RedoButton);
-                _deleteButton.Unbind(_attachmentViewModel.DeleteButton);
+                _undoButton.Unbind(_attachmentViewModel.AddAttachmentButton);
+                _redoButton.Unbind(_attachmentViewModel.RemoveAttachmentButton);
+                _deleteButton.Unbind(_attachmentViewModel.ApplyButton);
 
                 _attachmentViewModel = null;
             }
         }
         
-        private void OnAttachItemsChanged(object sender, Talmero.Core.CollectionChangedEventArgs<AttachItemViewModel> args)
+        private void OnAttachItemsChanged(object sender, Talmero.Core.CollectionChangedEventArgs<AttachmentViewModel> args)
         {
             switch (args.Action)
             {
                 case Talmero.Core.CollectionChangeType.Add:
-                    foreach (AttachItemViewModel item in args.NewItems)
+                    foreach (AttachmentViewModel item in args.NewItems)
                     {
                         AddAttachItem(item);
                     }
                     break;
                 
-                // ClearAll only unbinds the item views. They stay in the scene for later binds.
-                case Talmero.Core.CollectionChangeType.ClearAll:
+                // Clear only unbinds the item views. They stay in the scene for later binds.
+                case Talmero.Core.CollectionChangeType.Clear:
                     ResetAllAttachItemViews();
                     break;
                 
@@ -149,7 +154,7 @@ namespace Talmero.App.View
         }
         #endregion
         
-        private void InitializeAttachItems(IReadOnlyList<AttachItemViewModel> models)
+        private void InitializeAttachItems(IReadOnlyList<AttachmentViewModel> models)
         {
             foreach (var item in models)
             {
@@ -157,7 +162,7 @@ namespace Talmero.App.View
             }
         }
 
-        private void AddAttachItem(AttachItemViewModel model)
+        private void AddAttachItem(AttachmentViewModel model)
         {
             // The first view with a matching AttachType is used. With no match, only an error is
             // logged.
@@ -186,7 +191,7 @@ namespace Talmero.App.View
         private void InitializeAttachItems()
         {
             ResetAllAttachItemViews();
-            InitializeAttachItems(_attachmentViewModel.AttachItems);
+            InitializeAttachItems(_attachmentViewModel.AttachmentItems);
         }
     }
 }

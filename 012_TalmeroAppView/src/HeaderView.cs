@@ -5,8 +5,8 @@ using UnityEngine;
 namespace Talmero.App.View
 {
     /// <summary>
-    /// Binds each header control to the matching member of a HeaderVM; any other view model is
-    /// refused and nothing is bound.
+    /// Binds each header control to the matching member of a TreatmentViewModel; any other view
+    /// model is refused and nothing is bound.
     /// </summary>
     public class HeaderView : TalmeroView
     {
@@ -74,34 +74,34 @@ namespace Talmero.App.View
         private TalmeroButton _appSetting;
 
         /// <summary>
-        /// Returns false without touching any control when the view model is not a HeaderVM, so a
-        /// wrong type leaves the header unbound.
+        /// Returns false without touching any control when the view model is not a
+        /// TreatmentViewModel, so a wrong type leaves the header unbound.
         /// </summary>
         protected override bool BindImpl(IViewModel viewModel)
         {
-            if (viewModel is HeaderVM headerVm)
+            if (viewModel is TreatmentViewModel headerVm)
             {
-                _maxToggle.Bind(headerVm.Max);
-                _manToggle.Bind(headerVm.Man);
-                _maxOccToggle.Bind(headerVm.MaxOcc);
-                _rightToggle.Bind(headerVm.Right);
-                _frontToggle.Bind(headerVm.Front);
-                _backToggle.Bind(headerVm.Back);
-                _leftToggle.Bind(headerVm.Left);
-                _manOccToggle.Bind(headerVm.ManOcc);
-                _multiViewToggle.Bind(headerVm.Multi);
-                _dualViewToggle.Bind(headerVm.Dual);
-                _modelViewDropdown.Bind(headerVm.ViewMode);
-                _iprToggle.Bind(headerVm.IPR);
-                _attachmentToggle.Bind(headerVm.Attachment);
-                _teethMovementToggle.Bind(headerVm.TeethMovement);
-                _ponticToggle.Bind(headerVm.Pontic);
-                _occlusionToggle.Bind(headerVm.Occlusion);
-                _uneruptedToggle.Bind(headerVm.Unerupted);
-                _settings.Bind(headerVm.Settings);
-                _settingsView.Bind(headerVm.SettingsView);
-                _appInfo.Bind(headerVm.AppInfo);
-                _appSetting.Bind(headerVm.AppSetting);
+                _maxToggle.Bind(headerVm.ModelTypeOneToggle);
+                _manToggle.Bind(headerVm.ModelTypeTwoToggle);
+                _maxOccToggle.Bind(headerVm.BottomViewButton);
+                _rightToggle.Bind(headerVm.RightViewButton);
+                _frontToggle.Bind(headerVm.FrontViewButton);
+                _backToggle.Bind(headerVm.BackViewButton);
+                _leftToggle.Bind(headerVm.LeftViewButton);
+                _manOccToggle.Bind(headerVm.TopViewButton);
+                _multiViewToggle.Bind(headerVm.DisplayModeToggle);
+                _dualViewToggle.Bind(headerVm.AltDisplayToggle);
+                _modelViewDropdown.Bind(headerVm.ItemDropdown);
+                _iprToggle.Bind(headerVm.IprToggle);
+                _attachmentToggle.Bind(headerVm.AttachmentToggle);
+                _teethMovementToggle.Bind(headerVm.TeethMovementToggle);
+                _ponticToggle.Bind(headerVm.PonticToggle);
+                _occlusionToggle.Bind(headerVm.OcclusionToggle);
+                _uneruptedToggle.Bind(headerVm.UneruptedToggle);
+                _settings.Bind(headerVm.SpareButton);
+                _settingsView.Bind(headerVm.PanelOpenToggle);
+                _appInfo.Bind(headerVm.OpenPanelButton);
+                _appSetting.Bind(headerVm.ClosePanelButton);
 
                 return true;
             }
@@ -115,7 +115,7 @@ namespace Talmero.App.View
         /// </summary>
         protected override void InitializeViewImpl()
         {
-            if (GetViewModel<HeaderVM>() is { } headerVm && gameObject.activeInHierarchy)
+            if (GetViewModel<TreatmentViewModel>() is { } headerVm && gameObject.activeInHierarchy)
             {
                 headerVm.ApplyViewMode();
             }
@@ -127,33 +127,32 @@ namespace Talmero.App.View
         /// </summary>
         protected override void UnbindImpl(IViewModel viewModel)
         {
-            if (viewModel is HeaderVM headerVm)
+            if (viewModel is TreatmentViewModel headerVm)
             {
-                _maxToggle.Unbind(headerVm.Max);
-                _manToggle.Unbind(headerVm.Man);
-                _maxOccToggle.Unbind(headerVm.MaxOcc);
-                _rightToggle.Unbind(headerVm.Right);
-                _frontToggle.Unbind(headerVm.Front);
-                _backToggle.Unbind(headerVm.Back);
-                _leftToggle.Unbind(headerVm.Left);
-                _manOccToggle.Unbind(headerVm.ManOcc);
-                _multiViewToggle.Unbind(headerVm.Multi);
-                _dualViewToggle.Unbind(headerVm.Dual);
-                _modelViewDropdown.Unbind(headerVm.ViewMode);
-                _iprToggle.Unbind(headerVm.IPR);
-                _attachmentToggle.Unbind(headerVm.Attachment);
-                _teethMovementToggle.Unbind(headerVm.TeethMovement);
-                _ponticToggle.Unbind(headerVm.Pontic);
-                _occlusionToggle.Unbind(headerVm.Occlusion);
-                _uneruptedToggle.Unbind(headerVm.Unerupted);
-                _settings.Unbind(headerVm.Settings);
-                _settingsView.Unbind(headerVm.SettingsView);
-                _appInfo.Unbind(headerVm.AppInfo);
-                _appSetting.Unbind(headerVm.AppSetting);
+                _maxToggle.Unbind(headerVm.ModelTypeOneToggle);
+                _manToggle.Unbind(headerVm.ModelTypeTwoToggle);
+                _maxOccToggle.Unbind(headerVm.BottomViewButton);
+                _rightToggle.Unbind(headerVm.RightViewButton);
+                _frontToggle.Unbind(headerVm.FrontViewButton);
+                _backToggle.Unbind(headerVm.BackViewButton);
+                _leftToggle.Unbind(headerVm.LeftViewButton);
+                _manOccToggle.Unbind(headerVm.TopViewButton);
+                _multiViewToggle.Unbind(headerVm.DisplayModeToggle);
+                _dualViewToggle.Unbind(headerVm.AltDisplayToggle);
+                _modelViewDropdown.Unbind(headerVm.ItemDropdown);
+                _iprToggle.Unbind(headerVm.IprToggle);
+                _attachmentToggle.Unbind(headerVm.AttachmentToggle);
+                _teethMovementToggle.Unbind(headerVm.TeethMovementToggle);
+                _ponticToggle.Unbind(headerVm.PonticToggle);
+                _occlusionToggle.Unbind(headerVm.OcclusionToggle);
+                _uneruptedToggle.Unbind(headerVm.UneruptedToggle);
+                _settings.Unbind(headerVm.SpareButton);
+                _settingsView.Unbind(headerVm.PanelOpenToggle);
+                _appInfo.Unbind(headerVm.OpenPanelButton);
+                _appSetting.Unbind(headerVm.ClosePanelButton);
                 
-                // Besides the controls, the view model's own model event handlers are detached so
-                // that an unbound header stops receiving model updates.
-                headerVm.UnbindModelEventHandler();
+                // TreatmentViewModel subscribes to no model events, so unlike the controls there
+                // are no model event handlers to detach here.
             }
         }
 
@@ -165,10 +164,7 @@ namespace Talmero.App.View
         /// </summary>
         protected override void OnDisableImpl()
         {
-            if (GetViewModel<HeaderVM>() is { } headerVm)
-            {
-                headerVm.UnbindModelEventHandler();
-            }
+            // TreatmentViewModel subscribes to no model events, so there are no handlers to detach.
         }
         
         /// <summary>
@@ -177,7 +173,7 @@ namespace Talmero.App.View
         /// </summary>
         protected override void OnEnableImpl()
         {
-            if (GetViewModel<HeaderVM>() is { } headerVm)
+            if (GetViewModel<TreatmentViewModel>() is { } headerVm)
             {
                 headerVm.ApplyViewMode();
             }

@@ -1,5 +1,6 @@
 using System;
 using Cysharp.Threading.Tasks;
+using Talmero.App.Logic;
 using Talmero.Core;
 using UnityEngine;
 
@@ -26,7 +27,7 @@ namespace Talmero.App.View
         /// </summary>
         private async UniTask ImageLoadTry()
         {
-            while (AppConfig.instance.AppLogoFilePath == null)
+            while (AppData.Instance.Config.AppLogoFilePath == null)
             {
                 await UniTask.Yield();
             }
@@ -37,10 +38,10 @@ namespace Talmero.App.View
             {
                 // A non-empty path is loaded from file into the dynamic image; an empty path falls
                 // back to the built-in base logo.
-                if (AppConfig.instance.AppLogoFilePath is { Length: > 0 })
+                if (AppData.Instance.Config.AppLogoFilePath is { Length: > 0 })
                 {
                     _dynamicLogo.Bind(vm);
-                    vm.SetImageFromFile(AppConfig.instance.AppLogoFilePath);
+                    vm.SetImageFromFile(AppData.Instance.Config.AppLogoFilePath);
                 }
                 else
                 {

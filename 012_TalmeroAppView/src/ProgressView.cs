@@ -70,7 +70,7 @@ namespace Talmero.App.View
 
                 foreach (var token in _spinnerToothAiStyleTokens)
                 {
-                    if (!token.jobyn) continue;
+                    if (!token.IsValid) continue;
 
                     return true;
                 }
@@ -89,7 +89,7 @@ namespace Talmero.App.View
             {
                 var token = _spinnerToothAiStyleTokens[i];
 
-                if (!token.jobyn) continue;  
+                if (!token.IsValid) continue;  
 
                 var data = ThemeHelper.GetThemeData<TalmeroImageSpriteThemeData>(theme, token.spriteGroup, token.spriteKey);
                 if (data == null || data.sprite == null) continue;
@@ -130,11 +130,11 @@ namespace Talmero.App.View
 
         /// <summary>
         /// Hiding stops the spinner loop. Showing restarts it for the view model's current style.
-        /// Base has no spinner, so RefreshSpinner cancels instead.
+        /// ProgressBar has no spinner, so RefreshSpinner cancels instead.
         /// </summary>
         private void RefreshVisibility(bool visible)
         {
-            var vm = GetViewModel<ProgressViewModel>();
+            var vm = GetViewModel<ProgressOverlay>();
             if (vm == null) return;
 
             gameObject.SetActive(visible);
@@ -144,7 +144,7 @@ namespace Talmero.App.View
                 return;
             }
 
-            RefreshSpinner(vm.ProgressStyle);
+            RefreshSpinner(vm.Style);
         }
 
         /// <summary>
@@ -161,26 +161,26 @@ namespace Talmero.App.View
             _spinnerCircleRotate.SetActive(false);
             switch (style)
             {
-                case ProgressStyle.Base:
+                case ProgressStyle.ProgressBar:
                     _progressBar.SetActive(true);
                     CancelSpinner();
                     break;
-                case ProgressStyle.Base256:
+                case ProgressStyle.Spinner1:
                     _spinnerBase.SetActive(true);
                     _spinnerContainer.SetActive(true);
                     RefreshSpinner(style);
                     break;
-                case ProgressStyle.AiRotate:
+                case ProgressStyle.Spinner2:
                     _spinnerAiRotate.SetActive(true);
                     _spinnerContainer.SetActive(true);
                     RefreshSpinner(style);
                     break;
-                case ProgressStyle.ToothImageChangeByAi:
+                case ProgressStyle.Spinner3:
                     _spinnerToothImageChange.SetActive(true);
                     _spinnerContainer.SetActive(true);
                     RefreshSpinner(style);
                     break;
-                case ProgressStyle.AiCircle:
+                case ProgressStyle.Spinner4:
                     _spinnerCircleRotate.SetActive(true);
                     _spinnerContainer.SetActive(true);
                     RefreshSpinner(style);
@@ -200,21 +200,21 @@ namespace Talmero.App.View
 
             switch (style)
             {
-                case ProgressStyle.Base256:
+                case ProgressStyle.Spinner1:
                     var baseTarget = _spinnerBase.GetComponent<RectTransform>();
                     RotateSpinner(baseTarget, true, ct).Forget();
                     break;
-                case ProgressStyle.AiRotate:
+                case ProgressStyle.Spinner2:
                     // This style rotates the first child, not the object itself, so the prefab
                     // must have at least one child with a RectTransform.
                     var aiTarget = _spinnerAiRotate.transform.GetChild(0).GetComponent<RectTransform>();
                     RotateSpinner(aiTarget, false, ct).Forget();
                     break;
-                case ProgressStyle.ToothImageChangeByAi:
+                case ProgressStyle.Spinner3:
                     var toothTarget = _spinnerToothImageChange.GetComponent<Image>();
                     AnimateToothImages(toothTarget, _spinnerToothAiStyleImages, ct).Forget();
                     break;
-                case ProgressStyle.AiCircle:
+                case ProgressStyle.Spinner4:
                     var circleTarget = _spinnerCircleRotate.GetComponent<RectTransform>();
                     RotateSpinner(circleTarget, true, ct).Forget();
                     break;
@@ -292,32 +292,32 @@ namespace Talmero.App.View
 
         protected override void OnPropertyChangedImpl(IViewModel vm, string name)
         {
-            var progressVm = vm as ProgressViewModel;
+            var progressVm = vm as ProgressOverlay;
             if (progressVm == null) return;
 
-            if (name == ProgressViewModel.Name_Progress)
+            if (name == StringTables.StringTable.GetString398())
             {
                 RefreshProgress(progressVm.Progress);
             }
-            else if (name == ProgressViewModel.Name_Visible)
+            else if (name == nameof(ProgressOverlay.Visible))
             {
                 RefreshVisibility(progressVm.Visible);
             }
-            else if (name == ProgressViewModel.Name_ProgressStyle)
+            else if (name == StringTables.StringTable.GetString390())
             {
-                RefreshProgressStyle(progressVm.ProgressStyle);
+                RefreshProgressStyle(progressVm.Style);
             }
-            else if (name == ProgressViewModel.Name_SpinnerSpeed)
+            else if (name == StringTables.StringTable.GetString395())
             {
                 // A new speed is read on the next frame by a running rotation. A running image
                 // cycle keeps the interval it started with.
-                _spinnerSpeed = progressVm.SpinnerSpeed;
+                _spinnerSpeed = progressVm.IndicatorSize;
             }
         }
 
         protected override bool BindImpl(IViewModel viewModel)
         {
-            if (viewModel is not ProgressViewModel) return false;
+            if (viewModel is not ProgressOverlay) return false;
 
             return true;
         }
@@ -333,11 +333,11 @@ namespace Talmero.App.View
         /// </summary>
         protected override void InitializeViewImpl()
         {
-            var progressVm = GetViewModel<ProgressViewModel>();
+            var progressVm = GetViewModel<ProgressOverlay>();
             RefreshVisibility(progressVm.Visible);
             RefreshProgress(progressVm.Progress);
-            RefreshProgressStyle(progressVm.ProgressStyle);
-            _spinnerSpeed = progressVm.SpinnerSpeed;
+            RefreshProgressStyle(progressVm.Style);
+            _spinnerSpeed = progressVm.IndicatorSize;
         }
     }
 }

@@ -19,11 +19,11 @@ namespace Talmero.App.View
 
         protected override bool BindImpl(IViewModel viewModel)
         {
-            var vm = viewModel as RightClickItemViewModel;
+            var vm = viewModel as OptionRowVM;
             if (vm != null)
             {
-                _itemTog.Bind(vm.ItemTog);
-                _itemTogTxt.Bind(vm.ItemTogTxt);
+                _itemTog.Bind(vm.Toggle);
+                _itemTogTxt.Bind(vm.Label);
                 return true;
             }
 
@@ -32,11 +32,11 @@ namespace Talmero.App.View
 
         protected override void UnbindImpl(IViewModel viewModel)
         {
-            var vm = viewModel as RightClickItemViewModel;
+            var vm = viewModel as OptionRowVM;
             if (vm != null)
             {
-                _itemTog.Unbind(vm.ItemTog);
-                _itemTogTxt.Unbind(vm.ItemTogTxt);
+                _itemTog.Unbind(vm.Toggle);
+                _itemTogTxt.Unbind(vm.Label);
             }
         }
 

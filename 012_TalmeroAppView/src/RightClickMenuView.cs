@@ -1,7 +1,6 @@
 #region
 
 using System.Collections.Generic;
-using JetBrains.Annotations;
 using UnityEngine;
 
 #endregion
@@ -22,7 +21,7 @@ namespace Talmero.App.View
         /// <summary>
         /// Owns every cloned row. The sample row is never added, so clearing never destroys it.
         /// </summary>
-        [NotNull] private List<RightClickItemView> _itemViewList = new List<RightClickItemView>();
+        private List<RightClickItemView> _itemViewList = new List<RightClickItemView>();
         
         private void ClearItems()
         {
@@ -40,8 +39,8 @@ namespace Talmero.App.View
         {
             ClearItems();
 
-            var vm = GetViewModel<RightClickMenuViewModel>();
-            foreach (var item in vm.MenuItemVmList)
+            var vm = GetViewModel<OptionListVM>();
+            foreach (var item in vm.Options)
             {
                 // Clones are activated explicitly, so the sample row can stay inactive in the
                 // scene.
@@ -52,7 +51,7 @@ namespace Talmero.App.View
             }
         }
         
-        private void AddItem(RightClickItemViewModel vm)
+        private void AddItem(OptionRowVM vm)
         {
             var itemView = Instantiate(_menuItemSample, _menuItemContainer);
             itemView.Bind(vm);
@@ -60,7 +59,7 @@ namespace Talmero.App.View
             _itemViewList.Add(itemView);
         }
         
-        private void RemoveItem(RightClickItemViewModel vm)
+        private void RemoveItem(OptionRowVM vm)
         {
             // Matches by bound view model, not by index. A view model with no row is ignored.
             var itemView = _itemViewList.Find(view => { return view.HasViewModel(vm); });
@@ -70,18 +69,18 @@ namespace Talmero.App.View
             Destroy(itemView.gameObject);
         }
         
-        private void OnCollectionChanged(object sender, Talmero.Core.CollectionChangedEventArgs<RightClickItemViewModel> args)
+        private void OnCollectionChanged(object sender, Talmero.Core.CollectionChangedEventArgs<OptionRowVM> args)
         {
             switch (args.Action)
             {
                 case Talmero.Core.CollectionChangeType.Add:
-                    foreach (RightClickItemViewModel item in args.NewItems)
+                    foreach (OptionRowVM item in args.NewItems)
                     {
                         AddItem(item);
                     }
                     break;
                 case Talmero.Core.CollectionChangeType.Remove:
-                    foreach (RightClickItemViewModel item in args.OldItems)
+                    foreach (OptionRowVM item in args.OldItems)
                     {
                         RemoveItem(item);
                     }
@@ -89,7 +88,7 @@ namespace Talmero.App.View
                 case Talmero.Core.CollectionChangeType.Reset:
                     InitializeItems();
                     break;
-                case Talmero.Core.CollectionChangeType.ClearAll:
+                case Talmero.Core.CollectionChangeType.Clear:
                     ClearItems();
                     break;
                 default:
@@ -104,12 +103,12 @@ namespace Talmero.App.View
 
         protected override bool BindImpl(IViewModel viewModel)
         {
-            var vm = viewModel as RightClickMenuViewModel;
+            var vm = viewModel as OptionListVM;
             if (vm != null)
             {
-                // Both events go to one handler, which tells them apart by args.Action.
-                vm.CollectionPropChanged += OnCollectionChanged;
-                vm.CollectionPropReset += OnCollectionChanged;
+                // One event carries every change, Reset included; the handler tells them apart by
+                // args.Action.
+                vm.OptionsChanged += OnCollectionChanged;
                 return true;
             }
 
@@ -118,11 +117,10 @@ namespace Talmero.App.View
 
         protected override void UnbindImpl(IViewModel viewModel)
         {
-            var vm = viewModel as RightClickMenuViewModel;
+            var vm = viewModel as OptionListVM;
             if (vm != null)
             {
-                vm.CollectionPropChanged -= OnCollectionChanged;
-                vm.CollectionPropReset -= OnCollectionChanged;
+                vm.OptionsChanged -= OnCollectionChanged;
             }
         }
 

@@ -4,7 +4,8 @@ using UnityEngine;
 namespace Talmero.App.View
 {
     /// <summary>
-    /// Settings panel; its visibility follows SettingVM.Visible both at init and on every change.
+    /// Settings panel; its visibility follows ThemePanelViewModel.Visible both at init and on every
+    /// change.
     /// </summary>
     public class SettingView : TalmeroView
     {
@@ -27,13 +28,13 @@ namespace Talmero.App.View
 
         protected override bool BindImpl(IViewModel viewModel)
         {
-            if (viewModel is SettingVM settingVm)
+            if (viewModel is ThemePanelViewModel settingVm)
             {
-                _languageDropdown.Bind(settingVm.Language);
-                _lightTheme.Bind(settingVm.LightTheme);
-                _darkTheme.Bind(settingVm.DarkTheme);
-                _okButton.Bind(settingVm.OkButton);
-                _cancelButton.Bind(settingVm.CancelButton);
+                _languageDropdown.Bind(settingVm.LocaleDropdown);
+                _lightTheme.Bind(settingVm.LightThemeToggle);
+                _darkTheme.Bind(settingVm.DarkThemeToggle);
+                _okButton.Bind(settingVm.ConfirmButton);
+                _cancelButton.Bind(settingVm.CloseButton);
                 
                 return true;
             }
@@ -43,22 +44,22 @@ namespace Talmero.App.View
 
         protected override void UnbindImpl(IViewModel viewModel)
         {
-            if (viewModel is SettingVM settingVm)
+            if (viewModel is ThemePanelViewModel settingVm)
             {
-                _languageDropdown.Unbind(settingVm.Language);
-                _lightTheme.Unbind(settingVm.LightTheme);
-                _darkTheme.Unbind(settingVm.DarkTheme);
-                _okButton.Unbind(settingVm.OkButton);
-                _cancelButton.Unbind(settingVm.CancelButton);
+                _languageDropdown.Unbind(settingVm.LocaleDropdown);
+                _lightTheme.Unbind(settingVm.LightThemeToggle);
+                _darkTheme.Unbind(settingVm.DarkThemeToggle);
+                _okButton.Unbind(settingVm.ConfirmButton);
+                _cancelButton.Unbind(settingVm.CloseButton);
             }
         }
 
         /// <summary>
-        /// Without a SettingVM the active state is left untouched.
+        /// Without a ThemePanelViewModel the active state is left untouched.
         /// </summary>
         protected override void InitializeViewImpl()
         {
-            var vm = GetViewModel<SettingVM>();
+            var vm = GetViewModel<ThemePanelViewModel>();
             if (vm == null) return;
 
             gameObject.SetActive(vm.Visible);
@@ -70,7 +71,7 @@ namespace Talmero.App.View
         /// </summary>
         protected override void OnPropertyChangedImpl(IViewModel vm, string name)
         {
-            if (vm is not SettingVM settingVm)
+            if (vm is not ThemePanelViewModel settingVm)
                 return;
 
             if (name == nameof(settingVm.Visible))

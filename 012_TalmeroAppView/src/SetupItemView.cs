@@ -2,7 +2,6 @@ using Talmero.App.Logic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using static Talmero.Core.StringTable;
 
 namespace Talmero.App.View
 {
@@ -18,10 +17,12 @@ namespace Talmero.App.View
         [SerializeField]
         private TalmeroToggleText _setupNameText;
 
-        private void InitializeSetupItemView(SetupItemVM itemVM)
+        private void InitializeSetupItemView(TreatmentPlanItemViewModel itemVM)
         {
-            // The shown number is one-based, so setup index 0 is displayed as 1.
-            _setupNameText.UnityText.text = string.Format(GetString(StringCode.Patient_Detail_Param_Info3), itemVM.SetupItem.Index + 1);
+            // The shown number is one-based, so setup index 0 is displayed as 1. The label's format
+            // string (StringCode.Patient_Detail_Param_Info3 of Talmero.Core.StringTable) is not in
+            // this program, so it is left out and only the number is shown.
+            _setupNameText.UnityText.text = (itemVM.PlanInfo.Index + 1).ToString();
         }
         
         
@@ -29,9 +30,9 @@ namespace Talmero.App.View
 
         protected override bool BindImpl(IViewModel viewModel)
         {
-            if (viewModel is SetupItemVM itemVm)
+            if (viewModel is TreatmentPlanItemViewModel itemVm)
             {
-                _toggleButton.Bind(itemVm.ItemSelect);
+                _toggleButton.Bind(itemVm.PlanToggleButton);
                 // The label is set once at bind time; a later change of the index is not reflected
                 // until the view is rebound.
                 InitializeSetupItemView(itemVm);
@@ -44,9 +45,9 @@ namespace Talmero.App.View
 
         protected override void UnbindImpl(IViewModel viewModel)
         {
-            if (viewModel is SetupItemVM itemVm)
+            if (viewModel is TreatmentPlanItemViewModel itemVm)
             {
-                _toggleButton.Unbind(itemVm.ItemSelect);
+                _toggleButton.Unbind(itemVm.PlanToggleButton);
             }
         }
 

@@ -3,7 +3,6 @@ using Cysharp.Threading.Tasks;
 using Talmero.App.Logic;
 using Talmero.Core;
 using UnityEngine;
-using static Talmero.Core.StringTable;
 
 namespace Talmero.App.View
 {
@@ -36,7 +35,7 @@ namespace Talmero.App.View
         [SerializeField]
         private SimulationView _view6;
 
-        private SimulationGroupVM _simulationGroupVM;
+        private TreatmentPlanListViewModel _simulationGroupVM;
 
         public GameObject ViewGrid1 => _viewGrid1;
 
@@ -57,48 +56,13 @@ namespace Talmero.App.View
         #region Overrides of TalmeroView
 
         /// <summary>
-        /// Editor-time auto-wiring: empty slots are filled by finding children named after
-        /// localized strings, so the child names must match those strings.
+        /// Editor-time auto-wiring of empty slots is left out: it found the children by names from
+        /// the view layer's string table (Talmero.Core.StringTable and StringCode), which is not in
+        /// this program, and OnValidate runs only in the Unity editor.
         /// </summary>
         protected override void OnValidate()
         {
             base.OnValidate();
-
-            if (_viewGrid1 != null)
-            {
-                if (_view1 == null)
-                {
-                    _view1 = _viewGrid1.transform.Find(StringCode.Common_PatientMax.GetString())?.GetComponent<SimulationView>();
-                }
-
-                if (_view2 == null)
-                {
-                    _view2 = _viewGrid1.transform.Find(StringCode.Common_PatientMan.GetString())?.GetComponent<SimulationView>();
-                }
-
-                if (_view3 == null)
-                {
-                    _view3 = _viewGrid1.transform.Find(StringCode.Treat_DetailCourse_StepAbbr.GetString())?.GetComponent<SimulationView>();
-                }
-            }
-
-            if (_viewGrid2 != null)
-            {
-                if (_view4 == null)
-                {
-                    _view4 = _viewGrid2.transform.Find(StringCode.Common_PatientMax.GetString())?.GetComponent<SimulationView>();
-                }
-
-                if (_view5 == null)
-                {
-                    _view5 = _viewGrid2.transform.Find(StringCode.Common_PatientMan.GetString())?.GetComponent<SimulationView>();
-                }
-
-                if (_view6 == null)
-                {
-                    _view6 = _viewGrid2.transform.Find(StringCode.Treat_DetailCourse_StepAbbr.GetString())?.GetComponent<SimulationView>();
-                }
-            }
         }
 
         /// <summary>
@@ -134,7 +98,7 @@ namespace Talmero.App.View
             if (_simulationGroupVM == null)
                 return;
 
-            var simulationViews = _simulationGroupVM.GetSimulationViews();
+            var simulationViews = _simulationGroupVM.PlanHeaders;
             var viewCount = simulationViews.Count;
             // More than four views are rejected and the layout is left as it was.
             if (viewCount > 4)
@@ -187,19 +151,20 @@ namespace Talmero.App.View
                 
                 simulationView.gameObject.SetActive(true);
                 // Each view is told the total number of shown views before it is bound.
-                simulationView.SetMaxManInfo(indices.Length);
+                simulationView.SetCameraZoomViewMode(indices.Length);
                 simulationView.Bind(simulationViewModel);
-                simulationView.RefreshViewGroup().Forget();
+                simulationView.ResizeItemSpacing().Forget();
             }
         }
         
         /// <summary>
         /// Every kind of collection change triggers a full rebuild; other change types are ignored.
         /// </summary>
-        private void SimulationViews_CollectionChanged(object sender, CollectionChangedEventArgs<SimulationVM> args)
+        private void SimulationViews_CollectionChanged(object sender, CollectionChangedEventArgs<SimulationViewModel> args)
         {
             switch (args.Action)
             {
+                // An insert is raised as Add.
                 case CollectionChangeType.Add:
                     RefreshViewGroup();
                     break;
@@ -209,10 +174,7 @@ namespace Talmero.App.View
                 case CollectionChangeType.Clear:
                     RefreshViewGroup();
                     break;
-                case CollectionChangeType.Insert:
-                    RefreshViewGroup();
-                    break;
-                case CollectionChangeType.ListReset:
+                case CollectionChangeType.Reset:
                     RefreshViewGroup();
                     break;
             }
@@ -220,13 +182,13 @@ namespace Talmero.App.View
 
         protected override bool BindImpl(IViewModel viewModel)
         {
-            if (viewModel is SimulationGroupVM simulationGroupVM)
+            if (viewModel is TreatmentPlanListViewModel simulationGroupVM)
             {
                 this._simulationGroupVM = simulationGroupVM!;
                 // Removing the handler before adding it keeps a repeated Bind from subscribing
                 // twice.
-                this._simulationGroupVM.OnSimulationViewsChanged -= SimulationViews_CollectionChanged;
-                this._simulationGroupVM.OnSimulationViewsChanged += SimulationViews_CollectionChanged;
+                this._simulationGroupVM.HeadersChanged -= SimulationViews_CollectionChanged;
+                this._simulationGroupVM.HeadersChanged += SimulationViews_CollectionChanged;
                 return true;
             }
 
@@ -240,11 +202,11 @@ namespace Talmero.App.View
 
         protected override void UnbindImpl(IViewModel viewModel)
         {
-            if (viewModel is SimulationGroupVM simulationGroupVM)
+            if (viewModel is TreatmentPlanListViewModel simulationGroupVM)
             {
                 this._simulationGroupVM = null;
                 
-                simulationGroupVM.OnSimulationViewsChanged -= SimulationViews_CollectionChanged;
+                simulationGroupVM.HeadersChanged -= SimulationViews_CollectionChanged;
             }
         }
 

@@ -54,9 +54,9 @@ namespace Talmero.App.View
         [SerializeField]
         private int originMinWidth;
 
-        private SimulationStepItemVM _stepVM;
+        private TreatmentStepViewModel _stepVM;
 
-        public SimulationStepItemVM StepViewModel => _stepVM;
+        public TreatmentStepViewModel StepViewModel => _stepVM;
 
         public TalmeroToggleButton StepTog => _stepTog;
 
@@ -64,15 +64,15 @@ namespace Talmero.App.View
 
         protected override bool BindImpl(IViewModel viewModel)
         {
-            if (viewModel is SimulationStepItemVM simulationStepItemVM)
+            if (viewModel is TreatmentStepViewModel simulationStepItemVM)
             {
                 this._stepVM = simulationStepItemVM!;
-                _stepTog.Bind(simulationStepItemVM.ItemSelect);
-                _topStepNum.Bind(simulationStepItemVM.StepIndex);
-                _bottomStepNum.Bind(simulationStepItemVM.StepIndex);
+                _stepTog.Bind(simulationStepItemVM.EnableToggle);
+                _topStepNum.Bind(simulationStepItemVM.LabelText);
+                _bottomStepNum.Bind(simulationStepItemVM.LabelText);
 
-                simulationStepItemVM.ItemSelect.PropertyChanged -= ItemSelectOnPropertyChanged;
-                simulationStepItemVM.ItemSelect.PropertyChanged += ItemSelectOnPropertyChanged;
+                simulationStepItemVM.EnableToggle.PropertyChanged -= ItemSelectOnPropertyChanged;
+                simulationStepItemVM.EnableToggle.PropertyChanged += ItemSelectOnPropertyChanged;
 
                 return true;
             }
@@ -102,31 +102,30 @@ namespace Talmero.App.View
             if (vm != _stepVM)
                 return;
             
+            // The upper and lower differences both come from ChangedJaws, and the jaw images from
+            // DisplayJaws. SimulationView has no ViewMode, so that refresh of the numbers alone is
+            // left out.
             if (name == nameof(_simulationView.IsMaxView) ||
-                name == nameof(_stepVM.IsTreatmentFinishView) ||
-                name == nameof(_stepVM.IsUpperDiffExist) ||
-                name == nameof(_stepVM.IsLowerDiffExist))
+                name == StringTables.StringTable.GetString424() ||
+                name == StringTables.StringTable.GetString425() ||
+                name == StringTables.StringTable.GetString427())
             {
                 InitializeStepOriginView(_simulationView.IsMaxView);
                 UpdateStepRect();
-                UpdateStepNumber();
-            }
-            else if (name == nameof(_simulationView.ViewMode))
-            {
                 UpdateStepNumber();
             }
         }
 
         protected override void UnbindImpl(IViewModel viewModel)
         {
-            if (viewModel is SimulationStepItemVM simulationStepItemVM)
+            if (viewModel is TreatmentStepViewModel simulationStepItemVM)
             {
                 this._stepVM = null;
-                _stepTog.Unbind(simulationStepItemVM.ItemSelect);
-                _topStepNum.Unbind(simulationStepItemVM.StepIndex);
-                _bottomStepNum.Unbind(simulationStepItemVM.StepIndex);
+                _stepTog.Unbind(simulationStepItemVM.EnableToggle);
+                _topStepNum.Unbind(simulationStepItemVM.LabelText);
+                _bottomStepNum.Unbind(simulationStepItemVM.LabelText);
 
-                simulationStepItemVM.ItemSelect.PropertyChanged -= ItemSelectOnPropertyChanged;
+                simulationStepItemVM.EnableToggle.PropertyChanged -= ItemSelectOnPropertyChanged;
             }
         }
 
@@ -136,14 +135,14 @@ namespace Talmero.App.View
         /// </summary>
         private void ItemSelectOnPropertyChanged(object sender, string name)
         {
-            if (name == nameof(_stepVM.ItemSelect))
+            if (name == nameof(TalmeroToggleVM.IsOn))
             {
                 UpdateStepRect();
                 UpdateStepNumber();
 
-                if (_simulationView.IsMaxView && !_stepVM.IsTreatmentFinishView)
+                if (_simulationView.IsMaxView && !_stepVM.IsFirst)
                 {
-                    _arrowImg.gameObject.SetActive(_stepVM.ItemSelect.IsOn);
+                    _arrowImg.gameObject.SetActive(_stepVM.EnableToggle.IsOn);
                 }
             }
         }
@@ -162,7 +161,7 @@ namespace Talmero.App.View
         /// </summary>
         private void InitializeStepOriginView(bool isMaxView)
         {
-            if (_stepVM.IsTreatmentFinishView)
+            if (_stepVM.IsFirst)
             {
                 _originImage.gameObject.SetActive(true);
             }
@@ -170,16 +169,15 @@ namespace Talmero.App.View
             {
                 _originImage.gameObject.SetActive(false);
 
-                var unitModelViewType = isMaxView ? _stepVM.MaxMatrixView : _stepVM.ManMatrixView;
+                // TreatmentStepViewModel keeps one DisplayJaws for both views, so the maxilla and
+                // mandible matrices are the same here.
+                var unitModelViewType = _stepVM.DisplayJaws;
                 _topActiveImage.gameObject.SetActive(unitModelViewType.HasFlag(ModelType.Upper));
                 _topPassiveImage.gameObject.SetActive(!unitModelViewType.HasFlag(ModelType.Upper));
                 _bottomActiveImage.gameObject.SetActive(unitModelViewType.HasFlag(ModelType.Lower));
                 _bottomPassiveImage.gameObject.SetActive(!unitModelViewType.HasFlag(ModelType.Lower));
-
-                _topActiveImage.SetBorderType(isMaxView ? BorderType.Maxilla : BorderType.Mandible);
-                _topPassiveImage.SetBorderType(isMaxView ? BorderType.Maxilla : BorderType.Mandible);
-                _bottomActiveImage.SetBorderType(isMaxView ? BorderType.Maxilla : BorderType.Mandible);
-                _bottomPassiveImage.SetBorderType(isMaxView ? BorderType.Maxilla : BorderType.Mandible);
+                // The maxilla and mandible border shapes (SetBorderType) are left out: BorderType
+                // has no such shapes, only None, Round and Circle.
             }
         }
 
@@ -191,8 +189,8 @@ namespace Talmero.App.View
         {
             RectTransform rect = _stepBarImg.GetComponent<RectTransform>();
 
-            var isActive = _stepVM.ItemSelect.IsOn;
-            if (_stepVM.IsTreatmentFinishView)
+            var isActive = _stepVM.EnableToggle.IsOn;
+            if (_stepVM.IsFirst)
             {
                 _layout.minWidth = originMinWidth;
                 _layout.preferredWidth = originMinWidth;
@@ -214,7 +212,7 @@ namespace Talmero.App.View
             }
 
             // The bar is inset 4 units on each side for finish steps and outside the maxilla view.
-            float padding = _stepVM.IsTreatmentFinishView || _simulationView.IsMaxView == false ? 4 : 0;
+            float padding = _stepVM.IsFirst || _simulationView.IsMaxView == false ? 4 : 0;
             rect.offsetMin = new Vector2(padding, rect.offsetMin.y);
             rect.offsetMax = new Vector2(-padding, rect.offsetMax.y);
         }
@@ -225,9 +223,9 @@ namespace Talmero.App.View
         /// </summary>
         private void UpdateStepNumber()
         {
-            var stepNum = _stepVM.StepNumber;
+            var stepNum = _stepVM.Index;
             var hasBottomStep = false;
-            if (_stepVM.ItemSelect.IsOn == true)
+            if (_stepVM.EnableToggle.IsOn == true)
             {
                 hasBottomStep = false;
             }
@@ -236,7 +234,7 @@ namespace Talmero.App.View
                 // For an unselected step the bottom number shows if there is an upper difference
                 // or the step is 1; otherwise step 0 and steps in the maxilla view hide it, and in
                 // other views only every fifth step shows it, for example 5, 10 and 15.
-                if (_stepVM.IsUpperDiffExist == true ||  stepNum == 1)
+                if (_stepVM.ChangedJaws.HasFlag(ModelType.Upper) ||  stepNum == 1)
                 {
                     hasBottomStep = true;
                 }
@@ -254,7 +252,7 @@ namespace Talmero.App.View
                 }
             }
 
-            _topStepNum.gameObject.SetActive(_stepVM.ItemSelect.IsOn);
+            _topStepNum.gameObject.SetActive(_stepVM.EnableToggle.IsOn);
 
             _bottomStepNum.gameObject.SetActive(hasBottomStep);
         }
@@ -265,7 +263,7 @@ namespace Talmero.App.View
         /// </summary>
         private void StepTog_onPointerEnter(TalmeroSelectableView enterView)
         {
-            if (_stepVM.IsTreatmentFinishView == false && _simulationView.IsMaxView == true)
+            if (_stepVM.IsFirst == false && _simulationView.IsMaxView == true)
             {
                 _arrowImg.gameObject.SetActive(true);
             }
@@ -287,7 +285,7 @@ namespace Talmero.App.View
                 _topStepNum.gameObject.SetActive(false);
             }
 
-            if (_stepVM.ItemSelect.IsOn == false && _simulationView.IsMaxView == true)
+            if (_stepVM.EnableToggle.IsOn == false && _simulationView.IsMaxView == true)
             {
                 _arrowImg.gameObject.SetActive(false);
             }

@@ -6,7 +6,6 @@ namespace Talmero.App.View
     using UnityEngine;
     using UnityEngine.UI;
     using Talmero.Core;
-    using Talmero.App.Common;
     using Talmero.App.Logic;
     using Cysharp.Threading.Tasks;
 
@@ -27,6 +26,22 @@ namespace Talmero.App.View
         /// container, so they are packed with slightly negative spacing.
         /// </summary>
         public bool isOriginalMode { get; set; }
+        /// <summary>
+        /// True while this view is the only one shown, so it has the whole width; the group tells
+        /// each view the number shown through SetCameraZoomViewMode.
+        /// </summary>
+        public bool IsMaxView => _cameraZoomViewMode == 1;
+        /// <summary>
+        /// True while a plan is being edited, which the plan list marks with ButtonType.Edit.
+        /// </summary>
+        public bool IsEdit
+        {
+            get
+            {
+                var planList = ViewModelManager.Instance.GetViewModel<TreatmentPlanListViewModel>();
+                return planList != null && planList.ActiveButton == ButtonType.Edit;
+            }
+        }
 
         [SerializeField]
         private TalmeroButton _initial;
@@ -91,8 +106,8 @@ namespace Talmero.App.View
         private SimulationViewModel _viewModel;
         private List<SimulationStepItemView> _items = new List<SimulationStepItemView>();
         /// <summary>
-        /// Zoom mode used for the slide view: 2 picks the upper zoom, 3 the lower, anything else
-        /// the front zoom.
+        /// Zoom mode used for the slide view: 2 picks the two-plan compare zoom, 3 the three-plan
+        /// one, anything else the single zoom.
         /// </summary>
         private int _cameraZoomViewMode = 1;
         /// <summary>
@@ -100,6 +115,64 @@ namespace Talmero.App.View
         /// which camera to hide.
         /// </summary>
         private int _slideIndex = -1;
+
+        /// <summary>
+        /// Camera indices as the display commands use them (DisplayStateCommandHandler): camera 0
+        /// alone in the single view, cameras 0 and 1 in the dual view and cameras 0 to 4 in the
+        /// multi view, whose top row is left, front and right and whose bottom row is the upper and
+        /// lower jaw. A compared plan shows on the camera of its slot, so 2 to 4 are the others the
+        /// compare and multi views leave on.
+        /// </summary>
+        private const int Left1Camera = 0;
+        private const int Right2Camera = 1;
+        private const int SlideTopCamera = 2;
+        private const int SlideLowerCamera = 3;
+        private const int SlideUpperCamera = 4;
+        private const int PlanningTopCamera = 0;
+        private const int PlanningFrontCamera = 1;
+        private const int PlanningLeftCamera = 2;
+        private const int PlanningUpperCamera = 3;
+        private const int PlanningLowerCamera = 4;
+
+        /// <summary>
+        /// The culling mask without the layers the layouts switch per camera: the six screen layers
+        /// (one per viewport slot, TreatmentViewManager) and the upper and lower jaw layers of the
+        /// multi view.
+        /// </summary>
+        private static int GetCullingMask()
+        {
+            int mask = 0;
+            for (var layer = TalmeroLayer.Screen1; layer <= TalmeroLayer.Lower; layer++)
+            {
+                mask |= 1 << LayerUtility.GetLayer(layer);
+            }
+            return ~mask;
+        }
+
+        /// <summary>
+        /// The screen layer of a viewport slot, 0 to 5.
+        /// </summary>
+        private static int GetViewModeCullingMask(int viewport)
+        {
+            return 1 << LayerUtility.GetLayer(TalmeroLayer.Screen1 + viewport);
+        }
+
+        /// <summary>
+        /// The jaw layers of the given jaws.
+        /// </summary>
+        private static int GetViewModeCullingMask(ModelType jaws)
+        {
+            int mask = 0;
+            if (jaws.HasFlag(ModelType.Upper))
+            {
+                mask |= 1 << LayerUtility.GetLayer(TalmeroLayer.Upper);
+            }
+            if (jaws.HasFlag(ModelType.Lower))
+            {
+                mask |= 1 << LayerUtility.GetLayer(TalmeroLayer.Lower);
+            }
+            return mask;
+        }
 
         private void SetToggleOnOff(bool onOff)
         {
@@ -114,7 +187,7 @@ namespace Talmero.App.View
             if (camera == null) return;
             camera.Activated = false;
             int currentCullingMask = camera.CullingMask;
-            int mask = UnityCameraManager.GetCullingMask(false);
+            int mask = GetCullingMask();
             camera.CullingMask = currentCullingMask & mask;
         }
 
@@ -133,9 +206,9 @@ namespace Talmero.App.View
             camera.Activated = true;
 
             int currentCullingMask = camera.CullingMask;
-            int mask = UnityCameraManager.GetCullingMask(true);
+            int mask = GetCullingMask();
             currentCullingMask &= mask;
-            currentCullingMask |= UnityCameraManager.GetViewModeCullingMask(cullingMaskMode);
+            currentCullingMask |= GetViewModeCullingMask(cullingMaskMode);
             camera.CullingMask = currentCullingMask;
         }
 
@@ -154,10 +227,10 @@ namespace Talmero.App.View
             camera.SetRenderWindow(window);
             camera.Activated = true;
             int currentCullingMask = camera.CullingMask;
-            int defaultMask = UnityCameraManager.GetCullingMask(true);
+            int defaultMask = GetCullingMask();
             currentCullingMask &= defaultMask;
-            currentCullingMask |= UnityCameraManager.GetViewModeCullingMask(attCullingMaskMode, false);
-            currentCullingMask |= UnityCameraManager.GetViewModeCullingMask(cameraNum);
+            currentCullingMask |= GetViewModeCullingMask(attCullingMaskMode);
+            currentCullingMask |= GetViewModeCullingMask(cameraNum);
             camera.CullingMask = currentCullingMask;
         }
 
@@ -178,14 +251,14 @@ namespace Talmero.App.View
         /// </summary>
         private void EnrollMainCameraGroup()
         {
-            TalmeroUnityCameraManager.Instance.EnrollCameraGroup(0, (int)MainUnityScene.MainCameraIndex.Left1Camera);
-            TalmeroUnityCameraManager.Instance.EnrollCameraGroup(0, (int)MainUnityScene.MainCameraIndex.Right2Camera);
+            TalmeroUnityCameraManager.Instance.EnrollCameraGroup(0, Left1Camera);
+            TalmeroUnityCameraManager.Instance.EnrollCameraGroup(0, Right2Camera);
         }
 
         private void RemoveMainCameraGroup()
         {
-            TalmeroUnityCameraManager.Instance.RemoveCameraFromGroup(0, (int)MainUnityScene.MainCameraIndex.Left1Camera);
-            TalmeroUnityCameraManager.Instance.RemoveCameraFromGroup(0, (int)MainUnityScene.MainCameraIndex.Right2Camera);
+            TalmeroUnityCameraManager.Instance.RemoveCameraFromGroup(0, Left1Camera);
+            TalmeroUnityCameraManager.Instance.RemoveCameraFromGroup(0, Right2Camera);
         }
 
         private void HideSlideView()
@@ -209,18 +282,18 @@ namespace Talmero.App.View
             {
                 return;
             }
-            if (screenType == SimulationViewModel.ScreenType.Full)
+            if (screenType == SimulationViewModel.ScreenType.SingleView)
             {
                 _halfWindow.SetActive(false);
                 _topWindow.SetActive(false);
                 _bottomWindow.SetActive(false);
-                ShowCameraSettingForView((int)MainUnityScene.MainCameraIndex.Left1Camera, (int)MainUnityScene.MainCameraIndex.Left1Camera,
+                ShowCameraSettingForView(Left1Camera, Left1Camera,
                     _fullWindow);
 
-                HideCameraSetting((int)MainUnityScene.MainCameraIndex.Right2Camera);
-                HideCameraSetting((int)SlideUnityScene.SlideCameraIndex.SlideTopCamera);
-                HideCameraSetting((int)SlideUnityScene.SlideCameraIndex.SlideLowerCamera);
-                HideCameraSetting((int)SlideUnityScene.SlideCameraIndex.SlideUpperCamera);
+                HideCameraSetting(Right2Camera);
+                HideCameraSetting(SlideTopCamera);
+                HideCameraSetting(SlideLowerCamera);
+                HideCameraSetting(SlideUpperCamera);
 
                 RemoveMainCameraGroup();
                 // The before/after toggles are on only in the double view, where both main cameras
@@ -228,7 +301,7 @@ namespace Talmero.App.View
                 SetToggleOnOff(false);
                 return;
             }
-            else if (screenType == SimulationViewModel.ScreenType.SlideView)
+            else if (screenType == SimulationViewModel.ScreenType.SingleCompareView)
             {
                 _halfWindow.SetActive(false);
                 _topWindow.SetActive(false);
@@ -239,53 +312,53 @@ namespace Talmero.App.View
 
                 CameraZoomView viewType = _cameraZoomViewMode switch
                 {
-                    2 => CameraZoomView.Upper,
-                    3 => CameraZoomView.Lower,
-                    _ => CameraZoomView.Front,
+                    2 => CameraZoomView.Compare2,
+                    3 => CameraZoomView.Compare3,
+                    _ => CameraZoomView.Single,
                 };
 
-                ShowCameraSetting(camNum, CameraRotation.View, CameraZoomManager.Instance.GetOrthographicSize(viewType));
+                ShowCameraSetting(camNum, CameraRotation.Front, CameraZoomController.Instance.ResolveZoomForView(viewType));
 
                 // Remembered so the next call to this method can hide this camera.
                 _slideIndex = camNum;
                 SetToggleOnOff(false);
                 return;
             }
-            else if (screenType == SimulationViewModel.ScreenType.DoubleView)
+            else if (screenType == SimulationViewModel.ScreenType.DualView)
             {
                 _halfWindow.SetActive(true);
                 _topWindow.SetActive(false);
                 _bottomWindow.SetActive(false);
                 // The left camera renders into the right half and the right camera into the left
                 // half.
-                ShowCameraSettingForView((int)MainUnityScene.MainCameraIndex.Left1Camera,
-                    (int)MainUnityScene.MainCameraIndex.Left1Camera, _halfRightWindow);
+                ShowCameraSettingForView(Left1Camera,
+                    Left1Camera, _halfRightWindow);
 
-                ShowCameraSettingForView((int)MainUnityScene.MainCameraIndex.Right2Camera,
-                    (int)MainUnityScene.MainCameraIndex.Right2Camera, _halfLeftWindow);
+                ShowCameraSettingForView(Right2Camera,
+                    Right2Camera, _halfLeftWindow);
 
-                HideCameraSetting((int)SlideUnityScene.SlideCameraIndex.SlideTopCamera);
-                HideCameraSetting((int)SlideUnityScene.SlideCameraIndex.SlideLowerCamera);
-                HideCameraSetting((int)SlideUnityScene.SlideCameraIndex.SlideUpperCamera);
+                HideCameraSetting(SlideTopCamera);
+                HideCameraSetting(SlideLowerCamera);
+                HideCameraSetting(SlideUpperCamera);
 
                 EnrollMainCameraGroup();
                 SetToggleOnOff(true);
                 return;
             }
-            else if (screenType == SimulationViewModel.ScreenType.QuarterView)
+            else if (screenType == SimulationViewModel.ScreenType.MultiView)
             {
                 _halfWindow.SetActive(false);
                 _topWindow.SetActive(true);
                 _bottomWindow.SetActive(true);
-                ShowCameraSettingForTop((int)PlanningTopUnityScene.CameraIndex.PlanningTopCamera,
+                ShowCameraSettingForTop(PlanningTopCamera,
                     ModelType.Both, _topLeftWindow);
-                ShowCameraSettingForTop((int)PlanningTopUnityScene.CameraIndex.PlanningFrontCamera,
+                ShowCameraSettingForTop(PlanningFrontCamera,
                     ModelType.Both, _topFrontWindow);
-                ShowCameraSettingForTop((int)PlanningTopUnityScene.CameraIndex.PlanningLeftCamera,
+                ShowCameraSettingForTop(PlanningLeftCamera,
                     ModelType.Both, _topRightWindow);
-                ShowCameraSettingForTop((int)PlanningTopUnityScene.CameraIndex.PlanningUpperCamera,
+                ShowCameraSettingForTop(PlanningUpperCamera,
                     ModelType.Upper, _bottomUpperWindow);
-                ShowCameraSettingForTop((int)PlanningTopUnityScene.CameraIndex.PlanningLowerCamera,
+                ShowCameraSettingForTop(PlanningLowerCamera,
                     ModelType.Lower, _bottomLowerWindow);
 
                 RemoveMainCameraGroup();
@@ -327,18 +400,18 @@ namespace Talmero.App.View
                 _viewModel = vm;
                 // Removing before adding keeps one subscription when the same view model is bound
                 // again.
-                _viewModel.simulationUpdated -= SimulationUpdated;
-                _viewModel.simulationUpdated += SimulationUpdated;
+                _viewModel.StepsChanged -= SimulationUpdated;
+                _viewModel.StepsChanged += SimulationUpdated;
 
-                _initial.Bind(_viewModel.initialStepVM);
-                _backward.Bind(_viewModel.backwardStepVM);
-                _play.Bind(_viewModel.playStepVM);
-                _forward.Bind(_viewModel.forwardStepVM);
-                _final.Bind(_viewModel.finalStepVM);
-                _speedDropdown.Bind(_viewModel.speedDropdownViewModel);
-                _barOnOff.Bind(_viewModel.SimulationMenubarViewModel);
-                _setupName.Bind(_viewModel.SetupName);
-                _afterText.Bind(_viewModel.OrignalText);
+                _initial.Bind(_viewModel.ResetButton);
+                _backward.Bind(_viewModel.StepBackButton);
+                _play.Bind(_viewModel.PlayButton);
+                _forward.Bind(_viewModel.StepForwardButton);
+                _final.Bind(_viewModel.LastButton);
+                _speedDropdown.Bind(_viewModel.SpeedDropdown);
+                _barOnOff.Bind(_viewModel.LoopToggle);
+                _setupName.Bind(_viewModel.StatusText);
+                _afterText.Bind(_viewModel.TimeText);
 
                 return true;
             }
@@ -352,7 +425,7 @@ namespace Talmero.App.View
             // matches it when shown.
             BindAll();
             gameObject.SetActive(_viewModel.Visible);
-            SetSimulationViewMode(_viewModel.CurrentState, _viewModel.CameraZoomViewMode);
+            SetSimulationViewMode(_viewModel.ScreenMode, _viewModel.SelectedStepIndex);
         }
 
         protected override void OnPropertyChangedImpl(IViewModel vm, string name)
@@ -370,10 +443,10 @@ namespace Talmero.App.View
             }
 
             // 어떤 이유로든 뷰 모드가 바뀔 때는 화면을 다시 그림
-            if (name == nameof(_viewModel.CurrentState)
-                || name == nameof(_viewModel.CameraZoomViewMode))
+            if (name == StringTables.StringTable.GetString430()
+                || name == StringTables.StringTable.GetString362())
             {
-                SetSimulationViewMode(_viewModel.CurrentState, _viewModel.CameraZoomViewMode);
+                SetSimulationViewMode(_viewModel.ScreenMode, _viewModel.SelectedStepIndex);
             }
         }
 
@@ -383,17 +456,17 @@ namespace Talmero.App.View
             {
                 // _viewModel is used rather than vm; both refer to what was bound through BindImpl
                 // when the same model is unbound.
-                _viewModel.simulationUpdated -= SimulationUpdated;
+                _viewModel.StepsChanged -= SimulationUpdated;
 
-                _initial.Unbind(_viewModel.initialStepVM);
-                _backward.Unbind(_viewModel.backwardStepVM);
-                _play.Unbind(_viewModel.playStepVM);
-                _forward.Unbind(_viewModel.forwardStepVM);
-                _final.Unbind(_viewModel.finalStepVM);
-                _speedDropdown.Unbind(_viewModel.speedDropdownViewModel);
-                _barOnOff.Unbind(_viewModel.SimulationMenubarViewModel);
-                _setupName.Unbind(_viewModel.SetupName);
-                _afterText.Unbind(_viewModel.OrignalText);
+                _initial.Unbind(_viewModel.ResetButton);
+                _backward.Unbind(_viewModel.StepBackButton);
+                _play.Unbind(_viewModel.PlayButton);
+                _forward.Unbind(_viewModel.StepForwardButton);
+                _final.Unbind(_viewModel.LastButton);
+                _speedDropdown.Unbind(_viewModel.SpeedDropdown);
+                _barOnOff.Unbind(_viewModel.LoopToggle);
+                _setupName.Unbind(_viewModel.StatusText);
+                _afterText.Unbind(_viewModel.TimeText);
                 // The slide camera stays active otherwise after the view model is gone.
                 HideSlideView();
                 isDragging = false;
@@ -430,18 +503,16 @@ namespace Talmero.App.View
                 layoutGroup.spacing = _itemSpacing;
             }
 
-            foreach (var item in _items)
-            {
-                item.SetGradientBG(isOriginalMode);
-            }
+            // Each item's gradient background (SetGradientBG) is left out: SimulationStepItemView
+            // has no gradient graphic to switch.
         }
 
-        private void SimulationUpdated(object self, CollectionChangedEventArgs<SimulationItemViewModel> e)
+        private void SimulationUpdated(object self, CollectionChangedEventArgs<TreatmentStepViewModel> e)
         {
             switch (e.Action)
             {
                 case CollectionChangeType.Add:
-                    foreach (SimulationItemViewModel item in e.NewItems)
+                    foreach (TreatmentStepViewModel item in e.NewItems)
                     {
                         AddItem(item);
                     }
@@ -462,7 +533,7 @@ namespace Talmero.App.View
             }
         }
 
-        private void AddItem(SimulationItemViewModel vm)
+        private void AddItem(TreatmentStepViewModel vm)
         {
             // Copies are placed beside the template item, which itself is kept and never added to
             // _items.
@@ -471,10 +542,10 @@ namespace Talmero.App.View
             item.Bind(vm);
 
             // Removing first keeps one handler per event even if the same item is wired again.
-            item.selectableView.onPointerDown -= OnPointerDown;
-            item.selectableView.onPointerDown += OnPointerDown;
-            item.selectableView.onPointerUp -= OnPointerUp;
-            item.selectableView.onPointerUp += OnPointerUp;
+            item.StepTog.onPointerDown -= OnPointerDown;
+            item.StepTog.onPointerDown += OnPointerDown;
+            item.StepTog.onPointerUp -= OnPointerUp;
+            item.StepTog.onPointerUp += OnPointerUp;
 
             _items.Add(item);
         }
@@ -499,7 +570,7 @@ namespace Talmero.App.View
             }
 
             // The list includes the initial state as the first step.
-            foreach (var step in vm.GetSimulationVmsWithInitialState())
+            foreach (var step in vm.Steps)
             {
                 AddItem(step);
             }
@@ -522,7 +593,7 @@ namespace Talmero.App.View
         /// </summary>
         private async void OnJumpStep(SimulationStepItemView view)
         {
-            var command = view.jumpStepCommandView.CommandVM;
+            var command = view.StepViewModel?.CreateStepCommand();
             if (command == null)
             {
                 return;
@@ -552,7 +623,7 @@ namespace Talmero.App.View
                 float itemRight = corners[2].x;
                 if (mousePosX >= itemLeft && mousePosX <= itemRight)
                 {
-                    var vm = item.GetViewModel<SimulationItemViewModel>();
+                    var vm = item.GetViewModel<TreatmentStepViewModel>();
                     if (vm == null)
                     {
                         // An item without a view model stops the scan for this frame.
@@ -560,7 +631,7 @@ namespace Talmero.App.View
                     }
                     // Steps already applied are skipped so holding over the current step does not
                     // issue the same jump each frame.
-                    if (!vm.isAppliedSimulation.IsOn)
+                    if (!vm.EnableToggle.IsOn)
                     {
                         OnJumpStep(item);
                     }

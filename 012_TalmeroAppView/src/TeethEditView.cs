@@ -37,17 +37,17 @@ namespace Talmero.App.View
 
         protected override bool BindImpl(IViewModel viewModel)
         {
-            if (viewModel is ToothMovementEditViewModel vm)
+            if (viewModel is MovementSettingsViewModel vm)
             {
-                _toothNumber.Bind(vm.ToothInfo);
-                _moveIntervalInput.Bind(vm.MoveIntervalInput);
-                _degreeIntervalInput.Bind(vm.DegreeIntervalInput);
-                _mdInput.Bind(vm.MdInput);
-                _rotInput.Bind(vm.RotInput);
-                _blInput.Bind(vm.BlInput);
-                _torInput.Bind(vm.TorInput);
-                _intextInput.Bind(vm.IntExtInput);
-                _tipInput.Bind(vm.TipInput);
+                _toothNumber.Bind(vm.DescriptionText);
+                _moveIntervalInput.Bind(vm.ScaleNumeric);
+                _degreeIntervalInput.Bind(vm.RatioNumeric);
+                _mdInput.Bind(vm.TranslationXNumeric);
+                _rotInput.Bind(vm.RotationXNumeric);
+                _blInput.Bind(vm.TranslationYNumeric);
+                _torInput.Bind(vm.RotationYNumeric);
+                _intextInput.Bind(vm.TranslationZNumeric);
+                _tipInput.Bind(vm.RotationZNumeric);
                 return true;
             }
             return false;
@@ -58,17 +58,17 @@ namespace Talmero.App.View
         /// </summary>
         protected override void UnbindImpl(IViewModel viewModel)
         {
-            if (viewModel is ToothMovementEditViewModel vm)
+            if (viewModel is MovementSettingsViewModel vm)
             {
-                _toothNumber.Unbind(vm.ToothInfo);
-                _moveIntervalInput.Unbind(vm.MoveIntervalInput);
-                _degreeIntervalInput.Unbind(vm.DegreeIntervalInput);
-                _mdInput.Unbind(vm.MdInput);
-                _rotInput.Unbind(vm.RotInput);
-                _blInput.Unbind(vm.BlInput);
-                _torInput.Unbind(vm.TorInput);
-                _intextInput.Unbind(vm.IntExtInput);
-                _tipInput.Unbind(vm.TipInput);
+                _toothNumber.Unbind(vm.DescriptionText);
+                _moveIntervalInput.Unbind(vm.ScaleNumeric);
+                _degreeIntervalInput.Unbind(vm.RatioNumeric);
+                _mdInput.Unbind(vm.TranslationXNumeric);
+                _rotInput.Unbind(vm.RotationXNumeric);
+                _blInput.Unbind(vm.TranslationYNumeric);
+                _torInput.Unbind(vm.RotationYNumeric);
+                _intextInput.Unbind(vm.TranslationZNumeric);
+                _tipInput.Unbind(vm.RotationZNumeric);
             }
         }
     }

@@ -89,7 +89,7 @@ namespace Talmero.App.View
         {
             UnbindAllItems();
 
-            SimTeethMovementViewModel vm = GetViewModel<SimTeethMovementViewModel>();
+            ToothChartViewModel vm = GetViewModel<ToothChartViewModel>();
             if (vm == null)
             {
                 return;
@@ -123,7 +123,7 @@ namespace Talmero.App.View
             for (int i = 0; i < idList.Count; i++)
             {
                 var id = idList[i];
-                _allItems[i].Bind(vm.GetToothMovementVM(id));
+                _allItems[i].Bind(vm.GetToothViewModel(id));
             }
         }
 
@@ -164,19 +164,19 @@ namespace Talmero.App.View
         {
             RemoveAllSetup();
 
-            var vm = GetViewModel<SetupPanelViewModel>();
+            var vm = GetViewModel<TreatmentPlanListViewModel>();
             if (vm == null)
             {
                 return;
             }
 
-            // Items are added in the order of SetupModelsOrdered; a model with no matching item
+            // Items are added in the order of PlanHeaders; a model with no matching item
             // gets no row, and only the first matching item is used.
-            foreach (var setup in vm.SetupModelsOrdered)
+            foreach (var setup in vm.PlanHeaders)
             {
-                foreach(var item in vm.SetupItems)
+                foreach(var item in vm.Plans)
                 {
-                    if(item.LinkedSetupModelVM == setup)
+                    if(item.PlanHeader == setup)
                     {
                         AddSetupItem(item);
                         break;
@@ -188,7 +188,7 @@ namespace Talmero.App.View
             _setupItemContainer.gameObject.SetActive(_setupItems.Count > 1);
         }
 
-        private void AddSetupItem(SetupItemViewModel vm)
+        private void AddSetupItem(TreatmentPlanItemViewModel vm)
         {
             var view = Instantiate(_setupItemSample, _setupItemContainer);
             view.Bind(vm);
@@ -202,19 +202,19 @@ namespace Talmero.App.View
 
         protected override bool BindImpl(IViewModel viewModel)
         {
-            if (viewModel is SimTeethMovementViewModel vm)
+            if (viewModel is ToothChartViewModel vm)
             {
-                _movementTypeDropdown.Bind(vm.VMType);
+                _movementTypeDropdown.Bind(vm.ModeDropdown);
 
                 BindAllItems();
                 return true;
             }
-            else if (viewModel is SetupPanelViewModel vm2)
+            else if (viewModel is TreatmentPlanListViewModel vm2)
             {
                 // Only the event is subscribed here; the setup rows are built in
                 // InitializeViewImpl and on each change.
-                vm2.SetupModelsUpdated -= OnSetupModelChanged;
-                vm2.SetupModelsUpdated += OnSetupModelChanged;
+                vm2.HeadersChanged -= OnSetupModelChanged;
+                vm2.HeadersChanged += OnSetupModelChanged;
 
                 return true;
 
@@ -236,7 +236,7 @@ namespace Talmero.App.View
 
         protected override void InitializeViewImpl()
         {
-            var vm = GetViewModel<SimTeethMovementViewModel>();
+            var vm = GetViewModel<ToothChartViewModel>();
             // Assumes a movement view model is bound; InitializeViewImpl reads vm.Visible without
             // a null check.
             gameObject.SetActive(vm.Visible);
@@ -247,7 +247,7 @@ namespace Talmero.App.View
 
         protected override void OnPropertyChangedImpl(IViewModel vm, string name)
         {
-            if (vm is not SimTeethMovementViewModel t)
+            if (vm is not ToothChartViewModel t)
             {
                 return;
             }
@@ -260,18 +260,18 @@ namespace Talmero.App.View
 
         protected override void UnbindImpl(IViewModel viewModel)
         {
-            if (viewModel is SimTeethMovementViewModel vm)
+            if (viewModel is ToothChartViewModel vm)
             {
-                _movementTypeDropdown.Unbind(vm.VMType);
+                _movementTypeDropdown.Unbind(vm.ModeDropdown);
 
                 UnbindAllItems();
             }
 
             // Checked separately, not as else-if, so each bound view-model type is released on its
             // own unbind call.
-            if (viewModel is SetupPanelViewModel vm2)
+            if (viewModel is TreatmentPlanListViewModel vm2)
             {
-                vm2.SetupModelsUpdated -= OnSetupModelChanged;
+                vm2.HeadersChanged -= OnSetupModelChanged;
             }
         }
     }

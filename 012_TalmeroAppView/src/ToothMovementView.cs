@@ -31,16 +31,16 @@ namespace Talmero.App.View
 
         protected override bool BindImpl(IViewModel viewModel)
         {
-            if(viewModel is ToothMovementViewModel vm)
+            if(viewModel is ToothViewModel vm)
             {
-                _select.Bind(vm.ToothSelect);
-                _toothNum.Bind(vm.ToothNum);
-                _torqueValue.Bind(vm.TorqueValue);
-                _tipValue.Bind(vm.TipValue);
-                _rotationValue.Bind(vm.RotationValue);
-                _blValue.Bind(vm.BlValue);
-                _mdValue.Bind(vm.MdValue);
-                _intExtValue.Bind(vm.IntExtValue);
+                _select.Bind(vm.SelectionToggle);
+                _toothNum.Bind(vm.ToothIdText);
+                _torqueValue.Bind(vm.ValueText4);
+                _tipValue.Bind(vm.ValueText6);
+                _rotationValue.Bind(vm.ValueText5);
+                _blValue.Bind(vm.ValueText3);
+                _mdValue.Bind(vm.ValueText1);
+                _intExtValue.Bind(vm.ValueText2);
 
                 return true;
             }
@@ -50,16 +50,16 @@ namespace Talmero.App.View
 
         protected override void UnbindImpl(IViewModel viewModel)
         {
-            if (viewModel is ToothMovementViewModel vm)
+            if (viewModel is ToothViewModel vm)
             {
-                _select.Unbind(vm.ToothSelect);
-                _toothNum.Unbind(vm.ToothNum);
-                _torqueValue.Unbind(vm.TorqueValue);
-                _tipValue.Unbind(vm.TipValue);
-                _rotationValue.Unbind(vm.RotationValue);
-                _blValue.Unbind(vm.BlValue);
-                _mdValue.Unbind(vm.MdValue);
-                _intExtValue.Unbind(vm.IntExtValue);
+                _select.Unbind(vm.SelectionToggle);
+                _toothNum.Unbind(vm.ToothIdText);
+                _torqueValue.Unbind(vm.ValueText4);
+                _tipValue.Unbind(vm.ValueText6);
+                _rotationValue.Unbind(vm.ValueText5);
+                _blValue.Unbind(vm.ValueText3);
+                _mdValue.Unbind(vm.ValueText1);
+                _intExtValue.Unbind(vm.ValueText2);
             }
         }
     }

@@ -18,7 +18,7 @@ namespace Talmero.App.View
         [SerializeField]
         Material _selected;
         
-        TreatmentAttachGizmoComponentViewModel vm;
+        AttachGizmoViewModel vm;
         /// <summary>
         /// Local position captured at initialization; view-model positions are added to it as
         /// offsets, never replacing it.
@@ -31,7 +31,7 @@ namespace Talmero.App.View
             foreach (var renderer in _visibleRenderers)
             {
                 // A state outside the three cases leaves the current material unchanged.
-                switch (vm.MeshState)
+                switch (vm.SelectedMeshState)
                 {
                     case MeshSelectState.Normal:
                         renderer.material = _normal;
@@ -63,7 +63,7 @@ namespace Talmero.App.View
         
         protected override bool BindImpl(IViewModel viewModel)
         {
-            if (viewModel is TreatmentAttachGizmoComponentViewModel vm)
+            if (viewModel is AttachGizmoViewModel vm)
             {
                 this.vm = vm;
                 return true;
@@ -90,15 +90,17 @@ namespace Talmero.App.View
             {
                 return;
             }
-            if (name == nameof(TreatmentAttachGizmoComponentViewModel.MeshState))
+            // AttachGizmoViewModel raises its two values under their field names, which are
+            // private, so they are compared as strings.
+            if (name == "transform_state")
             {
                 UpdateMeshRenderers();
             }
-            else if (name == nameof(TreatmentAttachGizmoComponentViewModel.Visible))
+            else if (name == nameof(AttachGizmoViewModel.Visible))
             {
                 UpdateActiveState();
             }
-            else if (name == nameof(TreatmentAttachGizmoComponentViewModel.Position))
+            else if (name == "transform_Pos")
             {
                 UpdatePosition();
             }

@@ -43,7 +43,7 @@ namespace Talmero.App.View
         TreatmentAttachGizmoComponent _scaleZ_Back;
 
 
-        TreatmentAttachGizmoViewModel vm;
+        AttachGizmo vm;
 
         void UpdateTransform()
         {
@@ -51,7 +51,7 @@ namespace Talmero.App.View
 
             // Only translation and rotation are taken from the matrix; any scale in it is ignored
             // here.
-            var m = vm.UnityLocalMatrix;
+            var m = vm.GizmoTransform;
             var pos = m.ExtractPosition();
             var rot = m.ExtractRotation();
             // The true flag is passed to both conversions so position and rotation go through the
@@ -62,32 +62,31 @@ namespace Talmero.App.View
 
         void Update()
         {
-            // Called every frame while bound, so the measured scale is refreshed even without
-            // property notifications.
-            vm?.UpdateMesuredScale();
+            // The measured-scale refresh (UpdateMesuredScale) is left out: AttachGizmo keeps no
+            // measured scale, and the gizmo follows GizmoTransform notifications instead.
         }
 
         protected override bool BindImpl(IViewModel viewModel)
         {
-            if (viewModel is TreatmentAttachGizmoViewModel vm)
+            if (viewModel is AttachGizmo vm)
             {
                 this.vm = vm;
 
                 // Each child is bound to the matching child view model; the same pairs must be
                 // unbound in UnbindImpl or children keep stale references.
-                this._gizmoGuage.Bind(vm.OnTick);
-                this._transX.Bind(vm.OnTransX);
-                this._transY.Bind(vm.OnTransY);
-                this._transZ.Bind(vm.OnTransZ);
-                this._scaleX_Left.Bind(vm.OnScaleX_Left);
-                this._scaleX_Right.Bind(vm.OnScaleX_Right);
-                this._scaleY_Top.Bind(vm.OnScaleY_Top);
-                this._scaleY_Bottom.Bind(vm.OnScaleY_Bottom);
-                this._scaleZ_Front.Bind(vm.OnScaleZ_Front);
-                this._scaleZ_Back.Bind(vm.OnScaleZ_Back);
-                this._rotX.Bind(vm.OnRotX);
-                this._rotY.Bind(vm.OnRotY);
-                this._rotZ.Bind(vm.OnRotZ);
+                this._gizmoGuage.Bind(vm.ToggleViewModel);
+                this._transX.Bind(vm.TrsXHandle);
+                this._transY.Bind(vm.TrsYHandle);
+                this._transZ.Bind(vm.TrsZHandle);
+                this._scaleX_Left.Bind(vm.SclXLeftHandle);
+                this._scaleX_Right.Bind(vm.SclXRightHandle);
+                this._scaleY_Top.Bind(vm.SclYTopHandle);
+                this._scaleY_Bottom.Bind(vm.SclYBottomHandle);
+                this._scaleZ_Front.Bind(vm.SclZFrontHandle);
+                this._scaleZ_Back.Bind(vm.SclZBackHandle);
+                this._rotX.Bind(vm.RotXHandle);
+                this._rotY.Bind(vm.RotYHandle);
+                this._rotZ.Bind(vm.RotZHandle);
                 return true;
             }
             return false;
@@ -98,20 +97,20 @@ namespace Talmero.App.View
             {
                 // Children are unbound with the same view models they were bound with, before the
                 // reference is cleared.
-                this._gizmoGuage.Unbind(vm.OnTick);
+                this._gizmoGuage.Unbind(vm.ToggleViewModel);
 
-                this._transX.Unbind(vm.OnTransX);
-                this._transY.Unbind(vm.OnTransY);
-                this._transZ.Unbind(vm.OnTransZ);
-                this._scaleX_Left.Unbind(vm.OnScaleX_Left);
-                this._scaleX_Right.Unbind(vm.OnScaleX_Right);
-                this._scaleY_Top.Unbind(vm.OnScaleY_Top);
-                this._scaleY_Bottom.Unbind(vm.OnScaleY_Bottom);
-                this._scaleZ_Front.Unbind(vm.OnScaleZ_Front);
-                this._scaleZ_Back.Unbind(vm.OnScaleZ_Back);
-                this._rotX.Unbind(vm.OnRotX);
-                this._rotY.Unbind(vm.OnRotY);
-                this._rotZ.Unbind(vm.OnRotZ);
+                this._transX.Unbind(vm.TrsXHandle);
+                this._transY.Unbind(vm.TrsYHandle);
+                this._transZ.Unbind(vm.TrsZHandle);
+                this._scaleX_Left.Unbind(vm.SclXLeftHandle);
+                this._scaleX_Right.Unbind(vm.SclXRightHandle);
+                this._scaleY_Top.Unbind(vm.SclYTopHandle);
+                this._scaleY_Bottom.Unbind(vm.SclYBottomHandle);
+                this._scaleZ_Front.Unbind(vm.SclZFrontHandle);
+                this._scaleZ_Back.Unbind(vm.SclZBackHandle);
+                this._rotX.Unbind(vm.RotXHandle);
+                this._rotY.Unbind(vm.RotYHandle);
+                this._rotZ.Unbind(vm.RotZHandle);
 
                 this.vm = null;
             }
@@ -131,12 +130,12 @@ namespace Talmero.App.View
             {
                 return;
             }
-            if (name == nameof(TreatmentAttachGizmoViewModel.Visible))
+            if (name == nameof(AttachGizmo.Visible))
             {
                 // Hiding the root also hides all handles, whatever their own Visible values.
                 gameObject.SetActive(this.vm.Visible);
             }
-            else if (name == nameof(TreatmentAttachGizmoViewModel.UnityLocalMatrix))
+            else if (name == nameof(AttachGizmo.GizmoTransform))
             {
                 UpdateTransform();
             }

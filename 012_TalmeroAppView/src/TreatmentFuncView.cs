@@ -16,19 +16,19 @@ namespace Talmero.App.View
 
         protected override bool BindImpl(IViewModel viewModel)
         {
-            if (viewModel is TreatmentFuncViewModel vm)
+            if (viewModel is ViewOptionsViewModel vm)
             {
-                _teethMovementBtn.Bind(vm.ToggleTeethMovementButtonViewModel);
-                _attachmentBtn.Bind(vm.ToggleAttachmentButtonViewModel);
+                _teethMovementBtn.Bind(vm.FirstViewToggle);
+                _attachmentBtn.Bind(vm.SecondViewToggle);
                 // The IPR toggle is optional, so a layout without it still binds; the same null
                 // check guards the unbind.
                 if (_iprBtn != null)
                 {
-                    _iprBtn.Bind(vm.ToggleIprButtonViewModel);
+                    _iprBtn.Bind(vm.ThirdViewToggle);
                 }
 
-                _teethMovementView.Bind(vm.TeethEditViewModel);
-                _attachmentView.Bind(vm.AttachmentViewModel);
+                _teethMovementView.Bind(vm.MovementSettings);
+                _attachmentView.Bind(vm.AttachmentSettings);
 
                 return true;
             }
@@ -38,7 +38,7 @@ namespace Talmero.App.View
 
         protected override void InitializeViewImpl()
         {
-            var vm = GetViewModel<TreatmentFuncViewModel>();
+            var vm = GetViewModel<ViewOptionsViewModel>();
             if (vm != null)
             {
                 // Applies the initial visibility, since later changes arrive only through Visible
@@ -49,7 +49,7 @@ namespace Talmero.App.View
 
         protected override void OnPropertyChangedImpl(IViewModel vm, string name)
         {
-            if (vm is not TreatmentFuncViewModel viewModel)
+            if (vm is not ViewOptionsViewModel viewModel)
             {
                 return;
             }
@@ -66,17 +66,17 @@ namespace Talmero.App.View
         /// </summary>
         protected override void UnbindImpl(IViewModel viewModel)
         {
-            if (viewModel is TreatmentFuncViewModel vm)
+            if (viewModel is ViewOptionsViewModel vm)
             {
-                _teethMovementBtn.Unbind(vm.ToggleTeethMovementButtonViewModel);
-                _attachmentBtn.Unbind(vm.ToggleAttachmentButtonViewModel);
+                _teethMovementBtn.Unbind(vm.FirstViewToggle);
+                _attachmentBtn.Unbind(vm.SecondViewToggle);
                 if (_iprBtn != null)
                 {
-                    _iprBtn.Unbind(vm.ToggleIprButtonViewModel);
+                    _iprBtn.Unbind(vm.ThirdViewToggle);
                 }
 
-                _teethMovementView.Unbind(vm.TeethEditViewModel);
-                _attachmentView.Unbind(vm.AttachmentViewModel);
+                _teethMovementView.Unbind(vm.MovementSettings);
+                _attachmentView.Unbind(vm.AttachmentSettings);
             }
         }
     }

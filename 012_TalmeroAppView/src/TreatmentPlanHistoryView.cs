@@ -6,7 +6,7 @@ namespace Talmero.App.View
 {
     /// <summary>
     /// Lists treatment plans as cloned item views and switches the action buttons by the view
-    /// model's ButtonEnum.
+    /// model's ActiveButton.
     /// </summary>
     public class TreatmentPlanHistoryView : TalmeroView
     {
@@ -27,7 +27,7 @@ namespace Talmero.App.View
         [SerializeField] private TalmeroText _patientName;
 
         private List<TreatmentPlanItemView> _itemViews = new ();
-        private TreatmentPlanHistoryViewModel _viewModel;
+        private TreatmentPlanListViewModel _viewModel;
 
         protected override void InitializeComponentImpl()
         {
@@ -38,7 +38,7 @@ namespace Talmero.App.View
 
         protected override bool BindImpl(IViewModel viewModel)
         {
-            if (viewModel is TreatmentPlanHistoryViewModel vm)
+            if (viewModel is TreatmentPlanListViewModel vm)
             {
                 _viewModel = vm;
                 // Removing before adding keeps a repeated bind of the same view model from
@@ -46,21 +46,21 @@ namespace Talmero.App.View
                 _viewModel.PlansChanged -= Plans_CollectionChanged;
                 _viewModel.PlansChanged += Plans_CollectionChanged;
 
-                _comparePlansToggle.Bind(_viewModel.ToggleCompareButtonViewModel);
-                _labEditBtn.Bind(_viewModel.LabFormEditButtonViewModel);
-                _labEditBtnText.Bind(_viewModel.LabFormEditTextViewModel);
-                _clinicEditBtn.Bind(_viewModel.ClinicDataEditButtonViewModel);
-                _clinicEditBtnText.Bind(_viewModel.ClinicDataEditTextViewModel);
-                _confirmEndBtn.Bind(_viewModel.ConfirmEndButtonViewModel);
-                _confirmEndBtnText.Bind(_viewModel.ConfirmEndTextViewModel);
-                _exitCompareBtn.Bind(_viewModel.ExitCompareButtonViewModel);
-                _editCancelBtn.Bind(_viewModel.EditCancelButtonViewModel);
-                _editEndBtn.Bind(_viewModel.EditEndButtonViewModel);
+                _comparePlansToggle.Bind(_viewModel.InteractableToggle);
+                _labEditBtn.Bind(_viewModel.NewPlanButton);
+                _labEditBtnText.Bind(_viewModel.TitleText);
+                _clinicEditBtn.Bind(_viewModel.DeletePlanButton);
+                _clinicEditBtnText.Bind(_viewModel.SubtitleText);
+                _confirmEndBtn.Bind(_viewModel.EditPlanButton);
+                _confirmEndBtnText.Bind(_viewModel.FooterText);
+                _exitCompareBtn.Bind(_viewModel.CloseButton);
+                _editCancelBtn.Bind(_viewModel.PrintPlanButton);
+                _editEndBtn.Bind(_viewModel.SharePlanButton);
                 // The simulation group binds to the whole history view model rather than one child
                 // view model.
                 _simulationGroupView.Bind(_viewModel);
-                _patientId.Bind(_viewModel.PatientIdVM);
-                _patientName.Bind(_viewModel.PatientNameVM);
+                _patientId.Bind(_viewModel.PatientSerialText);
+                _patientName.Bind(_viewModel.PatientNameText);
 
                 return true;
             }
@@ -71,21 +71,21 @@ namespace Talmero.App.View
         protected override void InitializeViewImpl()
         {
             UpdateItems();
-            // Reads _viewModel directly, so this assumes a TreatmentPlanHistoryViewModel was bound
+            // Reads _viewModel directly, so this assumes a TreatmentPlanListViewModel was bound
             // first.
-            UpdateButton(_viewModel.ButtonEnum);
+            UpdateButton(_viewModel.ActiveButton);
         }
 
         protected override void OnPropertyChangedImpl(IViewModel vm, string name)
         {
-            if (vm is not TreatmentPlanHistoryViewModel viewModel)
+            if (vm is not TreatmentPlanListViewModel viewModel)
             {
                 return;
             }
 
-            if (name == nameof(viewModel.ButtonEnum))
+            if (name == StringTables.StringTable.GetString537())
             {
-                UpdateButton(viewModel.ButtonEnum);
+                UpdateButton(viewModel.ActiveButton);
             }
         }
 
@@ -96,19 +96,19 @@ namespace Talmero.App.View
             {
                 _viewModel.PlansChanged -= Plans_CollectionChanged;
 
-                _comparePlansToggle.Unbind(_viewModel.ToggleCompareButtonViewModel);
-                _labEditBtn.Unbind(_viewModel.LabFormEditButtonViewModel);
-                _labEditBtnText.Unbind(_viewModel.LabFormEditTextViewModel);
-                _clinicEditBtn.Unbind(_viewModel.ClinicDataEditButtonViewModel);
-                _clinicEditBtnText.Unbind(_viewModel.ClinicDataEditTextViewModel);
-                _confirmEndBtn.Unbind(_viewModel.ConfirmEndButtonViewModel);
-                _confirmEndBtnText.Unbind(_viewModel.ConfirmEndTextViewModel);
-                _editCancelBtn.Unbind(_viewModel.EditCancelButtonViewModel);
-                _exitCompareBtn.Unbind(_viewModel.ExitCompareButtonViewModel);
-                _editEndBtn.Unbind(_viewModel.EditEndButtonViewModel);
+                _comparePlansToggle.Unbind(_viewModel.InteractableToggle);
+                _labEditBtn.Unbind(_viewModel.NewPlanButton);
+                _labEditBtnText.Unbind(_viewModel.TitleText);
+                _clinicEditBtn.Unbind(_viewModel.DeletePlanButton);
+                _clinicEditBtnText.Unbind(_viewModel.SubtitleText);
+                _confirmEndBtn.Unbind(_viewModel.EditPlanButton);
+                _confirmEndBtnText.Unbind(_viewModel.FooterText);
+                _editCancelBtn.Unbind(_viewModel.PrintPlanButton);
+                _exitCompareBtn.Unbind(_viewModel.CloseButton);
+                _editEndBtn.Unbind(_viewModel.SharePlanButton);
                 _simulationGroupView.Unbind(_viewModel);
-                _patientId.Unbind(_viewModel.PatientIdVM);
-                _patientName.Unbind(_viewModel.PatientNameVM);
+                _patientId.Unbind(_viewModel.PatientSerialText);
+                _patientName.Unbind(_viewModel.PatientNameText);
 
                 // Cleared last because every Unbind call above still reads its child view models
                 // from it.
@@ -122,27 +122,29 @@ namespace Talmero.App.View
         /// </summary>
         private void UpdateButton(ButtonType buttonType)
         {
-            if (buttonType == ButtonType.Sim)
+            if (buttonType == ButtonType.Select)
             {
                 // In both Sim modes the lab edit button depends on FeatureSettings, while clinic
-                // edit is always shown.
-                _labEditBtn.gameObject.SetActive(FeatureSettings.IsLabAppeared());
+                // edit is always shown. Lab review and approval have no command in this program
+                // (see the TreatmentPlanListViewModel constructor), so the FeatureSettings
+                // IsLabAppeared and IsConfirmComplete calls are left out and both stay hidden.
+                _labEditBtn.gameObject.SetActive(false);
                 _clinicEditBtn.gameObject.SetActive(true);
                 // Confirm end depends on a feature setting in Sim but is always shown once
                 // SimConfirmed.
-                _confirmEndBtn.gameObject.SetActive(FeatureSettings.IsConfirmComplete());
+                _confirmEndBtn.gameObject.SetActive(false);
                 _exitCompareBtn.gameObject.SetActive(false);
                 _editBtnGroup.SetActive(false);
             }
-            else if (buttonType == ButtonType.SimConfirmed)
+            else if (buttonType == ButtonType.SelectWithApprove)
             {
-                _labEditBtn.gameObject.SetActive(FeatureSettings.IsLabAppeared());
+                _labEditBtn.gameObject.SetActive(false);
                 _clinicEditBtn.gameObject.SetActive(true);
                 _confirmEndBtn.gameObject.SetActive(true);
                 _exitCompareBtn.gameObject.SetActive(false);
                 _editBtnGroup.SetActive(false);
             }
-            else if (buttonType == ButtonType.SimLabEdit)
+            else if (buttonType == ButtonType.Edit)
             {
                 _labEditBtn.gameObject.SetActive(false);
                 _clinicEditBtn.gameObject.SetActive(false);
@@ -220,7 +222,7 @@ namespace Talmero.App.View
         private void UpdateItems()
         {
             ClearItems();
-            AddItems(_viewModel.PlanViewModels);
+            AddItems(_viewModel.Plans);
         }
     }
 }

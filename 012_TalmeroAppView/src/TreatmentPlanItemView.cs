@@ -15,7 +15,7 @@ namespace Talmero.App.View
         [SerializeField] private TalmeroButton _deleteBtn;
 
         private TreatmentPlanItemViewModel _viewModel;
-        private TreatmentPlanHistoryViewModel _parentViewModel;
+        private TreatmentPlanListViewModel _parentViewModel;
 
         private void UpdateDeleteButton()
         {
@@ -26,23 +26,23 @@ namespace Talmero.App.View
                 return;
             }
 
-            var isSim = _viewModel.IsSimulation();
-            // Delete shows only for a simulation plan, outside compare mode, and while ButtonEnum
-            // is Sim or SimConfirmed.
-            isSim = isSim && !_parentViewModel.ToggleCompareButtonViewModel.IsOn;
-            var isButtonTypeValid = _parentViewModel.ButtonEnum == ButtonType.Sim ||
-                                    _parentViewModel.ButtonEnum == ButtonType.SimConfirmed;
+            var isSim = _viewModel.HasParent;
+            // Delete shows only for a simulation plan, outside compare mode, and while ActiveButton
+            // is Select or SelectWithApprove.
+            isSim = isSim && !_parentViewModel.InteractableToggle.IsOn;
+            var isButtonTypeValid = _parentViewModel.ActiveButton == ButtonType.Select ||
+                                    _parentViewModel.ActiveButton == ButtonType.SelectWithApprove;
             isSim &= isButtonTypeValid;
             _deleteBtn.gameObject.SetActive(isSim);
         }
 
         /// <summary>
-        /// Handles notifications from the compare toggle view model, but reacts only to a
-        /// ButtonEnum name.
+        /// Handles notifications from the compare toggle view model and reacts to its IsOn, which
+        /// the delete button depends on.
         /// </summary>
         private void CompareToggle_PropertyChanged(object sender, string e)
         {
-            if (e == nameof(TreatmentPlanHistoryViewModel.ButtonEnum))
+            if (e == nameof(TalmeroToggleVM.IsOn))
             {
                 UpdateDeleteButton();
             }
@@ -55,20 +55,20 @@ namespace Talmero.App.View
         {
             if (viewModel is TreatmentPlanItemViewModel itemViewModel)
             {
-                _itemToggle.Bind(itemViewModel.ToggleUIViewModel.ToggleButtonViewModel);
-                _treatmentPlanText.Bind(itemViewModel.TreatmentPlanText);
-                _treatmentDateTimeText.Bind(itemViewModel.TreatmentDateTime);
-                _deleteBtn.Bind(itemViewModel.DeleteButtonVM);
+                _itemToggle.Bind(itemViewModel.PlanHeader.AutoPlayToggle);
+                _treatmentPlanText.Bind(itemViewModel.PlanNameText);
+                _treatmentDateTimeText.Bind(itemViewModel.PlanDateText);
+                _deleteBtn.Bind(itemViewModel.PlanActionButton);
                 _viewModel = itemViewModel;
                 return true;
             }
 
-            if (viewModel is TreatmentPlanHistoryViewModel parentViewModel)
+            if (viewModel is TreatmentPlanListViewModel parentViewModel)
             {
-                _toggleUI.Bind(parentViewModel.ToggleCompareButtonViewModel);
+                _toggleUI.Bind(parentViewModel.InteractableToggle);
                 // Unsubscribe first so binding the same parent twice leaves a single handler.
-                parentViewModel.ToggleCompareButtonViewModel.PropertyChanged -= CompareToggle_PropertyChanged;
-                parentViewModel.ToggleCompareButtonViewModel.PropertyChanged += CompareToggle_PropertyChanged;
+                parentViewModel.InteractableToggle.PropertyChanged -= CompareToggle_PropertyChanged;
+                parentViewModel.InteractableToggle.PropertyChanged += CompareToggle_PropertyChanged;
                 _parentViewModel = parentViewModel;
                 return true;
             }
@@ -83,9 +83,9 @@ namespace Talmero.App.View
 
         protected override void OnPropertyChangedImpl(IViewModel vm, string name)
         {
-            // ButtonEnum changes on the parent also refresh the delete button through the base
+            // ActiveButton changes on the parent also refresh the delete button through the base
             // notification path.
-            if (vm == _parentViewModel && name == nameof(TreatmentPlanHistoryViewModel.ButtonEnum))
+            if (vm == _parentViewModel && name == StringTables.StringTable.GetString537())
             {
                 UpdateDeleteButton();
             }
@@ -96,17 +96,17 @@ namespace Talmero.App.View
             // Two independent checks, because either bound view model may be passed in separately.
             if (viewModel is TreatmentPlanItemViewModel itemViewModel)
             {
-                _itemToggle.Unbind(itemViewModel.ToggleUIViewModel.ToggleButtonViewModel);
-                _treatmentPlanText.Unbind(itemViewModel.TreatmentPlanText);
-                _treatmentDateTimeText.Unbind(itemViewModel.TreatmentDateTime);
-                _deleteBtn.Unbind(itemViewModel.DeleteButtonVM);
+                _itemToggle.Unbind(itemViewModel.PlanHeader.AutoPlayToggle);
+                _treatmentPlanText.Unbind(itemViewModel.PlanNameText);
+                _treatmentDateTimeText.Unbind(itemViewModel.PlanDateText);
+                _deleteBtn.Unbind(itemViewModel.PlanActionButton);
                 _viewModel = null;
             }
 
-            if (viewModel is TreatmentPlanHistoryViewModel parentViewModel)
+            if (viewModel is TreatmentPlanListViewModel parentViewModel)
             {
-                _toggleUI.Unbind(parentViewModel.ToggleCompareButtonViewModel);
-                parentViewModel.ToggleCompareButtonViewModel.PropertyChanged -= CompareToggle_PropertyChanged;
+                _toggleUI.Unbind(parentViewModel.InteractableToggle);
+                parentViewModel.InteractableToggle.PropertyChanged -= CompareToggle_PropertyChanged;
                 _parentViewModel = null;
             }
         }

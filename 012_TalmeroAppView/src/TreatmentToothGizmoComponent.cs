@@ -17,7 +17,7 @@ namespace Talmero.App.View
         [SerializeField]
         Material _selected;
 
-        TreatmentToothGizmoComponentViewModel vm;
+        ToothGizmoViewModel vm;
 
         void UpdateMeshRenderers()
         {
@@ -25,7 +25,7 @@ namespace Talmero.App.View
             foreach (var renderer in _visibleRenderers)
             {
                 // A state outside the three cases keeps the current material.
-                switch (vm.MeshState)
+                switch (vm.MeshSelect)
                 {
                     case MeshSelectState.Normal:
                         renderer.material = _normal;
@@ -43,12 +43,12 @@ namespace Talmero.App.View
         {
             if (vm == null) return;
             // Shown only when Visible is true and the view model's visible condition also holds.
-            gameObject.SetActive(vm.Visible && vm.HasVisibleCondition());
+            gameObject.SetActive(vm.Visible && vm.IsEnabled);
         }
 
         protected override bool BindImpl(IViewModel viewModel)
         {
-            if (viewModel is TreatmentToothGizmoComponentViewModel vm)
+            if (viewModel is ToothGizmoViewModel vm)
             {
                 this.vm = vm;
                 return true;
@@ -66,15 +66,15 @@ namespace Talmero.App.View
             {
                 return;
             }
-            if (name == nameof(TreatmentToothGizmoComponentViewModel.MeshState))
+            if (name == StringTables.StringTable.GetString334())
             {
                 UpdateMeshRenderers();
             }
-            else if (name == nameof(TreatmentToothGizmoComponentViewModel.Visible))
+            else if (name == nameof(ToothGizmoViewModel.Visible))
             {
                 UpdateActiveState();
             }
-            else if (name == nameof(TreatmentToothGizmoComponentViewModel.VisibleContor))
+            else if (name == StringTables.StringTable.GetString343())
             {
                 UpdateActiveState();
             }

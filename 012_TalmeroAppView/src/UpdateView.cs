@@ -28,37 +28,37 @@ namespace Talmero.App.View
         [SerializeField] private TalmeroButton _updateStartBtn;
         [SerializeField] private TalmeroButton _updateCancelBtn;
 
-        private UpdateViewModel _viewModel;
+        private ReleaseNotesViewModel _viewModel;
 
         protected override bool BindImpl(IViewModel viewModel)
         {
-            if (viewModel is not UpdateViewModel vm)
+            if (viewModel is not ReleaseNotesViewModel vm)
             {
                 return false;
             }
 
             _viewModel = vm;
-            _availablePanel.Bind(vm.AvailablePanelToggleViewModel);
+            _availablePanel.Bind(vm.ToggleOne);
             // Current and latest version texts and the release note button are bound twice because
             // the available and install panels each show their own copy of the same view models.
-            _currentVersion1.Bind(vm.CurrentVersion);
-            _latestVersion1.Bind(vm.LatestVersion);
-            _releaseNoteBtn1.Bind(vm.ReleaseNoteBtnVm);
-            _downloadStartBtn.Bind(vm.DownloadStartBtnVm);
-            _downloadNoBtn.Bind(vm.DownloadNoBtnVm);
-            _downloadingPanel.Bind(vm.DownloadingPanelToggleViewModel);
-            _downloadVersion.Bind(vm.DownloadVersionText);
-            _downloadPercent.Bind(vm.DownloadPercentText);
-            _downloadSize.Bind(vm.DownloadSizeText);
-            _downloadSpeed.Bind(vm.DownloadSpeedText);
-            _downloadProgress.Bind(vm.DownloadSliderVm);
-            _downloadCancelBtn.Bind(vm.DownloadCancelBtnVm);
-            _updatePanel.Bind(vm.UpdatePanelToggleViewModel);
-            _currentVersion2.Bind(vm.CurrentVersion);
-            _latestVersion2.Bind(vm.LatestVersion);
-            _releaseNoteBtn2.Bind(vm.ReleaseNoteBtnVm);
-            _updateStartBtn.Bind(vm.UpdateStartBtnVm);
-            _updateCancelBtn.Bind(vm.UpdateCancelBtnVm);
+            _currentVersion1.Bind(vm.FirstLabelText);
+            _latestVersion1.Bind(vm.SecondLabelText);
+            _releaseNoteBtn1.Bind(vm.ReleaseNotesButton);
+            _downloadStartBtn.Bind(vm.ButtonTwo);
+            _downloadNoBtn.Bind(vm.ButtonThree);
+            _downloadingPanel.Bind(vm.ToggleTwo);
+            _downloadVersion.Bind(vm.ThirdLabelText);
+            _downloadPercent.Bind(vm.FourthLabelText);
+            _downloadSize.Bind(vm.FifthLabelText);
+            _downloadSpeed.Bind(vm.SixthLabelText);
+            _downloadProgress.Bind(vm.ProgressSlider);
+            _downloadCancelBtn.Bind(vm.ButtonFour);
+            _updatePanel.Bind(vm.ToggleThree);
+            _currentVersion2.Bind(vm.FirstLabelText);
+            _latestVersion2.Bind(vm.SecondLabelText);
+            _releaseNoteBtn2.Bind(vm.ReleaseNotesButton);
+            _updateStartBtn.Bind(vm.ButtonFive);
+            _updateCancelBtn.Bind(vm.ButtonSix);
             return true;
         }
 
@@ -73,32 +73,32 @@ namespace Talmero.App.View
             
             // Unbinds the same set bound in BindImpl, including both copies of the shared version
             // texts and release note button.
-            _availablePanel.Unbind(_viewModel.AvailablePanelToggleViewModel);
-            _currentVersion1.Unbind(_viewModel.CurrentVersion);
-            _latestVersion1.Unbind(_viewModel.LatestVersion);
-            _releaseNoteBtn1.Unbind(_viewModel.ReleaseNoteBtnVm);
-            _downloadStartBtn.Unbind(_viewModel.DownloadStartBtnVm);
-            _downloadNoBtn.Unbind(_viewModel.DownloadNoBtnVm);
-            _downloadingPanel.Unbind(_viewModel.DownloadingPanelToggleViewModel);
-            _downloadVersion.Unbind(_viewModel.DownloadVersionText);
-            _downloadPercent.Unbind(_viewModel.DownloadPercentText);
-            _downloadSize.Unbind(_viewModel.DownloadSizeText);
-            _downloadSpeed.Unbind(_viewModel.DownloadSpeedText);
-            _downloadProgress.Unbind(_viewModel.DownloadSliderVm);
-            _downloadCancelBtn.Unbind(_viewModel.DownloadCancelBtnVm);
-            _updatePanel.Unbind(_viewModel.UpdatePanelToggleViewModel);
-            _currentVersion2.Unbind(_viewModel.CurrentVersion);
-            _latestVersion2.Unbind(_viewModel.LatestVersion);
-            _releaseNoteBtn2.Unbind(_viewModel.ReleaseNoteBtnVm);
-            _updateStartBtn.Unbind(_viewModel.UpdateStartBtnVm);
-            _updateCancelBtn.Unbind(_viewModel.UpdateCancelBtnVm);
+            _availablePanel.Unbind(_viewModel.ToggleOne);
+            _currentVersion1.Unbind(_viewModel.FirstLabelText);
+            _latestVersion1.Unbind(_viewModel.SecondLabelText);
+            _releaseNoteBtn1.Unbind(_viewModel.ReleaseNotesButton);
+            _downloadStartBtn.Unbind(_viewModel.ButtonTwo);
+            _downloadNoBtn.Unbind(_viewModel.ButtonThree);
+            _downloadingPanel.Unbind(_viewModel.ToggleTwo);
+            _downloadVersion.Unbind(_viewModel.ThirdLabelText);
+            _downloadPercent.Unbind(_viewModel.FourthLabelText);
+            _downloadSize.Unbind(_viewModel.FifthLabelText);
+            _downloadSpeed.Unbind(_viewModel.SixthLabelText);
+            _downloadProgress.Unbind(_viewModel.ProgressSlider);
+            _downloadCancelBtn.Unbind(_viewModel.ButtonFour);
+            _updatePanel.Unbind(_viewModel.ToggleThree);
+            _currentVersion2.Unbind(_viewModel.FirstLabelText);
+            _latestVersion2.Unbind(_viewModel.SecondLabelText);
+            _releaseNoteBtn2.Unbind(_viewModel.ReleaseNotesButton);
+            _updateStartBtn.Unbind(_viewModel.ButtonFive);
+            _updateCancelBtn.Unbind(_viewModel.ButtonSix);
             // Cleared after the unbinds, which still read the child view models through it.
             _viewModel = null;
         }
 
         protected override void InitializeViewImpl()
         {
-            var viewModel = GetViewModel<UpdateViewModel>();
+            var viewModel = GetViewModel<ReleaseNotesViewModel>();
             if (viewModel == null)
             {
                 return;
@@ -110,7 +110,7 @@ namespace Talmero.App.View
         
         protected override void OnPropertyChangedImpl(IViewModel viewModel, string name)
         {
-            if (viewModel is not UpdateViewModel vm)
+            if (viewModel is not ReleaseNotesViewModel vm)
             {
                 return;
             }

@@ -1,6 +1,7 @@
 // A small replacement for Cysharp.Threading.Tasks (UniTask): the extension members that await the
-// engine stand-in's operations (web requests, scene loads, localization start-up). They resume on
-// the main thread's frame loop (UnityEngine.FrameLoop), as the engine's player loop does.
+// engine stand-in's operations (web requests, scene loads, localization start-up), and the token a
+// component's destruction cancels. They resume on the main thread's frame loop
+// (UnityEngine.FrameLoop), as the engine's player loop does.
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -90,5 +91,49 @@ namespace Cysharp.Threading.Tasks
         /// </summary>
         public static UniTask<T>.Awaiter GetAwaiter<T>(this AsyncOperationHandle<T> handle)
             => UniTask.FromResult(handle.Result).GetAwaiter();
+    }
+}
+
+namespace Cysharp.Threading.Tasks
+{
+    public static class UniTaskCancellationExtensions
+    {
+        /// <summary>
+        /// A token cancelled when the component's game object is destroyed; already cancelled when
+        /// it is gone.
+        /// </summary>
+        public static CancellationToken GetCancellationTokenOnDestroy(this Component component)
+        {
+            if (component == null || component.gameObject == null)
+            {
+                return new CancellationToken(true);
+            }
+            var trigger = component.GetComponent<Triggers.AsyncDestroyTrigger>();
+            if (trigger == null)
+            {
+                trigger = component.gameObject.AddComponent<Triggers.AsyncDestroyTrigger>();
+            }
+            return trigger.CancellationToken;
+        }
+    }
+}
+
+namespace Cysharp.Threading.Tasks.Triggers
+{
+    /// <summary>
+    /// Cancels its token when its game object is destroyed (the engine sends OnDestroy to a
+    /// behaviour that has woken).
+    /// </summary>
+    [DisallowMultipleComponent]
+    public sealed class AsyncDestroyTrigger : MonoBehaviour
+    {
+        private readonly CancellationTokenSource _source = new CancellationTokenSource();
+
+        public CancellationToken CancellationToken => _source.Token;
+
+        private void OnDestroy()
+        {
+            _source.Cancel();
+        }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (see README.md): the attributes the code puts on its classes and
-// fields. Only RequireComponent acts (AddComponent adds the required components first).
+// fields. RequireComponent acts (AddComponent adds the required components first); the player reads
+// RuntimeInitializeOnLoadMethod and DefaultExecutionOrder.
 using System;
 
 namespace UnityEngine
@@ -83,6 +84,37 @@ namespace UnityEngine
         public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) { m_Type2 = requiredComponent3; }
     }
 
+
+    /// <summary>
+    /// The player (stubs/Player) runs the static methods that carry this attribute at start, in the
+    /// order of their load type.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
+    {
+        public RuntimeInitializeLoadType loadType { get; }
+        public RuntimeInitializeOnLoadMethodAttribute() : this(RuntimeInitializeLoadType.AfterSceneLoad) { }
+        public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { this.loadType = loadType; }
+    }
+
+    public enum RuntimeInitializeLoadType
+    {
+        AfterSceneLoad = 0,
+        BeforeSceneLoad = 1,
+        AfterAssembliesLoaded = 2,
+        BeforeSplashScreen = 3,
+        SubsystemRegistration = 4,
+    }
+
+    /// <summary>
+    /// The player builds the scene's objects in this order, lowest first.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class DefaultExecutionOrder : Attribute
+    {
+        public int order { get; }
+        public DefaultExecutionOrder(int order) { this.order = order; }
+    }
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public sealed class ExecuteAlways : Attribute { }
 

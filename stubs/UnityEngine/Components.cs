@@ -26,6 +26,11 @@ namespace UnityEngine
         /// </summary>
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
         public int cullingMask { get; set; } = -1;
+
+        /// <summary>
+        /// Width over height of the camera's part of the screen.
+        /// </summary>
+        public float aspect => PixelRect.height > 0f ? PixelRect.width / PixelRect.height : 0f;
         public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
 
         /// <summary>

@@ -287,6 +287,15 @@ namespace UnityEngine
         public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentsInChildren<T>(includeInactive);
+
+        /// <summary>
+        /// Fills the list (cleared first) instead of returning an array.
+        /// </summary>
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result)
+        {
+            result.Clear();
+            result.AddRange(_gameObject.GetComponentsInChildren<T>(includeInactive));
+        }
     }
 
     public class Behaviour : Component

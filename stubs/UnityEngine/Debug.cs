@@ -6,6 +6,8 @@ namespace UnityEngine
 {
     public static class Debug
     {
+        public static bool isDebugBuild => false;
+
         public static void Log(object message) => Console.Out.WriteLine(message);
         public static void Log(object message, Object context) => Console.Out.WriteLine(message);
         public static void LogWarning(object message) => Console.Error.WriteLine("Warning: " + message);

@@ -22,6 +22,13 @@ namespace UnityEngine
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
+        public static float Acos(float f) => (float)Math.Acos(f);
+        public static float Abs(float f) => Math.Abs(f);
+
+        /// <summary>
+        /// Where value lies between a and b, as a fraction clamped to 0..1; 0 when a equals b.
+        /// </summary>
+        public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
 
         /// <summary>
         /// Halves round to the even neighbour, as in the engine.
@@ -121,7 +128,7 @@ namespace UnityEngine
         }
 
         public static Vector3 zero => new Vector3(0f, 0f, 0f);
-        internal static Vector3 one => new Vector3(1f, 1f, 1f);
+        public static Vector3 one => new Vector3(1f, 1f, 1f);
         public static Vector3 forward => new Vector3(0f, 0f, 1f);
         public static Vector3 up => new Vector3(0f, 1f, 0f);
         public static Vector3 right => new Vector3(1f, 0f, 0f);
@@ -137,6 +144,11 @@ namespace UnityEngine
                 return m > 1e-5f ? this / m : zero;
             }
         }
+
+        /// <summary>
+        /// Makes this vector its normalized value (zero when it is too short).
+        /// </summary>
+        public void Normalize() => this = normalized;
 
         public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
 

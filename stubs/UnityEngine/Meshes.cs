@@ -268,6 +268,16 @@ namespace UnityEngine
             set => _materials = new[] { value };
         }
 
+        /// <summary>
+        /// The first slot. The engine hands out a copy of it for this object; the stand-in hands
+        /// out the shared one.
+        /// </summary>
+        public Material material
+        {
+            get => sharedMaterial;
+            set => sharedMaterial = value;
+        }
+
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
     }

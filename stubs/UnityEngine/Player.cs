@@ -15,6 +15,46 @@ namespace UnityEngine
         public static bool isPlaying => true;
 
         public static string productName { get; } = Assembly.GetEntryAssembly()?.GetName().Name ?? "Talmero";
+        public static string companyName => "DefaultCompany";
+        public static string version => Assembly.GetEntryAssembly()?.GetName().Version?.ToString(3) ?? "0.1";
+
+        /// <summary>
+        /// The player's data folder beside its program, and its streaming assets inside it.
+        /// </summary>
+        public static string dataPath => System.IO.Path.Combine(AppContext.BaseDirectory, productName + "_Data").Replace('\\', '/');
+        public static string streamingAssetsPath => dataPath + "/StreamingAssets";
+
+        /// <summary>
+        /// Where the program keeps its files, as the Linux player does: the user's config folder
+        /// (XDG_CONFIG_HOME, else ~/.config), then unity3d, company and product.
+        /// </summary>
+        public static string persistentDataPath => System.IO.Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "unity3d", companyName, productName);
+
+        public static SystemLanguage systemLanguage => System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName switch
+        {
+            "ko" => SystemLanguage.Korean,
+            "ja" => SystemLanguage.Japanese,
+            "zh" => SystemLanguage.Chinese,
+            "en" => SystemLanguage.English,
+            _ => SystemLanguage.Unknown,
+        };
+
+        private static readonly System.Threading.CancellationTokenSource _exit = new System.Threading.CancellationTokenSource();
+
+        /// <summary>
+        /// Cancelled when the application quits.
+        /// </summary>
+        public static System.Threading.CancellationToken exitCancellationToken => _exit.Token;
+
+        private static readonly Dictionary<LogType, StackTraceLogType> _stackTraceLogTypes = new Dictionary<LogType, StackTraceLogType>();
+
+        public static void SetStackTraceLogType(LogType logType, StackTraceLogType stackTraceType) => _stackTraceLogTypes[logType] = stackTraceType;
+
+        /// <summary>
+        /// No browser here: the address is written to the log.
+        /// </summary>
+        public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
 
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
@@ -65,6 +105,7 @@ namespace UnityEngine
                 Debug.LogException(e);
             }
             Lifecycle.Broadcast("OnApplicationQuit");
+            _exit.Cancel();
         }
 
         /// <summary>
@@ -77,6 +118,38 @@ namespace UnityEngine
             _focused = focus;
             Lifecycle.Broadcast("OnApplicationFocus", focus);
         }
+    }
+
+    public enum SystemLanguage
+    {
+        Chinese = 6,
+        English = 10,
+        Japanese = 22,
+        Korean = 23,
+        ChineseSimplified = 40,
+        ChineseTraditional = 41,
+        Unknown = 42,
+    }
+
+    public enum LogType
+    {
+        Error = 0,
+        Assert = 1,
+        Warning = 2,
+        Log = 3,
+        Exception = 4,
+    }
+
+    public enum StackTraceLogType
+    {
+        None = 0,
+        ScriptOnly = 1,
+        Full = 2,
+    }
+
+    public static class QualitySettings
+    {
+        public static int vSyncCount { get; set; } = 1;
     }
 
     public enum FullScreenMode

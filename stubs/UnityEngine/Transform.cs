@@ -85,6 +85,12 @@ namespace UnityEngine
         internal virtual Vector3 GetLocalPosition() => _localPosition;
         internal virtual void SetLocalPosition(Vector3 value) => _localPosition = value;
 
+        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation)
+        {
+            this.localPosition = localPosition;
+            this.localRotation = localRotation;
+        }
+
         public Quaternion localRotation
         {
             get => _localRotation;
@@ -136,6 +142,11 @@ namespace UnityEngine
         /// </summary>
         public void Rotate(Vector3 axis, float angle) => localRotation = _localRotation * Quaternion.AngleAxis(angle, axis);
 
+        /// <summary>
+        /// Rotates by the Euler angles (degrees), taken in local space.
+        /// </summary>
+        public void Rotate(float xAngle, float yAngle, float zAngle) => localRotation = _localRotation * Quaternion.Euler(new Vector3(xAngle, yAngle, zAngle));
+
     }
 
     /// <summary>
@@ -184,6 +195,36 @@ namespace UnityEngine
         public Vector2 pivot { get => _pivot; set => _pivot = value; }
         public Vector2 sizeDelta { get => _sizeDelta; set => _sizeDelta = value; }
         public Vector2 anchoredPosition { get => _anchoredPosition; set => _anchoredPosition = value; }
+
+        /// <summary>
+        /// The lower-left corner relative to the lower-left anchor; setting it keeps the upper-right
+        /// corner in place.
+        /// </summary>
+        public Vector2 offsetMin
+        {
+            get => _anchoredPosition - Vector2.Scale(_sizeDelta, _pivot);
+            set
+            {
+                Vector2 offset = value - offsetMin;
+                _sizeDelta -= offset;
+                _anchoredPosition += Vector2.Scale(offset, Vector2.one - _pivot);
+            }
+        }
+
+        /// <summary>
+        /// The upper-right corner relative to the upper-right anchor; setting it keeps the
+        /// lower-left corner in place.
+        /// </summary>
+        public Vector2 offsetMax
+        {
+            get => _anchoredPosition + Vector2.Scale(_sizeDelta, Vector2.one - _pivot);
+            set
+            {
+                Vector2 offset = value - offsetMax;
+                _sizeDelta += offset;
+                _anchoredPosition += Vector2.Scale(offset, _pivot);
+            }
+        }
 
         private Rect ParentRect => _parent is RectTransform p ? p.rect : new Rect(0f, 0f, 0f, 0f);
 

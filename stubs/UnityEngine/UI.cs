@@ -63,6 +63,30 @@ namespace UnityEngine.Events
 
 }
 
+namespace UnityEngine
+{
+    /// <summary>
+    /// The root of a UI hierarchy; a world-space canvas is drawn for its worldCamera. The stand-in
+    /// keeps the camera.
+    /// </summary>
+    [RequireComponent(typeof(RectTransform))]
+    public sealed class Canvas : Behaviour
+    {
+        public Camera worldCamera { get; set; }
+    }
+
+    /// <summary>
+    /// Fades a UI hierarchy as a whole: alpha 0 is invisible, 1 opaque. The stand-in keeps the
+    /// value.
+    /// </summary>
+    public sealed class CanvasGroup : Behaviour
+    {
+        [SerializeField] private float _alpha = 1;
+
+        public float alpha { get => _alpha; set => _alpha = Mathf.Clamp01(value); }
+    }
+}
+
 namespace UnityEngine.UI
 {
     using UnityEngine.Events;
@@ -419,6 +443,23 @@ namespace UnityEngine.UI
     }
 
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+
+    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+
+    /// <summary>
+    /// The sizes a layout group should give its object; -1 means not set. The stand-in keeps them.
+    /// </summary>
+    [RequireComponent(typeof(RectTransform))]
+    public class LayoutElement : UIBehaviour
+    {
+        [SerializeField] private float _minWidth = -1;
+        [SerializeField] private float _preferredWidth = -1;
+        [SerializeField] private float _flexibleWidth = -1;
+
+        public float minWidth { get => _minWidth; set => _minWidth = value; }
+        public float preferredWidth { get => _preferredWidth; set => _preferredWidth = value; }
+        public float flexibleWidth { get => _flexibleWidth; set => _flexibleWidth = value; }
+    }
 
     /// <summary>
     /// Resizes its rectangle to its content. The stand-in lays nothing out.

@@ -8,7 +8,7 @@ namespace Talmero.Tests
 {
     /// <summary>
     /// Writes a small case folder as the loader reads it: teeth 11 and 21 (upper) and 31 (lower),
-    /// both gingivae, and two plans of one stage each. A stage's second step moves tooth 11 by
+    /// both gingivae (base meshes and each stage's), and two plans of one stage each. A stage's second step moves tooth 11 by
     /// (1, 0, 0), turns it 10 degrees about z, puts an attachment on it and records an IPR count
     /// of 3 between 11 and 21. Meshes are written through MeshWriter.
     /// </summary>
@@ -28,18 +28,10 @@ namespace Talmero.Tests
             }
 
             var plans = new JArray();
+            var baseTeethData = Layer(Path.Combine(dir, "TreatmentData", "BaseMesh"));
             foreach (var name in new[] { "Plan A", "Plan B" })
             {
-                var layerDir = Path.Combine(dir, "TreatmentData", $"Plan{plans.Count}", "Layer0");
-                Directory.CreateDirectory(layerDir);
-                WriteMesh(Gingiva(0), Path.Combine(layerDir, "gingivaUpper.vtm"));
-                WriteMesh(Gingiva(-20), Path.Combine(layerDir, "gingivaLower.vtm"));
-                var teethData = new JObject();
-                foreach (var tooth in Teeth)
-                {
-                    WriteMesh(Tooth(tooth), Path.Combine(layerDir, $"tooth{tooth}.vtm"));
-                    teethData[tooth.ToString()] = new JObject { ["matched_tooth_boundary"] = new JArray(0), ["matched_gingiva_boundary"] = new JArray(0) };
-                }
+                var teethData = Layer(Path.Combine(dir, "TreatmentData", $"Plan{plans.Count}", "Layer0"));
                 plans.Add(new JObject
                 {
                     ["treatemnt_plan_name"] = name,
@@ -54,8 +46,26 @@ namespace Talmero.Tests
                     }),
                 });
             }
-            File.WriteAllText(Path.Combine(dir, "TreatmentData.json"), new JObject { ["AS_treatment_plan_container"] = plans }.ToString());
+            File.WriteAllText(Path.Combine(dir, "TreatmentData.json"),
+                new JObject { ["AS_treatment_original_teeth_data"] = baseTeethData, ["AS_treatment_plan_container"] = plans }.ToString());
             return dir;
+        }
+
+        /// <summary>
+        /// A mesh folder (the base meshes, or one stage's): both gingivae and the teeth.
+        /// </summary>
+        private static JObject Layer(string layerDir)
+        {
+            Directory.CreateDirectory(layerDir);
+            WriteMesh(Gingiva(0), Path.Combine(layerDir, "gingivaUpper.vtm"));
+            WriteMesh(Gingiva(-20), Path.Combine(layerDir, "gingivaLower.vtm"));
+            var teethData = new JObject();
+            foreach (var tooth in Teeth)
+            {
+                WriteMesh(Tooth(tooth), Path.Combine(layerDir, $"tooth{tooth}.vtm"));
+                teethData[tooth.ToString()] = new JObject { ["matched_tooth_boundary"] = new JArray(0), ["matched_gingiva_boundary"] = new JArray(0) };
+            }
+            return teethData;
         }
 
         private static JObject Step(string name, int status, bool moved)
@@ -67,7 +77,8 @@ namespace Talmero.Tests
                 {
                     ["translation"] = Vec(moved && tooth == 11 ? 1 : 0, 0, 0),
                     ["rotation"] = moved && tooth == 11 ? Quat(Quaterniond.AxisAngleD(Vector3d.AxisZ, -10)) : Quat(Quaterniond.Identity),
-                    ["rotation_dist_dict"] = new JObject { ["crown"] = 0.0, ["root"] = 5.0 },
+                    // The second centre is the jaw's, under the key the program reads it by.
+                    ["rotation_dist_dict"] = new JObject { ["crown"] = 0.0, [StringTables.StringTable.GetString72()] = 5.0 },
                     ["rotation_dist_key"] = "crown",
                 };
                 if (moved && tooth == 11)

@@ -129,7 +129,7 @@ namespace Talmero.App
 			InitializeVersioning();
 
 			// 是否啟用開場畫面
-			TalmeroSplash.useSplash = AppSettings.GetAppVariant() != AppVariant.Sales;
+			TalmeroSplash.useSplash = ApiSettings.AppVariant() != AppVariant.Sales;
 
 			TalmeroDebug.Log(LazyStringTable.GetLiteral33());
 		}
@@ -149,8 +149,8 @@ namespace Talmero.App
 				_debugViewer.SetDrawStringArray(new string[]
 				{
 					LazyStringTable.GetLiteral1() + TalmeroAppInfo.Version,
-					string.Format(LazyStringTable.GetLiteral2(), AppSettings.GetAppVariant()),
-					string.Format(LazyStringTable.GetLiteral3(), AppSettings.GetApiVariant()),
+					string.Format(LazyStringTable.GetLiteral2(), ApiSettings.AppVariant()),
+					string.Format(LazyStringTable.GetLiteral3(), ApiSettings.ApiVariant()),
 					LazyStringTable.GetLiteral4() + TalmeroAppInfo.BuildDate
 				});
 			}
@@ -162,7 +162,7 @@ namespace Talmero.App
 			TalmeroDebug.Log(LazyStringTable.GetLiteral5());
 
 			// 下載 Logo
-			AppSettings.DownloadLogo(default).Forget();
+			ApiSettings.DownloadLogo(default).Forget();
 
 			// 將相機管理員初始化器指派給本專案使用的自動生成初始化器
 			SingletonBase<TalmeroUnityCameraManager>.Instance.SetInitializer(_talmeroCamera);
@@ -172,11 +172,11 @@ namespace Talmero.App
 			TalmeroDebug.Log(LazyStringTable.GetLiteral6());
 
 			// 記錄 Unity 的主執行緒 SynchronizationContext 用於跨緒呼叫
-			SyncContextHolder.SetContext(SynchronizationContext.Current);
+			MeshBootstrap.InitializeMesh(SynchronizationContext.Current);
 			TalmeroDebug.Log(LazyStringTable.GetLiteral7());
 
 			// 初始化輸入處理
-			InputSystemSetup.InitializeInputHandlers(_inputSystem, SingletonBase<AppData>.Instance.GetInputKeySetting());
+			InputSystemSetup.InitializeInputHandlers(_inputSystem, SingletonBase<AppData>.Instance.InputSettings);
 			TalmeroDebug.Log(LazyStringTable.GetLiteral8());
 
 			// 初始化 MaterialProvider
@@ -219,19 +219,19 @@ namespace Talmero.App
 			TalmeroDebug.Log(LazyStringTable.GetLiteral14());
 
 			// 套用 PMS Api 管理員的 Config 和 LoginInfo
-			SingletonBase<TalmeroPMSApiManager>.Instance.InjectAPIConfigFunc(SingletonBase<AppData>.Instance.GetPMSApiConfig);
-			SingletonBase<TalmeroPMSApiManager>.Instance.InjectLoginInfoFunc(SingletonBase<AppData>.Instance.GetPMSLoginInfo);
+			SingletonBase<TalmeroPMSApiManager>.Instance.InjectAPIConfigFunc(SingletonBase<AppData>.Instance.GetPmsApiConfig);
+			SingletonBase<TalmeroPMSApiManager>.Instance.InjectLoginInfoFunc(SingletonBase<AppData>.Instance.GetPmsLoginInfo);
 
 			// 套用 OMS Api 管理員的 Config 和 LoginInfo
-			SingletonBase<TalmeroOMSApiManager>.Instance.InjectAPIConfigFunc(SingletonBase<AppData>.Instance.GetOMSApiConfig);
-			SingletonBase<TalmeroOMSApiManager>.Instance.InjectLoginInfoFunc(SingletonBase<AppData>.Instance.GetOMSLoginInfo);
+			SingletonBase<TalmeroOMSApiManager>.Instance.InjectAPIConfigFunc(SingletonBase<AppData>.Instance.GetOmsApiConfig);
+			SingletonBase<TalmeroOMSApiManager>.Instance.InjectLoginInfoFunc(SingletonBase<AppData>.Instance.GetOmsLoginInfo);
 
 			TalmeroPhysicsInjector.Inject();
 
 			// 套用保存設定
-			_canvasManager.SetTargetLocale(SingletonBase<AppData>.Instance.GetSettings().locale, true, true);
-			_canvasManager.SetTargetTheme(SingletonBase<AppData>.Instance.GetSettings().theme, true, true);
-			_talmeroCamera.SetTheme(SingletonBase<AppData>.Instance.GetSettings().theme);
+			_canvasManager.SetTargetLocale(SingletonBase<AppData>.Instance.Config.locale, true, true);
+			_canvasManager.SetTargetTheme(SingletonBase<AppData>.Instance.Config.theme, true, true);
+			_talmeroCamera.SetTheme(SingletonBase<AppData>.Instance.Config.theme);
 
 			// 畫布顯示時套用主題與語系
 			TalmeroCanvas<CanvasName>.SetApplyThemeAction(ApplyTheme);
@@ -243,10 +243,10 @@ namespace Talmero.App
 			TalmeroApplication.SetOpenURLHandler(Application.OpenURL);
 
 			// 管理附加檔案
-			SingletonBase<AttachManager>.Instance.SetAttachDirectory(Path.Combine(SingletonBase<AppData>.Instance.GetDirectoryConfig().GetLocalDataPath(), LazyStringTable.GetLiteral15()));
+			SingletonBase<AttachManager>.Instance.SetAttachDirectory(Path.Combine(SingletonBase<AppData>.Instance.AppPaths.RootPath, LazyStringTable.GetLiteral15()));
 
 			// 管理橋體件檔案
-			SingletonBase<PonticManager>.Instance.SetPonticDirectory(Path.Combine(SingletonBase<AppData>.Instance.GetDirectoryConfig().GetLocalDataPath(), LazyStringTable.GetLiteral16()));
+			SingletonBase<PonticManager>.Instance.SetPonticDirectory(Path.Combine(SingletonBase<AppData>.Instance.AppPaths.RootPath, LazyStringTable.GetLiteral16()));
 
 			// 程式完成啟動流程
 			await RunStartupAsync();
@@ -268,7 +268,7 @@ namespace Talmero.App
 			SingletonBase<CacheManager>.Instance.Clear();
 
 			// 關閉渲染處理器
-			SingletonBase<RenderHandlerHub>.Instance.Shutdown();
+			SingletonBase<OrthoSessionManager>.Instance.DisposeAll();
 
 			// 釋放所有檔案的鎖定
 			IOUtils.UnlockAll(true);
@@ -289,13 +289,13 @@ namespace Talmero.App
 
 		private void RegisterRenderHandlerEvents()
 		{
-			SingletonBase<RenderHandlerHub>.Instance.RegisterHandlerAdded(new Action<RenderHandleArgs>(OnRenderHandlerAdded));
-			SingletonBase<RenderHandlerHub>.Instance.RegisterHandlerRemoved(new Action<RenderHandleArgs>(OnRenderHandlerRemoved));
+			SingletonBase<OrthoSessionManager>.Instance.SessionOpened += OnRenderHandlerAdded;
+			SingletonBase<OrthoSessionManager>.Instance.SessionClosed += OnRenderHandlerRemoved;
 		}
 
-		private void OnRenderHandlerAdded(RenderHandleArgs args)
+		private void OnRenderHandlerAdded(OrthoSession args)
 		{
-			if (args.GetRenderHandler() is null)
+			if (args.Renderer is null)
 			{
 				return;
 			}
@@ -306,24 +306,24 @@ namespace Talmero.App
 			renderManager.transform.SetParent(_renderManager.transform.parent);
 			renderManager.transform.SetLocalPositionAndRotation(Vector3.zero, Quaternion.identity);
 			renderManager.transform.localScale = Vector3.one;
-			renderManager.LinkRenderHandler(args.GetRenderHandler());
+			renderManager.LinkRenderHandler(args.Renderer);
 			// The indexer overwrites the entry, so a handler added twice keeps only the newest
 			// manager in the dictionary.
-			_linkedRenderManagers[args.GetRenderHandler()] = renderManager;
+			_linkedRenderManagers[args.Renderer] = renderManager;
 		}
 
-		private void OnRenderHandlerRemoved(RenderHandleArgs args)
+		private void OnRenderHandlerRemoved(OrthoSession args)
 		{
 			// Zoom is reset before the null check, so it is reset even when the event has no
 			// handler.
 			SingletonBase<CameraZoomController>.Instance.ResetZoom();
-			if (args.GetRenderHandler() is null)
+			if (args.Renderer is null)
 			{
 				return;
 			}
 			// The manager's gameObject is destroyed, but the dictionary entry for the handler
 			// stays.
-			if (_linkedRenderManagers.TryGetValue(args.GetRenderHandler(), out var renderManager) == true)
+			if (_linkedRenderManagers.TryGetValue(args.Renderer, out var renderManager) == true)
 			{
 				renderManager.UnlinkHandler();
 				UnityEngine.Object.Destroy(renderManager.gameObject);
@@ -356,37 +356,37 @@ namespace Talmero.App
 			renderManager.transform.SetParent(_renderManager.transform.parent);
 			renderManager.transform.SetLocalPositionAndRotation(Vector3.zero, Quaternion.identity);
 			renderManager.transform.localScale = Vector3.one;
-			renderManager.LinkRenderHandler(SingletonBase<AppData>.Instance.GetMainRenderHandler());
+			renderManager.LinkRenderHandler(SingletonBase<AppData>.Instance.Renderer);
 			_mainRenderManager = renderManager;
 		}
 
 		private void ApplyCommandLineLogin()
 		{
 			// Mock 分支
-			if (AppSettings.GetApiVariant() == ApiVariant.PMS)
+			if (ApiSettings.ApiVariant() == ApiVariant.PMS)
 			{
 				// Each mock value replaces the stored login field only when it is non-empty; an
 				// empty value keeps what was already stored.
-				if (string.IsNullOrEmpty(AppSettings.GetMockEmail()) == false)
+				if (string.IsNullOrEmpty(ApiSettings.GetMockEmail()) == false)
 				{
-					SingletonBase<AppData>.Instance.GetPMSLoginData().email = AppSettings.GetMockEmail();
+					SingletonBase<AppData>.Instance.GetPmsLoginInfo().email = ApiSettings.GetMockEmail();
 				}
-				if (string.IsNullOrEmpty(AppSettings.GetMockPassword()) == false)
+				if (string.IsNullOrEmpty(ApiSettings.GetMockPassword()) == false)
 				{
-					SingletonBase<AppData>.Instance.GetPMSLoginData().password = AppSettings.GetMockPassword();
+					SingletonBase<AppData>.Instance.GetPmsLoginInfo().password = ApiSettings.GetMockPassword();
 				}
-				if (string.IsNullOrEmpty(AppSettings.GetMockRefreshToken()) == false)
+				if (string.IsNullOrEmpty(ApiSettings.GetMockRefreshToken()) == false)
 				{
-					SingletonBase<AppData>.Instance.GetPMSLoginData().refreshToken = AppSettings.GetMockRefreshToken();
+					SingletonBase<AppData>.Instance.GetPmsLoginInfo().refreshToken = ApiSettings.GetMockRefreshToken();
 				}
 			}
 
 			// Embedded 分支
-			if (AppSettings.GetApiVariant() == ApiVariant.OMS)
+			if (ApiSettings.ApiVariant() == ApiVariant.OMS)
 			{
-				if (string.IsNullOrEmpty(AppSettings.GetEmbeddedExchangeCode()) == false)
+				if (string.IsNullOrEmpty(ApiSettings.GetEmbeddedExchangeCode()) == false)
 				{
-					SingletonBase<AppData>.Instance.GetOMSLoginData().exchangeCode = AppSettings.GetEmbeddedExchangeCode();
+					SingletonBase<AppData>.Instance.GetOmsLoginInfo().exchangeCode = ApiSettings.GetEmbeddedExchangeCode();
 				}
 			}
 		}
@@ -394,25 +394,25 @@ namespace Talmero.App
 		private void InitializeSplashInfo()
 		{
 			// 嘗試取得這個 ViewModel 實體
-			var splashViewModel = SingletonBase<ViewModelManager>.Instance.GetViewModel<AppInfoModel>();
+			var splashViewModel = SingletonBase<ViewModelManager>.Instance.GetViewModel<MessageDialogVM>();
 			if (splashViewModel is null)
 			{
 				return;
 			}
 
 			// 設定專案顯示名
-			splashViewModel.ProgramName.Text = TalmeroAppInfo.ProgramName;
+			splashViewModel.TitleVM.Text = TalmeroAppInfo.ProgramName;
 
-			if (AppSettings.IsExperimental())
+			if (ApiSettings.IsExperimental())
 			{
-				splashViewModel.VersionNumber.Text = LazyStringTable.GetLiteral25() + TalmeroAppInfo.Version;
+				splashViewModel.MessageVM.Text = LazyStringTable.GetLiteral25() + TalmeroAppInfo.Version;
 			}
 			else
 			{
-				splashViewModel.VersionNumber.Text = LazyStringTable.GetLiteral25() + TalmeroAppInfo.VersionXXX;
+				splashViewModel.MessageVM.Text = LazyStringTable.GetLiteral25() + TalmeroAppInfo.VersionXXX;
 			}
 
-			splashViewModel.BuildDate.Text = TalmeroAppInfo.BuildDate;
+			splashViewModel.FooterVM.Text = TalmeroAppInfo.BuildDate;
 		}
 
 		private async UniTask RunStartupAsync()
@@ -424,21 +424,21 @@ namespace Talmero.App
 			float splashStartTime = Time.unscaledTime;
 
 			// 顯示各主要畫布
-			await CommandInvoker.InvokeCommand(new SelectionCommand(CanvasName.Splash, true));
-			// The remaining canvases open one after another; each SelectionCommand is awaited so
+			await CommandInvoker.InvokeCommand(new ChangeCanvasCommand(CanvasName.Progress, true));
+			// The remaining canvases open one after another; each ChangeCanvasCommand is awaited so
 			// the next sees the state the previous one left.
-			await CommandInvoker.InvokeCommand(new SelectionCommand(CanvasName.CustomPatient, true));
-			await CommandInvoker.InvokeCommand(new SelectionCommand(CanvasName.Scan, true));
-			await CommandInvoker.InvokeCommand(new SelectionCommand(CanvasName.SettingPanel, true));
-			await CommandInvoker.InvokeCommand(new DeleteCommand(ProjectContext.GetCurrentProject()));
+			await CommandInvoker.InvokeCommand(new ChangeCanvasCommand(CanvasName.MainFrame, true));
+			await CommandInvoker.InvokeCommand(new ChangeCanvasCommand(CanvasName.MessageBox, true));
+			await CommandInvoker.InvokeCommand(new ChangeCanvasCommand(CanvasName.Tooltip, true));
+			await CommandInvoker.InvokeCommand(new FlagCommand(true));
 
-			var chartViewModel = SingletonBase<ViewModelManager>.Instance.GetViewModel<ChartViewModel>();
+			var chartViewModel = SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentPlanListViewModel>();
 
-			var cameraViewModel = SingletonBase<ViewModelManager>.Instance.GetViewModel<CameraViewModel>();
+			var cameraViewModel = SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentViewModel>();
 
 			// The active handler may be absent, so orthoData may be null here; it is checked only
 			// after the splash has been hidden.
-			var orthoData = SingletonBase<RenderHandlerHub>.Instance.GetActiveHandler()?.GetOrthoData();
+			var orthoData = SingletonBase<OrthoSessionManager>.Instance.GetFirst()?.Data;
 
 			// Splash time is measured with unscaled time, so a changed Time.timeScale does not
 			// shorten or stretch the minimum display.
@@ -461,14 +461,14 @@ namespace Talmero.App
 			// 設定程式視窗最小值限制
 			AppWindowManager.SetMinimumSize(Math.Max(800, _minWindowWidth), Math.Max(600, _minWindowHeight));
 
-			await CommandInvoker.InvokeCommand(LabelCommand.Create());
+			await CommandInvoker.InvokeCommand(UpdateCommand.CheckUpdateCommand());
 
 			// 資料無法取得時，提示後強制退出
 			if (orthoData is null || chartViewModel is null || cameraViewModel is null)
 			{
 				var messageBox = MessageBoxFactory.CreateAlertMessageBox();
 				messageBox.SetInformation(LazyStringTable.GetLiteral20());
-				messageBox.SetButtonTheme(1, MessageBoxButtonType.ConfirmButton);
+				messageBox.SetButtonTheme(1, MessageBoxButtonType.Type1);
 				messageBox.SetButtonText(1, LazyStringTable.GetLiteral21(), LazyStringTable.GetLiteral22());
 				await messageBox.Wait();
 				TalmeroDebug.LogError(LazyStringTable.GetLiteral23());
@@ -480,26 +480,26 @@ namespace Talmero.App
 				// 無 CBCT 骨骼資料時停用控制
 				if (orthoData.cbctData is null)
 				{
-					cameraViewModel.ControlPanel.Interactable = false;
+					cameraViewModel.ItemDropdown.Interactable = false;
 				}
 				else
 				{
 					if (orthoData.cbctData.lowerBone is null || orthoData.cbctData.upperBone is null)
 					{
-						cameraViewModel.ControlPanel.Interactable = false;
+						cameraViewModel.ItemDropdown.Interactable = false;
 					}
 				}
 			}
 
-			await CommandInvoker.InvokeCommand(new SelectionCommand(CanvasName.DentistInfo, true));
-			await CommandInvoker.InvokeCommand(new RotateCommand(ModelType.Both));
-			await CommandInvoker.InvokeCommand(new AlignCommand(cameraViewModel));
-			await CommandInvoker.InvokeCommand(new ScaleCommand(cameraViewModel, FunctionType.THREE_POINT_ALIGN, true));
-			await CommandInvoker.InvokeCommand(new ScaleCommand(cameraViewModel, FunctionType.FOUR_POINT_REGISTER, true));
-			await CommandInvoker.InvokeCommand(new ScaleCommand(cameraViewModel, FunctionType.SUPERIMPOSE, true));
+			await CommandInvoker.InvokeCommand(new ChangeCanvasCommand(CanvasName.IPR, true));
+			await CommandInvoker.InvokeCommand(new DisplayStateCommand(ModelType.Both));
+			await CommandInvoker.InvokeCommand(new ModelViewCommand(cameraViewModel));
+			await CommandInvoker.InvokeCommand(new ToggleFunctionCommand(cameraViewModel, FunctionType.Attachment, true));
+			await CommandInvoker.InvokeCommand(new ToggleFunctionCommand(cameraViewModel, FunctionType.Pontic, true));
+			await CommandInvoker.InvokeCommand(new ToggleFunctionCommand(cameraViewModel, FunctionType.IPR, true));
 			// Last() throws on an empty sequence, so this step expects the chart to hold at least
 			// one item.
-			await CommandInvoker.InvokeCommand(LastItemCommandFactory.Create(chartViewModel.GetItems().Last()));
+			await CommandInvoker.InvokeCommand(PlanCommand.CreateItemSelect(chartViewModel.Plans.Last()));
 
 			// 調整相機縮放
 			await FitCameraZoomAsync();
@@ -550,14 +550,14 @@ namespace Talmero.App
 		{
 			await WaitForStableCameraAsync();
 
-			var content = SingletonBase<RenderHandlerHub>.Instance.GetActiveHandler()?.GetContentModel();
+			var content = SingletonBase<OrthoSessionManager>.Instance.GetFirst()?.Context;
 			if (content is null)
 			{
 				return;
 			}
 
 			var zoomController = SingletonBase<CameraZoomController>.Instance;
-			zoomController.SetFitBounds(content.GetBounds(0, false), content.GetBounds(0, true));
+			zoomController.SetFitBounds(content.GetSlotBounds(0, false), content.GetSlotBounds(0, true));
 			// If the bounds do not give a usable zoom range, the camera size is left as it is.
 			if (zoomController.IsValid() == false)
 			{
@@ -571,7 +571,7 @@ namespace Talmero.App
 			if (camera is not null)
 			{
 				// Only camera 0 gets the model-view orthographic size.
-				camera.OrthographicSize = zoomController.GetOrthographicSize(CameraZoomView.ModelView);
+				camera.OrthographicSize = zoomController.ResolveZoomForView(CameraZoomView.Single);
 			}
 		}
 
@@ -592,7 +592,7 @@ namespace Talmero.App
 			TalmeroAppInfo.InitializeVersioning(version, distributionPath, secureKey, productName, companyName, debug);
 
 			// 設定檔案管理模組的根目錄
-			SingletonBase<AppData>.Instance.InitializeRootPath(Application.persistentDataPath, Application.streamingAssetsPath, Application.dataPath.Substring(0, Application.dataPath.LastIndexOf('/')), GetLanguageString());
+			SingletonBase<AppData>.Instance.Configure(Application.persistentDataPath, Application.streamingAssetsPath, Application.dataPath.Substring(0, Application.dataPath.LastIndexOf('/')), GetLanguageString());
 
 			// Update frame rate
 			Application.targetFrameRate = 60;
@@ -626,16 +626,16 @@ namespace Talmero.App
 				var value = TestEnvironment.Read(ConfigKey, LazyStringTable.GetLiteral26());
 				if (String.IsNullOrEmpty(value) == false)
 				{
-					AppSettings.InitializeConfig(value);
+					ApiSettings.InitializeConfig(value);
 				}
 			}
 			else
 			{
-				AppSettings.InitializeConfig();
+				ApiSettings.InitializeConfig();
 			}
 
 			// 套用命令列參數
-			AppSettings.InitializeConfigFromArguments();
+			ApiSettings.InitializeConfigFromArguments();
 		}
 
 		#endregion

@@ -24,17 +24,17 @@ namespace Talmero.App
         /// </summary>
         protected override UniTask CanvasInitializeImpl()
         {
-            _header.Bind<CameraViewModel>();
-            // Shares ChartViewModel with the movement view below.
-            _treatmentPlanHistory.Bind<ChartViewModel>();
-            // The movement view is bound twice, to image and chart data; removing either binding
+            _header.Bind<TreatmentViewModel>();
+            // Shares TreatmentPlanListViewModel with the movement view below.
+            _treatmentPlanHistory.Bind<TreatmentPlanListViewModel>();
+            // The movement view is bound twice, to the tooth chart and the plan list; removing either binding
             // cuts it off from that source.
-            _teethMovementView.Bind<ImageViewModel>();
-            _teethMovementView.Bind<ChartViewModel>();
-            _treatmentFunctions.Bind<ScheduleViewModel>();  
-            _updateView.Bind<SettingsViewModel>();
-            _settingView.Bind<SettingModel>();
-            _appInfoView.Bind<AppInfoModel>();
+            _teethMovementView.Bind<ToothChartViewModel>();
+            _teethMovementView.Bind<TreatmentPlanListViewModel>();
+            _treatmentFunctions.Bind<ViewOptionsViewModel>();  
+            _updateView.Bind<ReleaseNotesViewModel>();
+            _settingView.Bind<ThemePanelViewModel>();
+            _appInfoView.Bind<MessageDialogVM>();
 
             return UniTask.CompletedTask;
         }

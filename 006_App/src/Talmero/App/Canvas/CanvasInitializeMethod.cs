@@ -12,13 +12,13 @@ namespace Talmero.App.Canvas
     {
         [UnityEngine.SerializeField] private EditIPRView _editIprView;
 
-        public override CanvasName CanvasName => CanvasName.EditIPRCanvas;
+        public override CanvasName CanvasName => CanvasName.EditIPR;
 
         protected override UniTask CanvasInitializeImpl()
         {
             // The serialized view must be assigned in the scene. If it is missing, initialization
             // fails at this call.
-            _editIprView.Bind<EditIPRViewModel>();
+            _editIprView.Bind<InterproximalGapViewModel>();
             return UniTask.CompletedTask;
         }
 
@@ -39,14 +39,14 @@ namespace Talmero.App.Canvas
         [UnityEngine.SerializeField] private TreatmentToothGizmoView _toothGizmoView;
         [UnityEngine.SerializeField] private TreatmentAttachGizmoView _attachGizmoView;
 
-        public override CanvasName CanvasName => CanvasName.GizmoCanvas;
+        public override CanvasName CanvasName => CanvasName.Gizmo;
 
         protected override UniTask CanvasInitializeImpl()
         {
             // Both gizmo views are bound in sequence, and each requires its serialized reference
             // to be set.
-            _toothGizmoView.Bind<ToothGizmoViewModel>();
-            _attachGizmoView.Bind<AttachGizmoViewModel>();
+            _toothGizmoView.Bind<ToothGizmoViewModel2>();
+            _attachGizmoView.Bind<AttachGizmo>();
             return UniTask.CompletedTask;
         }
 
@@ -65,13 +65,13 @@ namespace Talmero.App.Canvas
     {
         [UnityEngine.SerializeField] private IPRGroupView _iprView;
 
-        public override CanvasName CanvasName => CanvasName.IPRCanvas;
+        public override CanvasName CanvasName => CanvasName.IPR;
 
         protected override UniTask CanvasInitializeImpl()
         {
-            // This binds to IPRGroupViewModel, which must already be registered with
+            // This binds to ScreenLayerViewModel, which must already be registered with
             // ViewModelManager.
-            _iprView.Bind<IPRGroupViewModel>();
+            _iprView.Bind<ScreenLayerViewModel>();
             return UniTask.CompletedTask;
         }
 
@@ -90,14 +90,22 @@ namespace Talmero.App.Canvas
     {
         [UnityEngine.SerializeField] private MessageBoxView _messageBox;
 
-        public override CanvasName CanvasName => CanvasName.MessageBoxCanvas;
+        public override CanvasName CanvasName => CanvasName.MessageBox;
 
         protected override UniTask CanvasInitializeImpl()
         {
-            // This canvas keeps the base start and stop behavior and overrides only
-            // initialization.
+            // Start and stop do no work, as for the other extra canvases.
             _messageBox.Bind<MessageBoxVM>();
             return UniTask.CompletedTask;
+        }
+        protected override UniTask<int> CanvasStartImpl()
+        {
+            return UniTask.FromResult(0);
+        }
+
+        protected override UniTask<int> CanvasStopImpl()
+        {
+            return UniTask.FromResult(0);
         }
     }
 
@@ -106,15 +114,15 @@ namespace Talmero.App.Canvas
         [UnityEngine.SerializeField] private ProgressView _progressView;
         
         /// <summary>
-        /// This canvas reports DisplayBoardTop as its name. Any lookup by canvas name finds it
-        /// under that value.
+        /// This canvas reports Progress as its name. Any lookup by canvas name finds it under that
+        /// value.
         /// </summary>
-        public override CanvasName CanvasName => CanvasName.DisplayBoardTop;
+        public override CanvasName CanvasName => CanvasName.Progress;
 
         protected override UniTask CanvasInitializeImpl()
         {
-            // Progress updates reach this view only through ProgressViewModel after this bind.
-            _progressView.Bind<ProgressViewModel>();
+            // Progress updates reach this view only through ProgressOverlay after this bind.
+            _progressView.Bind<ProgressOverlay>();
             return UniTask.CompletedTask;
         }
 
@@ -133,14 +141,22 @@ namespace Talmero.App.Canvas
     {
         [UnityEngine.SerializeField] private RightClickMenuView _rightClickMenu;
 
-        public override CanvasName CanvasName => CanvasName.RightClickMenuCanvas;
+        public override CanvasName CanvasName => CanvasName.RightClickMenu;
 
         protected override UniTask CanvasInitializeImpl()
         {
-            // Like the message box, this canvas overrides only initialization and keeps the base
-            // start and stop behavior.
-            _rightClickMenu.Bind<RightClickMenuViewModel>();
+            // Like the message box, start and stop do no work.
+            _rightClickMenu.Bind<OptionListVM>();
             return UniTask.CompletedTask;
+        }
+        protected override UniTask<int> CanvasStartImpl()
+        {
+            return UniTask.FromResult(0);
+        }
+
+        protected override UniTask<int> CanvasStopImpl()
+        {
+            return UniTask.FromResult(0);
         }
     }
 
@@ -150,11 +166,20 @@ namespace Talmero.App.Canvas
     /// </summary>
     public class TooltipCanvas : ExtraCanvas<CanvasName>
     {
-        public override CanvasName CanvasName => CanvasName.TooltipCanvas;
+        public override CanvasName CanvasName => CanvasName.Tooltip;
 
         protected override UniTask CanvasInitializeImpl()
         {
             return UniTask.CompletedTask;
+        }
+        protected override UniTask<int> CanvasStartImpl()
+        {
+            return UniTask.FromResult(0);
+        }
+
+        protected override UniTask<int> CanvasStopImpl()
+        {
+            return UniTask.FromResult(0);
         }
     }
 }

@@ -1,0 +1,71 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Text;
+using NUnit.Framework;
+
+namespace Talmero.Tests.Start
+{
+    /// <summary>
+    /// The program started as the README says: the player runs AppEntryPoint on a case file.
+    /// Run with the parameter caseFile (dotnet test ... -- TestRunParameters.Parameter(name=\"caseFile\",
+    /// value=\"/path/case.wk\")) to keep the case it writes.
+    /// </summary>
+    public class StartTests
+    {
+        private static string WriteCase()
+        {
+            var dir = Directory.CreateTempSubdirectory("talmero-case").FullName;
+            SampleCase.Write(Path.Combine(dir, "case"));
+            var file = TestContext.Parameters.Get("caseFile", Path.Combine(dir, "case.wk"));
+            File.Delete(file);
+            ZipFile.CreateFromDirectory(Path.Combine(dir, "case"), file);
+            return file;
+        }
+
+        private static (int exitCode, string output) RunPlayer(string arguments, string waitFor)
+        {
+            var player = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Player.dll") + " " + arguments)
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                WorkingDirectory = AppContext.BaseDirectory,
+            };
+            player.Environment["XDG_CONFIG_HOME"] = Directory.CreateTempSubdirectory("talmero-home").FullName;
+            using var process = Process.Start(player);
+            var output = new StringBuilder();
+            process.OutputDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
+            process.ErrorDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            var deadline = DateTime.Now.AddSeconds(90);
+            while (!process.HasExited && DateTime.Now < deadline)
+            {
+                lock (output)
+                {
+                    if (output.ToString().Contains(waitFor)) break;
+                }
+                System.Threading.Thread.Sleep(100);
+            }
+            if (!process.HasExited) process.StandardInput.WriteLine("quit");
+            if (!process.WaitForExit(20000)) process.Kill();
+            process.WaitForExit();
+            lock (output) return (process.ExitCode, output.ToString());
+        }
+
+        [Test]
+        public void StartupRunsToItsEndOnACase()
+        {
+            var (exitCode, log) = RunPlayer($"--apiVariant OMS --standardApiName case1 --targetFile {WriteCase()}", "LazyStringTable.18");
+
+            Assert.That(exitCode, Is.EqualTo(0));
+            // Settings read, canvases opened, the case loaded, a step shown, the camera fitted.
+            Assert.That(log, Does.Contain("CanvasChange MainFrame result: Success"));
+            Assert.That(log, Does.Contain("Plans loaded: 2"));
+            Assert.That(log, Does.Contain("EncodedStrings.91"));
+            Assert.That(log, Does.Contain("LazyStringTable.18"));
+        }
+    }
+}
