@@ -173,19 +173,11 @@ namespace Talmero.Tests.UnityApp
             Assert.That(events, Is.EqualTo(new[] { "Next Down", "Next Held", "Next Up", "Pick Down", "Pick Held", "Pick Up" }));
         }
 
-        private class EmptyMapper : BaseKeyMapper<Keys>
-        {
-            public override TalmeroKeyCode[] GetDefaultKeyCodeTable() => new[] { TalmeroKeyCode.None, TalmeroKeyCode.None };
-        }
-
         [Test]
         public void MessageBoxIsShownAndAnswered()
         {
-            // An open box lets only the handler named "Empty" take input.
-            TalmeroInputInitializer.AddInputHandler<EmptyMapper>("Empty");
-            TalmeroInputInitializer.Initialize(new InputKeySetting { directoryPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "talmero-keys-" + Guid.NewGuid()) });
-            CommandInvoker.RegisterHandler(new ActionHandler());
-            CommandInvoker.RegisterHandler(new AsyncActionHandler());
+            // An open box lets only the handler named "Empty" take input; the program registers it.
+            Logic.ProgramSetup.Run();
             var vm = SingletonBase<ViewModelManager>.Instance.FindOrRegisterViewModel<MessageBoxVM>();
 
             var answer = Frames.Run(async () =>

@@ -1,0 +1,50 @@
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Threading;
+using Cysharp.Threading.Tasks;
+using Talmero.App;
+using Talmero.App.Logic;
+using Talmero.Core;
+using Talmero.IData;
+using UnityEngine;
+
+namespace Talmero.Tests.Logic
+{
+    /// <summary>
+    /// Joins the program's parts as AppEntryPoint.Awake does, without the views, and imports the
+    /// sample case through the command bus: the OMS variant with the case file as the manual
+    /// target. Done once per test run; the program's parts are singletons.
+    /// </summary>
+    public static class ProgramSetup
+    {
+        private static bool _done;
+
+        public static OrthoSession Session => SingletonBase<OrthoSessionManager>.Instance.GetFirst();
+
+        public static TreatmentPlanListViewModel Plans => SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentPlanListViewModel>();
+
+        public static void Run()
+        {
+            if (_done) return;
+            _done = true;
+            var root = Directory.CreateTempSubdirectory("talmero-program").FullName;
+            var caseFile = Path.Combine(root, "case.wk");
+            ZipFile.CreateFromDirectory(SampleCase.Write(Path.Combine(root, "case")), caseFile);
+            MeshWriter.WriteMesh(IData.MeshTests.Tetrahedron(), Path.Combine(Directory.CreateDirectory(Path.Combine(root, StringTables.LazyStringTable.GetLiteral15(), "mesh")).FullName, "Rect_3x2.stl"), true);
+
+            ApiSettings.InitializeConfig($"talmero://open?apiVariant=OMS&standardApiName=case1&targetFile={caseFile}");
+            SingletonBase<AppData>.Instance.Configure(root, root, root);
+            // The tests start the mesh engine once (MeshTests.InitializeOnce); the rest of
+            // MeshBootstrap.InitializeMesh is the dispatcher context.
+            EventDispatcher.SetSynchronizationContext(FrameLoop.MainThreadContext);
+            InputSystemSetup.InitializeInputHandlers(new GameObject("input").AddComponent<TalmeroUnityInputSystem>(), SingletonBase<AppData>.Instance.InputSettings);
+            SingletonBase<AttachManager>.Instance.SetAttachDirectory(Path.Combine(root, StringTables.LazyStringTable.GetLiteral15()));
+            ViewModelRegistration.RegisterAllViewModelsAgain();
+            CommandHandlerRegistry.RegisterDefaultCommandHandlers();
+            Frames.Run(async () => await CommandInvoker.InvokeCommand(new FlagCommand(true)));
+        }
+
+        public static void Invoke(ICommand command) => Frames.Run(async () => await CommandInvoker.InvokeCommand(command));
+    }
+}
