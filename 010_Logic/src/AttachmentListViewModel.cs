@@ -237,7 +237,12 @@ public class ViewOptionsViewModel : TalmeroViewModel
 	{
 		FirstViewToggle.clickCommandFunc = PlanEditCommand.CreateChangeMovements;
 		SecondViewToggle.clickCommandFunc = PlanEditCommand.CreateChangeAttachments;
-		ThirdViewToggle.clickCommandFunc = EditIprCommand.CreateToggle;
+		// The IPR handler shows the labels by the toggle's state, so the click turns it first.
+		ThirdViewToggle.clickCommandFunc = () =>
+		{
+			ThirdViewToggle.Toggle();
+			return EditIprCommand.CreateToggle();
+		};
 
 		// The options panel starts hidden.
 		Visible = false;

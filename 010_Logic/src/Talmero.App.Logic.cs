@@ -105,6 +105,9 @@ public class TreatmentViewModel : TalmeroViewModel
         TreatmentHelpers.PopulateStandardItems(ItemDropdown);
         ItemDropdown.SetSelectedItem(0);
         ItemDropdown.itemClickedCommand = GetDropdownClickedCommand;
+        // The header's function keys reach OnButtonClicked from the start; the key mapper's
+        // handler is registered under this entry.
+        ActivateFifthInput();
     }
 
     /// <summary>

@@ -4,6 +4,7 @@ using System.Linq;
 using Cysharp.Threading.Tasks;
 using Talmero.App;
 using Talmero.Core;
+using Talmero.IData;
 using StringTables;
 
 /// <summary>
@@ -13,8 +14,8 @@ using StringTables;
 public static class TreatmentPlanHelper
 {
     /// <summary>
-    /// Copies the plan as one made in the viewer. Steps are deep copies so edits leave the source
-    /// alone, but each stage shares the source stage's meshData so the copy still shows meshes.
+    /// Copies the plan as one made in the viewer. Steps and stage meshes are deep copies, so edits
+    /// leave the source alone and disposing the copy when it is deleted frees only its own meshes.
     /// </summary>
     public static TreatmentPlanInfo CreateViewerPlan(TreatmentPlanInfo source)
     {
@@ -30,7 +31,7 @@ public static class TreatmentPlanHelper
         {
             var copy = new TreatmentStagingInfo
             {
-                meshData = stage.meshData,
+                meshData = CloneMeshes(stage.meshData),
                 stepList = new List<TreatmentStepInfo>(),
                 iprData = new List<TreatmentIPRInfo>(stage.iprData),
                 stagingName = stage.stagingName,
@@ -282,6 +283,19 @@ public static class TreatmentPlanHelper
             upperExported = step.upperExported,
             lowerExported = step.lowerExported,
             ponticData = step.ponticData?.Copy(),
+        };
+    }
+
+    private static TreatmentStagingMeshInfo CloneMeshes(TreatmentStagingMeshInfo meshes)
+    {
+        return meshes == null ? null : new TreatmentStagingMeshInfo
+        {
+            gingivaUpper = meshes.gingivaUpper?.DeepCopy(),
+            gingivaLower = meshes.gingivaLower?.DeepCopy(),
+            teethData = meshes.teethData.ToDictionary(p => p.Key, p => p.Value?.DeepCopy()),
+            toothBoundary = new Dictionary<ToothId, VertId[]>(meshes.toothBoundary),
+            gingivaBoundary = new Dictionary<ToothId, VertId[]>(meshes.gingivaBoundary),
+            teethAxis = new Dictionary<ToothId, Matrix4x4d>(meshes.teethAxis),
         };
     }
 

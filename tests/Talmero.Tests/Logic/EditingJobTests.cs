@@ -1,0 +1,80 @@
+using System.Linq;
+using Cysharp.Threading.Tasks;
+using NUnit.Framework;
+using Talmero.App;
+using Talmero.App.Logic;
+using Talmero.Core;
+
+namespace Talmero.Tests.Logic
+{
+    /// <summary>
+    /// The editing jobs, reached through the commands the controls send: a plan edit from start to
+    /// accept with a tooth moved by its movement field, the IPR labels, and deleting the copy.
+    /// </summary>
+    public class EditingJobTests
+    {
+        [OneTimeSetUp]
+        public void Import() => ProgramSetup.Run();
+
+        private static ViewOptionsViewModel Options => SingletonBase<ViewModelManager>.Instance.GetViewModel<ViewOptionsViewModel>();
+
+        private static void Click(TalmeroButtonVM button) => ProgramSetup.Invoke(button.ButtonClickedCommand());
+
+        private static void Click(TalmeroToggleVM toggle) => ProgramSetup.Invoke(toggle.ClickedCommand);
+
+        [Test]
+        public void APlanCopyIsEditedAcceptedAndDeleted()
+        {
+            var plans = ProgramSetup.Plans;
+            Click(plans.Plans[0].PlanHeader.AutoPlayToggle);
+
+            // Editing the original makes a viewer copy and edits that, movements first.
+            Click(plans.DeletePlanButton);
+            var copy = plans.GetActivePlan();
+            Assert.That(copy.HasParent && copy.PlanInfo.viewer, Is.True);
+            Assert.That(plans.ActiveButton, Is.EqualTo(ButtonType.Edit));
+            Assert.That(ProgramSetup.Session.Display.Mode, Is.EqualTo(ToothSelector.SelectMode.Tooth));
+
+            var tooth = copy.FindSelectedRow().StepInfo.infoContainers[new ToothId(21)];
+            var before = tooth.translation;
+            ProgramSetup.Session.Display.AddToothSelection(new ToothId(21));
+            ProgramSetup.Invoke(Options.MovementSettings.TranslationXNumeric.ValueChangeCommand(1.5f));
+            Assert.That(tooth.translation, Is.Not.EqualTo(before));
+            Assert.That(plans.Plans[0].FindSelectedRow().StepInfo.infoContainers[new ToothId(21)].translation, Is.EqualTo(before));
+
+            Click(Options.SecondViewToggle);
+            Assert.That(ProgramSetup.Session.Display.Mode, Is.EqualTo(ToothSelector.SelectMode.Attach));
+
+            Click(plans.SharePlanButton);
+            Assert.That(Options.Visible, Is.False);
+            Assert.That(plans.Plans, Has.Count.EqualTo(3));
+
+            // Deleting the copy asks first; the first button deletes.
+            var messages = SingletonBase<ViewModelManager>.Instance.GetViewModel<MessageBoxVM>();
+            Frames.Run(async () =>
+            {
+                var delete = CommandInvoker.InvokeCommand(copy.PlanActionButton.ButtonClickedCommand());
+                await UniTask.NextFrame();
+                await CommandInvoker.InvokeCommand(messages.BoxItems.Single().button1.ButtonClickedCommand());
+                await delete;
+            });
+            Assert.That(plans.Plans, Has.Count.EqualTo(2));
+            Assert.That(ProgramSetup.Session.TreatmentData.PlanCount, Is.EqualTo(2));
+        }
+
+        [Test]
+        public void TheIprToggleShowsTheGapLabelsOfTheStep()
+        {
+            ProgramSetup.Invoke(PlanCommand.CreateItemSelect(ProgramSetup.Plans.Plans[0]));
+            var gaps = SingletonBase<ViewModelManager>.Instance.GetViewModel<InterproximalGapViewModel>();
+
+            Click(Options.ThirdViewToggle);
+            Assert.That(gaps.Visible, Is.True);
+            Assert.That(gaps.GapLabels, Is.Not.Empty);
+
+            ProgramSetup.Invoke(new EditIprCommand(EditIPRActionType.Clear));
+            Assert.That(gaps.Visible, Is.False);
+            Assert.That(gaps.GapLabels, Is.Empty);
+        }
+    }
+}

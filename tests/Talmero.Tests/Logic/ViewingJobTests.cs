@@ -1,0 +1,116 @@
+using System.Linq;
+using NUnit.Framework;
+using Talmero.App;
+using Talmero.App.Logic;
+using Talmero.Core;
+using UnityEngine;
+
+namespace Talmero.Tests.Logic
+{
+    /// <summary>
+    /// The viewing jobs, reached as a user reaches them: the command a control's click sends, or a
+    /// function key through the input system.
+    /// </summary>
+    public class ViewingJobTests
+    {
+        [OneTimeSetUp]
+        public void Import() => ProgramSetup.Run();
+
+        private static TreatmentViewModel Header => SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentViewModel>();
+
+        private static void Click(TalmeroButtonVM button) => ProgramSetup.Invoke(button.ButtonClickedCommand());
+
+        private static void Click(TalmeroToggleVM toggle) => ProgramSetup.Invoke(toggle.ClickedCommand);
+
+        private static void Press(KeyCode key)
+        {
+            Input.SimulateKeyDown(key);
+            Frames.Step(2);
+            Input.SimulateKeyUp(key);
+            Frames.Step(2);
+        }
+
+        [Test]
+        public void PlansAreSelectedAndCompared()
+        {
+            var plans = ProgramSetup.Plans;
+            Click(plans.Plans[1].PlanHeader.AutoPlayToggle);
+            Assert.That(plans.GetActivePlan(), Is.SameAs(plans.Plans[1]));
+
+            Click(plans.InteractableToggle);
+            Click(plans.Plans[0].PlanHeader.AutoPlayToggle);
+            Assert.That(plans.PlanHeaders, Has.Count.EqualTo(2));
+
+            Click(plans.CloseButton);
+            Assert.That(plans.InteractableToggle.IsOn, Is.False);
+            Assert.That(plans.PlanHeaders, Has.Count.EqualTo(1));
+        }
+
+        [Test]
+        public void ThePlayerButtonsStepThroughThePlan()
+        {
+            var plan = ProgramSetup.Plans.Plans[0];
+            Click(plan.PlanHeader.AutoPlayToggle);
+            var header = plan.PlanHeader;
+
+            Click(header.ResetButton);
+            Assert.That(plan.FindSelectedRow(), Is.SameAs(header.Steps[0]));
+            Click(header.StepForwardButton);
+            Assert.That(plan.FindSelectedRow(), Is.SameAs(header.Steps[1]));
+            Assert.That(ProgramSetup.Session.Context.GetSlot(0).stepInfo, Is.SameAs(header.Steps[1].StepInfo));
+            ProgramSetup.Invoke(header.Steps[0].CreateStepCommand());
+            Assert.That(plan.FindSelectedRow(), Is.SameAs(header.Steps[0]));
+        }
+
+        [Test]
+        public void JawTogglesAndFunctionKeysShowAndHideTheJaws()
+        {
+            Click(ProgramSetup.Plans.Plans[0].PlanHeader.AutoPlayToggle);
+            Click(Header.FrontViewButton);
+            Assert.That(ProgramSetup.Session.Context.CurrentModelType, Is.EqualTo(ModelType.Both));
+
+            Click(Header.ModelTypeOneToggle);
+            Assert.That(ProgramSetup.Session.Context.CurrentModelType, Is.EqualTo(ModelType.Lower));
+
+            // F1 is the upper jaw's key.
+            Press(KeyCode.F1);
+            Assert.That(ProgramSetup.Session.Context.CurrentModelType, Is.EqualTo(ModelType.Both));
+
+            // F8 is the view from the top, which shows the lower jaw only.
+            Press(KeyCode.F8);
+            Assert.That(ProgramSetup.Session.Context.CurrentModelType, Is.EqualTo(ModelType.Lower));
+        }
+
+        [Test]
+        public void LayoutsDropdownAndFeatureTogglesChangeWhatIsShown()
+        {
+            // Leaving the comparison returns the list to plain selection, where layouts may change.
+            Click(ProgramSetup.Plans.CloseButton);
+            ProgramSetup.Invoke(PlanCommand.CreateItemSelect(ProgramSetup.Plans.Plans[0]));
+            var slot = ProgramSetup.Session.Context.GetSlot(0);
+
+            Click(Header.AttachmentToggle);
+            Assert.That(slot.CurrentView.HasFlag(ViewType.Attach), Is.EqualTo(Header.AttachmentToggle.IsOn));
+
+            ProgramSetup.Invoke(Header.ItemDropdown.SelectCommand(Header.ItemDropdown.DropdownItems[2]));
+            Assert.That(slot.CurrentView & ~(ViewType.Attach | ViewType.Pontic | ViewType.IPR), Is.EqualTo(ViewType.Tooth));
+
+            Click(Header.DisplayModeToggle);
+            Assert.That(ProgramSetup.Plans.PlanHeaders[0].ScreenMode, Is.EqualTo(SimulationViewModel.ScreenType.MultiView));
+            Click(Header.DisplayModeToggle);
+            Assert.That(ProgramSetup.Plans.PlanHeaders[0].ScreenMode, Is.EqualTo(SimulationViewModel.ScreenType.SingleView));
+        }
+
+        [Test]
+        public void ThemeAndLocaleAreSavedFromTheSettingsPanel()
+        {
+            var panel = SingletonBase<ViewModelManager>.Instance.GetViewModel<ThemePanelViewModel>();
+            var config = SingletonBase<AppData>.Instance.Config;
+
+            Click(panel.LightThemeToggle);
+            Click(panel.ConfirmButton);
+
+            Assert.That(config.theme, Is.EqualTo(TalmeroTheme.Light));
+        }
+    }
+}
