@@ -84,9 +84,9 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
             newPlan.SetIndex( data.TreatmentData.PlanList.Count );
             newPlan.SetParentData( data.TreatmentData );
             data.TreatmentData.PlanList.Add( newPlan );
-            // A session keeps its plans in memory only, and the save job writes the whole plan
-            // list; there is no plan store to commit to.
-            // await data.GetPlanStore().CommitAsync();
+            // The view manager is reloaded before the list view model inserts the item, so the
+            // view never shows a plan whose steps it has not prepared.
+            await data.Context.ReloadTreatmentAsync();
             targetPlanItem = vm.InsertPlan( newPlan, item );
         }
         else if ( mode == EditMode.Edit )
@@ -546,10 +546,10 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
         }
         vm.RemovePlan( item.PlanInfo );
         data.TreatmentData.PlanList.Remove( item.PlanInfo );
-        // The plan is removed from both the view model and the patient list before it is disposed.
-        // There is no plan store to commit to; the save job writes the plan list.
+        // The plan is removed from both the view model and the patient list before it is disposed,
+        // and only then is the view manager reloaded.
         item.PlanInfo.Dispose();
-        // data.GetPlanStore().Commit();
+        data.Context.ReloadTreatment();
         vm.ActiveButton = IsAnyItemVisibility( vm ) ? Talmero.App.Logic.ButtonType.SelectWithApprove : Talmero.App.Logic.ButtonType.Edit;
     }
 

@@ -8,9 +8,9 @@ namespace Talmero.Tests
 {
     /// <summary>
     /// Writes a small case folder as the loader reads it: teeth 11 and 21 (upper) and 31 (lower),
-    /// both gingivae (base meshes and each stage's), and two plans of one stage each. A stage's second step moves tooth 11 by
+    /// both gingivae (base meshes and each stage's), and two plans of one stage each. A stage's last step moves tooth 11 by
     /// (1, 0, 0), turns it 10 degrees about z, puts an attachment on it and records an IPR count
-    /// of 3 between 11 and 21; a third, empty attachment step ends the stage. Meshes are written through MeshWriter.
+    /// of 3 between 11 and 21; an empty attachment step stands between the two. Meshes are written through MeshWriter.
     /// </summary>
     public static class SampleCase
     {
@@ -42,7 +42,7 @@ namespace Talmero.Tests
                         ["treatemnt_layer_name"] = "Stage 1",
                         ["treatment_layer_gen_type"] = "manual",
                         ["treatment_teeth_data"] = teethData,
-                        ["treatment_step_list"] = new JArray(Step("S0", 0, false), Step("S1", 1, true), Step("SA", 3, false)),
+                        ["treatment_step_list"] = new JArray(Step("S0", 0, false), Step("SA", 3, false), Step("S1", 1, true)),
                     }),
                 });
             }

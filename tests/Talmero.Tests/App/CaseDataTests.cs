@@ -32,7 +32,7 @@ namespace Talmero.Tests.App
             var data = new SellafenOrthoDataLoader().LoadData(SampleCase.Write(_dir));
             var plans = data.treatmentData.PlanList;
             Assert.That(plans.Select(p => p.name), Is.EqualTo(new[] { "Plan A", "Plan B" }));
-            var step = plans[0].stageList[0].stepList[1];
+            var step = plans[0].stageList[0].stepList[2];
             var tooth = step.infoContainers[new ToothId(11)];
             // The file's z is mirrored: (1, 0, 0) stays, a turn about z keeps its sign.
             Assert.That(tooth.translation, Is.EqualTo(new Vector3d(1, 0, 0)));
@@ -48,7 +48,7 @@ namespace Talmero.Tests.App
 
             var saved = new SellafenOrthoDataLoader().LoadData(_dir).treatmentData.PlanList;
             Assert.That(saved.Select(p => p.name), Is.EqualTo(new[] { "Plan A", "Plan B", "Plan C" }));
-            var savedStep = saved[2].stageList[0].stepList[1];
+            var savedStep = saved[2].stageList[0].stepList[2];
             var savedTooth = savedStep.infoContainers[new ToothId(11)];
             Assert.That(savedTooth.translation, Is.EqualTo(tooth.translation));
             Assert.That(savedTooth.rotation, Is.EqualTo(tooth.rotation));

@@ -4,6 +4,8 @@ using NUnit.Framework;
 using Talmero.App;
 using Talmero.App.Logic;
 using Talmero.Core;
+using Talmero.IData;
+using UnityEngine;
 
 namespace Talmero.Tests.Logic
 {
@@ -60,6 +62,58 @@ namespace Talmero.Tests.Logic
             });
             Assert.That(plans.Plans, Has.Count.EqualTo(2));
             Assert.That(ProgramSetup.Session.TreatmentData.PlanCount, Is.EqualTo(2));
+        }
+
+        [Test]
+        public void AttachmentsArePlacedResizedAndDeletedAndTeethMovedByKeys()
+        {
+            var plans = ProgramSetup.Plans;
+            ProgramSetup.Invoke(PlanCommand.CreateItemSelect(plans.Plans[1]));
+            Click(plans.DeletePlanButton);
+            var copy = plans.GetActivePlan();
+            var selection = ProgramSetup.Session.Display;
+
+            // Movements: hold the translation modifier and tap an arrow.
+            Click(Options.FirstViewToggle);
+            var tooth = copy.FindSelectedRow().StepInfo.infoContainers[new ToothId(21)];
+            var before = tooth.translation;
+            selection.AddToothSelection(new ToothId(21));
+            Input.SimulateKeyDown(KeyCode.LeftAlt);
+            Frames.Step(2);
+            Input.SimulateKeyDown(KeyCode.RightArrow);
+            Frames.Step(2);
+            Input.SimulateKeyUp(KeyCode.RightArrow);
+            Input.SimulateKeyUp(KeyCode.LeftAlt);
+            Frames.Step(2);
+            Assert.That(tooth.translation, Is.Not.EqualTo(before));
+
+            // Attachments (shown): arm the first type and place it where a ray from the front
+            // meets tooth 31's mesh, as a click there does.
+            var header = SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentViewModel>();
+            if (!header.AttachmentToggle.IsOn) Click(header.AttachmentToggle);
+            Click(Options.SecondViewToggle);
+            var list = Options.AttachmentSettings;
+            Click(list.AttachmentItems[0].SelectToggle);
+            var attachStep = TreatmentPlanHelper.FindAttachStep(copy.FindSelectedRow().StepInfo.Staging.stepList);
+            var hitTooth = selection.CurrentModel.CreateTooth(new ToothId(31));
+            Assert.That(TalmeroPhysics.Raycast(hitTooth, new Ray3d(new Vector3d(1, -19, 10), new Vector3d(0, 0, -1)), out MeshRaycastInfo hit), Is.True);
+            ProgramSetup.Invoke(new AttachEditCommand(new AttachAddInfo
+            {
+                toothId = new ToothId(31), attachSource = list.AttachmentItems[0].AttachSource, attachName = "Rect_3x2",
+                localPosition = hit.hit, localRotation = Quaterniond.Identity, localScale = Vector3d.One,
+            }));
+            var placed = attachStep.infoContainers[new ToothId(31)].attachInfos.Single();
+
+            // Select it, make it 5 wide through its size field, then delete it.
+            selection.AddAttachment(selection.CurrentModel.AttachmentList.Single(a => a.AttachmentRecord == placed));
+            ProgramSetup.Invoke(list.FirstRangeNumeric.ValueChangeCommand(5f));
+            Assert.That(placed.attachLocalScale.x, Is.EqualTo(5).Within(1e-6));
+            Click(list.ApplyButton);
+            Assert.That(attachStep.infoContainers[new ToothId(31)].attachInfos, Is.Empty);
+
+            // Cancelling the first edit drops the copy.
+            Click(plans.PrintPlanButton);
+            Assert.That(plans.Plans, Has.Count.EqualTo(2));
         }
 
         [Test]

@@ -40,6 +40,9 @@ namespace Talmero.Tests.Logic
             EventDispatcher.SetSynchronizationContext(FrameLoop.MainThreadContext);
             InputSystemSetup.InitializeInputHandlers(new GameObject("input").AddComponent<TalmeroUnityInputSystem>(), SingletonBase<AppData>.Instance.InputSettings);
             SingletonBase<AttachManager>.Instance.SetAttachDirectory(Path.Combine(root, StringTables.LazyStringTable.GetLiteral15()));
+            // The scene's main camera, which the key edits take their directions from.
+            if (SingletonBase<TalmeroCameraManager>.Instance.GetCamera(0) == null)
+                SingletonBase<TalmeroCameraManager>.Instance.RegisterCamera(new TalmeroUnityCamera(new GameObject("Camera0").AddComponent<Camera>(), "Camera0"));
             ViewModelRegistration.RegisterAllViewModelsAgain();
             CommandHandlerRegistry.RegisterDefaultCommandHandlers();
             Frames.Run(async () => await CommandInvoker.InvokeCommand(new FlagCommand(true)));
