@@ -60,6 +60,42 @@ namespace Talmero.Tests.Logic
             Assert.That(ProgramSetup.Session.Context.GetSlot(0).stepInfo, Is.SameAs(header.Steps[1].StepInfo));
             ProgramSetup.Invoke(header.Steps[0].CreateStepCommand());
             Assert.That(plan.FindSelectedRow(), Is.SameAs(header.Steps[0]));
+
+            // Play runs through the remaining steps on its own, half a second each.
+            ProgramSetup.Invoke(header.SpeedDropdown.SelectCommand(header.SpeedDropdown.DropdownItems[1]));
+            Click(header.PlayButton);
+            Frames.Run(async () => await Cysharp.Threading.Tasks.UniTask.Delay(System.TimeSpan.FromSeconds(1.5)));
+            Assert.That(plan.FindSelectedRow(), Is.SameAs(header.Steps.Last()));
+            Click(header.ResetButton);
+            Click(header.LastButton);
+            Assert.That(plan.FindSelectedRow(), Is.SameAs(header.Steps.Last()));
+        }
+
+        [Test]
+        public void TheToothChartShowsTheMovementsOfTheShownStep()
+        {
+            ProgramSetup.Invoke(PlanCommand.CreateItemSelect(ProgramSetup.Plans.Plans[1]));
+            var chart = SingletonBase<ViewModelManager>.Instance.GetViewModel<ToothChartViewModel>();
+
+            ProgramSetup.Invoke(chart.ModeDropdown.SelectCommand(chart.ModeDropdown.DropdownItems[1]));
+
+            // Tooth 11 moved 1 mm in plan B's shown step; tooth 21 did not.
+            var placeholder = StringTables.StringTable.GetString462();
+            var moved = chart.GetToothViewModel(new ToothId(11));
+            Assert.That(new[] { moved.ValueText1, moved.ValueText2, moved.ValueText3 }.Any(t => t.Text != placeholder), Is.True);
+            var still = chart.GetToothViewModel(new ToothId(21));
+            Assert.That(new[] { still.ValueText1, still.ValueText2, still.ValueText3 }.All(t => t.Text == placeholder), Is.True);
+        }
+
+        [Test]
+        public void TheSettingsPanelAndTheAboutDialogOpen()
+        {
+            Click(Header.SpareButton);
+            Assert.That(Header.PanelOpenToggle.IsOn, Is.True);
+
+            Click(Header.OpenPanelButton);
+            Assert.That(Header.PanelOpenToggle.IsOn, Is.False);
+            Assert.That(SingletonBase<ViewModelManager>.Instance.GetViewModel<MessageDialogVM>().Visible, Is.True);
         }
 
         [Test]
