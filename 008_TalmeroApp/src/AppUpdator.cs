@@ -74,7 +74,10 @@ namespace Talmero.App
         /// Any channel other than Beta, including Release, resolves to the stable path.
         /// </summary>
         private string ChannelPath => _channel == AppUpdateChannel.Beta ? "beta/" : "stable/";
-        private string ProductBase => "https://" + cdnBaseUrl + "/products/" + ProductMiddleware;
+        /// <summary>
+        /// The serverBase setting, when set, takes the place of the CDN's address.
+        /// </summary>
+        private string ProductBase => (string.IsNullOrEmpty(ApiSettings.ServerBase()) ? "https://" + cdnBaseUrl : ApiSettings.ServerBase()) + "/products/" + ProductMiddleware;
         private string LatestUrl => ProductBase + "channels/" + ChannelPath + "windows/x64/latest.json";
         private string DownloadCacheDir => _downloadCacheDir;
 

@@ -13,7 +13,8 @@ namespace Talmero.App
 			get
 			{
 				// Every endpoint property goes through ApiBase, so SetDevServer switches all
-				// routes at once.
+				// routes at once, and the serverBase setting replaces both addresses.
+				if (!string.IsNullOrEmpty(ApiSettings.ServerBase())) return ApiSettings.ServerBase();
 				if (!_devServer) return _apiBase;
 				return _apiBaseDev;
 			}

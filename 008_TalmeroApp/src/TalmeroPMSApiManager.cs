@@ -1017,7 +1017,8 @@ namespace Talmero.App
                 return PMSRestResult.INVALID_TOKEN;
             }
 
-            string url = "https://api.linear.app/graphql";
+            // The serverBase setting, when set, takes the place of the ticket service's address.
+            string url = (string.IsNullOrEmpty(ApiSettings.ServerBase()) ? "https://api.linear.app" : ApiSettings.ServerBase()) + "/graphql";
             string graphqlQuery = @"mutation IssueCreate($input: IssueCreateInput!) {
                         issueCreate(input: $input) {
                             success

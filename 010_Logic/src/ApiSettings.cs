@@ -12,17 +12,17 @@ using Talmero.Core;
 /// <summary>
 /// What the launch sets for this run: the app and API variants, the patient and the API names, the
 /// manual target file, the mock login values, the OMS exchange code, the beta channel, the dev
-/// server and the logo. A launch URL (`protocol?key=value&amp;...&amp;token=jwt`) is read first,
+/// server, the logo and the servers' address. A launch URL (`protocol?key=value&amp;...&amp;token=jwt`) is read first,
 /// its token's claims counting as values too; then `--key value` command-line arguments override.
 /// Keys: apiVariant, appVariant, patientId, standardApiName, alternateApiName, targetFile, mock,
-/// mockEmail, mockPassword, mockRefreshToken, exchangeCode, beta, devServer, logoUrl.
+/// mockEmail, mockPassword, mockRefreshToken, exchangeCode, beta, devServer, logoUrl, serverBase.
 /// </summary>
 public static class ApiSettings
 {
     private static readonly string[] Keys =
     {
         "apiVariant", "appVariant", "patientId", "standardApiName", "alternateApiName", "targetFile", "mock",
-        "mockEmail", "mockPassword", "mockRefreshToken", "exchangeCode", "beta", "devServer", "logoUrl",
+        "mockEmail", "mockPassword", "mockRefreshToken", "exchangeCode", "beta", "devServer", "logoUrl", "serverBase",
     };
 
     private static Dictionary<string, string> _values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -99,6 +99,12 @@ public static class ApiSettings
     public static bool IsExperimental() => ArgumentUtils.GetValue(_values, "beta", false);
 
     public static bool GetDevServer() => ArgumentUtils.GetValue(_values, "devServer", false);
+
+    /// <summary>
+    /// One address (`http://127.0.0.1:PORT`, the local stand-in servers) that takes the place of
+    /// the PMS, OMS, update and support-ticket servers' fixed ones; empty keeps those.
+    /// </summary>
+    public static string ServerBase() => Get("serverBase").TrimEnd('/');
 
     /// <summary>
     /// Fetches the logo named by logoUrl into a temporary file and hands its path to the config;

@@ -51,10 +51,10 @@ public class TreatmentPlanListViewModel : TalmeroViewModel
     public TreatmentPlanListViewModel()
     {
         InteractableToggle.clickCommandFunc = CompareToggleClickCommandFunc;
-        // Lab review (return to the lab, approve) has no command, handler or server call in this
-        // program, so those two buttons stay without a command.
+        // Returning a plan to the lab has no command, handler or server call in this program, so
+        // that button stays without a command. Confirming the edited plans saves and uploads them.
         // NewPlanButton.clickCommandFunc = ReviewCommand.CreateReturnLab;
-        // EditPlanButton.clickCommandFunc = ReviewCommand.CreateApproved;
+        EditPlanButton.clickCommandFunc = () => new SilentCommand();
         DeletePlanButton.clickCommandFunc = PlanEditCommand.CreateEditStart;
         PrintPlanButton.clickCommandFunc = PlanEditCommand.CreateEditCancel;
         SharePlanButton.clickCommandFunc = PlanEditCommand.CreateEditAccept;

@@ -132,9 +132,11 @@ public class UpdateCommandHandler : ICommandHandler<UpdateCommand>
                 return;
             }
 
+            // A finished download of all the installer files is Ready (DownloadSuccess is each
+            // file's own result inside the updater).
             switch (status)
             {
-                case UpdateStatus.DownloadSuccess:
+                case UpdateStatus.Ready:
                     model.SelectThirdToggleOnly();
                     break;
                 case UpdateStatus.DownloadCanceled:

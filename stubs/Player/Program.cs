@@ -211,7 +211,7 @@ public static class Program
             // Unity's serializer leaves no serialized list, array, string or plain class null.
             if (type == typeof(string)) field.SetValue(owner, string.Empty);
             else if (type.IsArray) field.SetValue(owner, Array.CreateInstance(type.GetElementType(), 0));
-            else if ((type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) || (type.IsSerializable && !typeof(UnityEngine.Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null))
+            else if ((type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) || (type.IsDefined(typeof(SerializableAttribute), false) && !typeof(UnityEngine.Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null))
                 field.SetValue(owner, Activator.CreateInstance(type));
         }
     }

@@ -13,8 +13,9 @@ namespace Talmero.Tests.Logic
 {
     /// <summary>
     /// Joins the program's parts as AppEntryPoint.Awake does, without the views, and imports the
-    /// sample case through the command bus: the OMS variant with the case file as the manual
-    /// target. Done once per test run; the program's parts are singletons.
+    /// sample case through the command bus: the OMS variant, pointed at local servers that know no
+    /// case, with the case file as the manual target. Done once per test run; the program's parts
+    /// are singletons.
     /// </summary>
     public static class ProgramSetup
     {
@@ -33,7 +34,10 @@ namespace Talmero.Tests.Logic
             ZipFile.CreateFromDirectory(SampleCase.Write(Path.Combine(root, "case")), caseFile);
             MeshWriter.WriteMesh(IData.MeshTests.Tetrahedron(), Path.Combine(Directory.CreateDirectory(Path.Combine(root, StringTables.LazyStringTable.GetLiteral15(), "mesh")).FullName, "Rect_3x2.stl"), true);
 
-            ApiSettings.InitializeConfig($"talmero://open?apiVariant=OMS&standardApiName=case1&targetFile={caseFile}");
+            // The servers the program would ask first answer from an empty folder here.
+            var servers = Talmero.Servers.LocalServers.Create(new[] { "--data", Path.Combine(root, "server"), "--urls", "http://127.0.0.1:0" });
+            servers.App.StartAsync().GetAwaiter().GetResult();
+            ApiSettings.InitializeConfig($"talmero://open?apiVariant=OMS&standardApiName=case1&targetFile={caseFile}&serverBase={servers.App.Urls.First()}");
             SingletonBase<AppData>.Instance.Configure(root, root, root);
             // The tests start the mesh engine once (MeshTests.InitializeOnce); the rest of
             // MeshBootstrap.InitializeMesh is the dispatcher context.

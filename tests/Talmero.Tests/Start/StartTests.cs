@@ -2,13 +2,15 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Text;
 using NUnit.Framework;
 
 namespace Talmero.Tests.Start
 {
     /// <summary>
-    /// The program started as the README says: the player runs AppEntryPoint on a case file.
+    /// The program started as the README says: the player runs AppEntryPoint on a case file, with
+    /// local servers that know no case.
     /// Run with the parameter caseFile (dotnet test ... -- TestRunParameters.Parameter(name=\"caseFile\",
     /// value=\"/path/case.wk\")) to keep the case it writes.
     /// </summary>
@@ -58,7 +60,10 @@ namespace Talmero.Tests.Start
         [Test]
         public void StartupRunsToItsEndOnACase()
         {
-            var (exitCode, log) = RunPlayer($"--apiVariant OMS --standardApiName case1 --targetFile {WriteCase()}", "LazyStringTable.18");
+            var servers = Talmero.Servers.LocalServers.Create(new[] { "--data", Directory.CreateTempSubdirectory("talmero-server").FullName, "--urls", "http://127.0.0.1:0" });
+            servers.App.StartAsync().GetAwaiter().GetResult();
+            var (exitCode, log) = RunPlayer($"--apiVariant OMS --standardApiName case1 --targetFile {WriteCase()} --serverBase {servers.App.Urls.First()}", "LazyStringTable.18");
+            servers.App.StopAsync().GetAwaiter().GetResult();
 
             Assert.That(exitCode, Is.EqualTo(0));
             // Settings read, canvases opened, the case loaded, a step shown, the camera fitted.
