@@ -29,7 +29,7 @@ namespace UnityEngine
         /// (XDG_CONFIG_HOME, else ~/.config), then unity3d, company and product.
         /// </summary>
         public static string persistentDataPath => System.IO.Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "unity3d", companyName, productName);
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "unity3d", companyName, productName);
 
         public static SystemLanguage systemLanguage => System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName switch
         {
