@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using Cysharp.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using NUnit.Framework;
 using Talmero.App;
@@ -65,8 +64,7 @@ namespace Talmero.Tests.Data
             Directory.CreateDirectory(Path.Combine(Data, "oms", "files", "f1"));
             File.Copy(PmsWorkingFile, Path.Combine(Data, "oms", "files", "f1", "case.wk"));
 
-            Servers = LocalServers.Create(new[] { "--data", Data, "--urls", "http://127.0.0.1:0" });
-            Servers.App.StartAsync().GetAwaiter().GetResult();
+            Servers = Logic.ProgramSetup.StartServers(Data);
             Base = Servers.App.Urls.First();
 
             // AppEntryPoint: the settings, networking, the API managers' config and sign-in.
@@ -95,30 +93,9 @@ namespace Talmero.Tests.Data
         }
 
         /// <summary>
-        /// Runs a command to its end, answering with its first button each message box it shows;
-        /// returns the boxes' messages (their string-table keys).
+        /// Runs a command to its end as ProgramSetup.Invoke does, with time for the servers.
         /// </summary>
-        public static List<string> Invoke(ICommand command)
-        {
-            var answered = new List<string>();
-            Frames.Run(async () =>
-            {
-                var run = Run();
-                async System.Threading.Tasks.Task Run() => await CommandInvoker.InvokeCommand(command);
-                var boxes = SingletonBase<ViewModelManager>.Instance.GetViewModel<MessageBoxVM>();
-                while (!run.IsCompleted)
-                {
-                    if (boxes.BoxItems.Count > 0)
-                    {
-                        answered.Add(boxes.BoxItems[0].messageText.LocaleKey);
-                        await CommandInvoker.InvokeCommand(boxes.BoxItems[0].button1.ButtonClickedCommand());
-                    }
-                    await UniTask.Yield();
-                }
-                await run;
-            }, 60000);
-            return answered;
-        }
+        public static List<string> Invoke(ICommand command) => Logic.ProgramSetup.Invoke(command, 60000);
 
         /// <summary>
         /// A file in the open case's work folder (beside its lock file).

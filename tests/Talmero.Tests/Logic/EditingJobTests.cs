@@ -1,5 +1,4 @@
 using System.Linq;
-using Cysharp.Threading.Tasks;
 using NUnit.Framework;
 using Talmero.App;
 using Talmero.App.Logic;
@@ -20,18 +19,14 @@ namespace Talmero.Tests.Logic
 
         private static ViewOptionsViewModel Options => SingletonBase<ViewModelManager>.Instance.GetViewModel<ViewOptionsViewModel>();
 
-        private static void Click(TalmeroButtonVM button) => ProgramSetup.Invoke(button.ButtonClickedCommand());
-
-        private static void Click(TalmeroToggleVM toggle) => ProgramSetup.Invoke(toggle.ClickedCommand);
-
         [Test]
         public void APlanCopyIsEditedAcceptedAndDeleted()
         {
             var plans = ProgramSetup.Plans;
-            Click(plans.Plans[0].PlanHeader.AutoPlayToggle);
+            ProgramSetup.Click(plans.Plans[0].PlanHeader.AutoPlayToggle);
 
             // Editing the original makes a viewer copy and edits that, movements first.
-            Click(plans.DeletePlanButton);
+            ProgramSetup.Click(plans.DeletePlanButton);
             var copy = plans.GetActivePlan();
             Assert.That(copy.HasParent && copy.PlanInfo.viewer, Is.True);
             Assert.That(plans.ActiveButton, Is.EqualTo(ButtonType.Edit));
@@ -44,22 +39,15 @@ namespace Talmero.Tests.Logic
             Assert.That(tooth.translation, Is.Not.EqualTo(before));
             Assert.That(plans.Plans[0].FindSelectedRow().StepInfo.infoContainers[new ToothId(21)].translation, Is.EqualTo(before));
 
-            Click(Options.SecondViewToggle);
+            ProgramSetup.Click(Options.SecondViewToggle);
             Assert.That(ProgramSetup.Session.Display.Mode, Is.EqualTo(ToothSelector.SelectMode.Attach));
 
-            Click(plans.SharePlanButton);
+            ProgramSetup.Click(plans.SharePlanButton);
             Assert.That(Options.Visible, Is.False);
             Assert.That(plans.Plans, Has.Count.EqualTo(3));
 
             // Deleting the copy asks first; the first button deletes.
-            var messages = SingletonBase<ViewModelManager>.Instance.GetViewModel<MessageBoxVM>();
-            Frames.Run(async () =>
-            {
-                var delete = CommandInvoker.InvokeCommand(copy.PlanActionButton.ButtonClickedCommand());
-                await UniTask.NextFrame();
-                await CommandInvoker.InvokeCommand(messages.BoxItems.Single().button1.ButtonClickedCommand());
-                await delete;
-            });
+            Assert.That(ProgramSetup.Invoke(copy.PlanActionButton.ButtonClickedCommand()), Has.Count.EqualTo(1));
             Assert.That(plans.Plans, Has.Count.EqualTo(2));
             Assert.That(ProgramSetup.Session.TreatmentData.PlanCount, Is.EqualTo(2));
         }
@@ -69,12 +57,12 @@ namespace Talmero.Tests.Logic
         {
             var plans = ProgramSetup.Plans;
             ProgramSetup.Invoke(PlanCommand.CreateItemSelect(plans.Plans[1]));
-            Click(plans.DeletePlanButton);
+            ProgramSetup.Click(plans.DeletePlanButton);
             var copy = plans.GetActivePlan();
             var selection = ProgramSetup.Session.Display;
 
             // Movements: hold the translation modifier and tap an arrow.
-            Click(Options.FirstViewToggle);
+            ProgramSetup.Click(Options.FirstViewToggle);
             var tooth = copy.FindSelectedRow().StepInfo.infoContainers[new ToothId(21)];
             var before = tooth.translation;
             selection.AddToothSelection(new ToothId(21));
@@ -90,10 +78,10 @@ namespace Talmero.Tests.Logic
             // Attachments (shown): arm the first type and place it where a ray from the front
             // meets tooth 31's mesh, as a click there does.
             var header = SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentViewModel>();
-            if (!header.AttachmentToggle.IsOn) Click(header.AttachmentToggle);
-            Click(Options.SecondViewToggle);
+            if (!header.AttachmentToggle.IsOn) ProgramSetup.Click(header.AttachmentToggle);
+            ProgramSetup.Click(Options.SecondViewToggle);
             var list = Options.AttachmentSettings;
-            Click(list.AttachmentItems[0].SelectToggle);
+            ProgramSetup.Click(list.AttachmentItems[0].SelectToggle);
             var attachStep = TreatmentPlanHelper.FindAttachStep(copy.FindSelectedRow().StepInfo.Staging.stepList);
             var hitTooth = selection.CurrentModel.CreateTooth(new ToothId(31));
             Assert.That(TalmeroPhysics.Raycast(hitTooth, new Ray3d(new Vector3d(1, -19, 10), new Vector3d(0, 0, -1)), out MeshRaycastInfo hit), Is.True);
@@ -108,11 +96,11 @@ namespace Talmero.Tests.Logic
             selection.AddAttachment(selection.CurrentModel.AttachmentList.Single(a => a.AttachmentRecord == placed));
             ProgramSetup.Invoke(list.FirstRangeNumeric.ValueChangeCommand(5f));
             Assert.That(placed.attachLocalScale.x, Is.EqualTo(5).Within(1e-6));
-            Click(list.ApplyButton);
+            ProgramSetup.Click(list.ApplyButton);
             Assert.That(attachStep.infoContainers[new ToothId(31)].attachInfos, Is.Empty);
 
             // Cancelling the first edit drops the copy.
-            Click(plans.PrintPlanButton);
+            ProgramSetup.Click(plans.PrintPlanButton);
             Assert.That(plans.Plans, Has.Count.EqualTo(2));
         }
 
@@ -122,7 +110,7 @@ namespace Talmero.Tests.Logic
             ProgramSetup.Invoke(PlanCommand.CreateItemSelect(ProgramSetup.Plans.Plans[0]));
             var gaps = SingletonBase<ViewModelManager>.Instance.GetViewModel<InterproximalGapViewModel>();
 
-            Click(Options.ThirdViewToggle);
+            ProgramSetup.Click(Options.ThirdViewToggle);
             Assert.That(gaps.Visible, Is.True);
             Assert.That(gaps.GapLabels, Is.Not.Empty);
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -7,6 +8,7 @@ using Talmero.App;
 using Talmero.App.Logic;
 using Talmero.Core;
 using Talmero.IData;
+using Talmero.Servers;
 using UnityEngine;
 
 namespace Talmero.Tests.Logic
@@ -35,8 +37,7 @@ namespace Talmero.Tests.Logic
             MeshWriter.WriteMesh(IData.MeshTests.Tetrahedron(), Path.Combine(Directory.CreateDirectory(Path.Combine(root, StringTables.LazyStringTable.GetLiteral15(), "mesh")).FullName, "Rect_3x2.stl"), true);
 
             // The servers the program would ask first answer from an empty folder here.
-            var servers = Talmero.Servers.LocalServers.Create(new[] { "--data", Path.Combine(root, "server"), "--urls", "http://127.0.0.1:0" });
-            servers.App.StartAsync().GetAwaiter().GetResult();
+            var servers = StartServers(Path.Combine(root, "server"));
             ApiSettings.InitializeConfig($"talmero://open?apiVariant=OMS&standardApiName=case1&targetFile={caseFile}&serverBase={servers.App.Urls.First()}");
             SingletonBase<AppData>.Instance.Configure(root, root, root);
             // The tests start the mesh engine once (MeshTests.InitializeOnce); the rest of
@@ -52,6 +53,47 @@ namespace Talmero.Tests.Logic
             Frames.Run(async () => await CommandInvoker.InvokeCommand(new FlagCommand(true)));
         }
 
-        public static void Invoke(ICommand command) => Frames.Run(async () => await CommandInvoker.InvokeCommand(command));
+        /// <summary>
+        /// The local servers on a free port of this machine, answering from the data folder.
+        /// </summary>
+        public static LocalServers StartServers(string data)
+        {
+            var servers = LocalServers.Create(new[] { "--data", data, "--urls", "http://127.0.0.1:0" });
+            servers.App.StartAsync().GetAwaiter().GetResult();
+            return servers;
+        }
+
+        /// <summary>
+        /// Runs a command to its end, answering with its first button each message box it shows;
+        /// returns the boxes' messages (their string-table keys).
+        /// </summary>
+        public static List<string> Invoke(ICommand command, int maxFrames = 2000)
+        {
+            var answered = new List<string>();
+            Frames.Run(async () =>
+            {
+                var run = Run();
+                async System.Threading.Tasks.Task Run() => await CommandInvoker.InvokeCommand(command);
+                var boxes = SingletonBase<ViewModelManager>.Instance.GetViewModel<MessageBoxVM>();
+                while (!run.IsCompleted)
+                {
+                    if (boxes.BoxItems.Count > 0)
+                    {
+                        answered.Add(boxes.BoxItems[0].messageText.LocaleKey);
+                        await CommandInvoker.InvokeCommand(boxes.BoxItems[0].button1.ButtonClickedCommand());
+                    }
+                    await UniTask.Yield();
+                }
+                await run;
+            }, maxFrames);
+            return answered;
+        }
+
+        /// <summary>
+        /// What a click on the control's view sends.
+        /// </summary>
+        public static void Click(TalmeroButtonVM button) => Invoke(button.ButtonClickedCommand());
+
+        public static void Click(TalmeroToggleVM toggle) => Invoke(toggle.ClickedCommand);
     }
 }

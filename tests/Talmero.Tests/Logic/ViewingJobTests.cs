@@ -18,10 +18,6 @@ namespace Talmero.Tests.Logic
 
         private static TreatmentViewModel Header => SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentViewModel>();
 
-        private static void Click(TalmeroButtonVM button) => ProgramSetup.Invoke(button.ButtonClickedCommand());
-
-        private static void Click(TalmeroToggleVM toggle) => ProgramSetup.Invoke(toggle.ClickedCommand);
-
         private static void Press(KeyCode key)
         {
             Input.SimulateKeyDown(key);
@@ -34,14 +30,14 @@ namespace Talmero.Tests.Logic
         public void PlansAreSelectedAndCompared()
         {
             var plans = ProgramSetup.Plans;
-            Click(plans.Plans[1].PlanHeader.AutoPlayToggle);
+            ProgramSetup.Click(plans.Plans[1].PlanHeader.AutoPlayToggle);
             Assert.That(plans.GetActivePlan(), Is.SameAs(plans.Plans[1]));
 
-            Click(plans.InteractableToggle);
-            Click(plans.Plans[0].PlanHeader.AutoPlayToggle);
+            ProgramSetup.Click(plans.InteractableToggle);
+            ProgramSetup.Click(plans.Plans[0].PlanHeader.AutoPlayToggle);
             Assert.That(plans.PlanHeaders, Has.Count.EqualTo(2));
 
-            Click(plans.CloseButton);
+            ProgramSetup.Click(plans.CloseButton);
             Assert.That(plans.InteractableToggle.IsOn, Is.False);
             Assert.That(plans.PlanHeaders, Has.Count.EqualTo(1));
         }
@@ -50,12 +46,12 @@ namespace Talmero.Tests.Logic
         public void ThePlayerButtonsStepThroughThePlan()
         {
             var plan = ProgramSetup.Plans.Plans[0];
-            Click(plan.PlanHeader.AutoPlayToggle);
+            ProgramSetup.Click(plan.PlanHeader.AutoPlayToggle);
             var header = plan.PlanHeader;
 
-            Click(header.ResetButton);
+            ProgramSetup.Click(header.ResetButton);
             Assert.That(plan.FindSelectedRow(), Is.SameAs(header.Steps[0]));
-            Click(header.StepForwardButton);
+            ProgramSetup.Click(header.StepForwardButton);
             Assert.That(plan.FindSelectedRow(), Is.SameAs(header.Steps[1]));
             Assert.That(ProgramSetup.Session.Context.GetSlot(0).stepInfo, Is.SameAs(header.Steps[1].StepInfo));
             ProgramSetup.Invoke(header.Steps[0].CreateStepCommand());
@@ -63,11 +59,11 @@ namespace Talmero.Tests.Logic
 
             // Play runs through the remaining steps on its own, half a second each.
             ProgramSetup.Invoke(header.SpeedDropdown.SelectCommand(header.SpeedDropdown.DropdownItems[1]));
-            Click(header.PlayButton);
+            ProgramSetup.Click(header.PlayButton);
             Frames.Run(async () => await Cysharp.Threading.Tasks.UniTask.Delay(System.TimeSpan.FromSeconds(1.5)));
             Assert.That(plan.FindSelectedRow(), Is.SameAs(header.Steps.Last()));
-            Click(header.ResetButton);
-            Click(header.LastButton);
+            ProgramSetup.Click(header.ResetButton);
+            ProgramSetup.Click(header.LastButton);
             Assert.That(plan.FindSelectedRow(), Is.SameAs(header.Steps.Last()));
         }
 
@@ -90,10 +86,10 @@ namespace Talmero.Tests.Logic
         [Test]
         public void TheSettingsPanelAndTheAboutDialogOpen()
         {
-            Click(Header.SpareButton);
+            ProgramSetup.Click(Header.SpareButton);
             Assert.That(Header.PanelOpenToggle.IsOn, Is.True);
 
-            Click(Header.OpenPanelButton);
+            ProgramSetup.Click(Header.OpenPanelButton);
             Assert.That(Header.PanelOpenToggle.IsOn, Is.False);
             Assert.That(SingletonBase<ViewModelManager>.Instance.GetViewModel<MessageDialogVM>().Visible, Is.True);
         }
@@ -101,11 +97,11 @@ namespace Talmero.Tests.Logic
         [Test]
         public void JawTogglesAndFunctionKeysShowAndHideTheJaws()
         {
-            Click(ProgramSetup.Plans.Plans[0].PlanHeader.AutoPlayToggle);
-            Click(Header.FrontViewButton);
+            ProgramSetup.Click(ProgramSetup.Plans.Plans[0].PlanHeader.AutoPlayToggle);
+            ProgramSetup.Click(Header.FrontViewButton);
             Assert.That(ProgramSetup.Session.Context.CurrentModelType, Is.EqualTo(ModelType.Both));
 
-            Click(Header.ModelTypeOneToggle);
+            ProgramSetup.Click(Header.ModelTypeOneToggle);
             Assert.That(ProgramSetup.Session.Context.CurrentModelType, Is.EqualTo(ModelType.Lower));
 
             // F1 is the upper jaw's key.
@@ -121,19 +117,19 @@ namespace Talmero.Tests.Logic
         public void LayoutsDropdownAndFeatureTogglesChangeWhatIsShown()
         {
             // Leaving the comparison returns the list to plain selection, where layouts may change.
-            Click(ProgramSetup.Plans.CloseButton);
+            ProgramSetup.Click(ProgramSetup.Plans.CloseButton);
             ProgramSetup.Invoke(PlanCommand.CreateItemSelect(ProgramSetup.Plans.Plans[0]));
             var slot = ProgramSetup.Session.Context.GetSlot(0);
 
-            Click(Header.AttachmentToggle);
+            ProgramSetup.Click(Header.AttachmentToggle);
             Assert.That(slot.CurrentView.HasFlag(ViewType.Attach), Is.EqualTo(Header.AttachmentToggle.IsOn));
 
             ProgramSetup.Invoke(Header.ItemDropdown.SelectCommand(Header.ItemDropdown.DropdownItems[2]));
             Assert.That(slot.CurrentView & ~(ViewType.Attach | ViewType.Pontic | ViewType.IPR), Is.EqualTo(ViewType.Tooth));
 
-            Click(Header.DisplayModeToggle);
+            ProgramSetup.Click(Header.DisplayModeToggle);
             Assert.That(ProgramSetup.Plans.PlanHeaders[0].ScreenMode, Is.EqualTo(SimulationViewModel.ScreenType.MultiView));
-            Click(Header.DisplayModeToggle);
+            ProgramSetup.Click(Header.DisplayModeToggle);
             Assert.That(ProgramSetup.Plans.PlanHeaders[0].ScreenMode, Is.EqualTo(SimulationViewModel.ScreenType.SingleView));
         }
 
@@ -143,8 +139,8 @@ namespace Talmero.Tests.Logic
             var panel = SingletonBase<ViewModelManager>.Instance.GetViewModel<ThemePanelViewModel>();
             var config = SingletonBase<AppData>.Instance.Config;
 
-            Click(panel.LightThemeToggle);
-            Click(panel.ConfirmButton);
+            ProgramSetup.Click(panel.LightThemeToggle);
+            ProgramSetup.Click(panel.ConfirmButton);
 
             Assert.That(config.theme, Is.EqualTo(TalmeroTheme.Light));
         }

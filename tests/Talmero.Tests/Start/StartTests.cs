@@ -60,8 +60,7 @@ namespace Talmero.Tests.Start
         [Test]
         public void StartupRunsToItsEndOnACase()
         {
-            var servers = Talmero.Servers.LocalServers.Create(new[] { "--data", Directory.CreateTempSubdirectory("talmero-server").FullName, "--urls", "http://127.0.0.1:0" });
-            servers.App.StartAsync().GetAwaiter().GetResult();
+            var servers = Logic.ProgramSetup.StartServers(Directory.CreateTempSubdirectory("talmero-server").FullName);
             var (exitCode, log) = RunPlayer($"--apiVariant OMS --standardApiName case1 --targetFile {WriteCase()} --serverBase {servers.App.Urls.First()}", "LazyStringTable.18");
             servers.App.StopAsync().GetAwaiter().GetResult();
 
