@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Localization;
 using Talmero.App;
@@ -63,22 +64,24 @@ public partial class ToothColorizer : IDisposable
         if (stepInfo == null)
             return UpdateNormal(distances);
 
-        var toothList = new List<ToothData>();
-        var toothListNeedCompute = new List<ToothData>();
+        var shown = new List<(ToothId id, TreatmentToothInfo info, IMesh mesh)>();
         foreach (var pair in stepInfo.infoContainers)
         {
             IMesh mesh = GetRenderObject(pair.Key, viewType)?.Mesh;
             if (mesh == null)
                 continue;
-            var toothData = new ToothData(pair.Key, pair.Value, mesh, TreatmentTransformUtils.GenerateTransform(pair.Value));
-            toothList.Add(toothData);
+            shown.Add((pair.Key, pair.Value, mesh));
             if (TryGetCachedOcclusion(pair.Value, mesh, GetHashOcclusion(pair.Value), out var cachedDist))
                 distances[pair.Key] = cachedDist;
-            else
-                toothListNeedCompute.Add(toothData);
         }
 
-        ComputeOcclusionDistances(toothListNeedCompute, toothList, distances);
+        // The teeth's projections are built only when some tooth has to be measured again; every
+        // shown tooth is then a possible neighbour.
+        if (distances.Count < shown.Count)
+        {
+            var toothList = shown.Select(t => new ToothData(t.id, t.info, t.mesh, TreatmentTransformUtils.GenerateTransform(t.info))).ToList();
+            ComputeOcclusionDistances(toothList.Where(t => !distances.ContainsKey(t.Id)).ToList(), toothList, distances);
+        }
         return UpdateNormal(distances);
     }
 

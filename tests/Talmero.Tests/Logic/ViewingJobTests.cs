@@ -124,6 +124,12 @@ namespace Talmero.Tests.Logic
             ProgramSetup.Click(Header.AttachmentToggle);
             Assert.That(slot.CurrentView.HasFlag(ViewType.Attach), Is.EqualTo(Header.AttachmentToggle.IsOn));
 
+            // Occlusion colours measure each shown tooth against its neighbours and keep the result.
+            ProgramSetup.Click(Header.OcclusionToggle);
+            Assert.That(slot.CurrentView.HasFlag(ViewType.Collision), Is.True);
+            Assert.That(slot.stepInfo.infoContainers.Values.All(t => t.occlusionDistCache?.Count > 0), Is.True);
+            ProgramSetup.Click(Header.OcclusionToggle);
+
             ProgramSetup.Invoke(Header.ItemDropdown.SelectCommand(Header.ItemDropdown.DropdownItems[2]));
             Assert.That(slot.CurrentView & ~(ViewType.Attach | ViewType.Pontic | ViewType.IPR), Is.EqualTo(ViewType.Tooth));
 
