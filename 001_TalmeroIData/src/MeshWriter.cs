@@ -49,8 +49,6 @@ namespace Talmero.IData
 					throw new NotSupportedException($"Mesh type {meshType} is not supported");
 			}
 
-			// Only the STL and VTM writers are implemented. The OBJ and PLY writers throw
-			// NotImplementedException.
 			return meshWriter.Write(path, mesh, overwrite);
 		}
 

@@ -79,6 +79,7 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
             progressVM.BeginBusy( ProgressStyle.Spinner4 );
             runProgress = true;
             TreatmentPlanInfo newPlan = TreatmentPlanHelper.CreateViewerPlan( item.PlanInfo );
+            TreatmentPlanHelper.InsertAttachStepSorted( newPlan );
             // The copy's index is the list count taken before the add, so it becomes the last
             // entry; for a patient with three plans the copy gets index 3.
             newPlan.SetIndex( data.TreatmentData.PlanList.Count );
@@ -209,7 +210,7 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
     private void EditFinish( OrthoSession data, TreatmentPlanListViewModel vm )
     {
         //----- 後片付け
-        vm.ActiveButton = IsAnyItemVisibility( vm ) ? Talmero.App.Logic.ButtonType.SelectWithApprove : Talmero.App.Logic.ButtonType.Edit;
+        vm.ActiveButton = IsAnyItemVisibility( vm ) ? Talmero.App.Logic.ButtonType.SelectWithApprove : Talmero.App.Logic.ButtonType.Select;
         vm.InteractableToggle.Interactable = true;
 
         // All edit state is reset here, so EditView returns early until a new EditStart runs, and
@@ -550,7 +551,7 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
         // and only then is the view manager reloaded.
         item.PlanInfo.Dispose();
         data.Context.ReloadTreatment();
-        vm.ActiveButton = IsAnyItemVisibility( vm ) ? Talmero.App.Logic.ButtonType.SelectWithApprove : Talmero.App.Logic.ButtonType.Edit;
+        vm.ActiveButton = IsAnyItemVisibility( vm ) ? Talmero.App.Logic.ButtonType.SelectWithApprove : Talmero.App.Logic.ButtonType.Select;
     }
 
     private enum EditMode

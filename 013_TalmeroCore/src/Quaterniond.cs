@@ -100,7 +100,7 @@ namespace Talmero.Core
         }
 
         /// <summary>
-        /// The angles in degrees, each in 0..360, that EulerAngles turns back into this rotation.
+        /// The angles in degrees, each in (-180, 180], that EulerAngles turns back into this rotation.
         /// </summary>
         public Vector3d GetEuler()
         {
@@ -119,7 +119,7 @@ namespace Talmero.Core
                 ay = Math.Atan2(-m20, m00);
                 az = 0;
             }
-            static double Degrees(double r) => (r * 180.0 / Math.PI + 360.0) % 360.0;
+            static double Degrees(double r) => r <= -Math.PI ? 180.0 : r * 180.0 / Math.PI;
             return new Vector3d(Degrees(ax), Degrees(ay), Degrees(az));
         }
 

@@ -33,6 +33,13 @@ public static class Program
             RunLoadMethods(loadType);
         }
 
+        // The project's Localization settings hold the program's locales: those the theme panel
+        // offers, the configuration's default and the one the start picks for the system language.
+        var offered = ((string localeKey, string locale)[])typeof(ThemePanelViewModel).GetField("SupportedLanguages", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        var startLocale = (string)typeof(AppEntryPoint).GetMethod("GetLanguageString", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+        foreach (var code in offered.Select(l => l.locale).Append(Talmero.App.Logic.TalmeroLocale.KR).Append(startLocale).Distinct())
+            UnityEngine.Localization.Settings.LocalizationSettings.AvailableLocales.Locales.Add(new UnityEngine.Localization.Locale { Identifier = code });
+
         var entry = Build(typeof(AppEntryPoint), nameof(AppEntryPoint), null, 0);
         entry.gameObject.SetActive(true);
         RunLoadMethods(RuntimeInitializeLoadType.AfterSceneLoad);
@@ -184,19 +191,24 @@ public static class Program
             var list = (IList)Activator.CreateInstance(type);
             if (element == typeof(TalmeroUnityCameraComponent))
             {
-                // The scene's cameras: the code uses camera indices 0 to 6.
-                for (int i = 0; i < CameraCount; i++) list.Add(Build(element, "Camera" + i, parent, depth + 1));
+                // The scene's cameras, orthographic: the code uses camera indices 0 to 6.
+                for (int i = 0; i < CameraCount; i++)
+                {
+                    var camera = (TalmeroUnityCameraComponent)Build(element, "Camera" + i, parent, depth + 1);
+                    foreach (var inner in camera.GetComponentsInChildren<Camera>(true)) inner.orthographic = true;
+                    list.Add(camera);
+                }
             }
             else if (element == typeof(Talmero.App.Render.MaterialEntry))
             {
-                // The scene's base materials: a blank one under each name the program's material
-                // factory gives.
+                // The scene's base materials: a blank one under each name the program asks the
+                // material handler for: the material factory's names, the attachment previews'
+                // (AttachController), and those the wireframe, volume and preview objects name.
                 var name = Game.GetType("MaterialFactory").GetMethod("GetMaterialName", BindingFlags.Static | BindingFlags.NonPublic);
-                foreach (Talmero.App.Logic.MaterialType materialType in Enum.GetValues(typeof(Talmero.App.Logic.MaterialType)))
-                {
-                    var materialName = (string)name.Invoke(null, new object[] { materialType });
+                var names = Enum.GetValues(typeof(Talmero.App.Logic.MaterialType)).Cast<object>().Select(t => (string)name.Invoke(null, new[] { t }))
+                    .Concat(new[] { StringTables.StringTable.GetString22(), StringTables.StringTable.GetString23(), "MeshWireframe", "VolumeRaymarch", "MeshBase" });
+                foreach (var materialName in names.Distinct())
                     list.Add(new Talmero.App.Render.MaterialEntry { name = materialName, material = Resources.Load<Material>(materialName) });
-                }
             }
             else if (element.IsAbstract)
             {

@@ -10,7 +10,8 @@ namespace Talmero.Tests
     /// Writes a small case folder as the loader reads it: teeth 11 and 21 (upper) and 31 (lower),
     /// both gingivae (base meshes and each stage's), and two plans of one stage each. A stage's last step moves tooth 11 by
     /// (1, 0, 0), turns it 10 degrees about z, puts an attachment on it and records an IPR count
-    /// of 3 between 11 and 21; an empty attachment step stands between the two. Meshes are written through MeshWriter.
+    /// of 3 between 11 and 21; a step between the two is, in plan B, an empty attachment step
+    /// (plan A has none). Meshes are written through MeshWriter.
     /// </summary>
     public static class SampleCase
     {
@@ -42,7 +43,7 @@ namespace Talmero.Tests
                         ["treatemnt_layer_name"] = "Stage 1",
                         ["treatment_layer_gen_type"] = "manual",
                         ["treatment_teeth_data"] = teethData,
-                        ["treatment_step_list"] = new JArray(Step("S0", 0, false), Step("SA", 3, false), Step("S1", 1, true)),
+                        ["treatment_step_list"] = new JArray(Step("S0", 0, false), Step("SA", plans.Count == 0 ? 1 : 3, false), Step("S1", 1, true)),
                     }),
                 });
             }

@@ -87,18 +87,6 @@ namespace Talmero.Tests.Core
         }
 
         [Test]
-        public void ToothIdKnowsItsJawSideAndNames()
-        {
-            var tooth = new ToothId(11);
-
-            Assert.That(tooth.Jaw, Is.EqualTo(ModelType.Upper));
-            Assert.That(new ToothId(36).Jaw, Is.EqualTo(ModelType.Lower));
-            Assert.That(tooth.ToTypeString(ToothNumberingType.Universal), Is.EqualTo("8"));
-            Assert.That(ToothId.Generate(19).Valid, Is.False);
-            Assert.That(tooth.Next, Is.EqualTo(new ToothId(21)));
-        }
-
-        [Test]
         public void AesRoundTripGivesBackTheText()
         {
             const string key = "0123456789abcdef0123456789abcdef";

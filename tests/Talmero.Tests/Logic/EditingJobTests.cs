@@ -38,9 +38,19 @@ namespace Talmero.Tests.Logic
             ProgramSetup.Invoke(Options.MovementSettings.TranslationXNumeric.ValueChangeCommand(1.5f));
             Assert.That(tooth.translation, Is.Not.EqualTo(before));
             Assert.That(plans.Plans[0].FindSelectedRow().StepInfo.infoContainers[new ToothId(21)].translation, Is.EqualTo(before));
+            // A turn the other way reads back in the field's range.
+            ProgramSetup.Invoke(Options.MovementSettings.RotationZNumeric.ValueChangeCommand(-12f));
+            Assert.That(Options.MovementSettings.RotationZNumeric.ValueFloat, Is.EqualTo(-12).Within(1e-3));
 
+            // Plan A has no attachment step: the copy gets one to place attachments on.
             ProgramSetup.Click(Options.SecondViewToggle);
             Assert.That(ProgramSetup.Session.Display.Mode, Is.EqualTo(ToothSelector.SelectMode.Attach));
+            ProgramSetup.Invoke(new AttachEditCommand(new AttachAddInfo
+            {
+                toothId = new ToothId(31), attachSource = AttachSource.Basic, attachName = "Rect_3x2",
+                localPosition = Vector3d.Zero, localRotation = Quaterniond.Identity, localScale = Vector3d.One,
+            }));
+            Assert.That(TreatmentPlanHelper.FindAttachStep(copy.FindSelectedRow().StepInfo.Staging.stepList).infoContainers[new ToothId(31)].attachInfos, Has.Count.EqualTo(1));
 
             ProgramSetup.Click(plans.SharePlanButton);
             Assert.That(Options.Visible, Is.False);
@@ -102,6 +112,7 @@ namespace Talmero.Tests.Logic
             // Cancelling the first edit drops the copy.
             ProgramSetup.Click(plans.PrintPlanButton);
             Assert.That(plans.Plans, Has.Count.EqualTo(2));
+            Assert.That(plans.ActiveButton, Is.EqualTo(ButtonType.Select));
         }
 
         [Test]
