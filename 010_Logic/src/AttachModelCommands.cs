@@ -101,14 +101,24 @@ public class AttachEditCommandHandler : ICommandHandler<AttachEditCommand>
             TalmeroDebug.LogError(string.Format(StringTable.GetString178(), point.SelectedTooth));
             return UniTask.CompletedTask;
         }
+        var before = AttachUndoData.Copy(toothInfo.attachInfos, point.AttachmentRecord);
         // Removes the attachment whose fetchInfo matches; if nothing matches, the list is left
         // unchanged and the views are still refreshed.
         toothInfo.attachInfos.Remove(point.AttachmentRecord);
 
         // 表示を更新
-        var renderTarget = command.Presenter.Context;
-        // Every view that has step data is redrawn with its current view type, so all on-screen
-        // panels show the edited step; empty slots are skipped.
+        RefreshViews(command.Presenter);
+
+        return AttachUndoData.Push(toothInfo.attachInfos, point.AttachmentRecord, before);
+    }
+
+    /// <summary>
+    /// Every view that has step data is redrawn with its current view type, so all on-screen
+    /// panels show the edited step; empty slots are skipped.
+    /// </summary>
+    internal static void RefreshViews(OrthoSession presenter)
+    {
+        var renderTarget = presenter.Context;
         for (int i = 0; i < renderTarget.SlotCount; i++)
         {
             var viewInfo = renderTarget.GetSlot(i);
@@ -117,8 +127,6 @@ public class AttachEditCommandHandler : ICommandHandler<AttachEditCommand>
                 renderTarget.ApplyStepToSlot(viewInfo.stepInfo, i, viewInfo.CurrentView);
             }
         }
-
-        return UniTask.CompletedTask;
     }
 
     /// <summary>
@@ -180,16 +188,85 @@ public class AttachEditCommandHandler : ICommandHandler<AttachEditCommand>
             });
 
         // 表示を更新
-        var renderTarget = command.Presenter.Context;
-        for (int i = 0; i < renderTarget.SlotCount; i++)
+        RefreshViews(command.Presenter);
+
+        return AttachUndoData.Push(toothInfo.attachInfos, toothInfo.attachInfos[^1], null);
+    }
+}
+
+/// <summary>
+/// One attachment edit on the attachment edits' undo/redo history: the tooth's attachment list, the
+/// attachment, and copies of its values before and after the edit (null while it is not in the
+/// list). Undo and redo put those values back on the same attachment, so the entries around it
+/// still find it.
+/// </summary>
+public class AttachUndoData : IUndoRedoData
+{
+    private readonly List<TreatmentToothAttachInfo> _list;
+    private readonly TreatmentToothAttachInfo _attach;
+    private readonly TreatmentToothAttachInfo _before;
+    private readonly TreatmentToothAttachInfo _after;
+
+    private AttachUndoData(List<TreatmentToothAttachInfo> list, TreatmentToothAttachInfo attach, TreatmentToothAttachInfo before)
+    {
+        _list = list;
+        _attach = attach;
+        _before = before;
+        _after = Copy(list, attach);
+    }
+
+    /// <summary>
+    /// The attachment's values as they are now, or null when it is not in the list.
+    /// </summary>
+    public static TreatmentToothAttachInfo Copy(List<TreatmentToothAttachInfo> list, TreatmentToothAttachInfo attach)
+    {
+        return list.Contains(attach) ? CopyFields(attach, new TreatmentToothAttachInfo()) : null;
+    }
+
+    /// <summary>
+    /// Puts the edit on the history, with the attachment's values now as its after-edit state.
+    /// </summary>
+    public static UniTask Push(List<TreatmentToothAttachInfo> list, TreatmentToothAttachInfo attach, TreatmentToothAttachInfo before)
+    {
+        var data = new AttachUndoData(list, attach, before);
+        var settings = ViewModelManager.Instance.GetViewModel<ViewOptionsViewModel>().AttachmentSettings;
+        return CommandInvoker.InvokeCommand(settings.WithUndoRedoButtons(new UndoRedoCommand(
+            AttachmentListViewModel.UndoRedoCommandID, data, _ => data.Restore(data._before), _ => data.Restore(data._after))));
+    }
+
+    private static TreatmentToothAttachInfo CopyFields(TreatmentToothAttachInfo from, TreatmentToothAttachInfo to)
+    {
+        foreach (var field in typeof(TreatmentToothAttachInfo).GetFields())
         {
-            var viewInfo = renderTarget.GetSlot(i);
-            if (viewInfo?.stepInfo != null)
+            field.SetValue(to, field.GetValue(from));
+        }
+        return to;
+    }
+
+    /// <summary>
+    /// Like a remove, the selection is cleared before the views are redrawn.
+    /// </summary>
+    private UniTask Restore(TreatmentToothAttachInfo values)
+    {
+        if (values == null)
+        {
+            _list.Remove(_attach);
+        }
+        else
+        {
+            CopyFields(values, _attach);
+            if (!_list.Contains(_attach))
             {
-                renderTarget.ApplyStepToSlot(viewInfo.stepInfo, i, viewInfo.CurrentView);
+                _list.Add(_attach);
             }
         }
 
+        var presenter = SingletonBase<OrthoSessionManager>.Instance.GetFirst();
+        if (presenter.Display.SelectedAttachments.Count > 0)
+        {
+            presenter.Display.NotifyClearSelection();
+        }
+        AttachEditCommandHandler.RefreshViews(presenter);
         return UniTask.CompletedTask;
     }
 }

@@ -60,6 +60,21 @@ public class AttachmentListViewModel : TalmeroViewModel
 	};
 
 	/// <summary>
+	/// The id of the attachment edits' undo/redo history; it is cleared when a plan edit ends.
+	/// </summary>
+	public const int UndoRedoCommandID = 1;
+
+	public readonly TalmeroButtonVM UndoButton = new TalmeroButtonVM()
+	{
+		Interactable = false,
+	};
+
+	public readonly TalmeroButtonVM RedoButton = new TalmeroButtonVM()
+	{
+		Interactable = false,
+	};
+
+	/// <summary>
 	/// The writable list stays internal; outside code gets AttachmentItems as a read-only view, and
 	/// AttachmentsChanged forwards its change events.
 	/// </summary>
@@ -71,6 +86,21 @@ public class AttachmentListViewModel : TalmeroViewModel
 	{
 		// Apply builds its command from the current selection at click time.
 		ApplyButton.clickCommandFunc = AttachEditCommand.CreateFromSelection;
+		UndoButton.clickCommandFunc = () => WithUndoRedoButtons(new UndoRedoCommand(UndoRedoCommandID, UndoRedoCommand.Type.Undo));
+		RedoButton.clickCommandFunc = () => WithUndoRedoButtons(new UndoRedoCommand(UndoRedoCommandID, UndoRedoCommand.Type.Redo));
+	}
+
+	/// <summary>
+	/// Runs the command on the attachment edits' history, then lets each button act only while its
+	/// side of the history holds an entry.
+	/// </summary>
+	public ICommand WithUndoRedoButtons(UndoRedoCommand command)
+	{
+		return new CommandSequence(command, new ActionCommand(() =>
+		{
+			UndoButton.Interactable = UndoRedoCommand.CanUndo(UndoRedoCommandID);
+			RedoButton.Interactable = UndoRedoCommand.CanRedo(UndoRedoCommandID);
+		}));
 	}
 	
 	public event EventHandler<CollectionChangedEventArgs<AttachmentViewModel>> AttachmentsChanged

@@ -242,6 +242,9 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
         CommandInvoker.InvokeCommand( new ChangeCanvasCommand( CanvasName.Gizmo, false ) ).Forget();
         CommandInvoker.InvokeCommand( new EditIprCommand( EditIPRActionType.Clear ) ).Forget();
         CommandInvoker.InvokeCommand( new ChangeCanvasCommand( CanvasName.EditIPR, false ) ).Forget();
+        // The attachment edits' history ends with the edit, so an undo never reaches into the next one.
+        AttachmentListViewModel attachments = SingletonBase<ViewModelManager>.Instance.GetViewModel<ViewOptionsViewModel>().AttachmentSettings;
+        CommandInvoker.InvokeCommand( attachments.WithUndoRedoButtons( new UndoRedoCommand( AttachmentListViewModel.UndoRedoCommandID, UndoRedoCommand.Type.ClearStack ) ) ).Forget();
     }
 
     private bool IsAnyItemVisibility( TreatmentPlanListViewModel vm )

@@ -90,6 +90,7 @@ public class AttachMoveCommandHandler : ICommandHandler<AttachMoveCommand>
             return UniTask.CompletedTask;
         }
 
+        var before = AttachUndoData.Copy(renderInfo.ToothRecord.attachInfos, attachInfo);
         attachInfo.attachLocalPosition = moveInfo.newLocalPosition;
         attachInfo.attachLocalRotation = moveInfo.newLocalRotation;
         // Only scale is clamped; position, rotation and deltas are stored as given.
@@ -110,6 +111,6 @@ public class AttachMoveCommandHandler : ICommandHandler<AttachMoveCommand>
         TreatmentPlanHelper.NotifyStepRefreshed(command.Presenter.Display, activeStep.StepInfo);
         TreatmentPlanHelper.UpdateAttachFieldState(viewOptions.AttachmentSettings, renderInfo);
 
-        return UniTask.CompletedTask;
+        return AttachUndoData.Push(renderInfo.ToothRecord.attachInfos, attachInfo, before);
     }
 }

@@ -76,8 +76,8 @@ namespace Talmero.App.View
                 _depthInput.Bind(vm.ThirdRangeNumeric);
                 _shiftInput.Bind(vm.OffsetNumeric);
                 
-                _undoButton.Bind(vm.AddAttachmentButton);
-                _redoButton.Bind(vm.RemoveAttachmentButton);
+                _undoButton.Bind(vm.UndoButton);
+                _redoButton.Bind(vm.RedoButton);
                 _deleteButton.Bind(vm.ApplyButton);
                 return true;
             }
@@ -123,8 +123,8 @@ namespace Talmero.App.View
                 _depthInput.Unbind(_attachmentViewModel.ThirdRangeNumeric);
                 _shiftInput.Unbind(_attachmentViewModel.OffsetNumeric);
                 
-                _undoButton.Unbind(_attachmentViewModel.AddAttachmentButton);
-                _redoButton.Unbind(_attachmentViewModel.RemoveAttachmentButton);
+                _undoButton.Unbind(_attachmentViewModel.UndoButton);
+                _redoButton.Unbind(_attachmentViewModel.RedoButton);
                 _deleteButton.Unbind(_attachmentViewModel.ApplyButton);
 
                 _attachmentViewModel = null;

@@ -118,5 +118,45 @@ namespace Talmero.Tests.Logic
             Assert.That(gaps.Visible, Is.False);
             Assert.That(gaps.GapLabels, Is.Empty);
         }
+
+        [Test]
+        public void TheAttachmentEditorsUndoAndRedoButtonsStepThroughItsEdits()
+        {
+            var plans = ProgramSetup.Plans;
+            ProgramSetup.Invoke(PlanCommand.CreateItemSelect(plans.Plans[1]));
+            ProgramSetup.Click(plans.DeletePlanButton);
+            var header = SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentViewModel>();
+            if (!header.AttachmentToggle.IsOn) ProgramSetup.Click(header.AttachmentToggle);
+            ProgramSetup.Click(Options.SecondViewToggle);
+            var list = Options.AttachmentSettings;
+            var selection = ProgramSetup.Session.Display;
+            var attachments = TreatmentPlanHelper.FindAttachStep(plans.GetActivePlan().FindSelectedRow().StepInfo.Staging.stepList).infoContainers[new ToothId(31)];
+
+            // Add one, make it 5 wide, then shift it out by 1.
+            ProgramSetup.Invoke(new AttachEditCommand(new AttachAddInfo { toothId = new ToothId(31), attachSource = list.AttachmentItems[0].AttachSource, attachName = "Rect_3x2", localRotation = Quaterniond.Identity, localScale = Vector3d.One }));
+            var placed = attachments.attachInfos.Single();
+            selection.AddAttachment(selection.CurrentModel.AttachmentList.Single(a => a.AttachmentRecord == placed));
+            ProgramSetup.Invoke(list.FirstRangeNumeric.ValueChangeCommand(5f));
+            ProgramSetup.Invoke(list.OffsetNumeric.ValueChangeCommand(1f));
+            var edited = (placed.attachLocalScale, placed.attachLocalPosition);
+
+            ProgramSetup.Click(list.UndoButton);
+            Assert.That(placed.attachLocalPosition, Is.EqualTo(Vector3d.Zero));
+            Assert.That(placed.attachLocalScale, Is.EqualTo(edited.attachLocalScale));
+            ProgramSetup.Click(list.UndoButton);
+            Assert.That(placed.attachLocalScale, Is.EqualTo(Vector3d.One));
+            ProgramSetup.Click(list.UndoButton);
+            Assert.That(attachments.attachInfos, Is.Empty);
+            Assert.That((list.UndoButton.Interactable, list.RedoButton.Interactable), Is.EqualTo((false, true)));
+
+            for (int i = 0; i < 3; i++) ProgramSetup.Click(list.RedoButton);
+            Assert.That(attachments.attachInfos.Single(), Is.SameAs(placed));
+            Assert.That((placed.attachLocalScale, placed.attachLocalPosition), Is.EqualTo(edited));
+            Assert.That((list.UndoButton.Interactable, list.RedoButton.Interactable), Is.EqualTo((true, false)));
+
+            // Cancelling ends the edit and its history with it.
+            ProgramSetup.Click(plans.PrintPlanButton);
+            Assert.That(list.UndoButton.Interactable, Is.False);
+        }
     }
 }
