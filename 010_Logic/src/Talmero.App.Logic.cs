@@ -1,3 +1,4 @@
+using System.Linq;
 using Cysharp.Threading.Tasks;
 
 using Talmero.App;
@@ -108,6 +109,7 @@ public class TreatmentViewModel : TalmeroViewModel
         // The header's function keys reach OnButtonClicked from the start; the key mapper's
         // handler is registered under this entry.
         ActivateFifthInput();
+        ActivateNavigationInput();
     }
 
     /// <summary>
@@ -379,6 +381,41 @@ public class TreatmentViewModel : TalmeroViewModel
         }
     }
 
+    /// <summary>
+    /// Handles the step, stage and plan keys: the TreatmentHelpers function a key names moves the
+    /// active plan's shown step, which is shown by the command its row sends, after the plan row's
+    /// command when it lies in another plan.
+    /// </summary>
+    void OnNavigationKeyClicked(int key, TalmeroInputStatus status)
+    {
+        TreatmentPlanListViewModel planList = SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentPlanListViewModel>();
+        TreatmentPlanItemViewModel active = planList.GetActivePlan();
+        TreatmentStepViewModel row = active?.FindSelectedRow();
+        if (status != TalmeroInputStatus.Down || row == null)
+        {
+            return;
+        }
+        System.Func<TreatmentStepInfo, TreatmentStepInfo> move = (TestFunctionKey)key switch
+        {
+            TestFunctionKey.PrevStep => TreatmentHelpers.PreviousStepInStageAlt,
+            TestFunctionKey.NextStep => TreatmentHelpers.NextStepInStage,
+            TestFunctionKey.PrevStage => TreatmentHelpers.PreviousStageStep,
+            TestFunctionKey.NextStage => TreatmentHelpers.NextStageStepB,
+            TestFunctionKey.PrevPlan => step => TreatmentHelpers.PreviousPlanStepAlt(step.Staging.Plan.TreatmentData, step),
+            _ => step => TreatmentHelpers.NextPlanStepAlt(step.Staging.Plan.TreatmentData, step),
+        };
+        // Steps without a row are passed over as the player buttons pass over them; a stage's
+        // first step, which has a row only in the first stage, shows the stage's first row.
+        TreatmentStepInfo target = move(row.StepInfo);
+        while (target.Index > 0 && active.PlanHeader.Steps.All(s => s.StepInfo != target) && move(target) != target)
+        {
+            target = move(target);
+        }
+        TreatmentPlanItemViewModel plan = planList.Plans.First(p => p.PlanInfo == target.Staging.Plan);
+        TreatmentStepViewModel targetRow = plan.PlanHeader.Steps.FirstOrDefault(s => s.StepInfo == target || target.Index == 0 && s.StepInfo.Staging == target.Staging);
+        CommandInvoker.InvokeCommand(new CommandSequence(plan != active ? PlanCommand.CreateItemSelect(plan) : null, targetRow?.CreateStepCommand())).Forget();
+    }
+
     public void DeactivateOcclusionInput()
     {
         TalmeroInput.DeactivateInputHandler(StringTable.GetString403());
@@ -422,6 +459,11 @@ public class TreatmentViewModel : TalmeroViewModel
     {
         TalmeroInput.SetInputActions(StringTable.GetString408(), OnButtonClicked, null, null, null);
         TalmeroInput.ActivateInputHandler(StringTable.GetString408());
+    }
+    public void ActivateNavigationInput()
+    {
+        TalmeroInput.SetInputActions(LazyStringTable.GetLiteral45(), OnNavigationKeyClicked, null, null, null);
+        TalmeroInput.ActivateInputHandler(LazyStringTable.GetLiteral45());
     }
     public void DeactivateInputPz()
     {
