@@ -155,29 +155,30 @@ namespace Talmero.Tests.Logic
         public void BoundNavigationKeysMoveTheShownStepAndPlan()
         {
             var plans = ProgramSetup.Plans;
-            ProgramSetup.Invoke(PlanCommand.CreateItemSelect(plans.Plans[0]));
-            ProgramSetup.Click(plans.Plans[0].PlanHeader.ResetButton);
+            ProgramSetup.Invoke(PlanCommand.CreateItemSelect(plans.Plans[1]));
+            ProgramSetup.Click(plans.Plans[1].PlanHeader.ResetButton);
             var slot = ProgramSetup.Session.Context.GetSlot(0);
             Press(KeyCode.PageDown);
-            Assert.That(slot.stepInfo, Is.SameAs(plans.Plans[0].PlanHeader.Steps[0].StepInfo));
+            Assert.That(slot.stepInfo, Is.SameAs(plans.Plans[1].PlanHeader.Steps[0].StepInfo));
 
             // The key settings bind them by function name under the handler's name, read as at start.
             var settings = SingletonBase<AppData>.Instance.InputSettings;
             var keys = settings.keyData[StringTables.LazyStringTable.GetLiteral45()];
             var saved = new System.Collections.Generic.Dictionary<string, string>(keys);
             keys["NextStep"] = "PageDown";
-            keys["NextPlan"] = "End";
+            keys["PrevPlan"] = "Home";
             TalmeroInputInitializer.Initialize(settings);
 
-            // The next step passes over the attachment step, which has no row.
+            // The next step passes over plan B's attachment step, which has no row.
             Press(KeyCode.PageDown);
-            Assert.That(slot.stepInfo, Is.SameAs(plans.Plans[0].PlanHeader.Steps[1].StepInfo));
-            Press(KeyCode.End);
-            Assert.That(plans.GetActivePlan(), Is.SameAs(plans.Plans[1]));
-            Assert.That(slot.stepInfo, Is.SameAs(plans.Plans[1].PlanHeader.Steps[0].StepInfo));
+            Assert.That(slot.stepInfo, Is.SameAs(plans.Plans[1].PlanHeader.Steps[1].StepInfo));
+            Press(KeyCode.Home);
+            Assert.That(plans.GetActivePlan(), Is.SameAs(plans.Plans[0]));
+            Assert.That(slot.stepInfo, Is.SameAs(plans.Plans[0].PlanHeader.Steps[0].StepInfo));
 
-            // Both plans show their last step again, as loaded.
-            ProgramSetup.Click(plans.Plans[1].PlanHeader.LastButton);
+            // Both plans show their last step again, plan B as loaded.
+            ProgramSetup.Click(plans.Plans[0].PlanHeader.LastButton);
+            ProgramSetup.Invoke(PlanCommand.CreateItemSelect(plans.Plans[1]));
             settings.keyData[StringTables.LazyStringTable.GetLiteral45()] = saved;
             TalmeroInputInitializer.Initialize(settings);
         }
