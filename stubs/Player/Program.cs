@@ -1,9 +1,9 @@
 // Stand-in for the Unity player (see README.md): does the player's part and no more. It runs the
 // [RuntimeInitializeOnLoadMethod] methods in Unity's order, builds the objects the scene would hold
 // (AppEntryPoint with its serialized components, the canvases, the cameras and blank base materials;
-// no views, whose wiring only the scene holds), runs the lifecycle and the frame loop until the
-// program quits, and turns each typed line into a key press: a KeyCode
-// name (F1, Escape, LeftArrow, Mouse0...) is held down for one frame; "quit" closes the window.
+// no views, whose wiring only the scene holds) and the Localization settings' locales, runs the
+// lifecycle and the frame loop until the program quits, and turns each typed line into a key
+// press: a KeyCode name (F1, Escape, LeftArrow, Mouse0...) is held down for one frame; "quit" closes the window.
 // The command line reaches the program as its own (Environment.GetCommandLineArgs).
 using System;
 using System.Collections;
