@@ -12,6 +12,8 @@ using Debug = UnityEngine.Debug;
 
 namespace Talmero.App
 {
+    using StringTable = UnityEngine.Localization.Tables.StringTable;
+
     /// <summary>
     /// Switches the Unity Localization locale together with the matching fonts and reads localized
     /// text with an en-US fallback.

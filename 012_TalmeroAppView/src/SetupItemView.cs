@@ -2,6 +2,7 @@ using Talmero.App.Logic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using static Talmero.Core.StringTable;
 
 namespace Talmero.App.View
 {
@@ -19,10 +20,8 @@ namespace Talmero.App.View
 
         private void InitializeSetupItemView(TreatmentPlanItemViewModel itemVM)
         {
-            // The shown number is one-based, so setup index 0 is displayed as 1. The label's format
-            // string (StringCode.Patient_Detail_Param_Info3 of Talmero.Core.StringTable) is not in
-            // this program, so it is left out and only the number is shown.
-            _setupNameText.UnityText.text = (itemVM.PlanInfo.Index + 1).ToString();
+            // The shown number is one-based, so setup index 0 is displayed as 1.
+            _setupNameText.UnityText.text = string.Format(GetString(StringCode.Patient_Detail_Param_Info3), itemVM.PlanInfo.Index + 1);
         }
         
         

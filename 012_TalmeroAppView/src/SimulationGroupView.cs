@@ -3,6 +3,7 @@ using Cysharp.Threading.Tasks;
 using Talmero.App.Logic;
 using Talmero.Core;
 using UnityEngine;
+using static Talmero.Core.StringTable;
 
 namespace Talmero.App.View
 {
@@ -56,13 +57,48 @@ namespace Talmero.App.View
         #region Overrides of TalmeroView
 
         /// <summary>
-        /// Editor-time auto-wiring of empty slots is left out: it found the children by names from
-        /// the view layer's string table (Talmero.Core.StringTable and StringCode), which is not in
-        /// this program, and OnValidate runs only in the Unity editor.
+        /// Editor-time auto-wiring: empty slots are filled by finding children named after
+        /// localized strings, so the child names must match those strings.
         /// </summary>
         protected override void OnValidate()
         {
             base.OnValidate();
+
+            if (_viewGrid1 != null)
+            {
+                if (_view1 == null)
+                {
+                    _view1 = _viewGrid1.transform.Find(StringCode.Common_PatientMax.GetString())?.GetComponent<SimulationView>();
+                }
+
+                if (_view2 == null)
+                {
+                    _view2 = _viewGrid1.transform.Find(StringCode.Common_PatientMan.GetString())?.GetComponent<SimulationView>();
+                }
+
+                if (_view3 == null)
+                {
+                    _view3 = _viewGrid1.transform.Find(StringCode.Treat_DetailCourse_StepAbbr.GetString())?.GetComponent<SimulationView>();
+                }
+            }
+
+            if (_viewGrid2 != null)
+            {
+                if (_view4 == null)
+                {
+                    _view4 = _viewGrid2.transform.Find(StringCode.Common_PatientMax.GetString())?.GetComponent<SimulationView>();
+                }
+
+                if (_view5 == null)
+                {
+                    _view5 = _viewGrid2.transform.Find(StringCode.Common_PatientMan.GetString())?.GetComponent<SimulationView>();
+                }
+
+                if (_view6 == null)
+                {
+                    _view6 = _viewGrid2.transform.Find(StringCode.Treat_DetailCourse_StepAbbr.GetString())?.GetComponent<SimulationView>();
+                }
+            }
         }
 
         /// <summary>

@@ -40,6 +40,19 @@ namespace UnityEngine
 
         public Transform GetChild(int index) => _children[index];
 
+        /// <summary>
+        /// The child with the given name, or null; a name with '/' is a path through the children.
+        /// </summary>
+        public Transform Find(string n)
+        {
+            Transform found = this;
+            foreach (var part in n.Split('/'))
+            {
+                found = found?._children.Find(child => child.name == part);
+            }
+            return found;
+        }
+
         public IEnumerator GetEnumerator() => _children.ToArray().GetEnumerator();
 
         public void SetParent(Transform parent) => SetParent(parent, true);
