@@ -125,20 +125,18 @@ namespace Talmero.App.View
             if (buttonType == ButtonType.Select)
             {
                 // In both Sim modes the lab edit button depends on FeatureSettings, while clinic
-                // edit is always shown. Lab review and approval have no command in this program
-                // (see the TreatmentPlanListViewModel constructor), so the FeatureSettings
-                // IsLabAppeared and IsConfirmComplete calls are left out and both stay hidden.
-                _labEditBtn.gameObject.SetActive(false);
+                // edit is always shown.
+                _labEditBtn.gameObject.SetActive(FeatureSettings.IsLabAppeared());
                 _clinicEditBtn.gameObject.SetActive(true);
                 // Confirm end depends on a feature setting in Sim but is always shown once
                 // SimConfirmed.
-                _confirmEndBtn.gameObject.SetActive(false);
+                _confirmEndBtn.gameObject.SetActive(FeatureSettings.IsConfirmComplete());
                 _exitCompareBtn.gameObject.SetActive(false);
                 _editBtnGroup.SetActive(false);
             }
             else if (buttonType == ButtonType.SelectWithApprove)
             {
-                _labEditBtn.gameObject.SetActive(false);
+                _labEditBtn.gameObject.SetActive(FeatureSettings.IsLabAppeared());
                 _clinicEditBtn.gameObject.SetActive(true);
                 _confirmEndBtn.gameObject.SetActive(true);
                 _exitCompareBtn.gameObject.SetActive(false);

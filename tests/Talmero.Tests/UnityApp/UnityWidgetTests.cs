@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using Cysharp.Threading.Tasks;
 using NUnit.Framework;
 using Talmero.App;
+using Talmero.App.Logic;
 using Talmero.Core;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -196,6 +199,31 @@ namespace Talmero.Tests.UnityApp
             Assert.That(answer, Is.EqualTo(2));
             Assert.That(vm.BoxItems, Is.Empty);
             Assert.That(TalmeroInput.IsInWhiteList("Empty"), Is.False);
+        }
+
+        [Test]
+        public void PlanListButtonsFollowTheSwitchesOfTheSettingsFile()
+        {
+            Logic.ProgramSetup.Run();
+            var view = Make<Talmero.App.View.TreatmentPlanHistoryView>("PlanHistory");
+            // What the scene would wire: each of the view's controls on an object of its own.
+            foreach (var field in view.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => f.IsDefined(typeof(SerializeField))))
+            {
+                var control = Make<Transform>(field.Name).gameObject;
+                Fields.Set(view, field.Name, field.FieldType == typeof(GameObject) ? control : control.AddComponent(field.FieldType));
+            }
+            var config = SingletonBase<AppData>.Instance.Config;
+            var saved = File.ReadAllText(config.GetFilePath());
+            File.WriteAllText(config.GetFilePath(), saved.Replace("\"labAppeared\": false", "\"labAppeared\": true"));
+            config.Read();
+            view.Bind(Logic.ProgramSetup.Plans);
+            File.WriteAllText(config.GetFilePath(), saved);
+            config.Read();
+
+            var shown = Fields.Get<TalmeroButton>(view, "_labEditBtn").gameObject.activeSelf;
+            var confirmShown = Fields.Get<TalmeroButton>(view, "_confirmEndBtn").gameObject.activeSelf;
+            view.Unbind(Logic.ProgramSetup.Plans);
+            Assert.That((Logic.ProgramSetup.Plans.ActiveButton, shown, confirmShown), Is.EqualTo((ButtonType.Select, true, false)));
         }
     }
 }

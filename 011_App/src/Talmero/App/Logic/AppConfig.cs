@@ -38,6 +38,13 @@ namespace Talmero.App.Logic
         public bool autoUpdate = false;
 
         /// <summary>
+        /// The plan list's feature switches (FeatureSettings): the lab edit button and the confirm
+        /// end button before the plan is confirmed. Off unless the saved file turns them on.
+        /// </summary>
+        public bool labAppeared = false;
+        public bool confirmComplete = false;
+
+        /// <summary>
         /// Not serialized: null until the logo download ends, then the logo file, or empty for the
         /// built-in logo.
         /// </summary>
