@@ -5,6 +5,12 @@ namespace Talmero.App
         None,
         Round,
         Circle,
+        /// <summary>
+        /// The jaw borders of the step timeline's images: the radius rounds only the outer side,
+        /// the top corners for the maxilla and the bottom corners for the mandible.
+        /// </summary>
+        Maxilla,
+        Mandible,
     }
     /// <summary>
     /// Selects the hashing algorithm used for file hashes.

@@ -26,7 +26,8 @@ namespace Talmero.App
         /// Replaces the image's quad with a rounded rectangle: a fan of the fill colour (the colour
         /// the image gave its vertices) and, with an outline, a ring of outlineWidth in
         /// outlineColor. Round corners use radius where their flag is set; Circle rounds every
-        /// corner by half the shorter side; None keeps square corners.
+        /// corner by half the shorter side; Maxilla and Mandible round only the top or the bottom
+        /// corners; None keeps square corners.
         /// </summary>
         public static void BuildRoundedImageMesh(VertexHelper vh, Rect rect, UIEffectSlot slot, BorderType borderType,
             float radius, bool tl, bool tr, bool br, bool bl, bool outline, float outlineWidth, Color outlineColor,
@@ -45,11 +46,13 @@ namespace Talmero.App
             float r = borderType switch
             {
                 BorderType.Circle => half,
-                BorderType.Round => Mathf.Clamp(radius, 0f, half),
+                BorderType.Round or BorderType.Maxilla or BorderType.Mandible => Mathf.Clamp(radius, 0f, half),
                 _ => 0f,
             };
             bool[] round = { bl, tl, tr, br };
             if (borderType == BorderType.Circle) round = new[] { true, true, true, true };
+            if (borderType == BorderType.Maxilla) round = new[] { false, tl, tr, false };
+            if (borderType == BorderType.Mandible) round = new[] { bl, false, false, br };
             float width = outline ? Mathf.Clamp(outlineWidth, 0f, half) : 0f;
 
             var outer = Ring(rect, r, round);

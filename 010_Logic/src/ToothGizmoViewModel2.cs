@@ -44,6 +44,12 @@ public class ToothGizmoViewModel2 : TalmeroViewModelSimple {
 
   private List<ToothId> selectedTeeth = new();
 
+  /// <summary>
+  /// Set when a drag has moved the tooth; the tooth gizmo view then calls UpdatePosition once a
+  /// frame.
+  /// </summary>
+  public bool _isDirtyPosition;
+
   public ToothGizmoViewModel2() {
     Visible = false;
 
@@ -82,6 +88,16 @@ public class ToothGizmoViewModel2 : TalmeroViewModelSimple {
   }
 
   public IReadOnlyList<ToothId> SelectedTeeth => selectedTeeth;
+
+  /// <summary>
+  /// Puts the gizmo back on the selected tooth's placement in the current step.
+  /// </summary>
+  public void UpdatePosition() {
+    _isDirtyPosition = false;
+    if (currentStep is null || selectedTeeth.Count != 1) return;
+    var toothInfo = currentStep.infoContainers[selectedTeeth[0]];
+    GizmoTransform = TreatmentTransformUtils.GenerateTransform(toothInfo) * toothInfo.toothAxis;
+  }
 
   private void ResetHandles() {
     SetActiveHandle(null);
@@ -420,6 +436,7 @@ public class ToothGizmoViewModel2 : TalmeroViewModelSimple {
     };
     // Sent on every pointer move while dragging, using Set mode with absolute values.
     CommandInvoker.InvokeCommand(new TreatmentMoveCommand(TreatmentMoveType.All, TreatmentMoveMode.Set, moveInfo));
+    _isDirtyPosition = true;
   }
 
   private bool IsRotation(TreatmentToothGizmoComponentType am) {

@@ -82,9 +82,12 @@ namespace Talmero.App.View
             if (_viewModel == null)
                 return;
 
-            // The once-per-frame recompute of a dirty position (_isDirtyPosition, UpdatePosition)
-            // is left out: ToothGizmoViewModel2 sets GizmoTransform directly and the view follows
-            // its notification.
+            // Position is recomputed at most once per frame, and only after the view model flags
+            // it dirty.
+            if (!_viewModel._isDirtyPosition)
+                return;
+
+            _viewModel.UpdatePosition();
         }
 
         protected override bool BindImpl(IViewModel viewModel)

@@ -60,6 +60,19 @@ namespace Talmero.App.View
 
         public TalmeroToggleButton StepTog => _stepTog;
 
+        /// <summary>
+        /// Turns the gradient of the step bar's image on or off; the simulation view turns it on
+        /// while the items are packed so tightly that they overlap.
+        /// </summary>
+        public void SetGradientBG(bool isOn)
+        {
+            if (_stepBarImg.GetComponent<TalmeroImage>() is { } background)
+            {
+                background.Effect.gradientEnabled = isOn;
+                background.ApplyEffectChanges();
+            }
+        }
+
         #region Overrides of TalmeroView
 
         protected override bool BindImpl(IViewModel viewModel)
@@ -103,8 +116,7 @@ namespace Talmero.App.View
                 return;
             
             // The upper and lower differences both come from ChangedJaws, and the jaw images from
-            // DisplayJaws. SimulationView has no ViewMode, so that refresh of the numbers alone is
-            // left out.
+            // DisplayJaws.
             if (name == nameof(_simulationView.IsMaxView) ||
                 name == StringTables.StringTable.GetString424() ||
                 name == StringTables.StringTable.GetString425() ||
@@ -112,6 +124,10 @@ namespace Talmero.App.View
             {
                 InitializeStepOriginView(_simulationView.IsMaxView);
                 UpdateStepRect();
+                UpdateStepNumber();
+            }
+            else if (name == nameof(_simulationView.ViewMode))
+            {
                 UpdateStepNumber();
             }
         }
@@ -176,8 +192,11 @@ namespace Talmero.App.View
                 _topPassiveImage.gameObject.SetActive(!unitModelViewType.HasFlag(ModelType.Upper));
                 _bottomActiveImage.gameObject.SetActive(unitModelViewType.HasFlag(ModelType.Lower));
                 _bottomPassiveImage.gameObject.SetActive(!unitModelViewType.HasFlag(ModelType.Lower));
-                // The maxilla and mandible border shapes (SetBorderType) are left out: BorderType
-                // has no such shapes, only None, Round and Circle.
+
+                _topActiveImage.SetBorderType(isMaxView ? BorderType.Maxilla : BorderType.Mandible);
+                _topPassiveImage.SetBorderType(isMaxView ? BorderType.Maxilla : BorderType.Mandible);
+                _bottomActiveImage.SetBorderType(isMaxView ? BorderType.Maxilla : BorderType.Mandible);
+                _bottomPassiveImage.SetBorderType(isMaxView ? BorderType.Maxilla : BorderType.Mandible);
             }
         }
 

@@ -32,6 +32,10 @@ namespace Talmero.App.View
         /// </summary>
         public bool IsMaxView => _cameraZoomViewMode == 1;
         /// <summary>
+        /// The view mode the group set through SetCameraZoomViewMode: the number of views shown.
+        /// </summary>
+        public int ViewMode => _cameraZoomViewMode;
+        /// <summary>
         /// True while a plan is being edited, which the plan list marks with ButtonType.Edit.
         /// </summary>
         public bool IsEdit
@@ -503,8 +507,10 @@ namespace Talmero.App.View
                 layoutGroup.spacing = _itemSpacing;
             }
 
-            // Each item's gradient background (SetGradientBG) is left out: SimulationStepItemView
-            // has no gradient graphic to switch.
+            foreach (var item in _items)
+            {
+                item.SetGradientBG(isOriginalMode);
+            }
         }
 
         private void SimulationUpdated(object self, CollectionChangedEventArgs<TreatmentStepViewModel> e)
