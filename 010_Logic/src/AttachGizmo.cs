@@ -539,6 +539,16 @@ public class AttachGizmo : TalmeroViewModelSimple
     }
 
     /// <summary>
+    /// Shows the measured size of the attach the gizmo stands on (its mesh extents times its
+    /// scale) in the attachment fields; the gizmo's view calls it once a frame.
+    /// </summary>
+    public void UpdateMesuredScale()
+    {
+        if (!Visible || attachRenderInfo == null) return;
+        TreatmentPlanHelper.UpdateAttachFieldState(SingletonBase<ViewModelManager>.Instance.GetViewModel<ViewOptionsViewModel>().AttachmentSettings, attachRenderInfo);
+    }
+
+    /// <summary>
     /// The gizmo frame is step transform, then tooth axis, then the attach's position and rotation,
     /// with unit scale, so handle size does not follow attach scale.
     /// </summary>

@@ -62,8 +62,9 @@ namespace Talmero.App.View
 
         void Update()
         {
-            // The measured-scale refresh (UpdateMesuredScale) is left out: AttachGizmo keeps no
-            // measured scale, and the gizmo follows GizmoTransform notifications instead.
+            // Called every frame while bound, so the measured scale is refreshed even without
+            // property notifications.
+            vm?.UpdateMesuredScale();
         }
 
         protected override bool BindImpl(IViewModel viewModel)
