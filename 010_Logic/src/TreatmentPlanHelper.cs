@@ -77,7 +77,7 @@ public static class TreatmentPlanHelper
     /// Adds the attach step that receives this session's edits: a copy of the stage's last attach
     /// step, or of the last primary step without attachments when there is none. It goes just
     /// before the last primary step, so it is the attach step shown there, and the stage's step
-    /// indices are renumbered.
+    /// indices are renumbered. It holds no IPR: that stays with the step it was copied from.
     /// </summary>
     public static void InsertAttachStepSorted(TreatmentPlanInfo plan)
     {
@@ -93,6 +93,7 @@ public static class TreatmentPlanHelper
             }
         }
         attach.stepStatus = TreatmentStepType.Attachment;
+        attach.iprData.Clear();
         attach.SetParent(primary.Staging);
         steps.Insert(steps.IndexOf(primary), attach);
         Renumber(steps);

@@ -24,11 +24,19 @@ namespace Talmero.Tests.Logic
         {
             var plans = ProgramSetup.Plans;
             ProgramSetup.Click(plans.Plans[0].PlanHeader.AutoPlayToggle);
+            string Ipr()
+            {
+                var pair = SingletonBase<ViewModelManager>.Instance.GetViewModel<ScreenLayerViewModel>().layers[0].IprItems.Single(i => i.FirstTooth == 11);
+                return $"{pair.ToothNumberText.Text} {pair.NoteText.Text}";
+            }
+            var ipr = Ipr();
 
             // Editing the original makes a viewer copy and edits that, movements first.
             ProgramSetup.Click(plans.DeletePlanButton);
             var copy = plans.GetActivePlan();
             Assert.That(copy.HasParent && copy.PlanInfo.viewer, Is.True);
+            // The attach step the copy gets carries no IPR of its own.
+            Assert.That(Ipr(), Is.EqualTo(ipr));
             Assert.That(plans.ActiveButton, Is.EqualTo(ButtonType.Edit));
             Assert.That(ProgramSetup.Session.Display.Mode, Is.EqualTo(ToothSelector.SelectMode.Tooth));
 
