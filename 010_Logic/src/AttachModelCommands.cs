@@ -220,7 +220,7 @@ public class AttachUndoData : IUndoRedoData
     /// </summary>
     public static TreatmentToothAttachInfo Copy(List<TreatmentToothAttachInfo> list, TreatmentToothAttachInfo attach)
     {
-        return list.Contains(attach) ? CopyFields(attach, new TreatmentToothAttachInfo()) : null;
+        return list.Contains(attach) ? TreatmentPlanHelper.CopyAttach(attach, new TreatmentToothAttachInfo()) : null;
     }
 
     /// <summary>
@@ -234,15 +234,6 @@ public class AttachUndoData : IUndoRedoData
             AttachmentListViewModel.UndoRedoCommandID, data, _ => data.Restore(data._before), _ => data.Restore(data._after))));
     }
 
-    private static TreatmentToothAttachInfo CopyFields(TreatmentToothAttachInfo from, TreatmentToothAttachInfo to)
-    {
-        foreach (var field in typeof(TreatmentToothAttachInfo).GetFields())
-        {
-            field.SetValue(to, field.GetValue(from));
-        }
-        return to;
-    }
-
     /// <summary>
     /// Like a remove, the selection is cleared before the views are redrawn.
     /// </summary>
@@ -254,7 +245,7 @@ public class AttachUndoData : IUndoRedoData
         }
         else
         {
-            CopyFields(values, _attach);
+            TreatmentPlanHelper.CopyAttach(values, _attach);
             if (!_list.Contains(_attach))
             {
                 _list.Add(_attach);

@@ -310,17 +310,23 @@ public static class TreatmentPlanHelper
             rotation = tooth.rotation,
             rotCenterKey = tooth.rotCenterKey,
             rotCenterDict = new Dictionary<string, double>(tooth.rotCenterDict),
-            attachInfos = tooth.attachInfos?.Select(a => new TreatmentToothAttachInfo
-            {
-                attachType = a.attachType,
-                attachLocalPosition = a.attachLocalPosition,
-                attachLocalRotation = a.attachLocalRotation,
-                attachLocalScale = a.attachLocalScale,
-                attachDeltaRotate = a.attachDeltaRotate,
-                attachDeltaTranslate = a.attachDeltaTranslate,
-                attachName = a.attachName,
-                fileHash = a.fileHash,
-            }).ToList(),
+            attachInfos = tooth.attachInfos?.Select(a => CopyAttach(a, new TreatmentToothAttachInfo())).ToList(),
         };
+    }
+
+    /// <summary>
+    /// Writes every value of the attachment into another one, and returns that one.
+    /// </summary>
+    internal static TreatmentToothAttachInfo CopyAttach(TreatmentToothAttachInfo from, TreatmentToothAttachInfo to)
+    {
+        to.attachType = from.attachType;
+        to.attachLocalPosition = from.attachLocalPosition;
+        to.attachLocalRotation = from.attachLocalRotation;
+        to.attachLocalScale = from.attachLocalScale;
+        to.attachDeltaRotate = from.attachDeltaRotate;
+        to.attachDeltaTranslate = from.attachDeltaTranslate;
+        to.attachName = from.attachName;
+        to.fileHash = from.fileHash;
+        return to;
     }
 }
