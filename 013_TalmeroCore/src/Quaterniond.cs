@@ -55,16 +55,15 @@ namespace Talmero.Core
         public static Quaterniond FromToRotation(Vector3d from, Vector3d to)
         {
             Vector3d a = from.Normalized, b = to.Normalized;
-            double dot = a.x * b.x + a.y * b.y + a.z * b.z;
+            double dot = Vector3d.Dot(a, b);
             if (dot < -0.999999)
             {
                 // Opposite directions: half a turn about any axis perpendicular to from.
                 Vector3d axis = Math.Abs(a.x) < 0.9 ? new Vector3d(0, a.z, -a.y) : new Vector3d(-a.z, 0, a.x);
                 return AxisAngleR(axis, Math.PI);
             }
-            var q = new Quaterniond(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x, 1 + dot);
-            double length = Math.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
-            return new Quaterniond(q.x / length, q.y / length, q.z / length, q.w / length);
+            Vector3d cross = Vector3d.Cross(a, b);
+            return new Quaterniond(cross.x, cross.y, cross.z, 1 + dot).Normalized();
         }
 
         public bool EpsilonEqual(Quaterniond q, double epsilon)
@@ -94,9 +93,16 @@ namespace Talmero.Core
                 wa = Math.Sin((1 - t) * angle) / sin;
                 wb = Math.Sin(t * angle) / sin;
             }
-            var q = new Quaterniond(wa * a.x + wb * b.x, wa * a.y + wb * b.y, wa * a.z + wb * b.z, wa * a.w + wb * b.w);
-            double length = Math.Sqrt(q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w);
-            return new Quaterniond(q.x / length, q.y / length, q.z / length, q.w / length);
+            return new Quaterniond(wa * a.x + wb * b.x, wa * a.y + wb * b.y, wa * a.z + wb * b.z, wa * a.w + wb * b.w).Normalized();
+        }
+
+        /// <summary>
+        /// This quaternion divided by its length.
+        /// </summary>
+        private Quaterniond Normalized()
+        {
+            double length = Math.Sqrt(x * x + y * y + z * z + w * w);
+            return new Quaterniond(x / length, y / length, z / length, w / length);
         }
 
         /// <summary>
@@ -140,32 +146,12 @@ namespace Talmero.Core
             Vector3d z = forward.Normalized;
             Vector3d x = Vector3d.Cross(up, z).Normalized;
             Vector3d y = Vector3d.Cross(z, x);
-            return FromAxes(x, y, z);
-        }
-
-        /// <summary>
-        /// The rotation whose matrix has the columns x, y and z (orthonormal, right-handed).
-        /// </summary>
-        private static Quaterniond FromAxes(Vector3d x, Vector3d y, Vector3d z)
-        {
-            double trace = x.x + y.y + z.z;
-            if (trace > 0)
-            {
-                double s = Math.Sqrt(trace + 1.0) * 2;
-                return new Quaterniond((y.z - z.y) / s, (z.x - x.z) / s, (x.y - y.x) / s, 0.25 * s);
-            }
-            if (x.x > y.y && x.x > z.z)
-            {
-                double s = Math.Sqrt(1.0 + x.x - y.y - z.z) * 2;
-                return new Quaterniond(0.25 * s, (y.x + x.y) / s, (z.x + x.z) / s, (y.z - z.y) / s);
-            }
-            if (y.y > z.z)
-            {
-                double s = Math.Sqrt(1.0 + y.y - x.x - z.z) * 2;
-                return new Quaterniond((y.x + x.y) / s, 0.25 * s, (z.y + y.z) / s, (z.x - x.z) / s);
-            }
-            double t = Math.Sqrt(1.0 + z.z - x.x - y.y) * 2;
-            return new Quaterniond((z.x + x.z) / t, (z.y + y.z) / t, 0.25 * t, (x.y - y.x) / t);
+            // The matrix whose columns are the axes x, y and z.
+            var axes = new Matrix4x4d(x.x, y.x, z.x, 0,
+                                      x.y, y.y, z.y, 0,
+                                      x.z, y.z, z.z, 0,
+                                      0, 0, 0, 1);
+            return axes.ExtractRotation();
         }
 
         /// <summary>
