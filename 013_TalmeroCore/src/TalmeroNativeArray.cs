@@ -124,15 +124,7 @@ namespace Talmero.Core
         /// <summary>
         /// Copies the elements into a managed array; a disposed array gives an empty one.
         /// </summary>
-        unsafe public T[] ToArray()
-        {
-            if (Disposed() || _length == 0)
-            {
-                return Array.Empty<T>();
-            }
-
-            return new Span<T>(_handle, _length).ToArray();
-        }
+        public T[] ToArray() => ToWrapper().ToArray();
 
         //nullcheck
         [MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -26,8 +26,6 @@ namespace Talmero.Core
             this.y = (int)y;
         }
 
-        public static Vector2i operator -(Vector2i a, Vector2i b) => new Vector2i(a.x - b.x, a.y - b.y);
-
         public static bool operator ==(Vector2i a, Vector2i b) => a.x == b.x && a.y == b.y;
         public static bool operator !=(Vector2i a, Vector2i b) => !(a == b);
 
