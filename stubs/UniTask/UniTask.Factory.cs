@@ -39,9 +39,12 @@ namespace Cysharp.Threading.Tasks
         public static UniTask NextFrame(PlayerLoopTiming timing = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
         {
             var source = new TaskCompletionSource();
-            if (cancellationToken.CanBeCanceled)
-                cancellationToken.Register(() => source.TrySetCanceled(cancellationToken));
-            FrameLoop.OnNextFrame(() => source.TrySetResult());
+            var registration = cancellationToken.Register(() => source.TrySetCanceled(cancellationToken));
+            FrameLoop.OnNextFrame(() =>
+            {
+                registration.Dispose();
+                source.TrySetResult();
+            });
             return new UniTask(source.Task);
         }
 

@@ -18,16 +18,7 @@ namespace Cysharp.Threading.Tasks
     {
         public UnityWebRequestException(UnityWebRequest unityWebRequest) : base(unityWebRequest.error)
         {
-            UnityWebRequest = unityWebRequest;
-            Result = unityWebRequest.result;
-            Error = unityWebRequest.error;
-            ResponseCode = unityWebRequest.responseCode;
         }
-
-        public UnityWebRequest UnityWebRequest { get; }
-        public UnityWebRequest.Result Result { get; }
-        public string Error { get; }
-        public long ResponseCode { get; }
     }
 
     public static class UnityAsyncExtensions
@@ -73,7 +64,6 @@ namespace Cysharp.Threading.Tasks
         /// </summary>
         public static UniTask.Awaiter GetAwaiter(this AsyncOperation asyncOperation)
         {
-            if (asyncOperation is UnityWebRequestAsyncOperation webOperation) return webOperation.ToUniTask().GetAwaiter();
             if (asyncOperation.isDone) return UniTask.CompletedTask.GetAwaiter();
 
             var source = new TaskCompletionSource();
