@@ -27,10 +27,15 @@ public static class Program
     public static int Main(string[] args)
     {
         SynchronizationContext.SetSynchronizationContext(FrameLoop.MainThreadContext);
+        // The [RuntimeInitializeOnLoadMethod] methods by load type, in the order the assembly lists them.
+        var loadMethods = Game.GetTypes().SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            .Select(method => (method, attribute: method.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()))
+            .Where(m => m.attribute != null)
+            .ToLookup(m => m.attribute.loadType, m => m.method);
         foreach (var loadType in new[] { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
                      RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad })
         {
-            RunLoadMethods(loadType);
+            RunLoadMethods(loadMethods, loadType);
         }
 
         // The project's Localization settings hold the program's locales: those the theme panel
@@ -42,7 +47,7 @@ public static class Program
 
         var entry = Build(typeof(AppEntryPoint), nameof(AppEntryPoint), null, 0);
         entry.gameObject.SetActive(true);
-        RunLoadMethods(RuntimeInitializeLoadType.AfterSceneLoad);
+        RunLoadMethods(loadMethods, RuntimeInitializeLoadType.AfterSceneLoad);
 
         new Thread(ReadInput) { IsBackground = true }.Start();
         KeyCode? held = null;
@@ -77,14 +82,10 @@ public static class Program
         }
     }
 
-    private static void RunLoadMethods(RuntimeInitializeLoadType loadType)
+    private static void RunLoadMethods(ILookup<RuntimeInitializeLoadType, MethodInfo> loadMethods, RuntimeInitializeLoadType loadType)
     {
-        foreach (var method in Game.GetTypes().SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)))
-        {
-            var attribute = method.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>();
-            if (attribute != null && attribute.loadType == loadType)
-                method.Invoke(null, null);
-        }
+        foreach (var method in loadMethods[loadType])
+            method.Invoke(null, null);
     }
 
     /// <summary>
