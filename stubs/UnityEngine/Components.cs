@@ -229,7 +229,8 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// A texture: holds its size, format and the bytes loaded into it.
+    /// A texture: holds its size and format; the bytes loaded into it are not kept, as nothing
+    /// draws them.
     /// </summary>
     public class Texture2D : Texture
     {
@@ -248,17 +249,16 @@ namespace UnityEngine
         public TextureFormat format { get; }
 
         /// <summary>
-        /// The bytes given to LoadImage (encoded) or LoadRawTextureData (raw pixels).
+        /// The bytes are not kept; a null array throws a NullReferenceException.
         /// </summary>
-        internal byte[] data { get; set; }
-
-        public void LoadRawTextureData(byte[] data) => this.data = (byte[])data.Clone();
+        public void LoadRawTextureData(byte[] data) => _ = data.Length;
 
         public void Apply() { }
     }
 
     /// <summary>
-    /// A volume texture: holds its size, format and the texel bytes given to it.
+    /// A volume texture: holds its size and format; the texel bytes given to it are checked, not
+    /// kept.
     /// </summary>
     public sealed class Texture3D : Texture
     {
@@ -274,43 +274,28 @@ namespace UnityEngine
         public TextureFormat format { get; }
 
         /// <summary>
-        /// False once Apply has been told to make it no longer readable.
-        /// </summary>
-        public bool isReadable { get; private set; } = true;
-
-        /// <summary>
-        /// The texels, x fastest, then y, then z.
-        /// </summary>
-        internal byte[] data { get; private set; }
-
-        /// <summary>
-        /// The data must fill the texture exactly, in elements of any type.
+        /// The data must fill the texture exactly, in elements of any type (texels x fastest,
+        /// then y, then z).
         /// </summary>
         public void SetPixelData<T>(T[] data, int mipLevel) where T : struct
         {
             if (mipLevel != 0) throw new ArgumentOutOfRangeException(nameof(mipLevel), "The texture has no mipmaps.");
-            var bytes = System.Runtime.InteropServices.MemoryMarshal.AsBytes(data.AsSpan()).ToArray();
-            if (bytes.LongLength != (long)width * height * depth * TexelSize(format))
-                throw new ArgumentException($"The data holds {bytes.LongLength} bytes; a {width}x{height}x{depth} {format} texture needs {(long)width * height * depth * TexelSize(format)}.", nameof(data));
-            this.data = bytes;
+            long length = System.Runtime.InteropServices.MemoryMarshal.AsBytes(data.AsSpan()).Length;
+            if (length != (long)width * height * depth * TexelSize(format))
+                throw new ArgumentException($"The data holds {length} bytes; a {width}x{height}x{depth} {format} texture needs {(long)width * height * depth * TexelSize(format)}.", nameof(data));
         }
 
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
-        {
-            if (makeNoLongerReadable) isReadable = false;
-        }
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
     }
 
     public static class ImageConversion
     {
         /// <summary>
-        /// Keeps the encoded bytes. The size is read from a PNG header; other images keep the
-        /// texture's size.
+        /// The size is read from a PNG header; other images keep the texture's size.
         /// </summary>
         public static bool LoadImage(this Texture2D tex, byte[] data)
         {
             if (tex == null || data == null || data.Length == 0) return false;
-            tex.data = (byte[])data.Clone();
             if (data.Length >= 24 && data[0] == 0x89 && data[1] == (byte)'P' && data[2] == (byte)'N' && data[3] == (byte)'G')
             {
                 tex.width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (see README.md): meshes, which hold their vertex data, index
-// buffer and sub-meshes and compute normals and bounds for real; the mesh filter and the
+// buffer and sub-meshes and compute normals for real; the mesh filter and the
 // renderers, which hold their mesh, materials, line positions and flags. Nothing is drawn.
 using System;
 using System.Collections.Generic;
@@ -14,10 +14,8 @@ namespace UnityEngine
         private Vector3[] _vertices = Array.Empty<Vector3>();
         private Vector3[] _normals = Array.Empty<Vector3>();
         private Color[] _colors = Array.Empty<Color>();
-        private Vector2[] _uv = Array.Empty<Vector2>();
         private int[] _indices = Array.Empty<int>();
         private SubMeshDescriptor[] _subMeshes = { new SubMeshDescriptor(0, 0) };
-        private Bounds _bounds;
 
         public IndexFormat indexFormat { get; set; } = IndexFormat.UInt16;
 
@@ -26,21 +24,15 @@ namespace UnityEngine
         public Vector3[] vertices => (Vector3[])_vertices.Clone();
 
         /// <summary>
-        /// Empty when the mesh has no normals, colours or uvs.
+        /// Empty when the mesh has no normals or colours.
         /// </summary>
         public Vector3[] normals => (Vector3[])_normals.Clone();
         public Color[] colors => (Color[])_colors.Clone();
-        public Vector2[] uv => (Vector2[])_uv.Clone();
 
         /// <summary>
         /// The indices of all sub-meshes, one after the other.
         /// </summary>
         public int[] triangles => _subMeshes.SelectMany(SubMeshIndices).ToArray();
-
-        /// <summary>
-        /// As last computed by RecalculateBounds.
-        /// </summary>
-        public Bounds bounds => _bounds;
 
         /// <summary>
         /// Setting it adds empty sub-meshes or drops the last ones.
@@ -65,14 +57,12 @@ namespace UnityEngine
             _vertices = Array.Empty<Vector3>();
             _normals = Array.Empty<Vector3>();
             _colors = Array.Empty<Color>();
-            _uv = Array.Empty<Vector2>();
             _indices = Array.Empty<int>();
             _subMeshes = new[] { new SubMeshDescriptor(0, 0) };
-            _bounds = default;
         }
 
         /// <summary>
-        /// A new vertex count drops the normals, colours and uvs, which no longer match.
+        /// A new vertex count drops the normals and colours, which no longer match.
         /// </summary>
         public void SetVertices(Vector3[] inVertices) => AssignVertices((Vector3[])(inVertices ?? Array.Empty<Vector3>()).Clone());
 
@@ -88,7 +78,6 @@ namespace UnityEngine
             {
                 _normals = Array.Empty<Vector3>();
                 _colors = Array.Empty<Color>();
-                _uv = Array.Empty<Vector2>();
             }
             _vertices = v;
         }
@@ -112,12 +101,12 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Only the first channel is held.
+        /// Checked as in the engine (channel 0 only), but not kept: nothing reads the uvs back.
         /// </summary>
         public void SetUVs(int channel, Vector2[] uvs)
         {
             if (channel != 0) throw new ArgumentOutOfRangeException(nameof(channel), "The stand-in holds uv channel 0 only.");
-            if (MatchesVertices(uvs?.Length ?? 0, "uvs")) _uv = (Vector2[])(uvs ?? Array.Empty<Vector2>()).Clone();
+            MatchesVertices(uvs?.Length ?? 0, "uvs");
         }
 
         /// <summary>
@@ -210,23 +199,9 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// The box around all vertices (empty at the origin without any).
+        /// Does nothing: the stand-in culls nothing, so the bounds are neither kept nor read.
         /// </summary>
-        public void RecalculateBounds()
-        {
-            if (_vertices.Length == 0)
-            {
-                _bounds = default;
-                return;
-            }
-            Vector3 min = _vertices[0], max = _vertices[0];
-            foreach (var v in _vertices)
-            {
-                min = new Vector3(Math.Min(min.x, v.x), Math.Min(min.y, v.y), Math.Min(min.z, v.z));
-                max = new Vector3(Math.Max(max.x, v.x), Math.Max(max.y, v.y), Math.Max(max.z, v.z));
-            }
-            _bounds = new Bounds((min + max) * 0.5f, max - min);
-        }
+        public void RecalculateBounds() { }
     }
 
     /// <summary>

@@ -47,9 +47,10 @@ namespace UnityEngine
         /// </summary>
         public static System.Threading.CancellationToken exitCancellationToken => _exit.Token;
 
-        private static readonly Dictionary<LogType, StackTraceLogType> _stackTraceLogTypes = new Dictionary<LogType, StackTraceLogType>();
-
-        public static void SetStackTraceLogType(LogType logType, StackTraceLogType stackTraceType) => _stackTraceLogTypes[logType] = stackTraceType;
+        /// <summary>
+        /// The stand-in's log does not follow the setting, so it is not kept.
+        /// </summary>
+        public static void SetStackTraceLogType(LogType logType, StackTraceLogType stackTraceType) { }
 
         /// <summary>
         /// No browser here: the address is written to the log.

@@ -102,7 +102,6 @@ namespace UnityEngine.UI
 
         [SerializeField] private Color _color = Color.white;
         [SerializeField] private Material _material;
-        private Color _crossFadeColor = Color.white;
 
         private static Material DefaultMaterial => _defaultMaterial ??= new Material { name = "Default UI Material" };
 
@@ -130,12 +129,9 @@ namespace UnityEngine.UI
 
         /// <summary>
         /// Tints the drawn colour towards the target (the colour property is unchanged). Nothing is
-        /// drawn, so the tint is just kept.
+        /// drawn, so nothing happens.
         /// </summary>
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
-        {
-            _crossFadeColor = useAlpha ? targetColor : new Color(targetColor.r, targetColor.g, targetColor.b, _crossFadeColor.a);
-        }
+        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { }
     }
 
     public abstract class MaskableGraphic : Graphic
@@ -478,30 +474,21 @@ namespace UnityEngine.UI
     }
 
     /// <summary>
-    /// The vertices and triangles a graphic is built from.
+    /// The vertices and triangles a graphic is built from. Nothing is drawn, so only the vertices
+    /// are kept (they are read back); the triangles are not.
     /// </summary>
     public class VertexHelper
     {
         private readonly List<UIVertex> _vertices = new List<UIVertex>();
-        private readonly List<int> _indices = new List<int>();
 
         public int currentVertCount => _vertices.Count;
 
-        public void Clear()
-        {
-            _vertices.Clear();
-            _indices.Clear();
-        }
+        public void Clear() => _vertices.Clear();
 
         public void AddVert(Vector3 position, Color32 color, Vector4 uv0)
             => _vertices.Add(new UIVertex { position = position, color = color, uv0 = uv0 });
 
-        public void AddTriangle(int idx0, int idx1, int idx2)
-        {
-            _indices.Add(idx0);
-            _indices.Add(idx1);
-            _indices.Add(idx2);
-        }
+        public void AddTriangle(int idx0, int idx1, int idx2) { }
 
         public void PopulateUIVertex(ref UIVertex vertex, int i) => vertex = _vertices[i];
     }
