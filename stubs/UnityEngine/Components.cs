@@ -119,8 +119,6 @@ namespace UnityEngine
             return CameraToWorldMatrix.MultiplyPoint3x4(view);
         }
 
-        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
-
         public Vector3 ScreenToViewportPoint(Vector3 position)
         {
             Rect p = PixelRect;

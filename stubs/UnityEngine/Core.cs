@@ -283,8 +283,6 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => _gameObject.GetComponent(type);
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
-        public bool TryGetComponent<T>(out T component) => _gameObject.TryGetComponent(out component);
-        public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentsInChildren<T>(includeInactive);
 
@@ -335,7 +333,7 @@ namespace UnityEngine
     {
         private static readonly List<Behaviour> _live = new List<Behaviour>();
         private static readonly List<Object> _toDestroy = new List<Object>();
-        private static readonly Dictionary<(Type, string, int), MethodInfo> _methods = new();
+        private static readonly Dictionary<(Type, string), MethodInfo> _methods = new();
 
         static Lifecycle()
         {
@@ -487,26 +485,25 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Sends the message to every live, active and enabled behaviour (OnApplicationQuit,
-        /// OnApplicationFocus).
+        /// Sends the message to every live, active and enabled behaviour (OnApplicationQuit).
         /// </summary>
-        internal static void Broadcast(string message, object argument = null)
+        internal static void Broadcast(string message)
         {
             foreach (var b in _live.ToArray())
-                if (b._onEnableCalled && !b._destroyed) Send(b, message, argument);
+                if (b._onEnableCalled && !b._destroyed) Send(b, message);
         }
 
         /// <summary>
-        /// Calls the named method, public or not, declared on the object's class or a base class;
-        /// an exception is logged.
+        /// Calls the named method without parameters, public or not, declared on the object's class
+        /// or a base class; an exception is logged.
         /// </summary>
-        internal static void Send(Object target, string message, object argument = null)
+        internal static void Send(Object target, string message)
         {
-            var method = Find(target.GetType(), message, argument == null ? 0 : 1);
+            var method = Find(target.GetType(), message);
             if (method == null) return;
             try
             {
-                method.Invoke(target, argument == null ? null : new[] { argument });
+                method.Invoke(target, null);
             }
             catch (TargetInvocationException e)
             {
@@ -514,19 +511,19 @@ namespace UnityEngine
             }
         }
 
-        private static MethodInfo Find(Type type, string name, int parameterCount)
+        private static MethodInfo Find(Type type, string name)
         {
             lock (_methods)
             {
-                if (_methods.TryGetValue((type, name, parameterCount), out var cached)) return cached;
+                if (_methods.TryGetValue((type, name), out var cached)) return cached;
                 MethodInfo found = null;
                 for (var t = type; t != null && t != typeof(Object); t = t.BaseType)
                 {
                     found = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                        .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == parameterCount && !m.IsGenericMethodDefinition);
+                        .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == 0 && !m.IsGenericMethodDefinition);
                     if (found != null) break;
                 }
-                _methods[(type, name, parameterCount)] = found;
+                _methods[(type, name)] = found;
                 return found;
             }
         }

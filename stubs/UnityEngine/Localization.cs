@@ -1,5 +1,5 @@
 // Stand-in for the Unity Localization package (see README.md): the settings hold their locales and
-// databases; no tables or assets are shipped, so lookups find nothing unless tables are added.
+// databases; no tables or assets are shipped, so lookups find nothing.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -70,20 +70,11 @@ namespace UnityEngine.Localization.Tables
     }
 
     /// <summary>
-    /// Strings by key for one locale.
+    /// Strings by key for one locale. No tables ship with the stand-in: a table has no entries.
     /// </summary>
     public class StringTable : ScriptableObject
     {
-        private readonly Dictionary<string, StringTableEntry> _entries = new Dictionary<string, StringTableEntry>();
-
-        public StringTableEntry GetEntry(string key) => key != null && _entries.TryGetValue(key, out var e) ? e : null;
-
-        public StringTableEntry AddEntry(string key, string localized)
-        {
-            var entry = new StringTableEntry(localized);
-            _entries[key] = entry;
-            return entry;
-        }
+        public StringTableEntry GetEntry(string key) => null;
     }
 }
 
@@ -139,8 +130,7 @@ namespace UnityEngine.Localization.Settings
     }
 
     /// <summary>
-    /// The string tables. None are shipped: GetTable finds nothing unless a subclass (set as
-    /// LocalizationSettings.StringDatabase) provides tables.
+    /// The string tables. None are shipped: GetTable finds nothing.
     /// </summary>
     public class LocalizedStringDatabase
     {
@@ -172,7 +162,6 @@ namespace UnityEngine.Localization.Settings
     {
         private static Locale _selected;
         private static LocalizedAssetDatabase _assetDatabase = new LocalizedAssetDatabase();
-        private static LocalizedStringDatabase _stringDatabase = new LocalizedStringDatabase();
 
         public static LocalesProvider AvailableLocales { get; } = new LocalesProvider();
 
@@ -182,11 +171,7 @@ namespace UnityEngine.Localization.Settings
             set => _assetDatabase = value;
         }
 
-        public static LocalizedStringDatabase StringDatabase
-        {
-            get => _stringDatabase;
-            set => _stringDatabase = value;
-        }
+        public static LocalizedStringDatabase StringDatabase { get; } = new LocalizedStringDatabase();
 
         /// <summary>
         /// Nothing is loaded, so initialization is complete from the start.

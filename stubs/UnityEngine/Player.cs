@@ -9,8 +9,6 @@ namespace UnityEngine
 {
     public static class Application
     {
-        private static bool _focused = true;
-
         public static bool isEditor => false;
         public static bool isPlaying => true;
 
@@ -107,17 +105,6 @@ namespace UnityEngine
             }
             Lifecycle.Broadcast("OnApplicationQuit");
             _exit.Cancel();
-        }
-
-        /// <summary>
-        /// Stand-in only: the window gains or loses focus; OnApplicationFocus(focus) is sent to the
-        /// active behaviours.
-        /// </summary>
-        public static void SimulateFocus(bool focus)
-        {
-            if (_focused == focus) return;
-            _focused = focus;
-            Lifecycle.Broadcast("OnApplicationFocus", focus);
         }
     }
 

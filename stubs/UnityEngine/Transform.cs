@@ -36,8 +36,6 @@ namespace UnityEngine
             set => SetParent(value, true);
         }
 
-        public int childCount => _children.Count;
-
         public Transform GetChild(int index) => _children[index];
 
         /// <summary>

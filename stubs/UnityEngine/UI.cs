@@ -11,8 +11,8 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
 
     /// <summary>
-    /// A list of listeners, called in the order they were added. A listener added or removed
-    /// during Invoke takes effect at the next Invoke.
+    /// A list of listeners, called in the order they were added. A listener added during Invoke
+    /// takes effect at the next Invoke.
     /// </summary>
     [Serializable]
     public abstract class UnityEventBase
@@ -24,22 +24,13 @@ namespace UnityEngine.Events
             if (listener != null) _listeners.Add(listener);
         }
 
-        protected void Remove(Delegate listener)
-        {
-            int i = _listeners.FindIndex(l => l.Equals(listener));
-            if (i >= 0) _listeners.RemoveAt(i);
-        }
-
         protected Delegate[] Listeners => _listeners.ToArray();
-
-        public void RemoveAllListeners() => _listeners.Clear();
     }
 
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
 
         public void Invoke()
         {
@@ -52,7 +43,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
 
         public void Invoke(T0 arg0)
         {
