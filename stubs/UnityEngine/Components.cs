@@ -28,9 +28,9 @@ namespace UnityEngine
         public int cullingMask { get; set; } = -1;
 
         /// <summary>
-        /// Width over height of the camera's part of the screen.
+        /// Width over height of the camera's part of the screen (0 when it has no height).
         /// </summary>
-        public float aspect => PixelRect.height > 0f ? PixelRect.width / PixelRect.height : 0f;
+        public float aspect => AspectOr(0f);
         public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
 
         /// <summary>
@@ -48,15 +48,13 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Width over height of the pixel rect.
+        /// Width over height of the pixel rect, or the fallback when it has no height (the public
+        /// aspect gives 0, the projection maths use 1).
         /// </summary>
-        private float Aspect
+        private float AspectOr(float fallback)
         {
-            get
-            {
-                Rect p = PixelRect;
-                return p.height > 0f ? p.width / p.height : 1f;
-            }
+            Rect p = PixelRect;
+            return p.height > 0f ? p.width / p.height : fallback;
         }
 
         /// <summary>
@@ -76,7 +74,7 @@ namespace UnityEngine
                 var m = new Matrix4x4();
                 if (orthographic)
                 {
-                    m.m00 = 1f / (orthographicSize * Aspect);
+                    m.m00 = 1f / (orthographicSize * AspectOr(1f));
                     m.m11 = 1f / orthographicSize;
                     m.m22 = 2f / (near - far);
                     m.m23 = (far + near) / (near - far);
@@ -85,7 +83,7 @@ namespace UnityEngine
                 else
                 {
                     float f = 1f / (float)Math.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f);
-                    m.m00 = f / Aspect;
+                    m.m00 = f / AspectOr(1f);
                     m.m11 = f;
                     m.m22 = (far + near) / (near - far);
                     m.m23 = 2f * far * near / (near - far);
@@ -115,7 +113,7 @@ namespace UnityEngine
         {
             float ndcX = position.x * 2f - 1f, ndcY = position.y * 2f - 1f;
             float halfHeight = orthographic ? orthographicSize : position.z * (float)Math.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f);
-            var view = new Vector3(ndcX * halfHeight * Aspect, ndcY * halfHeight, -position.z);
+            var view = new Vector3(ndcX * halfHeight * AspectOr(1f), ndcY * halfHeight, -position.z);
             return CameraToWorldMatrix.MultiplyPoint3x4(view);
         }
 

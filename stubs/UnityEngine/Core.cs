@@ -363,11 +363,20 @@ namespace UnityEngine
                 b._onEnableCalled = true;
                 Send(b, "OnEnable");
             }
-            else if (!shouldBeEnabled && b._onEnableCalled)
+            else if (!shouldBeEnabled)
             {
-                b._onEnableCalled = false;
-                Send(b, "OnDisable");
+                Disable(b);
             }
+        }
+
+        /// <summary>
+        /// Sends OnDisable to a behaviour that had OnEnable.
+        /// </summary>
+        private static void Disable(Behaviour b)
+        {
+            if (!b._onEnableCalled) return;
+            b._onEnableCalled = false;
+            Send(b, "OnDisable");
         }
 
         internal static void RefreshTree(GameObject go)
@@ -428,9 +437,6 @@ namespace UnityEngine
                 case GameObject go:
                     DestroyGameObject(go);
                     break;
-                case Transform:
-                    Debug.LogError("Can't destroy Transform component. Destroy the GameObject instead.");
-                    break;
                 case Component c:
                     DestroyComponent(c);
                     c._gameObject?._components.Remove(c);
@@ -445,13 +451,7 @@ namespace UnityEngine
         {
             var all = Walk(go, true).ToList();
             foreach (var c in all)
-            {
-                if (c is Behaviour b && b._onEnableCalled)
-                {
-                    b._onEnableCalled = false;
-                    Send(b, "OnDisable");
-                }
-            }
+                if (c is Behaviour b) Disable(b);
             foreach (var c in all)
                 if (c is not Transform) DestroyComponent(c);
             var t = go.transform;
@@ -473,11 +473,7 @@ namespace UnityEngine
             if (c._destroyed) return;
             if (c is Behaviour b)
             {
-                if (b._onEnableCalled)
-                {
-                    b._onEnableCalled = false;
-                    Send(b, "OnDisable");
-                }
+                Disable(b);
                 if (b._awoken) Send(b, "OnDestroy");
                 _live.Remove(b);
             }
@@ -548,19 +544,7 @@ namespace UnityEngine
                 copy.name = sourceObject.name + "(Clone)";
                 foreach (var pair in map)
                     if (pair.Value is Component c && c is not Transform) CopyFields(pair.Key, c, map);
-                if (parent != null)
-                {
-                    var t = copy.transform;
-                    if (worldPositionStays)
-                    {
-                        t.SetParent(parent, true);
-                    }
-                    else
-                    {
-                        t._parent = parent;
-                        parent._children.Add(t);
-                    }
-                }
+                copy.transform.SetParent(parent, worldPositionStays);
                 if (copy.activeInHierarchy) Lifecycle.RefreshTree(copy);
                 return map[original];
             }
@@ -685,9 +669,6 @@ namespace UnityEngine
     {
     }
 
-    /// <summary>
-    /// Assets by path. The stand-in ships none: every load finds nothing.
-    /// </summary>
     /// <summary>
     /// No assets ship with the stand-in: a load gives a blank placeholder of the asked type, named
     /// after the path (a component comes on a new game object of its own).

@@ -10,7 +10,7 @@ namespace UnityEngine
     public static class FrameLoop
     {
         private static readonly object _lock = new object();
-        private static List<Action> _nextFrame = new List<Action>();
+        private static readonly List<Action> _nextFrame = new List<Action>();
 
         /// <summary>
         /// Work posted to the main thread; RunFrame runs it.
@@ -47,11 +47,11 @@ namespace UnityEngine
         {
             Time.Advance();
             Input.Advance();
-            List<Action> due;
+            Action[] due;
             lock (_lock)
             {
-                due = _nextFrame;
-                _nextFrame = new List<Action>();
+                due = _nextFrame.ToArray();
+                _nextFrame.Clear();
             }
             foreach (var action in due)
                 Run(action);

@@ -95,14 +95,7 @@ namespace UnityEngine
                 }
             }
             isQuitting = true;
-            try
-            {
-                quitting?.Invoke();
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e);
-            }
+            FrameLoop.Run(() => quitting?.Invoke());
             Lifecycle.Broadcast("OnApplicationQuit");
             _exit.Cancel();
         }
@@ -277,6 +270,7 @@ namespace UnityEngine
                 mousePosition = _pendingMousePosition;
                 mouseScrollDelta = _pendingScroll;
                 _pendingScroll = Vector2.zero;
+                if (_pending.Count == 0) return;
 
                 var changed = new HashSet<KeyCode>();
                 var later = new List<(KeyCode, bool)>();
