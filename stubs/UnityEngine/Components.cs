@@ -28,9 +28,9 @@ namespace UnityEngine
         public int cullingMask { get; set; } = -1;
 
         /// <summary>
-        /// Width over height of the camera's part of the screen.
+        /// Width over height of the camera's part of the screen (0 when it has no height).
         /// </summary>
-        public float aspect => PixelRect.height > 0f ? PixelRect.width / PixelRect.height : 0f;
+        public float aspect => AspectOr(0f);
         public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
 
         /// <summary>
@@ -48,15 +48,13 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Width over height of the pixel rect.
+        /// Width over height of the pixel rect, or the fallback when it has no height (the public
+        /// aspect gives 0, the projection maths use 1).
         /// </summary>
-        private float Aspect
+        private float AspectOr(float fallback)
         {
-            get
-            {
-                Rect p = PixelRect;
-                return p.height > 0f ? p.width / p.height : 1f;
-            }
+            Rect p = PixelRect;
+            return p.height > 0f ? p.width / p.height : fallback;
         }
 
         /// <summary>
@@ -76,7 +74,7 @@ namespace UnityEngine
                 var m = new Matrix4x4();
                 if (orthographic)
                 {
-                    m.m00 = 1f / (orthographicSize * Aspect);
+                    m.m00 = 1f / (orthographicSize * AspectOr(1f));
                     m.m11 = 1f / orthographicSize;
                     m.m22 = 2f / (near - far);
                     m.m23 = (far + near) / (near - far);
@@ -85,7 +83,7 @@ namespace UnityEngine
                 else
                 {
                     float f = 1f / (float)Math.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f);
-                    m.m00 = f / Aspect;
+                    m.m00 = f / AspectOr(1f);
                     m.m11 = f;
                     m.m22 = (far + near) / (near - far);
                     m.m23 = 2f * far * near / (near - far);
@@ -115,11 +113,9 @@ namespace UnityEngine
         {
             float ndcX = position.x * 2f - 1f, ndcY = position.y * 2f - 1f;
             float halfHeight = orthographic ? orthographicSize : position.z * (float)Math.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f);
-            var view = new Vector3(ndcX * halfHeight * Aspect, ndcY * halfHeight, -position.z);
+            var view = new Vector3(ndcX * halfHeight * AspectOr(1f), ndcY * halfHeight, -position.z);
             return CameraToWorldMatrix.MultiplyPoint3x4(view);
         }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
 
         public Vector3 ScreenToViewportPoint(Vector3 position)
         {
@@ -229,7 +225,8 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// A texture: holds its size, format and the bytes loaded into it.
+    /// A texture: holds its size and format; the bytes loaded into it are not kept, as nothing
+    /// draws them.
     /// </summary>
     public class Texture2D : Texture
     {
@@ -248,17 +245,16 @@ namespace UnityEngine
         public TextureFormat format { get; }
 
         /// <summary>
-        /// The bytes given to LoadImage (encoded) or LoadRawTextureData (raw pixels).
+        /// The bytes are not kept; a null array throws a NullReferenceException.
         /// </summary>
-        internal byte[] data { get; set; }
-
-        public void LoadRawTextureData(byte[] data) => this.data = (byte[])data.Clone();
+        public void LoadRawTextureData(byte[] data) => _ = data.Length;
 
         public void Apply() { }
     }
 
     /// <summary>
-    /// A volume texture: holds its size, format and the texel bytes given to it.
+    /// A volume texture: holds its size and format; the texel bytes given to it are checked, not
+    /// kept.
     /// </summary>
     public sealed class Texture3D : Texture
     {
@@ -274,43 +270,28 @@ namespace UnityEngine
         public TextureFormat format { get; }
 
         /// <summary>
-        /// False once Apply has been told to make it no longer readable.
-        /// </summary>
-        public bool isReadable { get; private set; } = true;
-
-        /// <summary>
-        /// The texels, x fastest, then y, then z.
-        /// </summary>
-        internal byte[] data { get; private set; }
-
-        /// <summary>
-        /// The data must fill the texture exactly, in elements of any type.
+        /// The data must fill the texture exactly, in elements of any type (texels x fastest,
+        /// then y, then z).
         /// </summary>
         public void SetPixelData<T>(T[] data, int mipLevel) where T : struct
         {
             if (mipLevel != 0) throw new ArgumentOutOfRangeException(nameof(mipLevel), "The texture has no mipmaps.");
-            var bytes = System.Runtime.InteropServices.MemoryMarshal.AsBytes(data.AsSpan()).ToArray();
-            if (bytes.LongLength != (long)width * height * depth * TexelSize(format))
-                throw new ArgumentException($"The data holds {bytes.LongLength} bytes; a {width}x{height}x{depth} {format} texture needs {(long)width * height * depth * TexelSize(format)}.", nameof(data));
-            this.data = bytes;
+            long length = System.Runtime.InteropServices.MemoryMarshal.AsBytes(data.AsSpan()).Length;
+            if (length != (long)width * height * depth * TexelSize(format))
+                throw new ArgumentException($"The data holds {length} bytes; a {width}x{height}x{depth} {format} texture needs {(long)width * height * depth * TexelSize(format)}.", nameof(data));
         }
 
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
-        {
-            if (makeNoLongerReadable) isReadable = false;
-        }
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
     }
 
     public static class ImageConversion
     {
         /// <summary>
-        /// Keeps the encoded bytes. The size is read from a PNG header; other images keep the
-        /// texture's size.
+        /// The size is read from a PNG header; other images keep the texture's size.
         /// </summary>
         public static bool LoadImage(this Texture2D tex, byte[] data)
         {
             if (tex == null || data == null || data.Length == 0) return false;
-            tex.data = (byte[])data.Clone();
             if (data.Length >= 24 && data[0] == 0x89 && data[1] == (byte)'P' && data[2] == (byte)'N' && data[3] == (byte)'G')
             {
                 tex.width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];

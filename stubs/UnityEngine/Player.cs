@@ -9,8 +9,6 @@ namespace UnityEngine
 {
     public static class Application
     {
-        private static bool _focused = true;
-
         public static bool isEditor => false;
         public static bool isPlaying => true;
 
@@ -47,9 +45,10 @@ namespace UnityEngine
         /// </summary>
         public static System.Threading.CancellationToken exitCancellationToken => _exit.Token;
 
-        private static readonly Dictionary<LogType, StackTraceLogType> _stackTraceLogTypes = new Dictionary<LogType, StackTraceLogType>();
-
-        public static void SetStackTraceLogType(LogType logType, StackTraceLogType stackTraceType) => _stackTraceLogTypes[logType] = stackTraceType;
+        /// <summary>
+        /// The stand-in's log does not follow the setting, so it is not kept.
+        /// </summary>
+        public static void SetStackTraceLogType(LogType logType, StackTraceLogType stackTraceType) { }
 
         /// <summary>
         /// No browser here: the address is written to the log.
@@ -96,27 +95,9 @@ namespace UnityEngine
                 }
             }
             isQuitting = true;
-            try
-            {
-                quitting?.Invoke();
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e);
-            }
+            FrameLoop.Run(() => quitting?.Invoke());
             Lifecycle.Broadcast("OnApplicationQuit");
             _exit.Cancel();
-        }
-
-        /// <summary>
-        /// Stand-in only: the window gains or loses focus; OnApplicationFocus(focus) is sent to the
-        /// active behaviours.
-        /// </summary>
-        public static void SimulateFocus(bool focus)
-        {
-            if (_focused == focus) return;
-            _focused = focus;
-            Lifecycle.Broadcast("OnApplicationFocus", focus);
         }
     }
 
@@ -289,6 +270,7 @@ namespace UnityEngine
                 mousePosition = _pendingMousePosition;
                 mouseScrollDelta = _pendingScroll;
                 _pendingScroll = Vector2.zero;
+                if (_pending.Count == 0) return;
 
                 var changed = new HashSet<KeyCode>();
                 var later = new List<(KeyCode, bool)>();

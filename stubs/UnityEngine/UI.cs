@@ -11,8 +11,8 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
 
     /// <summary>
-    /// A list of listeners, called in the order they were added. A listener added or removed
-    /// during Invoke takes effect at the next Invoke.
+    /// A list of listeners, called in the order they were added. A listener added during Invoke
+    /// takes effect at the next Invoke.
     /// </summary>
     [Serializable]
     public abstract class UnityEventBase
@@ -24,22 +24,13 @@ namespace UnityEngine.Events
             if (listener != null) _listeners.Add(listener);
         }
 
-        protected void Remove(Delegate listener)
-        {
-            int i = _listeners.FindIndex(l => l.Equals(listener));
-            if (i >= 0) _listeners.RemoveAt(i);
-        }
-
         protected Delegate[] Listeners => _listeners.ToArray();
-
-        public void RemoveAllListeners() => _listeners.Clear();
     }
 
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
 
         public void Invoke()
         {
@@ -52,7 +43,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
 
         public void Invoke(T0 arg0)
         {
@@ -102,7 +92,6 @@ namespace UnityEngine.UI
 
         [SerializeField] private Color _color = Color.white;
         [SerializeField] private Material _material;
-        private Color _crossFadeColor = Color.white;
 
         private static Material DefaultMaterial => _defaultMaterial ??= new Material { name = "Default UI Material" };
 
@@ -130,12 +119,9 @@ namespace UnityEngine.UI
 
         /// <summary>
         /// Tints the drawn colour towards the target (the colour property is unchanged). Nothing is
-        /// drawn, so the tint is just kept.
+        /// drawn, so nothing happens.
         /// </summary>
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
-        {
-            _crossFadeColor = useAlpha ? targetColor : new Color(targetColor.r, targetColor.g, targetColor.b, _crossFadeColor.a);
-        }
+        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { }
     }
 
     public abstract class MaskableGraphic : Graphic
@@ -478,30 +464,21 @@ namespace UnityEngine.UI
     }
 
     /// <summary>
-    /// The vertices and triangles a graphic is built from.
+    /// The vertices and triangles a graphic is built from. Nothing is drawn, so only the vertices
+    /// are kept (they are read back); the triangles are not.
     /// </summary>
     public class VertexHelper
     {
         private readonly List<UIVertex> _vertices = new List<UIVertex>();
-        private readonly List<int> _indices = new List<int>();
 
         public int currentVertCount => _vertices.Count;
 
-        public void Clear()
-        {
-            _vertices.Clear();
-            _indices.Clear();
-        }
+        public void Clear() => _vertices.Clear();
 
         public void AddVert(Vector3 position, Color32 color, Vector4 uv0)
             => _vertices.Add(new UIVertex { position = position, color = color, uv0 = uv0 });
 
-        public void AddTriangle(int idx0, int idx1, int idx2)
-        {
-            _indices.Add(idx0);
-            _indices.Add(idx1);
-            _indices.Add(idx2);
-        }
+        public void AddTriangle(int idx0, int idx1, int idx2) { }
 
         public void PopulateUIVertex(ref UIVertex vertex, int i) => vertex = _vertices[i];
     }
