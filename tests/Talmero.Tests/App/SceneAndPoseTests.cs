@@ -3,6 +3,7 @@ using NUnit.Framework;
 using Talmero.App;
 using Talmero.Core;
 using Talmero.Render;
+using static Talmero.Tests.Vectors;
 
 namespace Talmero.Tests.App
 {
@@ -11,9 +12,6 @@ namespace Talmero.Tests.App
     /// </summary>
     public class SceneAndPoseTests
     {
-        private static void AssertClose(Vector3d actual, Vector3d expected)
-            => Assert.That(actual.Distance(expected), Is.LessThan(1e-9), $"{actual} != {expected}");
-
         [Test]
         public void SceneNodesAreFoundMovedAndParented()
         {

@@ -9,6 +9,7 @@ using Talmero.IData;
 using Talmero.Render;
 using Talmero.Tests.IData;
 using UnityEngine;
+using static Talmero.Tests.Vectors;
 
 namespace Talmero.Tests.AppRender
 {
@@ -63,9 +64,6 @@ namespace Talmero.Tests.AppRender
         /// </summary>
         protected RenderItemBase ItemOf(RenderObject node) => Root.GetComponentsInChildren<RenderItemComponent>(true)
             .Select(c => c.Item).SingleOrDefault(item => item != null && item.RenderObject == node);
-
-        protected static void AssertClose(Vector3 actual, Vector3 expected, float tolerance = 1e-4f)
-            => Assert.That(Vector3.Distance(actual, expected), Is.LessThan(tolerance), $"{actual} != {expected}");
 
         /// <summary>
         /// Two 4x4x4 slices apart in x: the half x &lt; 2 holds `low`, the other `high` (Int16).
@@ -299,7 +297,7 @@ namespace Talmero.Tests.AppRender
             Assert.That(ray.origin.z, Is.EqualTo(10 - 0.3).Within(1e-4));
             Vector3d up = TalmeroPhysics.GetScreenDirectionUp(camId, centre);
             Vector3d right = TalmeroPhysics.GetScreenDirectionRight(camId, centre);
-            Assert.That(up.Distance(new Vector3d(0, 1, 0)), Is.LessThan(1e-6));
+            AssertClose(up, new Vector3d(0, 1, 0), 1e-6);
             Assert.That(Math.Abs(right.x), Is.EqualTo(1).Within(1e-6));
 
             Input.SimulateMousePosition(new Vector2(12.7f, 30.2f));

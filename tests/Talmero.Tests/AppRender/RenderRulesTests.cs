@@ -6,6 +6,7 @@ using Talmero.Core;
 using Talmero.Render;
 using Talmero.Tests.IData;
 using UnityEngine;
+using static Talmero.Tests.Vectors;
 
 namespace Talmero.Tests.AppRender
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using NUnit.Framework;
 using Talmero.Core;
+using static Talmero.Tests.Vectors;
 
 namespace Talmero.Tests.Core
 {
@@ -10,9 +11,6 @@ namespace Talmero.Tests.Core
     /// </summary>
     public class CoreGeometryTests
     {
-        private static void AssertClose(Vector3d actual, Vector3d expected)
-            => Assert.That(actual.Distance(expected), Is.LessThan(1e-9), $"{actual} != {expected}");
-
         [Test]
         public void MatrixComposesAndInverts()
         {

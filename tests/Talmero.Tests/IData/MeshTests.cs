@@ -93,7 +93,7 @@ namespace Talmero.Tests.IData
             Assert.That(hit.id, Is.EqualTo(new FaceId(3)));
 
             var projection = new MeshProjection(mesh);
-            Assert.That(projection.Project(new Vector3d(0.3, 0.3, -2)).Distance(new Vector3d(0.3, 0.3, 0)), Is.LessThan(1e-9));
+            Vectors.AssertClose(projection.Project(new Vector3d(0.3, 0.3, -2)), new Vector3d(0.3, 0.3, 0));
             Assert.That(projection.ProjectToVertex(new Vector3d(0.9, 0.1, 0)), Is.EqualTo(new VertId(1)));
 
             var grid = Grid();
