@@ -12,24 +12,14 @@ namespace Talmero.Tests.App
     /// The case folder read by SellafenOrthoDataLoader and written by SellafenOrthoDataSaver, and the
     /// attachment and pontic mesh libraries.
     /// </summary>
-    public class CaseDataTests
+    public class CaseDataTests : TempFolderFixture
     {
-        private string _dir;
-
-        [SetUp]
-        public void SetUp()
-        {
-            _dir = Path.Combine(Path.GetTempPath(), "talmero-case-" + Guid.NewGuid());
-            Directory.CreateDirectory(_dir);
-        }
-
-        [TearDown]
-        public void TearDown() => Directory.Delete(_dir, true);
+        public CaseDataTests() : base("talmero-case-") { }
 
         [Test]
         public void CaseLoadsAndSavesItsPlans()
         {
-            var data = new SellafenOrthoDataLoader().LoadData(SampleCase.Write(_dir));
+            var data = new SellafenOrthoDataLoader().LoadData(SampleCase.Write(Dir));
             var plans = data.treatmentData.PlanList;
             Assert.That(plans.Select(p => p.name), Is.EqualTo(new[] { "Plan A", "Plan B" }));
             var step = plans[0].stageList[0].stepList[2];
@@ -41,12 +31,12 @@ namespace Talmero.Tests.App
             Assert.That(plans[0].stageList[0].meshData.teethData[new ToothId(31)].ValidFaceCount, Is.EqualTo(4));
 
             // A third plan, a copy of the first, is built by the saver and read back.
-            var copy = new SellafenOrthoDataLoader().LoadData(_dir).treatmentData.PlanList[0];
+            var copy = new SellafenOrthoDataLoader().LoadData(Dir).treatmentData.PlanList[0];
             copy.name = "Plan C";
             plans.Add(copy);
-            new SellafenOrthoDataSaver().SaveData(data, _dir);
+            new SellafenOrthoDataSaver().SaveData(data, Dir);
 
-            var saved = new SellafenOrthoDataLoader().LoadData(_dir).treatmentData.PlanList;
+            var saved = new SellafenOrthoDataLoader().LoadData(Dir).treatmentData.PlanList;
             Assert.That(saved.Select(p => p.name), Is.EqualTo(new[] { "Plan A", "Plan B", "Plan C" }));
             var savedStep = saved[2].stageList[0].stepList[2];
             var savedTooth = savedStep.infoContainers[new ToothId(11)];
@@ -61,18 +51,18 @@ namespace Talmero.Tests.App
         public void AttachmentAndPonticMeshesLoadFromTheirFolders()
         {
             Tests.IData.MeshTests.InitializeOnce();
-            Directory.CreateDirectory(Path.Combine(_dir, "attach", "mesh"));
-            Directory.CreateDirectory(Path.Combine(_dir, "pontic", "mesh"));
-            MeshWriter.WriteMesh(Tests.IData.MeshTests.Tetrahedron(), Path.Combine(_dir, "attach", "mesh", "Rect_3x2.stl"), true);
-            MeshWriter.WriteMesh(Tests.IData.MeshTests.Tetrahedron(), Path.Combine(_dir, "pontic", "mesh", "UL_1.vtm"), true);
+            Directory.CreateDirectory(Path.Combine(Dir, "attach", "mesh"));
+            Directory.CreateDirectory(Path.Combine(Dir, "pontic", "mesh"));
+            MeshWriter.WriteMesh(Tests.IData.MeshTests.Tetrahedron(), Path.Combine(Dir, "attach", "mesh", "Rect_3x2.stl"), true);
+            MeshWriter.WriteMesh(Tests.IData.MeshTests.Tetrahedron(), Path.Combine(Dir, "pontic", "mesh", "UL_1.vtm"), true);
 
-            AttachManager.Instance.SetAttachDirectory(Path.Combine(_dir, "attach"));
+            AttachManager.Instance.SetAttachDirectory(Path.Combine(Dir, "attach"));
             var attach = AttachManager.Instance.GetMesh("Rect_3x2", AttachSource.Basic);
             Assert.That(attach.ValidFaceCount, Is.EqualTo(4));
             Assert.That(AttachManager.Instance.GetMesh("Rect_3x2", AttachSource.Basic), Is.SameAs(attach));
             Assert.That(AttachManager.Instance.GetMesh("Missing", AttachSource.Basic), Is.Null);
 
-            PonticManager.Instance.SetPonticDirectory(Path.Combine(_dir, "pontic"));
+            PonticManager.Instance.SetPonticDirectory(Path.Combine(Dir, "pontic"));
             var pontic = PonticManager.Instance.GetMesh("UL_1");
             Assert.That(pontic.ValidVertexCount, Is.EqualTo(4));
             Assert.That(PonticManager.Instance.GetMesh("UL_1", newInstance: true), Is.Not.SameAs(pontic));

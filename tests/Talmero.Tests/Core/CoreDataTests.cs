@@ -10,19 +10,9 @@ namespace Talmero.Tests.Core
     /// Part 013's data jobs: typed ids and bit sets, observable collections, settings files, file
     /// utilities, tooth ids and encryption.
     /// </summary>
-    public class CoreDataTests
+    public class CoreDataTests : TempFolderFixture
     {
-        private string _dir;
-
-        [SetUp]
-        public void SetUp()
-        {
-            _dir = Path.Combine(Path.GetTempPath(), "talmero-core-" + TestContext.CurrentContext.Test.ID);
-            Directory.CreateDirectory(_dir);
-        }
-
-        [TearDown]
-        public void TearDown() => Directory.Delete(_dir, true);
+        public CoreDataTests() : base("talmero-core-") { }
 
         [Test]
         public void BitSetEnumeratesTheIdsThatAreSet()
@@ -60,11 +50,11 @@ namespace Talmero.Tests.Core
         [Test]
         public void SettingsFileIsWrittenAndReadBack()
         {
-            var setting = new InputKeySetting { directoryPath = _dir };
+            var setting = new InputKeySetting { directoryPath = Dir };
             setting.keyData = new Dictionary<string, Dictionary<string, string>> { ["View"] = new() { ["Top"] = "F1" } };
             Assert.That(setting.Write(), Is.True);
 
-            var read = new InputKeySetting { directoryPath = _dir };
+            var read = new InputKeySetting { directoryPath = Dir };
             Assert.That(read.Read(), Is.True);
             Assert.That(read.keyData["View"]["Top"], Is.EqualTo("F1"));
         }
@@ -72,16 +62,16 @@ namespace Talmero.Tests.Core
         [Test]
         public void FolderIsCopiedZippedAndHashed()
         {
-            var source = Path.Combine(_dir, "source");
+            var source = Path.Combine(Dir, "source");
             Directory.CreateDirectory(Path.Combine(source, "sub"));
             File.WriteAllText(Path.Combine(source, "sub", "a.txt"), "abc");
 
-            Assert.That(IOUtils.CopyDirectory(source, Path.Combine(_dir, "copy")), Is.EqualTo(IOResult.Success));
-            IOUtils.CreateZip(source, Path.Combine(_dir, "a.zip"));
-            IOUtils.ExtractZip(Path.Combine(_dir, "a.zip"), Path.Combine(_dir, "unzipped"));
+            Assert.That(IOUtils.CopyDirectory(source, Path.Combine(Dir, "copy")), Is.EqualTo(IOResult.Success));
+            IOUtils.CreateZip(source, Path.Combine(Dir, "a.zip"));
+            IOUtils.ExtractZip(Path.Combine(Dir, "a.zip"), Path.Combine(Dir, "unzipped"));
 
-            var file = Path.Combine(_dir, "unzipped", "sub", "a.txt");
-            Assert.That(File.ReadAllText(Path.Combine(_dir, "copy", "sub", "a.txt")), Is.EqualTo("abc"));
+            var file = Path.Combine(Dir, "unzipped", "sub", "a.txt");
+            Assert.That(File.ReadAllText(Path.Combine(Dir, "copy", "sub", "a.txt")), Is.EqualTo("abc"));
             Assert.That(IOUtils.GetFileHash(file, HashType.MD5), Is.EqualTo("900150983cd24fb0d6963f7d28e17f72"));
             Assert.That(IOUtils.GetFileHash(file, HashType.XXHash32), Is.EqualTo("852579327"));
         }

@@ -10,9 +10,9 @@ namespace Talmero.Tests.IData
     /// <summary>
     /// Part 001's mesh API over the native mesh engine: files, queries, edits and utilities.
     /// </summary>
-    public class MeshTests
+    public class MeshTests : TempFolderFixture
     {
-        private string _dir;
+        public MeshTests() : base("talmero-mesh-") { }
 
         /// <summary>
         /// Binds the native array hooks once for the whole test run, as the program does at start.
@@ -35,15 +35,7 @@ namespace Talmero.Tests.IData
             new[] { 0, 1, 4, 0, 4, 3, 1, 2, 5, 1, 5, 4 });
 
         [SetUp]
-        public void SetUp()
-        {
-            InitializeOnce();
-            _dir = Path.Combine(Path.GetTempPath(), "talmero-mesh-" + Guid.NewGuid());
-            Directory.CreateDirectory(_dir);
-        }
-
-        [TearDown]
-        public void TearDown() => Directory.Delete(_dir, true);
+        public void SetUp() => InitializeOnce();
 
         [TestCase("stl")]
         [TestCase("obj")]
@@ -52,7 +44,7 @@ namespace Talmero.Tests.IData
         public void MeshRoundTripsThroughEachFormat(string extension)
         {
             var mesh = Tetrahedron();
-            var path = Path.Combine(_dir, "mesh." + extension);
+            var path = Path.Combine(Dir, "mesh." + extension);
             Assert.That(MeshWriter.WriteMesh(mesh, path, true), Is.True);
 
             var read = MeshReader.ReadMesh(path);

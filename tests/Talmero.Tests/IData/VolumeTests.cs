@@ -11,19 +11,9 @@ namespace Talmero.Tests.IData
     /// <summary>
     /// Part 001's volume and point files: a DICOM series, NIfTI written and read back, points files.
     /// </summary>
-    public class VolumeTests
+    public class VolumeTests : TempFolderFixture
     {
-        private string _dir;
-
-        [SetUp]
-        public void SetUp()
-        {
-            _dir = Path.Combine(Path.GetTempPath(), "talmero-volume-" + Guid.NewGuid());
-            Directory.CreateDirectory(_dir);
-        }
-
-        [TearDown]
-        public void TearDown() => Directory.Delete(_dir, true);
+        public VolumeTests() : base("talmero-volume-") { }
 
         /// <summary>
         /// Two 3x2 slices of signed 16-bit voxels, 5 mm apart, written in reverse order of position.
@@ -31,7 +21,7 @@ namespace Talmero.Tests.IData
         /// </summary>
         private string WriteSeries()
         {
-            var series = Path.Combine(_dir, "series");
+            var series = Path.Combine(Dir, "series");
             Directory.CreateDirectory(series);
             WriteSlice(Path.Combine(series, "a.dcm"), 5.0, 1);
             WriteSlice(Path.Combine(series, "b.dcm"), 0.0, 0);
@@ -90,7 +80,7 @@ namespace Talmero.Tests.IData
         public void NiftiVolumeIsWrittenAndReadBack()
         {
             using var volume = VolumeReader.ReadVolume(WriteSeries());
-            var path = Path.Combine(_dir, "volume.nii.gz");
+            var path = Path.Combine(Dir, "volume.nii.gz");
             VolumeWriter.WriteVolume(path, volume);
 
             using var read = VolumeReader.ReadVolume(path);
@@ -103,7 +93,7 @@ namespace Talmero.Tests.IData
         [Test]
         public void PointsFileIsWrittenAndReadBack()
         {
-            var path = Path.Combine(_dir, "points.txt");
+            var path = Path.Combine(Dir, "points.txt");
             var points = new List<Vector3d> { new(1, 2, 3), new(-4.5, 0, 6.25) };
             PointsWrite.Write(path, points);
             File.AppendAllText(path, "not a point\n");
