@@ -66,6 +66,19 @@ namespace Talmero.Tests.AppRender
             .Select(c => c.Item).SingleOrDefault(item => item != null && item.RenderObject == node);
 
         /// <summary>
+        /// A mesh node "tooth" showing the given scene mesh (the tetrahedron if none), a frame
+        /// later: the node, its item and the item's Unity mesh.
+        /// </summary>
+        protected (MeshRenderObject node, MeshRenderItem item, Mesh mesh) MeshItem(IMesh scene = null)
+        {
+            var node = Handler.AddNode<MeshRenderObject>("tooth");
+            node.SetMesh(scene ?? MeshTests.Tetrahedron());
+            Frames.Step();
+            var item = (MeshRenderItem)ItemOf(node);
+            return (node, item, item.GetComponent<MeshFilter>().sharedMesh);
+        }
+
+        /// <summary>
         /// Two 4x4x4 slices apart in x: the half x &lt; 2 holds `low`, the other `high` (Int16).
         /// </summary>
         protected sealed class SplitVolume : IVolume
@@ -146,13 +159,8 @@ namespace Talmero.Tests.AppRender
         [Test]
         public void MeshItemCarriesTheSceneMeshVerticesAndFaces()
         {
-            var node = Handler.AddNode<MeshRenderObject>("tooth");
             var scene = MeshTests.Tetrahedron();
-            node.SetMesh(scene);
-            Frames.Step();
-
-            var item = (MeshRenderItem)ItemOf(node);
-            var mesh = item.GetComponent<MeshFilter>().sharedMesh;
+            var (node, item, mesh) = MeshItem(scene);
             Assert.That(item.MeshCollider.sharedMesh, Is.SameAs(mesh));
             MeshAPI.ExtractMeshData(scene, out Vector3d[] vertices, out Vector3i[] faces);
             Vector3[] corners = mesh.vertices;

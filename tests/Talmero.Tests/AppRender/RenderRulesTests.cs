@@ -16,26 +16,12 @@ namespace Talmero.Tests.AppRender
     /// </summary>
     public class RenderRulesTests : RenderSceneFixture
     {
-        private (MeshRenderObject node, MeshRenderItem item, Mesh mesh) TetrahedronItem()
-        {
-            var node = Handler.AddNode<MeshRenderObject>("tooth");
-            node.SetMesh(MeshTests.Tetrahedron());
-            Frames.Step();
-            var item = (MeshRenderItem)ItemOf(node);
-            return (node, item, item.GetComponent<MeshFilter>().sharedMesh);
-        }
-
         [Test]
         public void UnityTrianglesMapBackToTheLiveSceneFaces()
         {
-            var node = Handler.AddNode<MeshRenderObject>("tooth");
             var scene = MeshTests.Tetrahedron();
             scene.RemoveFace(new FaceId(1), true);
-            node.SetMesh(scene);
-            Frames.Step();
-
-            var item = (MeshRenderItem)ItemOf(node);
-            var mesh = item.GetComponent<MeshFilter>().sharedMesh;
+            var (_, item, mesh) = MeshItem(scene);
             // Three live faces of four: render triangles 0, 1, 2 are faces 0, 2, 3.
             Assert.That(mesh.triangles, Has.Length.EqualTo(9));
             Assert.That(mesh.vertexCount, Is.EqualTo(9));
@@ -47,7 +33,7 @@ namespace Talmero.Tests.AppRender
         [Test]
         public void MeshLayoutFollowsShadingAndColours()
         {
-            var (node, _, mesh) = TetrahedronItem();
+            var (node, _, mesh) = MeshItem();
             // At first each face has its own corners, with the engine's normals.
             Assert.That((mesh.vertexCount, mesh.normals.Length), Is.EqualTo((12, 12)));
 
