@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using Newtonsoft.Json.Linq;
 using Talmero.Core;
 using Talmero.IData;
@@ -50,6 +51,18 @@ namespace Talmero.Tests
             File.WriteAllText(Path.Combine(dir, "TreatmentData.json"),
                 new JObject { ["AS_treatment_original_teeth_data"] = baseTeethData, ["AS_treatment_plan_container"] = plans }.ToString());
             return dir;
+        }
+
+        /// <summary>
+        /// Writes the case folder at dir and zips it to the case file (a .wk), replacing any file
+        /// there; returns the case file.
+        /// </summary>
+        public static string WriteFile(string dir, string caseFile)
+        {
+            Write(dir);
+            File.Delete(caseFile);
+            ZipFile.CreateFromDirectory(dir, caseFile);
+            return caseFile;
         }
 
         /// <summary>

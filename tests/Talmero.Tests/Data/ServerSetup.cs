@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using NUnit.Framework;
@@ -58,9 +57,8 @@ namespace Talmero.Tests.Data
                 ["patient"] = new JObject { ["organizationId"] = "org1", ["id"] = "pt1", ["chartNumber"] = "C-7", ["name"] = "Lee", ["gender"] = "M", ["birthDate"] = "1985-02-03" },
                 ["files"] = new JArray(new JObject { ["id"] = "f1", ["fileType"] = StringTable.GetString31() }),
             });
-            var caseDir = SampleCase.Write(Path.Combine(Root, "case"));
             Directory.CreateDirectory(Path.GetDirectoryName(PmsWorkingFile));
-            ZipFile.CreateFromDirectory(caseDir, PmsWorkingFile);
+            SampleCase.WriteFile(Path.Combine(Root, "case"), PmsWorkingFile);
             Directory.CreateDirectory(Path.Combine(Data, "oms", "files", "f1"));
             File.Copy(PmsWorkingFile, Path.Combine(Data, "oms", "files", "f1", "case.wk"));
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using Cysharp.Threading.Tasks;
@@ -32,8 +31,7 @@ namespace Talmero.Tests.Logic
             if (_done) return;
             _done = true;
             var root = Directory.CreateTempSubdirectory("talmero-program").FullName;
-            var caseFile = Path.Combine(root, "case.wk");
-            ZipFile.CreateFromDirectory(SampleCase.Write(Path.Combine(root, "case")), caseFile);
+            var caseFile = SampleCase.WriteFile(Path.Combine(root, "case"), Path.Combine(root, "case.wk"));
             MeshWriter.WriteMesh(IData.MeshTests.Tetrahedron(), Path.Combine(Directory.CreateDirectory(Path.Combine(root, StringTables.LazyStringTable.GetLiteral15(), "mesh")).FullName, "Rect_3x2.stl"), true);
 
             // The servers the program would ask first answer from an empty folder here.

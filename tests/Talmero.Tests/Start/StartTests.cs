@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using NUnit.Framework;
@@ -19,11 +18,7 @@ namespace Talmero.Tests.Start
         private static string WriteCase()
         {
             var dir = Directory.CreateTempSubdirectory("talmero-case").FullName;
-            SampleCase.Write(Path.Combine(dir, "case"));
-            var file = TestContext.Parameters.Get("caseFile", Path.Combine(dir, "case.wk"));
-            File.Delete(file);
-            ZipFile.CreateFromDirectory(Path.Combine(dir, "case"), file);
-            return file;
+            return SampleCase.WriteFile(Path.Combine(dir, "case"), TestContext.Parameters.Get("caseFile", Path.Combine(dir, "case.wk")));
         }
 
         private static (int exitCode, string output) RunPlayer(string arguments, string waitFor)
