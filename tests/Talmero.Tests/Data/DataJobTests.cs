@@ -31,9 +31,9 @@ namespace Talmero.Tests.Data
             using var setup = new ServerSetup(Pms);
 
             Assert.That(setup.Import().Data.treatmentData.PlanCount, Is.EqualTo(2));
-            Assert.That(ServerSetup.Plans.Plans.Count, Is.EqualTo(2));
-            Assert.That(ServerSetup.Plans.PatientSerialText.Text, Is.EqualTo("S-1"));
-            Assert.That(ServerSetup.Plans.PatientNameText.Text, Does.StartWith("Kim"));
+            Assert.That(Logic.ProgramSetup.Plans.Plans.Count, Is.EqualTo(2));
+            Assert.That(Logic.ProgramSetup.Plans.PatientSerialText.Text, Is.EqualTo("S-1"));
+            Assert.That(Logic.ProgramSetup.Plans.PatientNameText.Text, Does.StartWith("Kim"));
             Assert.That(setup.Servers.Requests, Has.Some.EqualTo("POST /iam/members/login -> 200"));
         }
 
@@ -43,8 +43,8 @@ namespace Talmero.Tests.Data
             using var setup = new ServerSetup(Oms);
 
             Assert.That(setup.Import().Data.treatmentData.PlanCount, Is.EqualTo(2));
-            Assert.That(ServerSetup.Plans.PatientSerialText.Text, Is.EqualTo("C-7"));
-            Assert.That(ServerSetup.Plans.PatientNameText.Text, Does.StartWith("Lee"));
+            Assert.That(Logic.ProgramSetup.Plans.PatientSerialText.Text, Is.EqualTo("C-7"));
+            Assert.That(Logic.ProgramSetup.Plans.PatientNameText.Text, Does.StartWith("Lee"));
             Assert.That(setup.Servers.Requests, Has.Some.EqualTo("POST /token/exchange -> 200"));
             Assert.That(SingletonBase<AppData>.Instance.GetOmsLoginInfo().exchangeCode, Is.Null);
         }
@@ -55,9 +55,9 @@ namespace Talmero.Tests.Data
             using var setup = new ServerSetup(Pms, accessTokenSeconds: 1);
             setup.Import();
             // The plan being edited: a copy of the first plan, edited and accepted.
-            ServerSetup.Invoke(PlanCommand.CreateItemSelect(ServerSetup.Plans.Plans[0]));
-            ServerSetup.Invoke(ServerSetup.Plans.DeletePlanButton.ButtonClickedCommand());
-            ServerSetup.Invoke(ServerSetup.Plans.SharePlanButton.ButtonClickedCommand());
+            ServerSetup.Invoke(PlanCommand.CreateItemSelect(Logic.ProgramSetup.Plans.Plans[0]));
+            ServerSetup.Invoke(Logic.ProgramSetup.Plans.DeletePlanButton.ButtonClickedCommand());
+            ServerSetup.Invoke(Logic.ProgramSetup.Plans.SharePlanButton.ButtonClickedCommand());
             // A large scan in the case folder makes the saved case take two parts.
             var scan = new byte[21 << 20];
             new Random(1).NextBytes(scan);

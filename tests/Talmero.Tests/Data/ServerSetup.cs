@@ -25,7 +25,7 @@ namespace Talmero.Tests.Data
     {
         public const string Email = "doctor@clinic.test", Password = "secret", ExchangeCode = "code-1";
 
-        public readonly string Root, Data, Base;
+        public readonly string Root, Data;
         public readonly LocalServers Servers;
         private readonly string _reopen;
 
@@ -63,10 +63,9 @@ namespace Talmero.Tests.Data
             File.Copy(PmsWorkingFile, Path.Combine(Data, "oms", "files", "f1", "case.wk"));
 
             Servers = Logic.ProgramSetup.StartServers(Data);
-            Base = Servers.App.Urls.First();
 
             // AppEntryPoint: the settings, networking, the API managers' config and sign-in.
-            ApiSettings.InitializeConfig($"talmero://open?serverBase={Base}&mock=false&beta=false&targetFile=&{settings}");
+            ApiSettings.InitializeConfig($"talmero://open?serverBase={Servers.App.Urls.First()}&mock=false&beta=false&targetFile=&{settings}");
             TalmeroNetworking.SetNetworking(new TalmeroUnityNetworking());
             SingletonBase<TalmeroPMSApiManager>.Instance.InjectAPIConfigFunc(SingletonBase<AppData>.Instance.GetPmsApiConfig);
             SingletonBase<TalmeroPMSApiManager>.Instance.InjectLoginInfoFunc(SingletonBase<AppData>.Instance.GetPmsLoginInfo);
@@ -76,10 +75,10 @@ namespace Talmero.Tests.Data
             (pms.email, pms.password, pms.accessToken, pms.refreshToken) = (ApiSettings.GetMockEmail(), ApiSettings.GetMockPassword(), null, null);
             var oms = SingletonBase<AppData>.Instance.GetOmsLoginInfo();
             (oms.exchangeCode, oms.accessToken, oms.refreshToken) = (ApiSettings.GetEmbeddedExchangeCode(), null, null);
+            // Fresh handlers for each setup: some keep state between commands (the update's
+            // check and download, the plan edit), which a test before may have left behind.
             CommandHandlerRegistry.RegisterDefaultCommandHandlers();
         }
-
-        public static TreatmentPlanListViewModel Plans => SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentPlanListViewModel>();
 
         /// <summary>
         /// The import the start runs (FlagCommand).
@@ -87,7 +86,7 @@ namespace Talmero.Tests.Data
         public OrthoSession Import()
         {
             Invoke(new FlagCommand(true));
-            return SingletonBase<OrthoSessionManager>.Instance.GetFirst();
+            return Logic.ProgramSetup.Session;
         }
 
         /// <summary>
@@ -114,7 +113,7 @@ namespace Talmero.Tests.Data
             while (!sessions.IsEmpty)
             {
                 var session = sessions.GetFirst();
-                foreach (var plan in session.Data.treatmentData.PlanList) Plans.RemovePlan(plan);
+                foreach (var plan in session.Data.treatmentData.PlanList) Logic.ProgramSetup.Plans.RemovePlan(plan);
                 sessions.RemoveSession(session);
             }
         }
