@@ -17,8 +17,6 @@ namespace Talmero.Tests.Logic
         [OneTimeSetUp]
         public void Import() => ProgramSetup.Run();
 
-        private static ViewOptionsViewModel Options => SingletonBase<ViewModelManager>.Instance.GetViewModel<ViewOptionsViewModel>();
-
         [Test]
         public void APlanCopyIsEditedAcceptedAndDeleted()
         {
@@ -43,25 +41,21 @@ namespace Talmero.Tests.Logic
             var tooth = copy.FindSelectedRow().StepInfo.infoContainers[new ToothId(21)];
             var before = tooth.translation;
             ProgramSetup.Session.Display.AddToothSelection(new ToothId(21));
-            ProgramSetup.Invoke(Options.MovementSettings.TranslationXNumeric.ValueChangeCommand(1.5f));
+            ProgramSetup.Invoke(ProgramSetup.Options.MovementSettings.TranslationXNumeric.ValueChangeCommand(1.5f));
             Assert.That(tooth.translation, Is.Not.EqualTo(before));
             Assert.That(plans.Plans[0].FindSelectedRow().StepInfo.infoContainers[new ToothId(21)].translation, Is.EqualTo(before));
             // A turn the other way reads back in the field's range.
-            ProgramSetup.Invoke(Options.MovementSettings.RotationZNumeric.ValueChangeCommand(-12f));
-            Assert.That(Options.MovementSettings.RotationZNumeric.ValueFloat, Is.EqualTo(-12).Within(1e-3));
+            ProgramSetup.Invoke(ProgramSetup.Options.MovementSettings.RotationZNumeric.ValueChangeCommand(-12f));
+            Assert.That(ProgramSetup.Options.MovementSettings.RotationZNumeric.ValueFloat, Is.EqualTo(-12).Within(1e-3));
 
             // Plan A has no attachment step: the copy gets one to place attachments on.
-            ProgramSetup.Click(Options.SecondViewToggle);
+            ProgramSetup.Click(ProgramSetup.Options.SecondViewToggle);
             Assert.That(ProgramSetup.Session.Display.Mode, Is.EqualTo(ToothSelector.SelectMode.Attach));
-            ProgramSetup.Invoke(new AttachEditCommand(new AttachAddInfo
-            {
-                toothId = new ToothId(31), attachSource = AttachSource.Basic, attachName = "Rect_3x2",
-                localPosition = Vector3d.Zero, localRotation = Quaterniond.Identity, localScale = Vector3d.One,
-            }));
+            ProgramSetup.AddAttachment(new ToothId(31), AttachSource.Basic, Vector3d.Zero);
             Assert.That(TreatmentPlanHelper.FindAttachStep(copy.FindSelectedRow().StepInfo.Staging.stepList).infoContainers[new ToothId(31)].attachInfos, Has.Count.EqualTo(1));
 
             ProgramSetup.Click(plans.SharePlanButton);
-            Assert.That(Options.Visible, Is.False);
+            Assert.That(ProgramSetup.Options.Visible, Is.False);
             Assert.That(plans.Plans, Has.Count.EqualTo(3));
 
             // Deleting the copy asks first; the first button deletes.
@@ -80,7 +74,7 @@ namespace Talmero.Tests.Logic
             var selection = ProgramSetup.Session.Display;
 
             // Movements: hold the translation modifier and tap an arrow.
-            ProgramSetup.Click(Options.FirstViewToggle);
+            ProgramSetup.Click(ProgramSetup.Options.FirstViewToggle);
             var tooth = copy.FindSelectedRow().StepInfo.infoContainers[new ToothId(21)];
             var before = tooth.translation;
             selection.AddToothSelection(new ToothId(21));
@@ -95,19 +89,15 @@ namespace Talmero.Tests.Logic
 
             // Attachments (shown): arm the first type and place it where a ray from the front
             // meets tooth 31's mesh, as a click there does.
-            var header = SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentViewModel>();
+            var header = ProgramSetup.Header;
             if (!header.AttachmentToggle.IsOn) ProgramSetup.Click(header.AttachmentToggle);
-            ProgramSetup.Click(Options.SecondViewToggle);
-            var list = Options.AttachmentSettings;
+            ProgramSetup.Click(ProgramSetup.Options.SecondViewToggle);
+            var list = ProgramSetup.Options.AttachmentSettings;
             ProgramSetup.Click(list.AttachmentItems[0].SelectToggle);
             var attachStep = TreatmentPlanHelper.FindAttachStep(copy.FindSelectedRow().StepInfo.Staging.stepList);
             var hitTooth = selection.CurrentModel.CreateTooth(new ToothId(31));
             Assert.That(TalmeroPhysics.Raycast(hitTooth, new Ray3d(new Vector3d(1, -19, 10), new Vector3d(0, 0, -1)), out MeshRaycastInfo hit), Is.True);
-            ProgramSetup.Invoke(new AttachEditCommand(new AttachAddInfo
-            {
-                toothId = new ToothId(31), attachSource = list.AttachmentItems[0].AttachSource, attachName = "Rect_3x2",
-                localPosition = hit.hit, localRotation = Quaterniond.Identity, localScale = Vector3d.One,
-            }));
+            ProgramSetup.AddAttachment(new ToothId(31), list.AttachmentItems[0].AttachSource, hit.hit);
             var placed = attachStep.infoContainers[new ToothId(31)].attachInfos.Single();
 
             // Select it, make it 5 wide through its size field, then delete it.
@@ -129,7 +119,7 @@ namespace Talmero.Tests.Logic
             ProgramSetup.Invoke(PlanCommand.CreateItemSelect(ProgramSetup.Plans.Plans[0]));
             var gaps = SingletonBase<ViewModelManager>.Instance.GetViewModel<InterproximalGapViewModel>();
 
-            ProgramSetup.Click(Options.ThirdViewToggle);
+            ProgramSetup.Click(ProgramSetup.Options.ThirdViewToggle);
             Assert.That(gaps.Visible, Is.True);
             Assert.That(gaps.GapLabels, Is.Not.Empty);
 
@@ -144,15 +134,15 @@ namespace Talmero.Tests.Logic
             var plans = ProgramSetup.Plans;
             ProgramSetup.Invoke(PlanCommand.CreateItemSelect(plans.Plans[1]));
             ProgramSetup.Click(plans.DeletePlanButton);
-            var header = SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentViewModel>();
+            var header = ProgramSetup.Header;
             if (!header.AttachmentToggle.IsOn) ProgramSetup.Click(header.AttachmentToggle);
-            ProgramSetup.Click(Options.SecondViewToggle);
-            var list = Options.AttachmentSettings;
+            ProgramSetup.Click(ProgramSetup.Options.SecondViewToggle);
+            var list = ProgramSetup.Options.AttachmentSettings;
             var selection = ProgramSetup.Session.Display;
             var attachments = TreatmentPlanHelper.FindAttachStep(plans.GetActivePlan().FindSelectedRow().StepInfo.Staging.stepList).infoContainers[new ToothId(31)];
 
             // Add one, make it 5 wide, then shift it out by 1.
-            ProgramSetup.Invoke(new AttachEditCommand(new AttachAddInfo { toothId = new ToothId(31), attachSource = list.AttachmentItems[0].AttachSource, attachName = "Rect_3x2", localRotation = Quaterniond.Identity, localScale = Vector3d.One }));
+            ProgramSetup.AddAttachment(new ToothId(31), list.AttachmentItems[0].AttachSource, Vector3d.Zero);
             var placed = attachments.attachInfos.Single();
             selection.AddAttachment(selection.CurrentModel.AttachmentList.Single(a => a.AttachmentRecord == placed));
             ProgramSetup.Invoke(list.FirstRangeNumeric.ValueChangeCommand(5f));

@@ -21,11 +21,7 @@ namespace Talmero.Tests.Logic
             ProgramSetup.Invoke(PlanCommand.CreateItemSelect(plan));
             var attachStep = TreatmentPlanHelper.FindAttachStep(plan.FindSelectedRow().StepInfo.Staging.stepList);
             var tooth = attachStep.infoContainers[new ToothId(31)];
-            ProgramSetup.Invoke(new AttachEditCommand(new AttachAddInfo
-            {
-                toothId = new ToothId(31), attachSource = AttachSource.Basic, attachName = "Rect_3x2",
-                localPosition = new Vector3d(0, 1, 0), localRotation = Quaterniond.Identity, localScale = Vector3d.One,
-            }));
+            ProgramSetup.AddAttachment(new ToothId(31), AttachSource.Basic, new Vector3d(0, 1, 0));
             var added = tooth.attachInfos.Single();
 
             var selection = ProgramSetup.Session.Display;

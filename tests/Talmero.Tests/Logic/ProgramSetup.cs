@@ -26,6 +26,10 @@ namespace Talmero.Tests.Logic
 
         public static TreatmentPlanListViewModel Plans => SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentPlanListViewModel>();
 
+        public static TreatmentViewModel Header => SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentViewModel>();
+
+        public static ViewOptionsViewModel Options => SingletonBase<ViewModelManager>.Instance.GetViewModel<ViewOptionsViewModel>();
+
         public static void Run()
         {
             if (_done) return;
@@ -86,6 +90,16 @@ namespace Talmero.Tests.Logic
             }, maxFrames);
             return answered;
         }
+
+        /// <summary>
+        /// Places a "Rect_3x2" attachment of the given source on the tooth at the local position,
+        /// unturned and at scale 1.
+        /// </summary>
+        public static void AddAttachment(ToothId tooth, AttachSource source, Vector3d position) => Invoke(new AttachEditCommand(new AttachAddInfo
+        {
+            toothId = tooth, attachSource = source, attachName = "Rect_3x2",
+            localPosition = position, localRotation = Quaterniond.Identity, localScale = Vector3d.One,
+        }));
 
         /// <summary>
         /// What a click on the control's view sends.

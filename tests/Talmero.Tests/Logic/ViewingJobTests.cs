@@ -16,8 +16,6 @@ namespace Talmero.Tests.Logic
         [OneTimeSetUp]
         public void Import() => ProgramSetup.Run();
 
-        private static TreatmentViewModel Header => SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentViewModel>();
-
         private static void Press(KeyCode key)
         {
             Input.SimulateKeyDown(key);
@@ -86,11 +84,11 @@ namespace Talmero.Tests.Logic
         [Test]
         public void TheSettingsPanelAndTheAboutDialogOpen()
         {
-            ProgramSetup.Click(Header.SpareButton);
-            Assert.That(Header.PanelOpenToggle.IsOn, Is.True);
+            ProgramSetup.Click(ProgramSetup.Header.SpareButton);
+            Assert.That(ProgramSetup.Header.PanelOpenToggle.IsOn, Is.True);
 
-            ProgramSetup.Click(Header.OpenPanelButton);
-            Assert.That(Header.PanelOpenToggle.IsOn, Is.False);
+            ProgramSetup.Click(ProgramSetup.Header.OpenPanelButton);
+            Assert.That(ProgramSetup.Header.PanelOpenToggle.IsOn, Is.False);
             Assert.That(SingletonBase<ViewModelManager>.Instance.GetViewModel<MessageDialogVM>().Visible, Is.True);
         }
 
@@ -98,10 +96,10 @@ namespace Talmero.Tests.Logic
         public void JawTogglesAndFunctionKeysShowAndHideTheJaws()
         {
             ProgramSetup.Click(ProgramSetup.Plans.Plans[0].PlanHeader.AutoPlayToggle);
-            ProgramSetup.Click(Header.FrontViewButton);
+            ProgramSetup.Click(ProgramSetup.Header.FrontViewButton);
             Assert.That(ProgramSetup.Session.Context.CurrentModelType, Is.EqualTo(ModelType.Both));
 
-            ProgramSetup.Click(Header.ModelTypeOneToggle);
+            ProgramSetup.Click(ProgramSetup.Header.ModelTypeOneToggle);
             Assert.That(ProgramSetup.Session.Context.CurrentModelType, Is.EqualTo(ModelType.Lower));
 
             // F1 is the upper jaw's key.
@@ -121,21 +119,21 @@ namespace Talmero.Tests.Logic
             ProgramSetup.Invoke(PlanCommand.CreateItemSelect(ProgramSetup.Plans.Plans[0]));
             var slot = ProgramSetup.Session.Context.GetSlot(0);
 
-            ProgramSetup.Click(Header.AttachmentToggle);
-            Assert.That(slot.CurrentView.HasFlag(ViewType.Attach), Is.EqualTo(Header.AttachmentToggle.IsOn));
+            ProgramSetup.Click(ProgramSetup.Header.AttachmentToggle);
+            Assert.That(slot.CurrentView.HasFlag(ViewType.Attach), Is.EqualTo(ProgramSetup.Header.AttachmentToggle.IsOn));
 
             // Occlusion colours measure each shown tooth against its neighbours and keep the result.
-            ProgramSetup.Click(Header.OcclusionToggle);
+            ProgramSetup.Click(ProgramSetup.Header.OcclusionToggle);
             Assert.That(slot.CurrentView.HasFlag(ViewType.Collision), Is.True);
             Assert.That(slot.stepInfo.infoContainers.Values.All(t => t.occlusionDistCache?.Count > 0), Is.True);
-            ProgramSetup.Click(Header.OcclusionToggle);
+            ProgramSetup.Click(ProgramSetup.Header.OcclusionToggle);
 
-            ProgramSetup.Invoke(Header.ItemDropdown.SelectCommand(Header.ItemDropdown.DropdownItems[2]));
+            ProgramSetup.Invoke(ProgramSetup.Header.ItemDropdown.SelectCommand(ProgramSetup.Header.ItemDropdown.DropdownItems[2]));
             Assert.That(slot.CurrentView & ~(ViewType.Attach | ViewType.Pontic | ViewType.IPR), Is.EqualTo(ViewType.Tooth));
 
-            ProgramSetup.Click(Header.DisplayModeToggle);
+            ProgramSetup.Click(ProgramSetup.Header.DisplayModeToggle);
             Assert.That(ProgramSetup.Plans.PlanHeaders[0].ScreenMode, Is.EqualTo(SimulationViewModel.ScreenType.MultiView));
-            ProgramSetup.Click(Header.DisplayModeToggle);
+            ProgramSetup.Click(ProgramSetup.Header.DisplayModeToggle);
             Assert.That(ProgramSetup.Plans.PlanHeaders[0].ScreenMode, Is.EqualTo(SimulationViewModel.ScreenType.SingleView));
         }
 
