@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using Cysharp.Threading.Tasks;
@@ -27,13 +26,16 @@ namespace Talmero.Tests.Logic
 
         public static TreatmentPlanListViewModel Plans => SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentPlanListViewModel>();
 
+        public static TreatmentViewModel Header => SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentViewModel>();
+
+        public static ViewOptionsViewModel Options => SingletonBase<ViewModelManager>.Instance.GetViewModel<ViewOptionsViewModel>();
+
         public static void Run()
         {
             if (_done) return;
             _done = true;
             var root = Directory.CreateTempSubdirectory("talmero-program").FullName;
-            var caseFile = Path.Combine(root, "case.wk");
-            ZipFile.CreateFromDirectory(SampleCase.Write(Path.Combine(root, "case")), caseFile);
+            var caseFile = SampleCase.WriteFile(Path.Combine(root, "case"), Path.Combine(root, "case.wk"));
             MeshWriter.WriteMesh(IData.MeshTests.Tetrahedron(), Path.Combine(Directory.CreateDirectory(Path.Combine(root, StringTables.LazyStringTable.GetLiteral15(), "mesh")).FullName, "Rect_3x2.stl"), true);
 
             // The servers the program would ask first answer from an empty folder here.
@@ -88,6 +90,16 @@ namespace Talmero.Tests.Logic
             }, maxFrames);
             return answered;
         }
+
+        /// <summary>
+        /// Places a "Rect_3x2" attachment of the given source on the tooth at the local position,
+        /// unturned and at scale 1.
+        /// </summary>
+        public static void AddAttachment(ToothId tooth, AttachSource source, Vector3d position) => Invoke(new AttachEditCommand(new AttachAddInfo
+        {
+            toothId = tooth, attachSource = source, attachName = "Rect_3x2",
+            localPosition = position, localRotation = Quaterniond.Identity, localScale = Vector3d.One,
+        }));
 
         /// <summary>
         /// What a click on the control's view sends.
