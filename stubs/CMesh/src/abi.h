@@ -94,8 +94,6 @@ struct CMeshExtractionDataType { NativeArray<Vec3d> vertices; NativeArray<Vec3i>
 template <class V, class F> struct CMeshGenerationData { ArrayView<V> vertices; ArrayView<F> faces; };
 struct CShellSetting { float innerGap, thickness, innerCellSize, outerCellSize; int cellSizeAuto, smoothCount; float smoothRate, chamferSize; int shellMode; };
 struct CUnionBlockoutSetting { Vec3d searchDir; int smoothIteration; double smoothFactor; int smoothExpandRing; int maxRetry; double retryOffset; };
-struct CRemeshSetting { char unused; };   // empty C# struct (size 1), only ever passed by ref
-struct CBaseSetting { Plane3d plane; double offsetDist, smoothFactor; int smoothIter; double smoothDist; };
 struct CWaterTightDentalModelResult { void* resultMesh; NativeArray<int> dividedFaceFlags; };
 struct CRaycastHit { double hitDistance; Vec3d hitPoint; int hitFaceIndex; Vec3d hitBarycentric; Vec3d hitNormal; int hitBackFace; };
 struct CMeshRenderingData { ArrayView<Vec3f> vertices, normals; ArrayView<Vec3i> faces; ArrayView<int> fMapMtoR, fMapRtoM; };
@@ -113,7 +111,7 @@ struct CFindDentalModelTrimlineOptions {
 static_assert(sizeof(ArrayView<int>) == 16 && sizeof(VectorArray<int>) == 32, "array layout");
 static_assert(sizeof(CRaycastHit) == 96 && sizeof(MeshTrianglePoint) == 56 && sizeof(MeshFacePoint) == 32, "struct layout");
 static_assert(sizeof(CFlipEdgeInfo) == 32 && sizeof(CSplitEdgeInfo) == 40 && sizeof(CCollapseEdgeInfo) == 40 && sizeof(CDivideFaceInfo) == 32, "edit info layout");
-static_assert(sizeof(CUnionBlockoutSetting) == 56 && sizeof(CBaseSetting) == 64 && sizeof(CFindDentalModelTrimlineOptions) == 96, "setting layout");
+static_assert(sizeof(CUnionBlockoutSetting) == 56 && sizeof(CFindDentalModelTrimlineOptions) == 96, "setting layout");
 
 // ---- logging (levels as the C# logger reads them: 0 error, 1 warning, 2 info) ----
 void cmLog(int level, const char* fmt, ...);

@@ -5,7 +5,8 @@
 // stateful geodesic-path, deformation, engrave-text and brushing objects. Each export says what it
 // returns. They never fail: a new mesh is a deep copy of the input, int results are the success
 // code 0 that the C# callers check for, arrays and lists are valid and empty, positions are left
-// unchanged, and the objects store what is set and hand it back (or a copy of their mesh).
+// unchanged, and the objects store what is set and hand it back (or a copy of their mesh); the
+// deformation object keeps nothing.
 #include "mesh.h"
 
 #include <memory>
@@ -21,20 +22,14 @@ static void note(const char* what) { cmLog(1, "CMesh stand-in: %s is a plain sta
 CM_API CMeshWithResult Talmero_GenerateShell(void* mesh, CShellSetting*, ProgressCallback cb) { note("GenerateShell"); done(cb); return {copyOf(mesh), 0}; }
 // Plain stand-in: returns a deep copy of the input; no thickening.
 CM_API void* Talmero_GenerateThick(void* mesh, float, float, int, ProgressCallback cb) { note("GenerateThick"); done(cb); return copyOf(mesh); }
-// Plain stand-in: returns {deep copy of the input, 0}; no base is added.
-CM_API CMeshWithResult Talmero_GenerateBase(void* mesh, CBaseSetting*, ProgressCallback cb) { note("GenerateBase"); done(cb); return {copyOf(mesh), 0}; }
 // Plain stand-in: returns 0 (success) and leaves the mesh unchanged.
 CM_API int Talmero_MeshClean(void*, ProgressCallback cb) { note("MeshClean"); done(cb); return 0; }
 // Plain stand-in: returns {deep copy of the first mesh, 0}; the blockout is not united.
 CM_API CMeshWithResult Talmero_MeshUnionWithBlockout(void* mesh, void*, CUnionBlockoutSetting*, ProgressCallback cb) { note("MeshUnionWithBlockout"); done(cb); return {copyOf(mesh), 0}; }
-// Plain stand-in: returns 0 (success) and leaves the mesh unchanged.
-CM_API int Talmero_MeshRemesh(void*, CRemeshSetting*, ProgressCallback cb) { note("MeshRemesh"); done(cb); return 0; }
 // Plain stand-in: leaves the positions unchanged.
 CM_API void Talmero_MeshRelax(void*, int, double, ProgressCallback cb) { note("MeshRelax"); done(cb); }
 // Plain stand-in: leaves the positions unchanged.
 CM_API void Talmero_MeshRelaxWithFixed(void*, int, double, ArrayView<int>, ProgressCallback cb) { note("MeshRelaxWithFixed"); done(cb); }
-// Plain stand-in: leaves the positions unchanged.
-CM_API void Talmero_MeshRelaxWithTarget(void*, int, double, ArrayView<int>, ProgressCallback cb) { note("MeshRelaxWithTarget"); done(cb); }
 // Plain stand-in: returns 0 (success); no hole is filled.
 CM_API int Talmero_HoleFillWithHEdge(void*, int, int, int, ProgressCallback cb) { note("HoleFillWithHEdge"); done(cb); return 0; }
 // Plain stand-in: returns 0 (success); no hole is filled.
@@ -164,19 +159,14 @@ CM_API void* Talmero_CMeshGeodesicPath_GetInsideCuttingMesh(void* h, int) { retu
 CM_API void* Talmero_CMeshGeodesicPath_GetOutsideCuttingMesh(void* h, int) { return G(h) ? new Mesh(*G(h)->mesh) : nullptr; }
 
 // ============================================================ deformation object
-struct Deformation {
-    void* mesh;   // never dereferenced: the stand-in does not move vertices
-    std::vector<int> control;
-    std::vector<Vec3d> moves, positions;
-    bool ignoreDegenerate = false;
-};
+struct Deformation {};   // holds nothing: the stand-in never moves a vertex, so nothing set is read
 static Deformation* D(void* h) { return static_cast<Deformation*>(h); }
 
-// Plain stand-in object: stores what is set and never moves a vertex.
+// Plain stand-in object: keeps nothing that is set and never moves a vertex.
 CM_API void* Talmero_CreateCMeshDeformation(void* mesh) {
     if (!mesh) return nullptr;
     note("CMeshDeformation");
-    return new Deformation{mesh, {}, {}, {}, false};
+    return new Deformation();
 }
 // Plain stand-in: frees the object.
 CM_API void Talmero_DestroyCMeshDeformation(void* h) { delete D(h); }
@@ -192,28 +182,16 @@ CM_API bool Talmero_CMeshDeformation_UpdateVerticesF(void* h, ArrayView<Vec3f>) 
 CM_API bool Talmero_CMeshDeformation_UpdateVerticesD(void* h, ArrayView<Vec3d>) { return D(h) != nullptr; }
 // Plain stand-in: nothing to reset (positions were never changed).
 CM_API void Talmero_CMeshDeformation_ResetPosition(void*) {}
-// Plain stand-in: stores the indices; returns true.
-CM_API bool Talmero_CMeshDeformation_SetControlVertexIndex(void* h, ArrayView<int> v) {
-    if (!D(h)) return false;
-    D(h)->control.assign(v.handle, v.handle + viewCount(v));
-    return true;
-}
-// Plain stand-in: stores the moves; returns true.
-CM_API bool Talmero_CMeshDeformation_SetControlVertexMove(void* h, ArrayView<Vec3d> v) {
-    if (!D(h)) return false;
-    D(h)->moves.assign(v.handle, v.handle + viewCount(v));
-    return true;
-}
-// Plain stand-in: stores the positions; returns true.
-CM_API bool Talmero_CMeshDeformation_SetControlVertexPosition(void* h, ArrayView<Vec3d> v) {
-    if (!D(h)) return false;
-    D(h)->positions.assign(v.handle, v.handle + viewCount(v));
-    return true;
-}
+// Plain stand-in: ignores the indices; returns true.
+CM_API bool Talmero_CMeshDeformation_SetControlVertexIndex(void* h, ArrayView<int>) { return D(h) != nullptr; }
+// Plain stand-in: ignores the moves; returns true.
+CM_API bool Talmero_CMeshDeformation_SetControlVertexMove(void* h, ArrayView<Vec3d>) { return D(h) != nullptr; }
+// Plain stand-in: ignores the positions; returns true.
+CM_API bool Talmero_CMeshDeformation_SetControlVertexPosition(void* h, ArrayView<Vec3d>) { return D(h) != nullptr; }
 // Plain stand-in: returns false (no degenerate faces reported).
 CM_API bool Talmero_CMeshDeformation_HasDegenerateFaces(void*) { return false; }
-// Plain stand-in: stores the flag.
-CM_API void Talmero_CMeshDeformation_SetIgnoreDegenerateFaces(void* h, int ignore) { if (D(h)) D(h)->ignoreDegenerate = ignore != 0; }
+// Plain stand-in: ignores the flag.
+CM_API void Talmero_CMeshDeformation_SetIgnoreDegenerateFaces(void*, int) {}
 
 // ============================================================ engrave-text object
 struct EngraveText {
