@@ -12,8 +12,6 @@
 #include <mutex>
 #include <string>
 
-static Mesh* M(void* p) { return static_cast<Mesh*>(p); }
-
 // ============================================================ allocator hooks
 void* cmAlloc(size_t count, size_t size) { return (count && size) ? std::calloc(count, size) : nullptr; }
 void cmFree(void* p) { std::free(p); }
@@ -66,29 +64,24 @@ CM_API void Talmero_SetLogging(int enable) {
 }
 
 // ============================================================ creation, copy, extraction
-static std::vector<Vec3d> toPoints(const ArrayView<Vec3d>& a) { return std::vector<Vec3d>(a.handle, a.handle + viewCount(a)); }
-static std::vector<Vec3d> toPoints(const ArrayView<Vec3f>& a) {
-    std::vector<Vec3d> r;
+// R built from each element's x, y, z (Vec3f points, Vec3i triangles).
+template <class R, class T> static std::vector<R> fromXYZ(const ArrayView<T>& a) {
+    std::vector<R> r;
     for (int i = 0; i < viewCount(a); ++i) r.push_back({a.handle[i].x, a.handle[i].y, a.handle[i].z});
     return r;
 }
-template <class T> static std::vector<Vec3d> flatPoints(const ArrayView<T>& a) {
-    std::vector<Vec3d> r;
-    for (int i = 0; i + 2 < viewCount(a); i += 3) r.push_back({(double)a.handle[i], (double)a.handle[i + 1], (double)a.handle[i + 2]});
-    return r;
-}
-static std::vector<Vec3d> toPoints(const ArrayView<double>& a) { return flatPoints(a); }
-static std::vector<Vec3d> toPoints(const ArrayView<float>& a) { return flatPoints(a); }
-static std::vector<Idx3> toTris(const ArrayView<Vec3i>& a) {
-    std::vector<Idx3> r;
-    for (int i = 0; i < viewCount(a); ++i) r.push_back({a.handle[i].x, a.handle[i].y, a.handle[i].z});
-    return r;
-}
-static std::vector<Idx3> toTris(const ArrayView<int>& a) {
-    std::vector<Idx3> r;
+// R built from each run of three values (flat coordinate or index arrays; a partial run is dropped).
+template <class R, class T> static std::vector<R> fromFlat(const ArrayView<T>& a) {
+    std::vector<R> r;
     for (int i = 0; i + 2 < viewCount(a); i += 3) r.push_back({a.handle[i], a.handle[i + 1], a.handle[i + 2]});
     return r;
 }
+static std::vector<Vec3d> toPoints(const ArrayView<Vec3d>& a) { return std::vector<Vec3d>(a.handle, a.handle + viewCount(a)); }
+static std::vector<Vec3d> toPoints(const ArrayView<Vec3f>& a) { return fromXYZ<Vec3d>(a); }
+static std::vector<Vec3d> toPoints(const ArrayView<double>& a) { return fromFlat<Vec3d>(a); }
+static std::vector<Vec3d> toPoints(const ArrayView<float>& a) { return fromFlat<Vec3d>(a); }
+static std::vector<Idx3> toTris(const ArrayView<Vec3i>& a) { return fromXYZ<Idx3>(a); }
+static std::vector<Idx3> toTris(const ArrayView<int>& a) { return fromFlat<Idx3>(a); }
 template <class V, class F> static void* createFrom(const CMeshGenerationData<V, F>& d) {
     return Mesh::build(toPoints(d.vertices), toTris(d.faces));
 }
@@ -174,8 +167,7 @@ CM_API bool Talmero_WriteOBJ(void* mesh, const char* path, int overwrite) { retu
 CM_API CMeshInfo Talmero_MeshInfo(void* mesh) {
     Mesh* m = M(mesh);
     if (!m) return {};
-    return {m->rawV(), m->rawE(), m->rawF(), m->nV, m->nE, m->nF, m->isClosed() ? 1 : 0,
-            (m->rawV() == m->nV && m->rawE() == m->nE && m->rawF() == m->nF) ? 1 : 0};
+    return {m->rawV(), m->rawE(), m->rawF(), m->nV, m->nE, m->nF, m->isClosed() ? 1 : 0, m->isCompact() ? 1 : 0};
 }
 CM_API MeshSimpleInfo Talmero_MeshInfoSimple(void* mesh) {
     Mesh* m = M(mesh);
@@ -256,7 +248,7 @@ CM_API bool Talmero_IsBoundaryFace(void* mesh, int fid) {
     for (int h : m->fHe[fid]) if (m->heFace[h ^ 1] < 0) return true;
     return false;
 }
-CM_API bool Talmero_IsCompact(void* mesh) { return Talmero_MeshInfo(mesh).isCompact != 0; }
+CM_API bool Talmero_IsCompact(void* mesh) { return M(mesh) && M(mesh)->isCompact(); }
 CM_API int Talmero_RawVertexCount(void* mesh) { return M(mesh) ? M(mesh)->rawV() : 0; }
 CM_API int Talmero_RawEdgeCount(void* mesh) { return M(mesh) ? M(mesh)->rawE() : 0; }
 CM_API int Talmero_RawFaceCount(void* mesh) { return M(mesh) ? M(mesh)->rawF() : 0; }
@@ -290,18 +282,14 @@ CM_API int Talmero_ClosestVertex(void* mesh, Vec3d point) { return M(mesh) ? M(m
 
 // Nearest hit at or beyond the origin (front or back face) within maxDist along the normalised
 // direction; hit_info is written only on a hit.
-CM_API bool Talmero_Raycast(void* mesh, Ray3d ray, CRaycastHit* hit, double maxDist) {
+static bool raycast(void* mesh, Ray3d ray, CRaycastHit* hit, double maxDist, bool bruteForce) {
     CRaycastHit h{};
-    if (!M(mesh) || !M(mesh)->raycast(ray, maxDist, false, h)) return false;
+    if (!M(mesh) || !M(mesh)->raycast(ray, maxDist, bruteForce, h)) return false;
     if (hit) *hit = h;
     return true;
 }
-CM_API bool Talmero_RaycastBruteForce(void* mesh, Ray3d ray, CRaycastHit* hit, double maxDist) {
-    CRaycastHit h{};
-    if (!M(mesh) || !M(mesh)->raycast(ray, maxDist, true, h)) return false;
-    if (hit) *hit = h;
-    return true;
-}
+CM_API bool Talmero_Raycast(void* mesh, Ray3d ray, CRaycastHit* hit, double maxDist) { return raycast(mesh, ray, hit, maxDist, false); }
+CM_API bool Talmero_RaycastBruteForce(void* mesh, Ray3d ray, CRaycastHit* hit, double maxDist) { return raycast(mesh, ray, hit, maxDist, true); }
 
 // Render buffers, sized by the caller from MeshSimpleInfo (001 RenderingMeshType):
 //   0 SharedVertexMesh        vertices[rawVertexCount], faces[validFaceCount] with vertex ids

@@ -12,7 +12,6 @@
 #include <memory>
 #include <string>
 
-static Mesh* M(void* p) { return static_cast<Mesh*>(p); }
 static void* copyOf(void* mesh) { return M(mesh) ? new Mesh(*M(mesh)) : new Mesh(); }
 static void done(ProgressCallback cb) { if (cb) cb(1.0f); }
 static void note(const char* what) { cmLog(1, "CMesh stand-in: %s is a plain stand-in", what); }

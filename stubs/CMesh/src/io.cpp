@@ -67,6 +67,11 @@ bool toDouble(const std::string& s, double& v) {
     return e && e != s.c_str();
 }
 
+// Fans the polygon c[0..n) into triangles (c[0], c[k], c[k+1]), each corner offset by base.
+template <class T> void fanPolygon(const T* c, size_t n, int base, std::vector<Idx3>& tris) {
+    for (size_t k = 1; k + 1 < n; ++k) tris.push_back({base + (int)c[0], base + (int)c[k], base + (int)c[k + 1]});
+}
+
 // Collects corners, merging identical positions (used for STL, which stores corners per face).
 struct CornerMerger {
     std::vector<Vec3d> pts;
@@ -162,7 +167,7 @@ Mesh* readOBJ(const std::string& path) {
                 if (i == 0) return nullptr;
                 poly.push_back(i > 0 ? (int)(i - 1) : (int)pts.size() + (int)i);
             }
-            for (size_t k = 1; k + 1 < poly.size(); ++k) tris.push_back({poly[0], poly[k], poly[k + 1]});
+            fanPolygon(poly.data(), poly.size(), 0, tris);
         }
     }
     return Mesh::build(pts, tris);
@@ -270,7 +275,7 @@ Mesh* readPLY(const std::string& path) {
                 }
             }
             if (isVertex) pts.push_back(p);
-            for (size_t k = 1; k + 1 < poly.size(); ++k) tris.push_back({poly[0], poly[k], poly[k + 1]});
+            fanPolygon(poly.data(), poly.size(), 0, tris);
         }
     }
     return Mesh::build(pts, tris);
@@ -338,8 +343,7 @@ bool readVTP(const std::string& path, std::vector<Vec3d>& pts, std::vector<Idx3>
         size_t start = 0;
         for (double o : offs) {
             size_t stop = std::min((size_t)o, conn.size());
-            for (size_t k = start + 1; k + 1 < stop; ++k)
-                tris.push_back({base + (int)conn[start], base + (int)conn[k], base + (int)conn[k + 1]});
+            fanPolygon(conn.data() + start, stop > start ? stop - start : 0, base, tris);
             start = stop;
         }
     }

@@ -81,6 +81,7 @@ public:
     bool isBoundaryEdge(int e) const { return validE(e) && (heFace[2 * e] < 0 || heFace[2 * e + 1] < 0); }
     bool isBoundaryVertex(int v) const;
     bool isClosed() const;
+    bool isCompact() const { return rawV() == nV && rawE() == nE && rawF() == nF; }   // no deleted slots
 
     // geometry
     Vec3d facePoint(int f, int k) const { return pos[heOrg[fHe[f][k]]]; }
@@ -131,6 +132,9 @@ private:
     mutable std::shared_ptr<const Bvh> bvh_;
     mutable int bvhTime_ = -1;
 };
+
+// The mesh behind an opaque handle of the exports.
+inline Mesh* M(void* p) { return static_cast<Mesh*>(p); }
 
 // Closest point on triangle (a,b,c) to p, with barycentric weights of a,b,c.
 Vec3d closestPointOnTriangle(Vec3d p, Vec3d a, Vec3d b, Vec3d c, Vec3d& bary);

@@ -82,16 +82,19 @@ Vec3d Mesh::faceNormal(int f) const {
     return normalized(cross(b - a, c - a));
 }
 
+// Angle at corner p of the triangle (p, a, b): the weight of a face normal at a vertex.
+static double cornerAngle(Vec3d p, Vec3d a, Vec3d b) {
+    Vec3d e1 = normalized(a - p), e2 = normalized(b - p);
+    return std::acos(std::max(-1.0, std::min(1.0, dot(e1, e2))));
+}
+
 Vec3d Mesh::vertexNormal(int v) const {   // angle-weighted mean of the face normals around v
     if (!validV(v)) return {0, 0, 0};
     Vec3d n{0, 0, 0};
     for (int h : vOut[v]) {
         int f = heFace[h];
         if (f < 0) continue;
-        Vec3d e1 = normalized(pos[heOrg[h ^ 1]] - pos[v]);
-        Vec3d e2 = normalized(pos[heOrg[facePrev(h)]] - pos[v]);
-        double ang = std::acos(std::max(-1.0, std::min(1.0, dot(e1, e2))));
-        n = n + faceNormal(f) * ang;
+        n = n + faceNormal(f) * cornerAngle(pos[v], pos[heOrg[h ^ 1]], pos[heOrg[facePrev(h)]]);
     }
     return normalized(n);
 }
@@ -102,10 +105,8 @@ std::vector<Vec3d> Mesh::vertexNormals() const {
         if (!fAlive[f]) continue;
         Vec3d fn = faceNormal(f);
         for (int k = 0; k < 3; ++k) {
-            Vec3d p = facePoint(f, k);
-            Vec3d e1 = normalized(facePoint(f, (k + 1) % 3) - p), e2 = normalized(facePoint(f, (k + 2) % 3) - p);
             int v = heOrg[fHe[f][k]];
-            n[v] = n[v] + fn * std::acos(std::max(-1.0, std::min(1.0, dot(e1, e2))));
+            n[v] = n[v] + fn * cornerAngle(facePoint(f, k), facePoint(f, (k + 1) % 3), facePoint(f, (k + 2) % 3));
         }
     }
     for (Vec3d& x : n) x = normalized(x);
