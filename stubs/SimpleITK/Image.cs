@@ -141,28 +141,16 @@ namespace itk.simple
     public static class SimpleITK
     {
         /// <summary>
-        /// A new image with each voxel converted to the pixel type; values out of its range wrap as
-        /// a plain numeric cast does.
+        /// A new image with a copy of the voxels. Only a cast to the image's own pixel type is
+        /// served (the only one the project asks for); any other pixel type throws
+        /// NotSupportedException.
         /// </summary>
         public static Image Cast(Image image, PixelIDValueEnum pixelID)
         {
+            if (pixelID != image.PixelID)
+                throw new NotSupportedException($"The SimpleITK stand-in casts only to the image's own pixel type ({image.PixelID}), not to {pixelID}.");
             var voxels = Image.Allocate(pixelID, image.VoxelCount);
-            if (pixelID == image.PixelID)
-            {
-                Array.Copy(image.Voxels, voxels, image.VoxelCount);
-                return new Image((uint[])image.Size.Clone(), image.Spacing, image.Origin, image.Direction, pixelID, voxels);
-            }
-            for (int i = 0; i < image.VoxelCount; i++)
-            {
-                double value = Convert.ToDouble(image.Voxels.GetValue(i));
-                voxels.SetValue(pixelID switch
-                {
-                    PixelIDValueEnum.sitkUInt8 => (object)(byte)value,
-                    PixelIDValueEnum.sitkInt16 => (short)value,
-                    PixelIDValueEnum.sitkUInt16 => (ushort)value,
-                    _ => (float)value,
-                }, i);
-            }
+            Array.Copy(image.Voxels, voxels, image.VoxelCount);
             return new Image((uint[])image.Size.Clone(), image.Spacing, image.Origin, image.Direction, pixelID, voxels);
         }
     }
