@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Talmero.Core;
 
@@ -50,9 +51,9 @@ namespace Talmero.IData
                     continue;
                 }
 
-                // TryParse uses the current culture, so on a machine whose decimal separator is a
-                // comma, "1.5" may fail to parse and the line is skipped.
-                if (double.TryParse(words[0], out double x) && double.TryParse(words[1], out double y) && double.TryParse(words[2], out double z))
+                // Values are parsed with the invariant culture, as PointsWrite writes them, so the
+                // decimal separator is always a period regardless of the current culture.
+                if (double.TryParse(words[0], NumberStyles.Float, CultureInfo.InvariantCulture, out double x) && double.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double y) && double.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double z))
                 {
                     points.Add(new Vector3d(x, y, z));
                 }

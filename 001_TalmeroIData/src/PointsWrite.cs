@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Talmero.Core;
 
@@ -13,8 +14,8 @@ namespace Talmero.IData
         /// Writes the specified collection of 3D points to the provided <see
         /// cref="StreamWriter"/>.
         /// </summary>
-        /// <remarks>The method writes each point as a line of the form 'x y z' using the
-        /// formatting provided by <see cref="double"/> ToString(). If <paramref name="points"/> is null, the
+        /// <remarks>The method writes each point as a line of the form 'x y z' using invariant-culture
+        /// <see cref="double"/> formatting. If <paramref name="points"/> is null, the
         /// method returns without writing anything.</remarks>
         /// <param name="writer">The stream writer to which the points will be written. Must not be null.</param>
         /// <param name="points">The collection of 3D points to write. If null, no data is written.</param>
@@ -29,10 +30,9 @@ namespace Talmero.IData
 
             foreach (var p in points)
             {
-                // Each value uses the default double formatting of the current culture. Files
-                // written under a comma-decimal culture can contain commas, which the reader
-                // treats as delimiters.
-                writer.WriteLine($"{p.x} {p.y} {p.z}");
+                // Each value uses the invariant culture, so the decimal separator is always a
+                // period regardless of the current culture.
+                writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", p.x, p.y, p.z));
             }
         }
 
