@@ -28,9 +28,9 @@ namespace Talmero.CMesh
                 throw new ArgumentException("Path cannot be null or empty.", nameof(path));
             }
 
-            // A bare file name yields an empty directory name, which Directory.Exists rejects, so
-            // such paths throw here.
-            if (!Directory.Exists(Path.GetDirectoryName(path)))
+            // A bare file name yields an empty directory name, meaning the current directory.
+            string directory = Path.GetDirectoryName(path);
+            if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
             {
                 throw new DirectoryNotFoundException("parent directory not exist");
             }
