@@ -184,7 +184,7 @@ namespace Talmero.Render
             // The lookup uses the exact runtime type, as subscriptions are stored by exact type.
             if (_nodeSubscriptions.TryGetValue(nodeType, out var subscriptions))
             {
-                foreach (var subscription in subscriptions)
+                foreach (var subscription in subscriptions.ToArray())
                 {
                     // DynamicInvoke is needed because the list stores delegates of many generic
                     // types. The arguments are built for each subscriber by reflection, so each
