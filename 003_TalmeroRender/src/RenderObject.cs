@@ -366,6 +366,12 @@ public abstract class RenderObject
             if (index != -1)
                 Handler.rootList[index] = this;
         }
+        else
+        {
+            int childIndex = _parent._children.IndexOf(emptyObject);
+            if (childIndex != -1)
+                _parent._children[childIndex] = this;
+        }
 
         _children.AddRange(emptyObject._children);
         emptyObject._children.Clear();
@@ -585,7 +591,7 @@ public abstract class RenderObject
     /// </summary>
     public void SetMaterial(MaterialObject material)
     {
-        var orig = FindMaterial(material);
+        var orig = material == null ? null : FindMaterial(material);
         if (orig == null)
         {
             if (_materials.Count != 0)
@@ -931,7 +937,7 @@ public abstract class RenderObject
         if (space == Space.World)
         {
             // Convert world translation to local space
-            LocalPosition += Quaterniond.Inverse(GetWorldRotation()) * translation;
+            SetWorldPosition(GetWorldPosition() + translation);
         }
         else
         {
