@@ -133,9 +133,9 @@ namespace Talmero.App.Render
             else if (e.Action == CollectionChangeType.Add)
             {
                 bool needRebuild = false;
-                // A single inserted item whose index falls inside the current positions shifts the
+                // Inserted items whose index falls inside the current positions shift the
                 // later points, so the whole list is copied again.
-                if (e.NewItems.Count == 1 )
+                if (e.NewItems.Count >= 1 )
                 {
                     foreach (int index in e.Indices)
                     {
