@@ -123,6 +123,9 @@ namespace Talmero.App.Render
 
         private void OnDestroy()
         {
+            MaterialHandler.Instance.OnMaterialCreated -= OnMaterialCreated;
+            MaterialHandler.Instance.OnMaterialDestroyed -= OnMaterialDestroyed;
+
             // Binders are cleared before the cache so owned instances are destroyed and callbacks
             // dropped.
             _defaultMaterial.Clear();
