@@ -167,7 +167,6 @@ namespace Talmero.App.Render
                 var parentTransform = (parentItem == null
                     ? this.RenderManager.transform
                     : parentItem.Transform);
-                this._gameObject.transform.SetParent(parentTransform, false);
                 try
                 {
                     _gameObject.transform.SetParent(parentTransform, false);
