@@ -321,12 +321,13 @@ namespace Talmero.App
 			{
 				return;
 			}
-			// The manager's gameObject is destroyed, but the dictionary entry for the handler
-			// stays.
+			// The manager's gameObject is destroyed and the dictionary entry for the handler
+			// is removed.
 			if (_linkedRenderManagers.TryGetValue(args.Renderer, out var renderManager) == true)
 			{
 				renderManager.UnlinkHandler();
 				UnityEngine.Object.Destroy(renderManager.gameObject);
+				_linkedRenderManagers.Remove(args.Renderer);
 			}
 			else
 			{
