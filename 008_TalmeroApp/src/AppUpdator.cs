@@ -145,7 +145,19 @@ namespace Talmero.App
             // Only an exact version match counts as up to date; a server version older than the
             // running one still reports an update. For example, "1.2.0" and "1.2" parse to
             // different Versions, so they do not count as a match.
-            if (UpToDate())
+            bool upToDate;
+            try
+            {
+                upToDate = UpToDate();
+            }
+            catch (Exception ex)
+            {
+                TalmeroDebug.LogError("[AppUpdator] Failed to compare versions: " + ex.Message);
+                await TalmeroTask.SwitchToMainThread();
+                return UpdateCheckResult.Failed;
+            }
+
+            if (upToDate)
             {
                 CleanupDownloadCache();
                 await TalmeroTask.SwitchToMainThread();
