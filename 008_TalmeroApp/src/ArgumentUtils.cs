@@ -1,6 +1,7 @@
 using System;
 using Talmero.Core;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace Talmero.App
@@ -229,8 +230,8 @@ namespace Talmero.App
                     if (t.IsEnum)
                         return (T)Enum.Parse(t, value, true);
 
-                    if (t == typeof(int)) return (T)(object)int.Parse(value);
-                    if (t == typeof(float)) return (T)(object)float.Parse(value);
+                    if (t == typeof(int)) return (T)(object)int.Parse(value, CultureInfo.InvariantCulture);
+                    if (t == typeof(float)) return (T)(object)float.Parse(value, CultureInfo.InvariantCulture);
                     if (t == typeof(bool))
                     {
                         if (value == "1")
@@ -240,11 +241,11 @@ namespace Talmero.App
 
                         return (T)(object)bool.Parse(value);
                     }
-                    if (t == typeof(double)) return (T)(object)double.Parse(value);
+                    if (t == typeof(double)) return (T)(object)double.Parse(value, CultureInfo.InvariantCulture);
                     if (t == typeof(string)) return (T)(object)value;
                     if (t == typeof(DateTime)) return (T)(object)DateTime.Parse(value);
 
-                    return (T)Convert.ChangeType(value, t);
+                    return (T)Convert.ChangeType(value, t, CultureInfo.InvariantCulture);
                 }
                 catch
                 {
