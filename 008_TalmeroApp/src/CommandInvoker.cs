@@ -263,8 +263,11 @@ namespace Talmero.App
             // 캐시된 단일 호출 → object 반환
             var resultObj = await exec(handlerObj, command);
 
-            // A null result fails this check whenever TResult is a reference type, so a handler
-            // that returns null ends in the InvalidCastException below.
+            // A null result is passed through when TResult can hold null. Otherwise it fails this
+            // check and ends in the InvalidCastException below.
+            if (resultObj == null && default(TResult) == null)
+                return default;
+
             if (resultObj is TResult typed)
                 return typed;
 
