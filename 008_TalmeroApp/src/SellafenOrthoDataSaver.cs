@@ -100,16 +100,11 @@ namespace Talmero.App
                 }
 
                 // When the original JSON already has an object at this plan index, that object is
-                // copied unchanged. Name, memo, viewer, create time and stages from the in-memory
-                // plan are not written for such indices; only plans beyond the original count are
-                // built from PlanList.
-                if (originPlanObject != null)
-                {
-                    outputArray.Add(originPlanObject.DeepClone());
-                    continue;
-                }
-
-                JObject planObject = new JObject();
+                // cloned so keys this saver does not know about are kept. Name, memo, viewer,
+                // create time and stages from the in-memory plan are then written over it.
+                JObject planObject = originPlanObject != null
+                    ? originPlanObject.DeepClone() as JObject
+                    : new JObject();
                 // Key spellings such as "treatemnt_plan_name" are written exactly as the stored
                 // format uses them, and reading code matches them by these exact strings.
                 planObject["treatemnt_plan_name"] = JToken.FromObject(plan.name ?? string.Empty);
