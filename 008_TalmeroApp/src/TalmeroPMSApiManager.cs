@@ -747,8 +747,8 @@ namespace Talmero.App
                 var sufSize = progress == null ? null :
                     new Progress<float>(p =>
                     {
-                        float prevPartUploadProgress = (float)part_id / filePartDatas.Count;
-                        progress.Report(prevPartUploadProgress + p / filePartDatas.Count * (1f / filePartDatas.Count));
+                        float prevPartUploadProgress = (float)(part_id - 1) / filePartDatas.Count;
+                        progress.Report(prevPartUploadProgress + p * (1f / filePartDatas.Count));
                     });
 
                 // Request PUT data to presigned URL.
