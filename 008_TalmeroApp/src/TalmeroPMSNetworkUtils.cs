@@ -310,7 +310,7 @@ namespace Talmero.App
 				// DateTimeOffset.Parse throws FormatException on malformed text in both branches;
 				// no fallback is attempted.
 				var localOff = DateTimeOffset.Parse(utcString);
-				return localOff.LocalDateTime;
+				return localOff.DateTime;
 			}
 		}
 	}
