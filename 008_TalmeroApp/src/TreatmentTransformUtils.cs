@@ -75,7 +75,7 @@ public static class TreatmentTransformUtils
 
     /// <summary>
     /// Imported matrices are read with centre distance 0, the stored convention; ExportMatrix
-    /// instead composes with the tooth's own RotationCenterDist.
+    /// composes with the same centre distance.
     /// </summary>
     public static void ImportMatrix(in Matrix4x4d axisMatrix, TreatmentToothInfo info, in Matrix4x4d importMatrix)
     {
@@ -84,7 +84,7 @@ public static class TreatmentTransformUtils
 
     public static Matrix4x4d ExportMatrix(TreatmentToothInfo info)
     {
-        return ComposeTargetMatrix(info.translation, info.rotation, info.toothAxis, info.RotationCenterDist);
+        return ComposeTargetMatrix(info.translation, info.rotation, info.toothAxis, 0.0);
     }
     
     public static void SetTransform(RenderObject item, TreatmentToothInfo info)
