@@ -79,7 +79,7 @@ namespace Talmero.App
         {
             get
             {
-                return extensionFilters[0].Extensions; // 最初のフィルターの拡張子を返す
+                return extensionFilters.Length > 0 ? extensionFilters[0].Extensions : new string[0]; // 最初のフィルターの拡張子を返す
             }
             set
             {
