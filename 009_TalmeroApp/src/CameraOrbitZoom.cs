@@ -244,6 +244,13 @@ namespace Talmero.App
         }
 
         private void OnDestroy() {
+            if(_inputSystem != null) {
+                _inputSystem.prevEvents -= UpdatePrevInput;
+                _inputSystem.keyEvents -= OnKeyboardEvent;
+                _inputSystem.mouseButtonEvents -= OnMouseButtonEvent;
+                _inputSystem.mouseWheelEvents -= OnWheelDelta;
+                _inputSystem.mouseMoveEvents -= OnMouseDelta;
+            }
             _dampingRotationCts?.Cancel();
             _dampingRotationCts?.Dispose();
             _dampingPositionCts?.Cancel();
@@ -664,12 +671,12 @@ namespace Talmero.App
         }
 
         private void CameraZoomUpdate() {
-            if(!_mouseOnUi && _mouseOnScreen && _mouseOnCamera) {
+            if(!_mouseOnUi && _mouseOnScreen && _mouseOnCamera && _mouseWheelDelta.y != 0f) {
                 // Each wheel step scales the zoom multiplicatively. For example, a zoom of 10, a
                 // wheel y of 1 and a speed of 0.5 give 10 * (1 - 0.2) = 8. A large wheel delta can
                 // push the factor to zero or below, and the clamp then catches it at the min size.
                 var zoom = GetCameraZoom() * (1f - _mouseWheelDelta.y * _zoomSpeed * ZOOM_MULTIPLIER * 0.1f);
-                // This starts an eased zoom that cancels any zoom still in progress.
+                // This applies the zoom immediately and cancels any eased zoom still in progress.
                 SetCameraZoom(zoom, true);
             }
         }
