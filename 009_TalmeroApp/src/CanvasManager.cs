@@ -205,79 +205,83 @@ namespace Talmero.App
 
             // 작업 중 상태로 전환 (이전 작업 화면이 대기스택에 진입할 때까지 작업 보류)
             _inProgress = true;
-            // This code is overwritten by the stop and start steps but is never returned; the
-            // method reports OK even when a step fails.
-            int resultCode = -1;
-
-            // 이전 화면 대기 작업 처리
-            string stopName;
-            // Deactivation runs even when CanvasStop throws or returns nonzero, so the old canvas
-            // is always hidden before the new one starts.
-            if (_activateMainCanvas != null)
+            try
             {
-                stopName = _activateMainCanvas.GetType().Name;
+                // This code is overwritten by the stop and start steps but is never returned; the
+                // method reports OK even when a step fails.
+                int resultCode = -1;
 
-                try
+                // 이전 화면 대기 작업 처리
+                string stopName;
+                // Deactivation runs even when CanvasStop throws or returns nonzero, so the old canvas
+                // is always hidden before the new one starts.
+                if (_activateMainCanvas != null)
                 {
-                    // 메인캔버스를 대기처리 한다.
-                    resultCode = await _activateMainCanvas.CanvasStop();
-                    if (resultCode != 0) TalmeroDebug.LogError($"CanvasManager: CanvasStop failed. CanvasStopImpl returned {resultCode}.");
-                }
-                catch (NotImplementedException )
-                {
-                    TalmeroDebug.LogWarning($"CanvasManager: [{stopName}] CanvasStop not implemented");
-                }
-                catch (Exception ex)
-                {
-                    TalmeroDebug.LogError($"CanvasManager: Error in ui stop canvas[{stopName}]: {ex}");
-                }
+                    stopName = _activateMainCanvas.GetType().Name;
 
-                // 메인캔버스를 비활성화 한다.
-                _activateMainCanvas.SetActivate(false);
-            }
-
-            // 새로운 화면 대기 작업 처리
-            if (canvas != null)
-            {
-                stopName = canvas.GetType().Name;
-
-                // 메인캔버스 활성화 실행
-                var initailize = await canvas.CanvasInitialize();
-                // Any negative initialization result skips CanvasStart, but the canvas is still
-                // activated and becomes current below.
-                if (initailize < 0)
-                {
-                    TalmeroDebug.LogError($"CanvasManager: CanvasInitialize failed. CanvasInitializeImpl returned {initailize}.");
-                }
-                else
-                {
                     try
                     {
-                        resultCode = await canvas.CanvasStart();
-                        if (resultCode != 0) TalmeroDebug.LogError($"CanvasManager: CanvasStart failed. CanvasStartImpl returned {resultCode}.");
+                        // 메인캔버스를 대기처리 한다.
+                        resultCode = await _activateMainCanvas.CanvasStop();
+                        if (resultCode != 0) TalmeroDebug.LogError($"CanvasManager: CanvasStop failed. CanvasStopImpl returned {resultCode}.");
                     }
                     catch (NotImplementedException )
                     {
-                        TalmeroDebug.LogWarning($"CanvasManager: [{stopName}] CanvasStart not implemented");
+                        TalmeroDebug.LogWarning($"CanvasManager: [{stopName}] CanvasStop not implemented");
                     }
                     catch (Exception ex)
                     {
-                        TalmeroDebug.LogError($"CanvasManager: Error in ui start canvas[{stopName}]: {ex}");
+                        TalmeroDebug.LogError($"CanvasManager: Error in ui stop canvas[{stopName}]: {ex}");
                     }
+
+                    // 메인캔버스를 비활성화 한다.
+                    _activateMainCanvas.SetActivate(false);
                 }
-                // 메인캔버스 활성화 처리
-                canvas.SetActivate(true);
+
+                // 새로운 화면 대기 작업 처리
+                if (canvas != null)
+                {
+                    stopName = canvas.GetType().Name;
+
+                    // 메인캔버스 활성화 실행
+                    var initailize = await canvas.CanvasInitialize();
+                    // Any negative initialization result skips CanvasStart, but the canvas is still
+                    // activated and becomes current below.
+                    if (initailize < 0)
+                    {
+                        TalmeroDebug.LogError($"CanvasManager: CanvasInitialize failed. CanvasInitializeImpl returned {initailize}.");
+                    }
+                    else
+                    {
+                        try
+                        {
+                            resultCode = await canvas.CanvasStart();
+                            if (resultCode != 0) TalmeroDebug.LogError($"CanvasManager: CanvasStart failed. CanvasStartImpl returned {resultCode}.");
+                        }
+                        catch (NotImplementedException )
+                        {
+                            TalmeroDebug.LogWarning($"CanvasManager: [{stopName}] CanvasStart not implemented");
+                        }
+                        catch (Exception ex)
+                        {
+                            TalmeroDebug.LogError($"CanvasManager: Error in ui start canvas[{stopName}]: {ex}");
+                        }
+                    }
+                    // 메인캔버스 활성화 처리
+                    canvas.SetActivate(true);
+                }
+
+                // 현재 활성화된 캔버스를 새로운 캔버스로 교체
+                _activateMainCanvas = canvas;
+            }
+            finally
+            {
+                // 작업 완료 상태로 전환
+                // Also reset when an exception escapes (e.g. SetActivate on a canvas whose content
+                // is gone), so later main changes are not blocked with InProgress.
+                _inProgress = false;
             }
 
-            // 현재 활성화된 캔버스를 새로운 캔버스로 교체
-            _activateMainCanvas = canvas;
-
-            // 작업 완료 상태로 전환
-            _inProgress = false;
-
-            // _inProgress is reset only on the normal path. An exception escaping CanvasInitialize
-            // would leave it true, and every later main change would then return
-            // FAIL_PREVIOUS_CHANGING.
             return CanvasChangeResult.Success;
         }
 
