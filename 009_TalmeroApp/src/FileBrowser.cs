@@ -121,7 +121,7 @@ namespace Talmero.App
                         }
                         else
                         {
-                            OnOkClicked(path);
+                            OnOkClicked?.Invoke(path);
                         }
                         EndBrowser();
                     });
@@ -168,7 +168,7 @@ namespace Talmero.App
                         }
                         else
                         {
-                            OnOkClicked(path);
+                            OnOkClicked?.Invoke(path);
                         }
                         EndBrowser();
                     });
@@ -217,7 +217,7 @@ namespace Talmero.App
                         }
                         else
                         {
-                            OnOkClicked(new string[] { path });
+                            OnOkClicked?.Invoke(new string[] { path });
                         }
                         EndBrowser();
                     });
