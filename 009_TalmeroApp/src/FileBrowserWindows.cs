@@ -223,19 +223,25 @@ namespace Talmero.App
                         return null;
                     }
 
+                    int resultEnd = multiselect ? tempForReturn.IndexOf("\0\0", StringComparison.Ordinal) : tempForReturn.IndexOf('\0');
+                    if (resultEnd >= 0)
+                    {
+                        tempForReturn = tempForReturn.Substring(0, resultEnd);
+                    }
+
                     if (multiselect)
                     {
-                        // The BSTR keeps its full padded length, so the spaces left after the
-                        // dialog's terminating nulls come back as the last entry.
+                        // The BSTR keeps its full padded length, so it is cut at the dialog's
+                        // terminating nulls before splitting.
                         string[] paths = tempForReturn.Split(nullChar, StringSplitOptions.RemoveEmptyEntries);
 
-                        // More than two entries means the folder, at least two names and the
-                        // padding. A single pick falls through and is read as one full path.
-                        if (paths.Length > 2)
+                        // More than one entry means the folder and at least two names. A single
+                        // pick falls through and is read as one full path.
+                        if (paths.Length > 1)
                         {
                             List<string> tempPaths = new List<string>();
-                            // Skips entry 0, the folder, and the last entry, the padding.
-                            for (int i = 1; i < paths.Length - 1; i++)
+                            // Skips entry 0, the folder.
+                            for (int i = 1; i < paths.Length; i++)
                             {
                                 string combinedPath = ValidateFile(paths[0] + "\\" + paths[i]);
                                 tempPaths.Add(combinedPath);
@@ -243,8 +249,8 @@ namespace Talmero.App
                             return tempPaths.ToArray();
                         }
                     }
-                    // ValidateFile trims the trailing padding and removes the '\0' characters as
-                    // invalid path characters.
+                    // The result was cut at its terminating null above, so neither the padding nor
+                    // what is left of the default name reaches ValidateFile.
                     return new string[] { ValidateFile(tempForReturn) };
                 }
             }
@@ -403,6 +409,12 @@ namespace Talmero.App
                     if (string.IsNullOrEmpty(tempForReturn))
                     {
                         return null;
+                    }
+
+                    int resultEnd = tempForReturn.IndexOf('\0');
+                    if (resultEnd >= 0)
+                    {
+                        tempForReturn = tempForReturn.Substring(0, resultEnd);
                     }
 
                     string selectedFile = ValidateFile(tempForReturn);
