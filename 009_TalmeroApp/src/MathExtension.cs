@@ -226,17 +226,15 @@ namespace Talmero.App {
             return new Ray(origin, direction);
         }
         public static Bounds Convert(this AxisAlignedBox3d b, bool changeCoordinate = true) {
-            var min = b.Min.Convert(changeCoordinate);
-            var max = b.Max.Convert(changeCoordinate);
-            // Bounds is built from a centre and a size. The size is max minus min after
-            // conversion, so a mirrored Z size can come out negative.
-            return new Bounds(center: b.Center.Convert(changeCoordinate), size: max - min);
+            // Bounds is built from a centre and a size. The size is the box's own diagonal, not
+            // mirrored: mirroring swaps the Z ends but keeps the lengths.
+            return new Bounds(center: b.Center.Convert(changeCoordinate), size: b.Diagonal.Convert(false));
         }
         public static AxisAlignedBox3d Convert(this Bounds b, bool changeCoordinate = true) {
-            var min = b.min.Convert3d(changeCoordinate);
-            var max = b.max.Convert3d(changeCoordinate);
-            // Engine min and max are passed in, so with mirroring the box gets a Z min larger than
-            // its Z max.
+            // Mirroring swaps the Z ends, so the box's Z min comes from the engine max and its Z
+            // max from the engine min.
+            var min = new Vector3(b.min.x, b.min.y, changeCoordinate ? b.max.z : b.min.z).Convert3d(changeCoordinate);
+            var max = new Vector3(b.max.x, b.max.y, changeCoordinate ? b.min.z : b.max.z).Convert3d(changeCoordinate);
             return new AxisAlignedBox3d(min, max);
         }
         public static AxisAlignedBox2d Convert(this Rect r) {
