@@ -13,7 +13,10 @@ namespace Talmero.App
 
         public override void OnGUI(Rect position, UnityEditor.SerializedProperty property, GUIContent label)
         {
+            bool previousEnabled = GUI.enabled;
+            GUI.enabled = false;
             UnityEditor.EditorGUI.PropertyField(position, property, label, true);
+            GUI.enabled = previousEnabled;
         }
     }
 #endif
