@@ -246,7 +246,19 @@ namespace Talmero.App
                 SQLite3TableCache newTable = tablePair.Value;
                 if (!dbTableNames.Contains(newTable.TableName))
                 {
-                    CreateTable(newTable.TableType);
+                    if (CreateTable(newTable.TableType))
+                    {
+                        if (!versionDic.TryGetValue(tablePair.Key, out SQLite3VersionTable created))
+                        {
+                            created = new SQLite3VersionTable();
+                            created.TableName = newTable.TableName;
+                        }
+                        created.TableVersion = newTable.TableVersion;
+                        if (!InsertOrUpdate(created))
+                        {
+                            TalmeroDebug.LogError("Update failed while checking version. Please check it out here.");
+                        }
+                    }
                 }
                 else
                 {
