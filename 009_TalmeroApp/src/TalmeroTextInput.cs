@@ -169,6 +169,10 @@ namespace Talmero.App
         // 영문(ASCII) 입력 전용 모드 토글 - true 시 IME는 포커스 동안 Off, 문자 검증은 ASCII 만 통과
         public void SetForceEnglishInput(bool enable)
         {
+            if (!enable && _isFocused)
+            {
+                ApplyEnglishInputMode(false);
+            }
             _forceEnglishInput = enable;
             // Reapplied at once so toggling while the field is focused changes the IME mode and
             // validator without waiting for the next select.
@@ -700,6 +704,10 @@ namespace Talmero.App
         {
             // A disabled field gets no deselect event, so focus is cleared here to stop Update
             // from acting after re-enable.
+            if (_isFocused)
+            {
+                ApplyEnglishInputMode(false);
+            }
             _isFocused = false;
             base.OnDisableImpl();
         }
