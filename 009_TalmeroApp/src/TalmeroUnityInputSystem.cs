@@ -230,8 +230,9 @@ namespace Talmero.App
         }
 
         /// <summary>
-        /// async void: the loop runs detached until StopInput or application lifetime cancellation,
-        /// and exceptions thrown by handlers are not returned to the caller.
+        /// async void: the loop runs detached until StopInput, application lifetime cancellation or
+        /// the component's destruction, and exceptions thrown by handlers are not returned to the
+        /// caller.
         /// </summary>
         public async void StartInput()
         {
@@ -252,7 +253,7 @@ namespace Talmero.App
                 // Resumes at the Initialization phase, so events are raised before Update scripts
                 // run in that frame.
                 await Cysharp.Threading.Tasks.UniTask.NextFrame(Cysharp.Threading.Tasks.PlayerLoopTiming.Initialization);
-                if (TalmeroApplication.LifetimeToken.IsCancellationRequested)
+                if (TalmeroApplication.LifetimeToken.IsCancellationRequested || this == null)
                     break;
 
                 _currMousePosition = new Vector2i(Input.mousePosition.x, Input.mousePosition.y);
