@@ -573,6 +573,7 @@ namespace Talmero.App
             foreach (var viewModel in _bindViewModels)
             {
                 viewModel.PropertyChanged -= OnPropertyChanged;
+                viewModel.DisposedEvent -= OnViewModelDisposeEvent;
                 try
                 {
                     UnbindImpl(viewModel);
