@@ -102,11 +102,12 @@ namespace Talmero.App {
             // Scale is set before rotation and position. With setLocal false, rotation and
             // position are world values, and the parent's transform still affects them.
             transform.localScale = matrix.ExtractScale();
+            Quaternion rotation = Quaternion.LookRotation(matrix.GetColumn(2), matrix.GetColumn(1));
             if(setLocal) {
-                transform.localRotation = matrix.ExtractRotation();
+                transform.localRotation = rotation;
                 transform.localPosition = matrix.ExtractPosition();
             } else {
-                transform.rotation = matrix.ExtractRotation();
+                transform.rotation = rotation;
                 transform.position = matrix.ExtractPosition();
             }
         }
