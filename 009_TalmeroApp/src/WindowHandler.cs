@@ -463,6 +463,8 @@ namespace Talmero.App
             
             int width = (prevRect.right - prevRect.left);
             int height = (prevRect.bottom - prevRect.top);
+            if (width <= 0 || height <= 0)
+                return;
 
             WinAPIHelper.SetWindowPos(hWnd, 0, prevRect.left, prevRect.top, width, height,
                 (uint)(0x4000 /*SWP_ASYNCWINDOWPOS*/ | 0x40 /*SWP_SHOWWINDOW*/ | 0x20 /*SWP_FRAMECHANGED*/));
