@@ -262,7 +262,7 @@ public class AttachController
             }
             
             // The surface normal at the drag start is the reference; each later hit rotates the
-            // attachment by the turn from the new normal back to this one, so it follows the tooth
+            // attachment by the turn from this normal to the new one, so it follows the tooth
             // curvature.
             dragStartNormal = startHit.normal;
             dragStarted = true;
@@ -302,7 +302,10 @@ public class AttachController
         // stays exactly at its starting value on flat areas.
         if (dragStartNormal != Vector3d.Zero && hit.normal != dragStartNormal)
         {
-            targetRot = Quaterniond.FromToRotation(hit.normal, dragStartNormal) * targetRot;
+            // The normals are taken into tooth-axis space, where targetRot is kept, as PlaceAttach
+            // does with the rotation it builds from the normal.
+            var axisRot = toothAxis.ExtractRotation();
+            targetRot = Quaterniond.FromToRotation(axisRot * dragStartNormal, axisRot * hit.normal) * targetRot;
         }
 
         // The stored z offset is reapplied along the attachment's own z axis so an offset set
