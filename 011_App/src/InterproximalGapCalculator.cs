@@ -12,6 +12,10 @@ public class InterproximalGapCalculator
 
 		public ulong hash2;
 
+		public IMesh mesh1;
+
+		public IMesh mesh2;
+
 		public double dist;
 	}
 
@@ -81,10 +85,11 @@ public class InterproximalGapCalculator
 			ulong hashA = GetHash(infoA);
 			ulong hashB = GetHash(infoB);
 
-			// A pair is reused only while both teeth keep the exact pose they had when it was
-			// stored; the hashes compare raw double bits, so even a tiny change in pose forces a
-			// new measurement.
-			if (_pairCache.TryGetValue((idA, idB), out var cached) && cached.hash1 == hashA && cached.hash2 == hashB)
+			// A pair is reused only while both teeth keep the exact pose and the same mesh instances
+			// they had when it was stored; the hashes compare raw double bits, so even a tiny change
+			// in pose forces a new measurement.
+			if (_pairCache.TryGetValue((idA, idB), out var cached) && cached.hash1 == hashA && cached.hash2 == hashB
+				&& cached.mesh1 == teethDict[idA] && cached.mesh2 == teethDict[idB])
 			{
 				results.Add(new InterproximalGapInfo(idA, idB, cached.dist));
 				continue;
@@ -97,7 +102,7 @@ public class InterproximalGapCalculator
 			var matB = TreatmentTransformUtils.GenerateTransform(infoB);
 
 			double dist = GetMinimumDistance(dataA, matA, dataB, matB);
-			_pairCache[(idA, idB)] = new PairCacheEntry { hash1 = hashA, hash2 = hashB, dist = dist };
+			_pairCache[(idA, idB)] = new PairCacheEntry { hash1 = hashA, hash2 = hashB, mesh1 = teethDict[idA], mesh2 = teethDict[idB], dist = dist };
 			results.Add(new InterproximalGapInfo(idA, idB, dist));
 		}
 	}
