@@ -101,8 +101,10 @@ public partial class ToothColorizer : IDisposable
             var nearby = new List<ToothData>();
             foreach (var o in toothList)
             {
-                // Whole-tooth box test widened by MaxColorDistance. Nothing here skips the tooth
-                // itself, so it is only left out if its box misses its own.
+                // Whole-tooth box test widened by MaxColorDistance. The tooth itself is skipped,
+                // since its vertices would project onto its own surface.
+                if (o.Id.Equals(toothData.Id))
+                    continue;
                 if (AABBOverlaps(in toothData.WorldBounds, in o.WorldBounds, MaxColorDistance))
                     nearby.Add(o);
             }
