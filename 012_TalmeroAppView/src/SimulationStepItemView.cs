@@ -202,7 +202,7 @@ namespace Talmero.App.View
 
         /// <summary>
         /// A finish step and a selected step in the maxilla view get fixed widths; other steps
-        /// reset minWidth to -1, which means no minimum in Unity's layout.
+        /// reset minWidth and preferredWidth to -1, which means unset in Unity's layout.
         /// </summary>
         private void UpdateStepRect()
         {
@@ -226,6 +226,7 @@ namespace Talmero.App.View
                 else
                 {
                     _layout.minWidth = -1;
+                    _layout.preferredWidth = -1;
                     _layout.flexibleWidth = 1;
                 }
             }
