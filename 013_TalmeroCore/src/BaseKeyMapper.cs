@@ -121,8 +121,9 @@ namespace Talmero.Core
             for (int i = 0; i < _keyCodeTable.Length; ++i)
             {
                 int k = (int)_keyCodeTable[i];
-                // Key codes past the array end are skipped instead of throwing.
-                if (k < _functionKeyTable.Length)
+                // Key codes outside the array (past its end, or negative as a stored "-1" parses)
+                // are skipped instead of throwing, and None stays unbound.
+                if ((uint)k < (uint)_functionKeyTable.Length && _keyCodeTable[i] != TalmeroKeyCode.None)
                 {
                     _functionKeyTable[k] = i;
                 }
@@ -195,7 +196,8 @@ namespace Talmero.Core
 
         /// <summary>
         /// Applies a partial map. Functions absent from it keep their current key. Entries whose
-        /// function or key name fails to parse are skipped.
+        /// function or key name fails to parse are skipped. A map that would leave two functions
+        /// on one key is refused whole.
         /// </summary>
         public bool LoadFromStringMapper(Dictionary<string, string> stringMapper)
         {
@@ -215,6 +217,10 @@ namespace Talmero.Core
                 if (Enum.TryParse<TKeyFunction>(kv.Key, true, out TKeyFunction funcKey))
                 {
                     int functionKey = Convert.ToInt32(funcKey);
+                    if ((uint)functionKey >= (uint)newTable.Length)
+                    {
+                        continue;
+                    }
 
                     // Validate keyCode name
                     if (Enum.TryParse<TalmeroKeyCode>(kv.Value, true, out var keyCode))
@@ -239,6 +245,16 @@ namespace Talmero.Core
             if (isError)
             {
                 return false;
+            }
+
+            HashSet<TalmeroKeyCode> tableCheck = new HashSet<TalmeroKeyCode>();
+            foreach (var code in newTable)
+            {
+                if (code != TalmeroKeyCode.None && !tableCheck.Add(code))
+                {
+                    TalmeroDebug.LogError(string.Format("[{0}]- LoadFromStringMapper duplicated key {1}", GetType(), code));
+                    return false;
+                }
             }
 
             // Commit change
