@@ -146,7 +146,9 @@ namespace Talmero.Core {
         public void Add(ref T value) {
             // A new block is appended only once the last one is full.
             if (_lastBlockItemSize == _blockSize) {
-                _blockList.Add(new T[_blockSize]);
+                if (_lastBlockIndex + 1 >= _blockList.Count) {
+                    _blockList.Add(new T[_blockSize]);
+                }
                 _lastBlockIndex++;
                 _lastBlockItemSize = 0;
             }
@@ -157,7 +159,9 @@ namespace Talmero.Core {
 
         public void Add(T value) {
             if (_lastBlockItemSize == _blockSize) {
-                _blockList.Add(new T[_blockSize]);
+                if (_lastBlockIndex + 1 >= _blockList.Count) {
+                    _blockList.Add(new T[_blockSize]);
+                }
                 _lastBlockIndex++;
                 _lastBlockItemSize = 0;
             }
