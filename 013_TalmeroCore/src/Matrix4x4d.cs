@@ -285,12 +285,12 @@ namespace Talmero.Core
         public Vector3d ExtractScale()
         {
             Vector3d scale;
-            // These are squared lengths of the columns, not lengths: a uniform scale of 2 reports
-            // 4 on each axis. The fourth component is included, which is zero for any affine
+            // These are the lengths of the columns: a uniform scale of 2 reports
+            // 2 on each axis. The fourth component is included, which is zero for any affine
             // matrix.
-            scale.x = new Vector4d(m11, m21, m31, m41).LengthSquared;
-            scale.y = new Vector4d(m12, m22, m32, m42).LengthSquared;
-            scale.z = new Vector4d(m13, m23, m33, m43).LengthSquared;
+            scale.x = Math.Sqrt(new Vector4d(m11, m21, m31, m41).LengthSquared);
+            scale.y = Math.Sqrt(new Vector4d(m12, m22, m32, m42).LengthSquared);
+            scale.z = Math.Sqrt(new Vector4d(m13, m23, m33, m43).LengthSquared);
             return scale;
         }
 
