@@ -112,6 +112,8 @@ namespace Talmero.Core
                     Property.SetValue(target, SerializeObject.Deserialize((string)value, targetType));
                     return true;
                 }
+                // Nullable numeric properties are matched through their underlying type.
+                targetType = Nullable.GetUnderlyingType(targetType) ?? targetType;
                 // [Int, Uint][8,16,32, 64], bool
                 if (DataType == SQLite3DataType.INTEGER)
                 {
@@ -206,8 +208,9 @@ namespace Talmero.Core
             if (DataType == SQLite3DataType.INTEGER)
             {
                 // The value is formatted with the current culture; a bool gives True or False and
-                // null gives an empty string.
-                return $"{Property.GetValue(target)}";
+                // null gives NULL.
+                object intValue = Property.GetValue(target);
+                return intValue == null ? "NULL" : $"{intValue}";
             }
 
             if (DataType == SQLite3DataType.NUMERIC)
@@ -217,7 +220,8 @@ namespace Talmero.Core
 
             if (DataType == SQLite3DataType.REAL)
             {
-                return $"{Property.GetValue(target)}";
+                object realValue = Property.GetValue(target);
+                return realValue == null ? "NULL" : Convert.ToString(realValue, System.Globalization.CultureInfo.InvariantCulture);
             }
 
             if (DataType == SQLite3DataType.TEXT)
