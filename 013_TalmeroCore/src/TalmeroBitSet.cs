@@ -330,12 +330,12 @@ namespace Talmero.Core
         public TalmeroBitSet<I> And(TalmeroBitSet<I> other) 
         {
             // Equal sizes give equal block counts only if both arrays were never grown past that
-            // count; the loop walks this set's length.
+            // count; the loop walks only the blocks the size uses.
             if (other._size != _size)
             {
                 throw new ArgumentException("BitSet sizes must match");
             }
-            for (int i = 0; i < _bits.Length; ++i) 
+            for (int i = 0; i < ComputeArrayCapacity(_size); ++i) 
             {
                 _bits[i] &= other._bits[i];
             }
@@ -348,7 +348,7 @@ namespace Talmero.Core
             {
                 throw new ArgumentException("BitSet sizes must match");
             }
-            for (int i = 0; i < _bits.Length; ++i) 
+            for (int i = 0; i < ComputeArrayCapacity(_size); ++i) 
             {
                 _bits[i] |= other._bits[i];
             }
@@ -361,7 +361,7 @@ namespace Talmero.Core
             {
                 throw new ArgumentException("BitSet sizes must match");
             }
-            for (int i = 0; i < _bits.Length; ++i) 
+            for (int i = 0; i < ComputeArrayCapacity(_size); ++i) 
             {
                 _bits[i] ^= other._bits[i];
             }
