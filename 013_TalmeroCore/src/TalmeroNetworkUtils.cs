@@ -167,8 +167,9 @@ namespace Talmero.Core
                 DateTimeOffset localTime = TimeZoneInfo.ConvertTime(utcTime, TimeZoneInfo.Local);
                 return localTime.LocalDateTime;
             }
-            // Result has the same value as the local branch; both return local wall-clock time.
-            return DateTimeOffset.Parse(utcString).LocalDateTime;
+            // Without the local flag the clock time is kept as written, with no time-zone
+            // conversion, so a date such as a birth date stays on its day.
+            return utcTime.DateTime;
         }
 
         /// <summary>
