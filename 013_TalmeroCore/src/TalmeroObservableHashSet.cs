@@ -94,18 +94,18 @@ namespace Talmero.Core
         // ISet specific methods
         public void ExceptWith(IEnumerable<T> other)
         {
-            // Removed items are found before the set is changed, since afterwards they can no
-            // longer be told apart. Duplicates in the input are listed once per occurrence, and
-            // the input is enumerated twice.
+            // The input is enumerated once into a copy, and each item is recorded as it is
+            // actually removed, so an item repeated in the input is listed only once.
+            var otherItems = other.ToList();
             var itemsRemoved = new List<T>();
-            foreach(var item in other)
+            foreach(var item in otherItems)
             {
-                if(_items.Contains(item))
+                if(_items.Remove(item))
                 {
                    itemsRemoved.Add(item);
                 }
             }
-            _items.ExceptWith(other);
+            _items.ExceptWith(otherItems);
             if (itemsRemoved.Count > 0)
             {
                  // A single change goes through the single-item constructor, and several go
@@ -117,11 +117,11 @@ namespace Talmero.Core
 
         public void IntersectWith(IEnumerable<T> other)
         {
-             // The removed items come from other.Contains, which uses the default equality of the
-             // input rather than this set's comparer. The input may be enumerated once per item
-             // held.
-             var itemsRemoved = _items.Where(item => !other.Contains(item)).ToList();
-            _items.IntersectWith(other);
+             // The removed items are found with a copy of the input that uses this set's comparer,
+             // so the input is enumerated once.
+             var otherSet = new HashSet<T>(other, _items.Comparer);
+             var itemsRemoved = _items.Where(item => !otherSet.Contains(item)).ToList();
+            _items.IntersectWith(otherSet);
              if (itemsRemoved.Count > 0)
             {
                  if (itemsRemoved.Count > 1) OnCollectionChanged(new CollectionChangedEventArgs<T>(CollectionChangeType.Remove, itemsRemoved, Enumerable.Repeat(-1, itemsRemoved.Count)));
@@ -138,9 +138,9 @@ namespace Talmero.Core
 
         public void SymmetricExceptWith(IEnumerable<T> other)
         {
-            // Deduplicates the input so that an item repeated there is classified only once;
-            // HashSet input is used as is.
-            var otherSet = other as HashSet<T> ?? new HashSet<T>(other);
+            // Deduplicates the input with this set's comparer so that an item repeated there is
+            // classified only once.
+            var otherSet = new HashSet<T>(other, _items.Comparer);
             var itemsAdded = new List<T>();
             var itemsRemoved = new List<T>();
             
@@ -150,9 +150,8 @@ namespace Talmero.Core
                  else itemsAdded.Add(item);
              }
              
-             // The original argument is passed here, and HashSet's own handling of it decides the
-             // final contents.
-             _items.SymmetricExceptWith(other);
+             // The deduplicated copy is passed here, so the final contents match the notices.
+             _items.SymmetricExceptWith(otherSet);
 
              // Additions are reported before removals, in two separate notices.
              if (itemsAdded.Count > 0)
@@ -171,14 +170,15 @@ namespace Talmero.Core
         public void UnionWith(IEnumerable<T> other)
         {
              var itemsAdded = new List<T>();
-             // An item that is new but repeated in the input is recorded more than once, since
-             // membership is checked before anything is added.
-             foreach(var item in other)
+             // Each new item is recorded once, as it is actually added; the input is enumerated
+             // once into a copy.
+             var otherItems = other.ToList();
+             foreach(var item in otherItems)
              {
-                 if(!_items.Contains(item)) itemsAdded.Add(item);
+                 if(_items.Add(item)) itemsAdded.Add(item);
              }
              
-             _items.UnionWith(other);
+             _items.UnionWith(otherItems);
              
              if (itemsAdded.Count > 0)
              {
