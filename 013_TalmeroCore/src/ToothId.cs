@@ -182,12 +182,12 @@ namespace Talmero.Core
         /// <returns></returns>
         public static bool TryParse(string fdiNumber, out ToothId toothId)
         {
-            // Parsing success only means an integer was read; the public constructor still throws
-            // ArgumentOutOfRangeException for numbers that are not teeth, such as 19 or 100.
+            // Parsing success only means an integer was read; numbers that are not teeth, such as
+            // 19 or 100, give the invalid id and false.
             if (int.TryParse(fdiNumber, out int fdiNumeric))
             {
-                toothId = new ToothId(fdiNumeric);
-                return true;
+                toothId = Generate(fdiNumeric);
+                return toothId.Valid;
             }
             else
             {
