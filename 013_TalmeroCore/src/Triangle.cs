@@ -60,7 +60,7 @@ namespace Talmero.Core
 
         public bool SameComponent(Triangle other)
         {
-            if (v3 == OtherIndex(v1, v2))
+            if (v3 == other.OtherIndex(v1, v2))
                 return true;
             return false;
         }
