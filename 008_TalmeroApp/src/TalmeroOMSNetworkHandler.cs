@@ -360,7 +360,7 @@ namespace Talmero.App
         public async UniTask<OMSRestResult> DownloadFile(string url, string filePath, IProgress<float> progress = null)
         {
             var dir = Path.GetDirectoryName(filePath);
-            if (!Directory.Exists(dir))
+            if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
             {
                 return OMSRestResult.DOWNLOAD_FILE_FAILED_DIR_NOT_FOUND;
             }

@@ -446,10 +446,10 @@ namespace Talmero.App
 
         public async UniTask<PMSRestResult> DownloadFile(string url, string filePath, IProgress<float> progress = null)
         {
-            // Path.GetDirectoryName returns "" for a bare file name, and Directory.Exists("") is
-            // false. Such a path therefore ends here with DIR_NOT_FOUND, as does a path whose
-            // folder does not exist.
-            if (!Directory.Exists(Path.GetDirectoryName(filePath)))
+            // A bare file name yields an empty directory name, meaning the current directory; only
+            // a path whose folder does not exist ends here with DIR_NOT_FOUND.
+            var dir = Path.GetDirectoryName(filePath);
+            if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
             {
                 return PMSRestResult.DOWNLOAD_FILE_FAILED_DIR_NOT_FOUND;
             }
