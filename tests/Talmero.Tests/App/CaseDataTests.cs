@@ -45,6 +45,11 @@ namespace Talmero.Tests.App
             Assert.That(savedStep.iprData.Single().IPRCount, Is.EqualTo(3));
             Assert.That(savedTooth.attachInfos.Single().attachDeltaRotate, Is.EqualTo(new Vector3d(-5, -10, 15)));
             Assert.That(saved[2].stageList[0].meshData.teethData[new ToothId(31)].ValidFaceCount, Is.EqualTo(4));
+
+            // A plan already in the file is written again from memory: a second edit is kept.
+            copy.name = "Plan C2";
+            new SellafenOrthoDataSaver().SaveData(data, Dir);
+            Assert.That(new SellafenOrthoDataLoader().LoadData(Dir).treatmentData.PlanList.Select(p => p.name), Is.EqualTo(new[] { "Plan A", "Plan B", "Plan C2" }));
         }
 
         [Test]

@@ -138,6 +138,7 @@ namespace Talmero.Tests.AppRender
             Frames.Step();
 
             var item = ItemOf(mesh);
+            Assert.That(Handler.FindNode("jaw/tooth"), Is.SameAs(mesh));
             Assert.That(item, Is.InstanceOf<MeshRenderItem>());
             Assert.That(item.GameObject, Is.SameAs(unityObject));
             Assert.That(ItemOf(placeholder), Is.Null);

@@ -60,6 +60,11 @@ namespace Talmero.Tests.Core
             Assert.That(pressed, Is.EqualTo(new[] { ((int)ViewKey.Top, TalmeroInputStatus.Down), ((int)ViewKey.Bottom, TalmeroInputStatus.Down) }));
             Assert.That(File.Exists(Path.Combine(dir, "InputKeySetting.json")), Is.True);
             Directory.Delete(dir, true);
+
+            // Functions bound to no key answer no key, which is what an unlisted mouse button reads as.
+            var unbound = new ViewKeyMapper();
+            Assert.That(unbound.LoadFromStringMapper(new Dictionary<string, string> { ["Top"] = "None", ["Bottom"] = "None" }), Is.True);
+            Assert.That(unbound.GetFunctionKey(TalmeroKeyCode.None), Is.EqualTo(-1));
         }
     }
 }

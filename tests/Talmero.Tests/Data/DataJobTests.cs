@@ -35,6 +35,8 @@ namespace Talmero.Tests.Data
             Assert.That(Logic.ProgramSetup.Plans.PatientSerialText.Text, Is.EqualTo("S-1"));
             Assert.That(Logic.ProgramSetup.Plans.PatientNameText.Text, Does.StartWith("Kim"));
             Assert.That(setup.Servers.Requests, Has.Some.EqualTo("POST /iam/members/login -> 200"));
+            // A birthdate keeps its calendar day, whatever its offset.
+            Assert.That(TalmeroPMSNetworkUtils.ConvertToLocalTime("1990-05-01T00:00:00+09:00", false), Is.EqualTo(new DateTime(1990, 5, 1)));
         }
 
         [Test]
@@ -47,6 +49,7 @@ namespace Talmero.Tests.Data
             Assert.That(Logic.ProgramSetup.Plans.PatientNameText.Text, Does.StartWith("Lee"));
             Assert.That(setup.Servers.Requests, Has.Some.EqualTo("POST /token/exchange -> 200"));
             Assert.That(SingletonBase<AppData>.Instance.GetOmsLoginInfo().exchangeCode, Is.Null);
+            Assert.That(TalmeroOMSNetworkUtils.ConvertToLocalTime("1985-02-03T00:00:00+09:00", false), Is.EqualTo(new DateTime(1985, 2, 3)));
         }
 
         [Test]
@@ -124,6 +127,10 @@ namespace Talmero.Tests.Data
             Release("1.0.0.0");
             ServerSetup.Invoke(UpdateCommand.CheckUpdateCommand());
             Assert.That(model.Visible, Is.False);
+
+            // A version that the check cannot read ends it as Failed, back on the main thread.
+            Release("2.0.0-beta");
+            Assert.That(Frames.Run(async () => await AppUpdator.Instance.CheckUpdateAsync()), Is.EqualTo(UpdateCheckResult.Failed));
 
             Release("2.0.0.0");
             ServerSetup.Invoke(UpdateCommand.CheckUpdateCommand());

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using NUnit.Framework;
@@ -99,6 +100,19 @@ namespace Talmero.Tests.IData
             File.AppendAllText(path, "not a point\n");
 
             Assert.That(PointsRead.ReadPoints(path), Is.EqualTo(points));
+
+            // A machine whose decimal separator is a comma writes and reads the same points.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                PointsWrite.Write(path, points);
+                Assert.That(PointsRead.ReadPoints(path), Is.EqualTo(points));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }
