@@ -126,6 +126,8 @@ namespace Talmero.Tests.Logic
             ProgramSetup.Click(ProgramSetup.Header.OcclusionToggle);
             Assert.That(slot.CurrentView.HasFlag(ViewType.Collision), Is.True);
             Assert.That(slot.stepInfo.infoContainers.Values.All(t => t.occlusionDistCache?.Count > 0), Is.True);
+            // A tooth is not measured against itself, which would put every vertex in contact.
+            Assert.That(slot.stepInfo.infoContainers.Values.SelectMany(t => t.occlusionDistCache.Values.SelectMany(e => e.dist)).All(d => d == 0), Is.False);
             ProgramSetup.Click(ProgramSetup.Header.OcclusionToggle);
 
             ProgramSetup.Invoke(ProgramSetup.Header.ItemDropdown.SelectCommand(ProgramSetup.Header.ItemDropdown.DropdownItems[2]));

@@ -25,6 +25,8 @@ namespace Talmero.Tests.UnityApp
             var dir = Path.Combine(Path.GetTempPath(), "talmero-db-" + Guid.NewGuid());
             var db = new AppLocalDB(dir, "test.db", () => new List<Type> { typeof(PMSLocalPatientInfo) });
             db.Initialize();
+            // A table created fresh has its version stored.
+            Assert.That(db.ReadAll<SQLite3VersionTable>().Select(v => (v.TableName, v.TableVersion)), Is.EqualTo(new[] { ("patient_info", 0) }));
             var patient = new PMSLocalPatientInfo { SerialNumber = "S-1", Name = "Kim", BirthDate = new DateTime(1990, 5, 1) };
             Assert.That(db.InsertData(patient), Is.True);
 

@@ -116,6 +116,11 @@ namespace Talmero.Tests.UnityApp
             var center = new Vector2(Screen.width / 2f, Screen.height / 2f);
             Input.SimulateMousePosition(center);
             Frames.Step(3);
+            // Frames with the mouse over the camera and no wheel input leave the zoom alone.
+            int zoomEvents = 0;
+            orbit.onCameraZoomModified += _ => zoomEvents++;
+            Frames.Step(5);
+            Assert.That(zoomEvents, Is.EqualTo(0));
 
             void Drag(KeyCode button, Vector2 by)
             {
