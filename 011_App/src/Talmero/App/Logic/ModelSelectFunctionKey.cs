@@ -1,21 +1,10 @@
-using Talmero.Core;
-
-using System.Runtime.Serialization;
-
-
-namespace Talmero.App.Logic
-{
-    #region 8.ModelSelect
+namespace Talmero.App.Logic {
     /// <summary>
-    /// Keys of the model selection screen; renaming an EnumMember value changes the saved key name
-    /// and orphans existing user mappings.
+    /// Modifier keys and the left mouse button used for model selection.
     /// </summary>
-    public enum ModelSelectFunctionKey
-    {
-        [EnumMember(Value = "Close")]
-        Close,
-        [EnumMember(Value = "Reset_Camera")]
-        Reset_Camera,
+    public enum ModelSelectFunctionKey {
+        LeftShift = 0,
+        LeftCtrl = 1,
+        LeftMouse = 2,
     }
-    #endregion
 }

@@ -1,25 +1,13 @@
-using Talmero.Core;
-
-using System.Runtime.Serialization;
-
-
-namespace Talmero.App.Logic
-{
-    #region 9.Test
+namespace Talmero.App.Logic {
     /// <summary>
-    /// Keys of the test screen; the EnumMember strings, not the member order, are what the
-    /// serialized settings use.
+    /// Step, stage and plan navigation, each as a Prev and Next pair.
     /// </summary>
-    public enum TestFunctionKey
-    {
-        [EnumMember(Value = "Swap")]
-        Swap,
-        [EnumMember(Value = "Next")]
-        Next,
-        [EnumMember(Value = "Prev")]
-        Prev,
-        [EnumMember(Value = "Close")]
-        Close,
+    public enum TestFunctionKey {
+        PrevStep = 0,
+        NextStep = 1,
+        PrevStage = 2,
+        NextStage = 3,
+        PrevPlan = 4,
+        NextPlan = 5,
     }
-    #endregion
 }

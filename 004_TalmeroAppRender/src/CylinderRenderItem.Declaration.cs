@@ -1,0 +1,12 @@
+using Talmero.Core;
+using UnityEngine;
+
+namespace Talmero.App.Render
+{
+    /// <summary>
+    /// Declared with no members here.
+    /// </summary>
+    public partial class CylinderRenderItem
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Talmero.App.Render
+{
+    /// <summary>
+    /// Declared with no members here.
+    /// </summary>
+    public partial class MaterialProvider
+    {
+    }
+}

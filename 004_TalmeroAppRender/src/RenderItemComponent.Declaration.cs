@@ -1,0 +1,12 @@
+using Unity.Collections;
+using UnityEngine;
+
+namespace Talmero.App.Render
+{
+    /// <summary>
+    /// Declared with no members here.
+    /// </summary>
+    public partial class RenderItemComponent
+    {
+    }
+}
