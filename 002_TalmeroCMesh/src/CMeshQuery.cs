@@ -23,12 +23,12 @@ namespace Talmero.CMesh
             var result = CMeshQueryMethod.Talmero_MeshInfo(mesh.Handle);
             return new MeshInfo
             {
-                rawVertexCount = (int)result.rawVertexCount,
-                rawEdgeCount = (int)result.rawEdgeCount,
-                rawFaceCount = (int)result.rawFaceCount,
-                validVertexCount = (int)result.validVertexCount,
-                validEdgeCount = (int)result.validEdgeCount,
-                validFaceCount = (int)result.validFaceCount,
+                rawVertexCount = result.rawVertexCount,
+                rawEdgeCount = result.rawEdgeCount,
+                rawFaceCount = result.rawFaceCount,
+                validVertexCount = result.validVertexCount,
+                validEdgeCount = result.validEdgeCount,
+                validFaceCount = result.validFaceCount,
                 isClosed = result.isClosed != 0,
                 isCompact = result.isCompact != 0
             };

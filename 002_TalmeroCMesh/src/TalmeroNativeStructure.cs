@@ -133,8 +133,8 @@ namespace Talmero.CMesh
         public static void SetNativeFunction()
         {
             TalmeroNativeArrayHelper.SetAllocateFunction(CMethod.Talmero_ArrayAllocate);
-            TalmeroNativeArrayHelper.SetDeallocateFunction((ptr) => CMethod.Talmero_ArrayDestroy((IntPtr)ptr));
-            TalmeroNativeArrayHelper.SetMemcpyFunction((dest, src, count, elemSize) => CMethod.Talmero_MemCpy((IntPtr)dest, (IntPtr)src, count, elemSize));
+            TalmeroNativeArrayHelper.SetDeallocateFunction((ptr) => CMethod.Talmero_ArrayDestroy(ptr));
+            TalmeroNativeArrayHelper.SetMemcpyFunction((dest, src, count, elemSize) => CMethod.Talmero_MemCpy(dest, src, count, elemSize));
         }
 
         public static void ResetNativeFunction()

@@ -180,7 +180,7 @@ namespace Talmero.App.Render
         {
             if (args.Notification == NodeNotification.Add)
             {
-                AddEvent(args.Value as EmptyObject, new EmptyItem(args.Value as EmptyObject));
+                AddEvent(args.Value, new EmptyItem(args.Value));
             }
             else if (args.Notification == NodeNotification.Remove)
             {
@@ -197,7 +197,7 @@ namespace Talmero.App.Render
         {
             if (args.Notification == NodeNotification.Add)
             {
-                AddEvent(args.Value as MeshRenderObject, new MeshRenderItem(args.Value as MeshRenderObject, (GameObject)null));
+                AddEvent(args.Value, new MeshRenderItem(args.Value, (GameObject)null));
             }
             else if (args.Notification == NodeNotification.Remove)
             {
@@ -205,7 +205,7 @@ namespace Talmero.App.Render
             }
             else if (args.Notification == NodeNotification.Replace)
             {
-                MeshReplaceEvent(args.Value as MeshRenderObject, args.ReplaceValue);
+                MeshReplaceEvent(args.Value, args.ReplaceValue);
             }
         }
 
@@ -213,7 +213,7 @@ namespace Talmero.App.Render
         {
             if (args.Notification == NodeNotification.Add)
             {
-                AddEvent(args.Value as LineRenderObject, new LineRenderItem(args.Value as LineRenderObject, null));
+                AddEvent(args.Value, new LineRenderItem(args.Value, null));
             }
             else if (args.Notification == NodeNotification.Remove)
             {
@@ -221,7 +221,7 @@ namespace Talmero.App.Render
             }
             else if (args.Notification == NodeNotification.Replace)
             {
-                ReplaceEvent(args.Value as LineRenderObject, args.ReplaceValue);
+                ReplaceEvent(args.Value, args.ReplaceValue);
             }
         }
 
@@ -229,7 +229,7 @@ namespace Talmero.App.Render
         {
             if (args.Notification == NodeNotification.Add)
             {
-                AddEvent(args.Value as SplineRenderObject, new SplineRenderItem(args.Value as SplineRenderObject, null));
+                AddEvent(args.Value, new SplineRenderItem(args.Value, null));
             }
             else if (args.Notification == NodeNotification.Remove)
             {
@@ -237,7 +237,7 @@ namespace Talmero.App.Render
             }
             else if (args.Notification == NodeNotification.Replace)
             {
-                ReplaceEvent(args.Value as SplineRenderObject, args.ReplaceValue);
+                ReplaceEvent(args.Value, args.ReplaceValue);
             }
         }
 
@@ -245,7 +245,7 @@ namespace Talmero.App.Render
         {
             if (args.Notification == NodeNotification.Add)
             {
-                AddEvent(args.Value as VolumeRenderObject, new VolumeRenderItem(args.Value as VolumeRenderObject, (GameObject)null));
+                AddEvent(args.Value, new VolumeRenderItem(args.Value, (GameObject)null));
             }
             else if (args.Notification == NodeNotification.Remove)
             {
@@ -253,7 +253,7 @@ namespace Talmero.App.Render
             }
             else if (args.Notification == NodeNotification.Replace)
             {
-                ReplaceEvent(args.Value as VolumeRenderObject, args.ReplaceValue);
+                ReplaceEvent(args.Value, args.ReplaceValue);
             }
         }
 
@@ -261,7 +261,7 @@ namespace Talmero.App.Render
         {
             if (args.Notification == NodeNotification.Add)
             {
-                AddEvent(args.Value as BoxRenderObject, new BoxRenderItem(args.Value as BoxRenderObject));
+                AddEvent(args.Value, new BoxRenderItem(args.Value));
             }
             else if (args.Notification == NodeNotification.Remove)
             {
@@ -269,7 +269,7 @@ namespace Talmero.App.Render
             }
             else if (args.Notification == NodeNotification.Replace)
             {
-                ReplaceEvent(args.Value as BoxRenderObject, args.ReplaceValue);
+                ReplaceEvent(args.Value, args.ReplaceValue);
             }
         }
 
@@ -277,7 +277,7 @@ namespace Talmero.App.Render
         {
             if (args.Notification == NodeNotification.Add)
             {
-                AddEvent(args.Value as SphereRenderObject, new SphereRenderItem(args.Value as SphereRenderObject));
+                AddEvent(args.Value, new SphereRenderItem(args.Value));
             }
             else if (args.Notification == NodeNotification.Remove)
             {
@@ -285,7 +285,7 @@ namespace Talmero.App.Render
             }
             else if (args.Notification == NodeNotification.Replace)
             {
-                ReplaceEvent(args.Value as SphereRenderObject, args.ReplaceValue);
+                ReplaceEvent(args.Value, args.ReplaceValue);
             }
         }
 
@@ -293,7 +293,7 @@ namespace Talmero.App.Render
         {
             if (args.Notification == NodeNotification.Add)
             {
-                AddEvent(args.Value as CylinderRenderObject, new CylinderRenderItem(args.Value as CylinderRenderObject));
+                AddEvent(args.Value, new CylinderRenderItem(args.Value));
             }
             else if (args.Notification == NodeNotification.Remove)
             {
@@ -301,7 +301,7 @@ namespace Talmero.App.Render
             }
             else if (args.Notification == NodeNotification.Replace)
             {
-                ReplaceEvent(args.Value as CylinderRenderObject, args.ReplaceValue);
+                ReplaceEvent(args.Value, args.ReplaceValue);
             }
         }
     }

@@ -335,7 +335,7 @@ namespace Talmero.App.Render
 
             DestroyTransferFunction();
 
-            if (((RenderObject)_renderObj) is VolumeRenderObject volumeObj)
+            if (_renderObj is VolumeRenderObject volumeObj)
             {
                 volumeObj.ClearRenderObjectCB();
             }

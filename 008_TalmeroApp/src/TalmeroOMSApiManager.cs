@@ -670,9 +670,9 @@ namespace Talmero.App
                     {
                         // The init response must contain result.uploadId, result.objectKey and
                         // result.fileId; all three are needed for the part URLs and for finishing.
-                        var uploadId = ((JObject)body)["result"]["uploadId"]!.ToString();
-                        var objectKey = ((JObject)body)["result"]["objectKey"]!.ToString();
-                        var fileId = ((JObject)body)["result"]["fileId"]!.ToString();
+                        var uploadId = body["result"]["uploadId"]!.ToString();
+                        var objectKey = body["result"]["objectKey"]!.ToString();
+                        var fileId = body["result"]["fileId"]!.ToString();
                         return (lastResult, uploadId, objectKey, fileId);
                     }
                     catch (Exception ex)
@@ -800,7 +800,7 @@ namespace Talmero.App
                 {
                     try
                     {
-                        var uploadPresignedUrl = ((JObject)body)["result"]["presignedUrl"]!.ToString();
+                        var uploadPresignedUrl = body["result"]["presignedUrl"]!.ToString();
                         return (result, uploadPresignedUrl);
                     }
                     catch (Exception ex)

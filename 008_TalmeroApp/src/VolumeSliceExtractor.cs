@@ -100,9 +100,9 @@ namespace Talmero.App
                     // (4,3,2) the axial voxel at layer 1, y 2, x 3 sits at 1*12 + 2*4 + 3 = 23.
                     long index = axis switch
                     {
-                        VolumeSliceAxis.Axial => (long)layer * strideXY + (long)y * strideX + x,
-                        VolumeSliceAxis.Coronal => (long)y * strideXY + (long)layer * strideX + x,
-                        _ => (long)y * strideXY + (long)x * strideX + layer,
+                        VolumeSliceAxis.Axial => layer * strideXY + y * strideX + x,
+                        VolumeSliceAxis.Coronal => y * strideXY + layer * strideX + x,
+                        _ => y * strideXY + x * strideX + layer,
                     };
 
                     double value = ClampHu(ReadVoxel(buffer, type, index));

@@ -101,7 +101,7 @@ namespace Talmero.App
             string key,
             Locale locale)
         {
-            StringTable table = db.GetTable(group, locale) as StringTable;
+            StringTable table = db.GetTable(group, locale);
             return table?.GetEntry(key);
         }
 

@@ -255,7 +255,7 @@ namespace Talmero.App {
             return new Plane(normal, distance);
         }
         public static Plane3d Convert(this Plane p, bool changeCoordinate = true) {
-            var normal = ((Vector3)p.normal).Convert3d(changeCoordinate);
+            var normal = p.normal.Convert3d(changeCoordinate);
             var distance = -p.distance;
             return new Plane3d(normal, distance);
         }

@@ -21,7 +21,7 @@ namespace Talmero.App {
             {
                 // Passing an explicit null clears the engine callback, so native core messages
                 // stop reaching the console; the cast picks the overload taking the delegate type.
-                MeshAPI.RegisterEngineCallback((TalmeroLogCallback)null);
+                MeshAPI.RegisterEngineCallback(null);
             }
         }
 

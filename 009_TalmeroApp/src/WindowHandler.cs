@@ -205,7 +205,7 @@ namespace Talmero.App
             int y = info.Work.top + (waH - desH) / 2;
 
             WinAPIHelper.SetWindowPos(hWnd, IntPtr.Zero, x, y, desW, desH,
-                (uint)(0x40 /*SWP_SHOWWINDOW*/ | 0x20 /*SWP_FRAMECHANGED*/));
+                0x40 /*SWP_SHOWWINDOW*/ | 0x20 /*SWP_FRAMECHANGED*/);
         }
 
         public void SplashEnd()
@@ -467,7 +467,7 @@ namespace Talmero.App
                 return;
 
             WinAPIHelper.SetWindowPos(hWnd, 0, prevRect.left, prevRect.top, width, height,
-                (uint)(0x4000 /*SWP_ASYNCWINDOWPOS*/ | 0x40 /*SWP_SHOWWINDOW*/ | 0x20 /*SWP_FRAMECHANGED*/));
+                0x4000 /*SWP_ASYNCWINDOWPOS*/ | 0x40 /*SWP_SHOWWINDOW*/ | 0x20 /*SWP_FRAMECHANGED*/);
         }
 
         public static nint ProcessIdByName(string name)

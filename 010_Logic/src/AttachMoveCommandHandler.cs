@@ -22,7 +22,7 @@ public class AttachMoveCommandHandler : ICommandHandler<AttachMoveCommand>
         const double maxLength = 8;
 
         // Bounds come from the unscaled mesh so length = raw extent × scale per axis.
-        var rawBounds = ((IReadOnlyMesh)AttachManager.Instance.GetMesh(attachInfo, false)).GetBoundingBox();
+        var rawBounds = AttachManager.Instance.GetMesh(attachInfo, false).GetBoundingBox();
         var size = scale;
 
         var lengthX = rawBounds.Width * scale.x;

@@ -120,7 +120,7 @@ public class ToothEditController
             {
                 this.OnMouseEvent(key, state, pos);
             },
-            (Action<Vector2f, Vector2i>)null,
+            null,
             delegate (Vector2i prePos, Vector2i pos)
             {
                 this.OnDragFlip(prePos, pos);

@@ -337,7 +337,7 @@ public partial class ToothColorizer : IDisposable
 
         // 색상 영역 계산(분홍색 제외)
         int rgb = (int)num;
-        float f = num - (float)rgb;
+        float f = num - rgb;
         // With m as saturation and n as value, these are the standard HSV-to-RGB ramp terms: n1 is
         // the floor, n2 falls and n3 rises across the sector.
         float n1 = n * (1f - m);

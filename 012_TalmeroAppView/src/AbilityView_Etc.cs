@@ -196,7 +196,7 @@ namespace Talmero.App.View
             // Direction; the label sits at the far end. For example Start (0,0,0), End (2,0,0),
             // Direction (0,1,0), Width 3 gives a line from (1,0,0) to (1,3,0).
             var start = (_viewModel.Point1 + _viewModel.Point2) * 0.5f;
-            var end = start + _viewModel.Direction * (float)_viewModel.Size;
+            var end = start + _viewModel.Direction * _viewModel.Size;
             _lineRender.SetPosition(0, start.Convert());
             _lineRender.SetPosition(1, end.Convert());
             _canvas.transform.position = end.Convert();
@@ -640,7 +640,7 @@ namespace Talmero.App.View
             // Line runs from the Start/End midpoint out by Width along Direction, with the label
             // canvas at its end.
             var start = (_viewModel.Point1 + _viewModel.Point2) * 0.5f;
-            var end = start + _viewModel.Direction * (float)_viewModel.Size;
+            var end = start + _viewModel.Direction * _viewModel.Size;
             _lineRender.SetPosition(0, start.Convert());
             _lineRender.SetPosition(1, end.Convert());
             _canvas.transform.position = end.Convert();

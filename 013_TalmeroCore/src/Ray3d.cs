@@ -29,6 +29,6 @@ namespace Talmero.Core
         public Vector3d PointAt(double t) => origin + direction * t;
 
         public static explicit operator Ray3d(Ray3f ray)
-            => new Ray3d((Vector3d)ray.origin, (Vector3d)ray.direction, false);
+            => new Ray3d(ray.origin, ray.direction, false);
     }
 }

@@ -179,7 +179,7 @@ namespace Talmero.Tests.AppRender
             }
 
             // A moved vertex reaches the Unity mesh once the scene mesh says it changed.
-            ((IMesh)node.Mesh).SetVertexPosition(new VertId(3), new Vector3d(0, 0, 2));
+            node.Mesh.SetVertexPosition(new VertId(3), new Vector3d(0, 0, 2));
             node.MeshUpdate();
             Assert.That(mesh.vertices.Count(v => v == new Vector3(0, 0, -2)), Is.EqualTo(3));
         }
