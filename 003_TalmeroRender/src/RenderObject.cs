@@ -857,8 +857,7 @@ public abstract class RenderObject
         if (_parent != null)
         {
             // Convert world position to local position relative to parent
-            Vector3d localPos = _parent.WorldToLocal.Multiply3x4(ref position);
-            LocalPosition = localPos;
+            LocalPosition = _parent.WorldToLocal.Multiply3x4(ref position);
         }
         else
         {
@@ -874,8 +873,7 @@ public abstract class RenderObject
         if (_parent != null)
         {
             // Convert world rotation to local rotation relative to parent
-            Quaterniond localRot = Quaterniond.Inverse(_parent.GetWorldRotation()) * rotation;
-            LocalRotation = localRot;
+            LocalRotation = Quaterniond.Inverse(_parent.GetWorldRotation()) * rotation;
         }
         else
         {

@@ -50,8 +50,7 @@ namespace Talmero.App
             // 캐시: (obj, cmd) => handler.Handle((TCommand)cmd)
             _execWithResult[t] = async (h, c) =>
             {
-                var result = await ((ICommandHandler<TCommand, TResult>)h).Handle((TCommand)c);
-                return result;
+                return await ((ICommandHandler<TCommand, TResult>)h).Handle((TCommand)c);
             };
 
             TalmeroDebug.Log($"Handler registered: {t.Name}");

@@ -27,8 +27,7 @@ public static class TreatmentTransformUtils
 
         // Pre-multiplying applies the new rotation after the existing one.
         r = Quaterniond.AxisAngleD(localAxis, degree) * r;
-        var present = ChangeRotationCenter(axisMat, t, r, c2, c1);
-        return present;
+        return ChangeRotationCenter(axisMat, t, r, c2, c1);
     }
     
     public static (Vector3d t, Quaterniond r) ComputeRotate(Matrix4x4d axisMat, Vector3d t, Quaterniond r,
@@ -64,8 +63,7 @@ public static class TreatmentTransformUtils
         // moveDist scales the carried direction, so move should be a unit vector if moveDist is
         // meant as a distance.
         t += move * moveDist;
-        var present = ChangeRotationCenter(axisMat, t, r, c2, c1);
-        return present;
+        return ChangeRotationCenter(axisMat, t, r, c2, c1);
     }
 
     public static void ImportMatrix(TreatmentToothInfo info, in Matrix4x4d importMatrix)
@@ -126,8 +124,7 @@ public static class TreatmentTransformUtils
     {
         var lerpTranslate = Vector3d.Lerp(in prevInfo.translation, in info.translation, ratio);
         var slerpRot = Quaterniond.Slerp(prevInfo.rotation, info.rotation, ratio);
-        var m1 = GenerateTransform(info.toothAxis, lerpTranslate, slerpRot, 0, info.RotationCenterDist);
-        return m1;
+        return GenerateTransform(info.toothAxis, lerpTranslate, slerpRot, 0, info.RotationCenterDist);
     }
 
     public static (Vector3d t, Quaterniond r) GetToothAxisPivotLocalPositionAndRotation(RenderObject item,
@@ -149,8 +146,7 @@ public static class TreatmentTransformUtils
         // GenerateTransform.
         var yAxis = multiply.MultiplyVector(Vector3d.AxisYm).Normalized;
         var zero = Vector3d.Zero;
-        var pos = multiply.Multiply3x4(zero) + yAxis * info.RotationCenterDist;
-        return pos;
+        return multiply.Multiply3x4(zero) + yAxis * info.RotationCenterDist;
     }
 
     public static (Vector3d t, Quaterniond r) ChangeRotationCenter(Matrix4x4d axisMatrix, Vector3d t, Quaterniond r, double fromDist,
@@ -161,8 +157,7 @@ public static class TreatmentTransformUtils
         if (fromDist == toDist)
             return (t, r); // No change needed if fromDist and toDist are the same.
         var internalTransform = GenerateTransform(axisMatrix, t, r, fromDist);
-        var present = ExtractTranslationAndRotation(internalTransform, axisMatrix, toDist);
-        return present;
+        return ExtractTranslationAndRotation(internalTransform, axisMatrix, toDist);
     }
     
     // Converts between the internal representation and the UI representation.
@@ -258,8 +253,7 @@ public static class TreatmentTransformUtils
         var m = Matrix4x4d.Translate(in move);
         var cc_t = Matrix4x4d.Translate(in rotationCenter);
 
-        var multiply = axisMat * cc_t * m * r * cc_t_neg * invPivotMat;
-        return multiply;
+        return axisMat * cc_t * m * r * cc_t_neg * invPivotMat;
     }
     
     public static (Vector3d t, Vector3d r) GetUIRepresentationTransform(TreatmentToothInfo info)

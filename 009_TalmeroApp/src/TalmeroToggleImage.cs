@@ -135,8 +135,7 @@ namespace Talmero.App
                 // whatever slots the base class exposes.
                 if (!_useSingleTheme)
                 {
-                    System.Collections.Generic.IReadOnlyList<ThemeTokenSlot> list = s_slots;
-                    return list;
+                    return s_slots;
                 }
                 return base.ThemeTokenSlots;
             }

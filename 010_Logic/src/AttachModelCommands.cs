@@ -29,8 +29,7 @@ public class AttachEditCommand : ViewCommandBase
             return null;
         }
 
-        var attach = new AttachEditCommand(result[0]);
-        return attach;
+        return new AttachEditCommand(result[0]);
     }
 
     public EditAction Action { get; private set; }

@@ -126,8 +126,7 @@ public class ToothGizmoViewModel2 : TalmeroViewModelSimple {
     if (hoveredHandle == yField) return;
     ClearHover();
     hoveredHandle = yField;
-    var anchor = hoveredHandle == activeHandle ? MeshSelectState.Selected : MeshSelectState.Hover;
-    hoveredHandle.MeshSelect = anchor;
+    hoveredHandle.MeshSelect = hoveredHandle == activeHandle ? MeshSelectState.Selected : MeshSelectState.Hover;
   }
 
   private void SetActiveHandle(ToothGizmoViewModel yField) {
@@ -323,8 +322,7 @@ public class ToothGizmoViewModel2 : TalmeroViewModelSimple {
     var toothInfo = tsi.infoContainers[ti];
     var gen = toothInfo.toothAxis;
     // The gizmo follows the tooth's current placement combined with its own axis frame.
-    var transform = TreatmentTransformUtils.GenerateTransform(toothInfo) * gen;
-    GizmoTransform = transform;
+    GizmoTransform = TreatmentTransformUtils.GenerateTransform(toothInfo) * gen;
     // Bounds are the lowest and highest projections of the mesh vertices onto the tooth's X axis,
     // measured from the axis origin; an empty mesh would leave them at MaxValue and MinValue.
     var vmin = double.MaxValue;

@@ -159,11 +159,10 @@ public class TreatmentViewModel : TalmeroViewModel
     {
         // The model type is set before the camera view because the sequence runs in order. Bottom
         // view shows the upper jaw only.
-        CommandSequence sequence = new CommandSequence(
+        return new CommandSequence(
             new DisplayStateCommand(ModelType.Upper),
             new DisplayStateCommand(DisplayStateChangeKind.ViewBottom)
         );
-        return sequence;
     }
 
     /// <summary>
@@ -173,49 +172,44 @@ public class TreatmentViewModel : TalmeroViewModel
     ICommand TopViewButtonClickCommand()
     {
         // Top view shows the bottom jaw only, set before the camera moves.
-        CommandSequence sequence = new CommandSequence(
+        return new CommandSequence(
             new DisplayStateCommand(ModelType.Lower),
             new DisplayStateCommand(DisplayStateChangeKind.ViewTop)
             );
-        return sequence;
     }
 
     ICommand RightViewButtonClickCommand()
     {
         // Right, front, back and left views all switch to the Mesh model type before moving the
         // camera.
-        CommandSequence sequence = new CommandSequence(
+        return new CommandSequence(
             new DisplayStateCommand(ModelType.Both),
             new DisplayStateCommand(DisplayStateChangeKind.ViewRight)
         );
-        return sequence;
     }
 
     ICommand FrontViewButtonClickCommand()
     {
-        CommandSequence sequence = new CommandSequence(
+        return new CommandSequence(
             new DisplayStateCommand(ModelType.Both),
             new DisplayStateCommand(DisplayStateChangeKind.ViewFront)
         );
-        return sequence;
     }
 
     ICommand BackViewButtonClickCommand()
     {
-        CommandSequence sequence = new CommandSequence(
+        return new CommandSequence(
             new DisplayStateCommand(ModelType.Both),
             new DisplayStateCommand(DisplayStateChangeKind.ViewBack)
         );
-        return sequence;
     }
 
     ICommand LeftViewButtonClickCommand()
     {
-        CommandSequence sequence = new CommandSequence(
+        return new CommandSequence(
             new DisplayStateCommand(ModelType.Both),
             new DisplayStateCommand(DisplayStateChangeKind.ViewLeft)
         );
-        return sequence;
     }
 
     ICommand DisplayModeToggleClickCommand()

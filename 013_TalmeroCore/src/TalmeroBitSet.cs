@@ -399,8 +399,7 @@ namespace Talmero.Core
                 if (this[i]) {
                     // Builds a fresh index value from the bit position, using
                     // IIndexable.CreateFromIndex32.
-                    I it = (I)new I().CreateFromIndex32(i);
-                    yield return it; // 순회
+                    yield return (I)new I().CreateFromIndex32(i); // 순회
                 }
             }
         }

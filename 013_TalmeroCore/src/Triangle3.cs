@@ -45,8 +45,7 @@ namespace Talmero.Core
             double d2 = v2.Distance(v3);
             double d3 = v3.Distance(v1);
             double s = (d1 + d2 + d3) / 2;
-            double r = d1 * d2 * d3 / (8 * ((s - d1) * (s - d2) * (s - d3)));
-            return r;
+            return d1 * d2 * d3 / (8 * ((s - d1) * (s - d2) * (s - d3)));
         }
 
 
