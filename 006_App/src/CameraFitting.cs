@@ -27,7 +27,7 @@ public static class CameraFitting
     {
         // Only the scene camera at index 0 is used. A return of 0 means no fit could be computed,
         // and callers get that same value for every failure below.
-        TalmeroUnityCamera camera = SingletonBase<TalmeroUnityCameraManager>.Instance.GetCamera(0);
+        TalmeroUnityCamera camera = SingletonBase<TalmeroUnityCameraManager>.Instance.GetCamera(SceneCameraIndex);
         if (camera == null || camera.Camera == null)
         {
             return 0;
@@ -78,7 +78,7 @@ public static class CameraFitting
     public static float GetCameraAspectOrZero()
     {
         // This returns the same 0 sentinel as ComputeFitDistance when the camera is unavailable.
-        TalmeroUnityCamera camera = SingletonBase<TalmeroUnityCameraManager>.Instance.GetCamera(0);
+        TalmeroUnityCamera camera = SingletonBase<TalmeroUnityCameraManager>.Instance.GetCamera(SceneCameraIndex);
         if (camera == null || camera.Camera == null)
         {
             return 0f;
