@@ -18,8 +18,8 @@ namespace Talmero.CMesh
             // A disposed mesh is reported as ArgumentNullException as well, so callers cannot tell
             // the two cases apart by exception type.
             if (mesh == null || mesh.Disposed) throw new ArgumentNullException(nameof(mesh));
-            // The native counts come back in a wider or unsigned form and are narrowed here with
-            // unchecked casts, so a count above int.MaxValue would wrap to a negative value.
+            // The native counts come back as int, the same type as the MeshInfo fields, so they
+            // are copied across as they are.
             var result = CMeshQueryMethod.Talmero_MeshInfo(mesh.Handle);
             return new MeshInfo
             {

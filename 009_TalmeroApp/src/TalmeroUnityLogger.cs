@@ -19,8 +19,8 @@ namespace Talmero.App {
             } 
             else 
             {
-                // Passing an explicit null clears the engine callback, so native core messages
-                // stop reaching the console; the cast picks the overload taking the delegate type.
+                // Passing null clears the engine callback, so native core messages stop reaching
+                // the console.
                 MeshAPI.RegisterEngineCallback(null);
             }
         }

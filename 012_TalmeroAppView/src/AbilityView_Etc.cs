@@ -192,9 +192,9 @@ namespace Talmero.App.View
 
         private void UpdatePosition()
         {
-            // The line starts at the midpoint of Start and End and runs Width units along
-            // Direction; the label sits at the far end. For example Start (0,0,0), End (2,0,0),
-            // Direction (0,1,0), Width 3 gives a line from (1,0,0) to (1,3,0).
+            // The line starts at the midpoint of Point1 and Point2 and runs Size units along
+            // Direction; the label sits at the far end. For example Point1 (0,0,0), Point2 (2,0,0),
+            // Direction (0,1,0), Size 3 gives a line from (1,0,0) to (1,3,0).
             var start = (_viewModel.Point1 + _viewModel.Point2) * 0.5f;
             var end = start + _viewModel.Direction * _viewModel.Size;
             _lineRender.SetPosition(0, start.Convert());
@@ -637,7 +637,7 @@ namespace Talmero.App.View
 
         private void UpdatePosition()
         {
-            // Line runs from the Start/End midpoint out by Width along Direction, with the label
+            // Line runs from the Point1/Point2 midpoint out by Size along Direction, with the label
             // canvas at its end.
             var start = (_viewModel.Point1 + _viewModel.Point2) * 0.5f;
             var end = start + _viewModel.Direction * _viewModel.Size;
