@@ -10,7 +10,7 @@ public class EditIprCommandHandler : ICommandHandler<EditIprCommand>
     /// Recomputes gaps for the active step and rebuilds the labels; does nothing without an active
     /// plan and step.
     /// </summary>
-    private void RefreshIpr(EditIprCommand command, InterproximalGapViewModel iprOperation)
+    private void RefreshIpr(EditIprCommand command, InterproximalGapViewModel gapViewModel)
     {
         var planList = ViewModelManager.Instance.GetViewModel<TreatmentPlanListViewModel>();
         var activePlan = planList?.GetActivePlan();
@@ -22,43 +22,43 @@ public class EditIprCommandHandler : ICommandHandler<EditIprCommand>
         // previous kind stays.
         if (command.Presenter?.Context != null)
         {
-            iprOperation.ActiveModelKind = command.Presenter.Context.CurrentModelType;
+            gapViewModel.ActiveModelKind = command.Presenter.Context.CurrentModelType;
         }
 
-        List<InterproximalGapInfo> result = m_interproxiaGap.GetInterproximalGaps(activeStep.StepInfo);
-        iprOperation.BuildGapLabels(activePlan.PlanHeader.SelectedStepIndex, activeStep.StepInfo, result);
+        List<InterproximalGapInfo> result = m_gapCalculator.GetInterproximalGaps(activeStep.StepInfo);
+        gapViewModel.BuildGapLabels(activePlan.PlanHeader.SelectedStepIndex, activeStep.StepInfo, result);
     }
 
     public UniTask Handle(EditIprCommand command)
     {
         var viewOptions = ViewModelManager.Instance.GetViewModel<ViewOptionsViewModel>();
-        var iprOperation = ViewModelManager.Instance.GetViewModel<InterproximalGapViewModel>();
-        if (viewOptions == null || iprOperation == null) return UniTask.CompletedTask;
+        var gapViewModel = ViewModelManager.Instance.GetViewModel<InterproximalGapViewModel>();
+        if (viewOptions == null || gapViewModel == null) return UniTask.CompletedTask;
 
         switch (command.ActionType)
         {
             // Visibility follows the view toggle; labels are rebuilt only when turned on.
             case EditIPRActionType.Toggle:
-                iprOperation.Visible = viewOptions.ThirdViewToggle.IsOn;
-                if (iprOperation.Visible)
+                gapViewModel.Visible = viewOptions.ThirdViewToggle.IsOn;
+                if (gapViewModel.Visible)
                 {
-                    RefreshIpr(command, iprOperation);
+                    RefreshIpr(command, gapViewModel);
                 }
 
                 break;
             // Refresh does nothing while labels are hidden.
             case EditIPRActionType.Refresh:
-                if (iprOperation.Visible)
+                if (gapViewModel.Visible)
                 {
-                    RefreshIpr(command, iprOperation);
+                    RefreshIpr(command, gapViewModel);
                 }
 
                 break;
             // Clears calculator state and labels and hides them regardless of the toggle.
             case EditIPRActionType.Clear:
-                m_interproxiaGap.ClearCaches();
-                iprOperation.ClearLabels();
-                iprOperation.Visible = false;
+                m_gapCalculator.ClearCaches();
+                gapViewModel.ClearLabels();
+                gapViewModel.Visible = false;
                 break;
         }
 
@@ -68,5 +68,5 @@ public class EditIprCommandHandler : ICommandHandler<EditIprCommand>
     /// <summary>
     /// One calculator per handler, shared across all commands it handles.
     /// </summary>
-    private readonly InterproximalGapCalculator m_interproxiaGap = new InterproximalGapCalculator();
+    private readonly InterproximalGapCalculator m_gapCalculator = new InterproximalGapCalculator();
 }
