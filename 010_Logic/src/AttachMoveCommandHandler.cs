@@ -23,7 +23,7 @@ public class AttachMoveCommandHandler : ICommandHandler<AttachMoveCommand>
 
         // Bounds come from the unscaled mesh so length = raw extent × scale per axis.
         var rawBounds = AttachManager.Instance.GetMesh(attachInfo, false).GetBoundingBox();
-        var size = scale;
+        var clamped = scale;
 
         var lengthX = rawBounds.Width * scale.x;
         var lengthY = rawBounds.Height * scale.y;
@@ -31,34 +31,34 @@ public class AttachMoveCommandHandler : ICommandHandler<AttachMoveCommand>
 
         if (TalmeroMath.InRange(lengthX, minLength, maxLength))
         {
-            size.x = scale.x;
+            clamped.x = scale.x;
         }
         else
         {
             // Example: width 2 and scale 5 gives length 10, clamped to 8, so scale becomes 8 / 2 =
             // 4.
-            size.x = TalmeroMath.Clamp(lengthX, minLength, maxLength) / rawBounds.Width;
+            clamped.x = TalmeroMath.Clamp(lengthX, minLength, maxLength) / rawBounds.Width;
         }
 
         if (TalmeroMath.InRange(lengthY, minLength, maxLength))
         {
-            size.y = scale.y;
+            clamped.y = scale.y;
         }
         else
         {
-            size.y = TalmeroMath.Clamp(lengthY, minLength, maxLength) / rawBounds.Height;
+            clamped.y = TalmeroMath.Clamp(lengthY, minLength, maxLength) / rawBounds.Height;
         }
 
         if (TalmeroMath.InRange(lengthZ, minLength, maxLength))
         {
-            size.z = scale.z;
+            clamped.z = scale.z;
         }
         else
         {
-            size.z = TalmeroMath.Clamp(lengthZ, minLength, maxLength) / rawBounds.Depth;
+            clamped.z = TalmeroMath.Clamp(lengthZ, minLength, maxLength) / rawBounds.Depth;
         }
 
-        return size;
+        return clamped;
     }
 
     public UniTask Handle(AttachMoveCommand command)
