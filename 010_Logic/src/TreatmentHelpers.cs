@@ -104,7 +104,7 @@ public static class TreatmentHelpers
     /// At the first step of a stage this returns the same step rather than crossing into the
     /// previous stage.
     /// </summary>
-    public static TreatmentStepInfo PreviousStepInStageAlt(TreatmentStepInfo step)
+    public static TreatmentStepInfo PreviousStepInStage(TreatmentStepInfo step)
     {
         var staging = step.Staging;
         var index = step.Index;
@@ -116,7 +116,7 @@ public static class TreatmentHelpers
     /// Jumps to the first step of the first stage of the previous plan; throws if that plan has no
     /// stages or steps.
     /// </summary>
-    public static TreatmentStepInfo PreviousPlanStepAlt(TreatmentData data, TreatmentStepInfo step)
+    public static TreatmentStepInfo PreviousPlanStep(TreatmentData data, TreatmentStepInfo step)
     {
         var stage = step.Staging;
         var plan = stage.Plan;
@@ -125,7 +125,7 @@ public static class TreatmentHelpers
 
         return data.PlanList[index - 1].stageList[0].stepList[0];
     }
-    public static TreatmentStepInfo NextPlanStepAlt(TreatmentData data, TreatmentStepInfo step)
+    public static TreatmentStepInfo NextPlanStep(TreatmentData data, TreatmentStepInfo step)
     {
         var stage = step.Staging;
         var plan = stage.Plan;
@@ -145,7 +145,7 @@ public static class TreatmentHelpers
 
         return plan.stageList[index - 1].stepList[0];
     }
-    public static TreatmentStepInfo NextStageStepB(TreatmentStepInfo step)
+    public static TreatmentStepInfo NextStageStep(TreatmentStepInfo step)
     {
         var plan = step.Staging.Plan;
         var stage = step.Staging;
@@ -166,7 +166,7 @@ public static class TreatmentHelpers
     /// Any of the bone, translucent bone or unerupted-teeth flags makes the camera frame the wider
     /// CBCT view.
     /// </summary>
-    public static CameraZoomTarget GetCameraZoomTargetAlt(TreatmentViewModel stepRenderVM)
+    public static CameraZoomTarget GetCameraZoomTarget(TreatmentViewModel stepRenderVM)
     {
         var viewType = GetViewFlags(stepRenderVM);
 

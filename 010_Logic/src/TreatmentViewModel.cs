@@ -391,12 +391,12 @@ public class TreatmentViewModel : TalmeroViewModel
         }
         System.Func<TreatmentStepInfo, TreatmentStepInfo> move = (TestFunctionKey)key switch
         {
-            TestFunctionKey.PrevStep => TreatmentHelpers.PreviousStepInStageAlt,
+            TestFunctionKey.PrevStep => TreatmentHelpers.PreviousStepInStage,
             TestFunctionKey.NextStep => TreatmentHelpers.NextStepInStage,
             TestFunctionKey.PrevStage => TreatmentHelpers.PreviousStageStep,
-            TestFunctionKey.NextStage => TreatmentHelpers.NextStageStepB,
-            TestFunctionKey.PrevPlan => step => TreatmentHelpers.PreviousPlanStepAlt(step.Staging.Plan.TreatmentData, step),
-            _ => step => TreatmentHelpers.NextPlanStepAlt(step.Staging.Plan.TreatmentData, step),
+            TestFunctionKey.NextStage => TreatmentHelpers.NextStageStep,
+            TestFunctionKey.PrevPlan => step => TreatmentHelpers.PreviousPlanStep(step.Staging.Plan.TreatmentData, step),
+            _ => step => TreatmentHelpers.NextPlanStep(step.Staging.Plan.TreatmentData, step),
         };
         // Steps without a row are passed over as the player buttons pass over them; a stage's
         // first step, which has a row only in the first stage, shows the stage's first row.
