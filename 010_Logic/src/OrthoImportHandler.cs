@@ -133,11 +133,11 @@ public class OrthoImportHandler : CaseFileBase, ICommandHandler<FlagCommand>
         // the view is touched.
         if (ApiSettings.ApiVariant() == ApiVariant.PMS)
         {
-            SingletonBase<OrthoSessionManager>.Instance.TryAddVariantOne(wkData, ApiSettings.PatientId(), ApiSettings.AlternateApiName());
+            SingletonBase<OrthoSessionManager>.Instance.TryAddPmsSession(wkData, ApiSettings.PatientId(), ApiSettings.AlternateApiName());
         }
         else if (ApiSettings.ApiVariant() == ApiVariant.OMS)
         {
-            SingletonBase<OrthoSessionManager>.Instance.TryAddVariantTwo(wkData, ApiSettings.StandardApiName());
+            SingletonBase<OrthoSessionManager>.Instance.TryAddOmsSession(wkData, ApiSettings.StandardApiName());
         }
         else
         {

@@ -79,7 +79,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     /// Clinic/patient sessions are allowed only in the PMS API variant; in any other
     /// variant nothing is added.
     /// </summary>
-    public bool TryAddVariantOne(SellafenOrthoData model, string clinicKey, string patientKey)
+    public bool TryAddPmsSession(SellafenOrthoData model, string clinicKey, string patientKey)
     {
         if (ApiSettings.ApiVariant() != ApiVariant.PMS)
         {
@@ -112,7 +112,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     }
 
     /// <summary>
-    /// Same rule as TryAddVariantOne: PMS only, no duplicate data.
+    /// Same rule as TryAddPmsSession: PMS only, no duplicate data.
     /// </summary>
     public bool TryAddVariantOneAlt(SellafenOrthoData model, string clinicKey, string patientKey)
     {
@@ -175,7 +175,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     }
 
     /// <summary>
-    /// Same checks and steps as TryAddVariantOne.
+    /// Same checks and steps as TryAddPmsSession.
     /// </summary>
     public bool TryAddVariantOneSecond(SellafenOrthoData model, string clinicKey, string patientKey)
     {
@@ -268,7 +268,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     }
 
     /// <summary>
-    /// Same as TryAddVariantOne.
+    /// Same as TryAddPmsSession.
     /// </summary>
     public bool TryAddVariantOneThird(SellafenOrthoData model, string clinicKey, string patientKey)
     {
@@ -303,7 +303,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     }
 
     /// <summary>
-    /// Same as TryAddVariantOne.
+    /// Same as TryAddPmsSession.
     /// </summary>
     public bool TryAddVariantOneFourth(SellafenOrthoData model, string clinicKey, string patientKey)
     {
@@ -340,7 +340,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     /// <summary>
     /// Key-based sessions through this method are allowed only in the OMS API variant.
     /// </summary>
-    public bool TryAddVariantTwo(SellafenOrthoData model, string serialKey)
+    public bool TryAddOmsSession(SellafenOrthoData model, string serialKey)
     {
         if (ApiSettings.ApiVariant() != ApiVariant.OMS)
         {
