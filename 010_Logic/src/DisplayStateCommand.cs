@@ -35,8 +35,8 @@ public class DisplayStateCommandHandler : ICommandHandler<DisplayStateCommand>
     private void SetModelState(DisplayStateCommand command, TreatmentViewModel treatmentViewModel)
     {
         // Upper and Lower map to the two model toggles, so Upper | Lower turns both on.
-        treatmentViewModel.ModelTypeOneToggle.IsOn = command.ModelTypes.HasFlag(ModelType.Upper);
-        treatmentViewModel.ModelTypeTwoToggle.IsOn = command.ModelTypes.HasFlag(ModelType.Lower);
+        treatmentViewModel.UpperJawToggle.IsOn = command.ModelTypes.HasFlag(ModelType.Upper);
+        treatmentViewModel.LowerJawToggle.IsOn = command.ModelTypes.HasFlag(ModelType.Lower);
 
         command.Presenter.Context.SetModelType(command.ModelTypes);
     }
@@ -45,7 +45,7 @@ public class DisplayStateCommandHandler : ICommandHandler<DisplayStateCommand>
     {
         // Preset angles are ignored in the multi-camera layout, where each camera keeps its own
         // fixed angle.
-        if (treatmentViewModel.DisplayModeToggle.IsOn) return;
+        if (treatmentViewModel.MultiViewToggle.IsOn) return;
     
         CameraRotation r;
         switch (command.ChangeKind)
@@ -99,10 +99,10 @@ public class DisplayStateCommandHandler : ICommandHandler<DisplayStateCommand>
 
         // True when the previous layout was already single view; the camera is reset only when
         // arriving from dual or multi.
-        var isMulti = !(treatmentViewModel.AltDisplayToggle.IsOn || treatmentViewModel.DisplayModeToggle.IsOn);
+        var isMulti = !(treatmentViewModel.DualViewToggle.IsOn || treatmentViewModel.MultiViewToggle.IsOn);
 
-        treatmentViewModel.AltDisplayToggle.IsOn = false;
-        treatmentViewModel.DisplayModeToggle.IsOn = false;
+        treatmentViewModel.DualViewToggle.IsOn = false;
+        treatmentViewModel.MultiViewToggle.IsOn = false;
         // The angle buttons and jaw toggles are enabled for single and dual views but disabled for
         // multi view.
         UpdateEditButtons(treatmentViewModel, true);
@@ -146,10 +146,10 @@ public class DisplayStateCommandHandler : ICommandHandler<DisplayStateCommand>
             return;
         }
 
-        var isDual = treatmentViewModel.AltDisplayToggle.IsOn;
+        var isDual = treatmentViewModel.DualViewToggle.IsOn;
 
-        treatmentViewModel.AltDisplayToggle.IsOn = true;
-        treatmentViewModel.DisplayModeToggle.IsOn = false;
+        treatmentViewModel.DualViewToggle.IsOn = true;
+        treatmentViewModel.MultiViewToggle.IsOn = false;
         UpdateEditButtons(treatmentViewModel, true);
         
         modelState.ScreenMode = SimulationViewModel.ScreenType.DualView;
@@ -174,12 +174,12 @@ public class DisplayStateCommandHandler : ICommandHandler<DisplayStateCommand>
     {
         ModelType type = ModelType.Unknown;
 
-        if (treatmentViewModel.ModelTypeOneToggle.IsOn)
+        if (treatmentViewModel.UpperJawToggle.IsOn)
         {
             type |= ModelType.Upper;
         }
     
-        if (treatmentViewModel.ModelTypeTwoToggle.IsOn)
+        if (treatmentViewModel.LowerJawToggle.IsOn)
         {
             type |= ModelType.Lower;
         }
@@ -210,10 +210,10 @@ public class DisplayStateCommandHandler : ICommandHandler<DisplayStateCommand>
 
         // True when multi view was already shown, so repeated selection keeps each camera's angle
         // and zoom.
-        var isMulti = treatmentViewModel.DisplayModeToggle.IsOn;
+        var isMulti = treatmentViewModel.MultiViewToggle.IsOn;
 
-        treatmentViewModel.AltDisplayToggle.IsOn = false;
-        treatmentViewModel.DisplayModeToggle.IsOn = true;
+        treatmentViewModel.DualViewToggle.IsOn = false;
+        treatmentViewModel.MultiViewToggle.IsOn = true;
         UpdateEditButtons(treatmentViewModel, false);
         
         var modelState = planListViewModel.planHeaders[0];
@@ -245,8 +245,8 @@ public class DisplayStateCommandHandler : ICommandHandler<DisplayStateCommand>
         treatmentViewModel.BackViewButton.Interactable = interactable;
         treatmentViewModel.RightViewButton.Interactable = interactable;
         treatmentViewModel.LeftViewButton.Interactable = interactable;
-        treatmentViewModel.ModelTypeOneToggle.Interactable = interactable;
-        treatmentViewModel.ModelTypeTwoToggle.Interactable = interactable;
+        treatmentViewModel.UpperJawToggle.Interactable = interactable;
+        treatmentViewModel.LowerJawToggle.Interactable = interactable;
     }
 
     private void SetRotationAndZoom(int cameraIndex, CameraRotation rotation, float zoom)

@@ -120,11 +120,11 @@ public class PlanCommandHandler : ICommandHandler<PlanCommand>
 
                 // The dual view toggle takes precedence over the multi view toggle, and single
                 // view is used when neither is on.
-                if (treatmentVM.AltDisplayToggle.IsOn)
+                if (treatmentVM.DualViewToggle.IsOn)
                 {
                     await CommandInvoker.InvokeCommand(new DisplayStateCommand(DisplayStateChangeKind.DualView));
                 }
-                else if (treatmentVM.DisplayModeToggle.IsOn)
+                else if (treatmentVM.MultiViewToggle.IsOn)
                 {
                     await CommandInvoker.InvokeCommand(new DisplayStateCommand(DisplayStateChangeKind.MultiView));
                 }
@@ -254,8 +254,8 @@ public class PlanCommandHandler : ICommandHandler<PlanCommand>
         planListVM.ActiveButton = withCompareMode ? ButtonType.Compare : ButtonType.Select;
 
         // 比較中は表示切替できない
-        treatmentVM.DisplayModeToggle.Interactable = !withCompareMode;
-        treatmentVM.AltDisplayToggle.Interactable = !withCompareMode;
+        treatmentVM.MultiViewToggle.Interactable = !withCompareMode;
+        treatmentVM.DualViewToggle.Interactable = !withCompareMode;
 
         // 比較モードボタンの状態
         planListVM.InteractableToggle.IsOn = withCompareMode;

@@ -182,7 +182,7 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
 
         //----- イベント登録
         TreatmentViewModel tvm = SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentViewModel>();
-        tvm.DisplayModeToggle.Interactable = false;
+        tvm.MultiViewToggle.Interactable = false;
 
         // Removing before adding keeps a single registration when editing is started again without
         // a finish in between; a second registration would run every selection update twice.
@@ -191,10 +191,10 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
 
         // The same remove-then-add pattern keeps exactly one handler per jaw toggle across
         // repeated edit starts.
-        tvm.ModelTypeOneToggle.PropertyChanged -= UpperToggleChanged;
-        tvm.ModelTypeOneToggle.PropertyChanged += UpperToggleChanged;
-        tvm.ModelTypeTwoToggle.PropertyChanged -= LowerToggleChanged;
-        tvm.ModelTypeTwoToggle.PropertyChanged += LowerToggleChanged;
+        tvm.UpperJawToggle.PropertyChanged -= UpperToggleChanged;
+        tvm.UpperJawToggle.PropertyChanged += UpperToggleChanged;
+        tvm.LowerJawToggle.PropertyChanged -= LowerToggleChanged;
+        tvm.LowerJawToggle.PropertyChanged += LowerToggleChanged;
 
         // These commands are fire-and-forget, so EditStart completes before the canvases have
         // finished switching.
@@ -231,14 +231,14 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
 
         //----- イベント登録削除
         TreatmentViewModel tvm = SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentViewModel>();
-        tvm.DisplayModeToggle.Interactable = true;
-        tvm.AltDisplayToggle.Interactable = true;
+        tvm.MultiViewToggle.Interactable = true;
+        tvm.DualViewToggle.Interactable = true;
 
         data.Display.SelectionChanged -= OnSelectionChanged;
         data.Display.ResetAndDeactivate();
 
-        tvm.ModelTypeOneToggle.PropertyChanged -= UpperToggleChanged;
-        tvm.ModelTypeTwoToggle.PropertyChanged -= LowerToggleChanged;
+        tvm.UpperJawToggle.PropertyChanged -= UpperToggleChanged;
+        tvm.LowerJawToggle.PropertyChanged -= LowerToggleChanged;
 
         CommandInvoker.InvokeCommand( new ChangeCanvasCommand( CanvasName.Gizmo, false ) ).Forget();
         CommandInvoker.InvokeCommand( new EditIprCommand( EditIPRActionType.Clear ) ).Forget();

@@ -36,9 +36,9 @@ public static class TreatmentHelpers
         // which maps to the same flags as the default case.
         var selectedIndex = 1;
 
-        if (stepRenderVm.ItemDropdown.Interactable)
+        if (stepRenderVm.ModelViewDropdown.Interactable)
         {
-            selectedIndex = stepRenderVm.ItemDropdown.SelectedIndex;
+            selectedIndex = stepRenderVm.ModelViewDropdown.SelectedIndex;
         }
 
         var type = GetViewTypeByToday_Tooth(selectedIndex);

@@ -9,11 +9,11 @@ using StringTables;
 
 public class TreatmentViewModel : TalmeroViewModel
 {
-    public readonly TalmeroToggleVM ModelTypeOneToggle = new TalmeroToggleVM
+    public readonly TalmeroToggleVM UpperJawToggle = new TalmeroToggleVM
     {
         IsOn = true
     };
-    public readonly TalmeroToggleVM ModelTypeTwoToggle = new TalmeroToggleVM
+    public readonly TalmeroToggleVM LowerJawToggle = new TalmeroToggleVM
     {
         IsOn = true
     };
@@ -41,10 +41,10 @@ public class TreatmentViewModel : TalmeroViewModel
     public readonly TalmeroButtonVM LeftViewButton = new TalmeroButtonVM
     {
     };
-    public readonly TalmeroToggleVM DisplayModeToggle = new TalmeroToggleVM
+    public readonly TalmeroToggleVM MultiViewToggle = new TalmeroToggleVM
     {
     };
-    public readonly TalmeroToggleVM AltDisplayToggle = new TalmeroToggleVM
+    public readonly TalmeroToggleVM DualViewToggle = new TalmeroToggleVM
     {
     };
     public readonly TalmeroToggleVM IprToggle = new TalmeroToggleVM
@@ -65,47 +65,47 @@ public class TreatmentViewModel : TalmeroViewModel
     public readonly TalmeroToggleVM UneruptedToggle = new TalmeroToggleVM
     {
     };
-    public readonly TalmeroDropdownVM ItemDropdown = new TalmeroDropdownVM
+    public readonly TalmeroDropdownVM ModelViewDropdown = new TalmeroDropdownVM
     {
     };
-    public readonly TalmeroButtonVM SpareButton = new TalmeroButtonVM
+    public readonly TalmeroButtonVM SettingsButton = new TalmeroButtonVM
     {
     };
-    public readonly TalmeroToggleVM PanelOpenToggle = new TalmeroToggleVM
+    public readonly TalmeroToggleVM SettingsPanelToggle = new TalmeroToggleVM
     {
     };
-    public readonly TalmeroButtonVM OpenPanelButton = new TalmeroButtonVM
+    public readonly TalmeroButtonVM AppInfoButton = new TalmeroButtonVM
     {
     };
-    public readonly TalmeroButtonVM ClosePanelButton = new TalmeroButtonVM
+    public readonly TalmeroButtonVM ThemePanelButton = new TalmeroButtonVM
     {
     };
     public TreatmentViewModel()
     {
-        ModelTypeOneToggle.clickCommandFunc = ModelTypeOneToggleClickCommand;
-        ModelTypeTwoToggle.clickCommandFunc = ModelTypeTwoToggleClickCommand;
+        UpperJawToggle.clickCommandFunc = UpperJawToggleClickCommand;
+        LowerJawToggle.clickCommandFunc = LowerJawToggleClickCommand;
         BottomViewButton.clickCommandFunc = BottomViewButtonClickCommand;
         TopViewButton.clickCommandFunc = TopViewButtonClickCommand;
         RightViewButton.clickCommandFunc = RightViewButtonClickCommand;
         FrontViewButton.clickCommandFunc = FrontViewButtonClickCommand;
         BackViewButton.clickCommandFunc = BackViewButtonClickCommand;
         LeftViewButton.clickCommandFunc = LeftViewButtonClickCommand;
-        DisplayModeToggle.clickCommandFunc = DisplayModeToggleClickCommand;
-        AltDisplayToggle.clickCommandFunc = AltDisplayToggleClickCommand;
+        MultiViewToggle.clickCommandFunc = MultiViewToggleClickCommand;
+        DualViewToggle.clickCommandFunc = DualViewToggleClickCommand;
         IprToggle.clickCommandFunc = IprToggleClickCommand;
         AttachmentToggle.clickCommandFunc = AttachmentToggleClickCommand;
         TeethMovementToggle.clickCommandFunc = TeethMovementToggleClickCommand;
         PonticToggle.clickCommandFunc = PonticToggleClickCommand;
         OcclusionToggle.clickCommandFunc = OcclusionToggleClickCommand;
         UneruptedToggle.clickCommandFunc = UneruptedToggleClickCommand;
-        SpareButton.clickCommandFunc = SpareButtonClickCommand;
-        OpenPanelButton.clickCommandFunc = OpenPanelButtonClickCommand;
-        ClosePanelButton.clickCommandFunc = ClosePanelButtonClickCommand;
+        SettingsButton.clickCommandFunc = SettingsButtonClickCommand;
+        AppInfoButton.clickCommandFunc = AppInfoButtonClickCommand;
+        ThemePanelButton.clickCommandFunc = ThemePanelButtonClickCommand;
         // Items must be populated before index 0 is selected, because selecting needs an existing
         // entry. The click command is attached afterwards.
-        TreatmentHelpers.PopulateStandardItems(ItemDropdown);
-        ItemDropdown.SetSelectedItem(0);
-        ItemDropdown.itemClickedCommand = GetDropdownClickedCommand;
+        TreatmentHelpers.PopulateStandardItems(ModelViewDropdown);
+        ModelViewDropdown.SetSelectedItem(0);
+        ModelViewDropdown.itemClickedCommand = GetDropdownClickedCommand;
         // The header's function keys reach OnButtonClicked from the start; the key mapper's
         // handler is registered under this entry.
         ActivateFifthInput();
@@ -117,16 +117,16 @@ public class TreatmentViewModel : TalmeroViewModel
     /// toggle's IsOn is taken as is. This treats IsOn as the value before the click. With both
     /// toggles on, clicking this one yields BottomJaw only.
     /// </summary>
-    ICommand ModelTypeOneToggleClickCommand()
+    ICommand UpperJawToggleClickCommand()
     {
         // Starts from None so that hiding both jaws sends an empty model type rather than keeping
         // an earlier one.
         ModelType modelType = ModelType.Unknown;
-        if (ModelTypeTwoToggle.IsOn)
+        if (LowerJawToggle.IsOn)
         {
             modelType |= ModelType.Lower;
         }
-        if (ModelTypeOneToggle.IsOn == false)
+        if (UpperJawToggle.IsOn == false)
         {
             modelType |= ModelType.Upper;
         }
@@ -137,14 +137,14 @@ public class TreatmentViewModel : TalmeroViewModel
     /// Mirrors the handler above with the roles swapped. The clicked toggle is inverted and the
     /// upper toggle is read as is. With both on, clicking this yields UpperJaw only.
     /// </summary>
-    ICommand ModelTypeTwoToggleClickCommand()
+    ICommand LowerJawToggleClickCommand()
     {
         ModelType modelType = ModelType.Unknown;
-        if (ModelTypeOneToggle.IsOn)
+        if (UpperJawToggle.IsOn)
         {
             modelType |= ModelType.Upper;
         }
-        if (ModelTypeTwoToggle.IsOn == false)
+        if (LowerJawToggle.IsOn == false)
         {
             modelType |= ModelType.Lower;
         }
@@ -212,17 +212,17 @@ public class TreatmentViewModel : TalmeroViewModel
         );
     }
 
-    ICommand DisplayModeToggleClickCommand()
+    ICommand MultiViewToggleClickCommand()
     {
         // IsOn is read as the state before the click. A toggle that is on therefore returns to
         // Default, and one that is off enters its mode.
-        return new DisplayStateCommand(DisplayModeToggle.IsOn ? DisplayStateChangeKind.SingleView : DisplayStateChangeKind.MultiView);
+        return new DisplayStateCommand(MultiViewToggle.IsOn ? DisplayStateChangeKind.SingleView : DisplayStateChangeKind.MultiView);
     }
 
-    ICommand AltDisplayToggleClickCommand()
+    ICommand DualViewToggleClickCommand()
     {
-        // Same inversion as the display mode toggle, with AltDisplay as the alternate state.
-        return new DisplayStateCommand(AltDisplayToggle.IsOn ? DisplayStateChangeKind.SingleView : DisplayStateChangeKind.DualView);
+        // Same inversion as the multi-view toggle, with DualView as the alternate state.
+        return new DisplayStateCommand(DualViewToggle.IsOn ? DisplayStateChangeKind.SingleView : DisplayStateChangeKind.DualView);
     }
 
     /// <summary>
@@ -264,38 +264,38 @@ public class TreatmentViewModel : TalmeroViewModel
         return new ToggleFunctionCommand(this, FunctionType.Unerupted, uneruptedEnabled);
     }
 
-    ICommand SpareButtonClickCommand()
+    ICommand SettingsButtonClickCommand()
     {
         // The panel toggle is flipped when the command runs, not when it is built.
         return new ActionCommand(TogglePanelOpen);
     }
 
-    ICommand OpenPanelButtonClickCommand()
+    ICommand AppInfoButtonClickCommand()
     {
-        return new ActionCommand(ShowMessageDialog);
+        return new ActionCommand(ShowAppInfo);
     }
 
-    ICommand ClosePanelButtonClickCommand()
+    ICommand ThemePanelButtonClickCommand()
     {
         return new ActionCommand(ReloadThemePanel);
     }
 
     void TogglePanelOpen()
     {
-        PanelOpenToggle.IsOn = !PanelOpenToggle.IsOn;
+        SettingsPanelToggle.IsOn = !SettingsPanelToggle.IsOn;
     }
 
-    void ShowMessageDialog()
+    void ShowAppInfo()
     {
         // The side panel is closed before the dialog is shown, so the two are not open together.
-        PanelOpenToggle.IsOn = false;
+        SettingsPanelToggle.IsOn = false;
         SingletonBase<ViewModelManager>.Instance.GetViewModel<MessageDialogVM>().Visible = true;
     }
 
     void ReloadThemePanel()
     {
         // The side panel is closed before the theme panel reloads.
-        PanelOpenToggle.IsOn = false;
+        SettingsPanelToggle.IsOn = false;
         SingletonBase<ViewModelManager>.Instance.GetViewModel<ThemePanelViewModel>().ReloadPanel();
     }
 
@@ -325,7 +325,7 @@ public class TreatmentViewModel : TalmeroViewModel
     /// </summary>
     void OnButtonClicked(int key, TalmeroInputStatus status)
     {
-        HeaderFunctionKey key_target = (HeaderFunctionKey)key;
+        HeaderFunctionKey functionKey = (HeaderFunctionKey)key;
         // Only key-down is handled; every other input status is ignored.
         if (status != TalmeroInputStatus.Down)
         {
@@ -334,35 +334,35 @@ public class TreatmentViewModel : TalmeroViewModel
         ICommand command = null;
         // At most one branch runs per key. A key whose button or toggle is not interactable
         // produces no command.
-        if (key_target == HeaderFunctionKey.UpperOnOff && ModelTypeOneToggle.Interactable)
+        if (functionKey == HeaderFunctionKey.UpperOnOff && UpperJawToggle.Interactable)
         {
-            command = ModelTypeOneToggleClickCommand();
+            command = UpperJawToggleClickCommand();
         }
-        else if (key_target == HeaderFunctionKey.UpperBottomView && BottomViewButton.Interactable)
+        else if (functionKey == HeaderFunctionKey.UpperBottomView && BottomViewButton.Interactable)
         {
             command = BottomViewButtonClickCommand();
         }
-        else if (key_target == HeaderFunctionKey.LowerOnOff && ModelTypeTwoToggle.Interactable)
+        else if (functionKey == HeaderFunctionKey.LowerOnOff && LowerJawToggle.Interactable)
         {
-            command = ModelTypeTwoToggleClickCommand();
+            command = LowerJawToggleClickCommand();
         }
-        else if (key_target == HeaderFunctionKey.LowerTopView && TopViewButton.Interactable)
+        else if (functionKey == HeaderFunctionKey.LowerTopView && TopViewButton.Interactable)
         {
             command = TopViewButtonClickCommand();
         }
-        else if (key_target == HeaderFunctionKey.Right && RightViewButton.Interactable)
+        else if (functionKey == HeaderFunctionKey.Right && RightViewButton.Interactable)
         {
             command = RightViewButtonClickCommand();
         }
-        else if (key_target == HeaderFunctionKey.Front && FrontViewButton.Interactable)
+        else if (functionKey == HeaderFunctionKey.Front && FrontViewButton.Interactable)
         {
             command = FrontViewButtonClickCommand();
         }
-        else if (key_target == HeaderFunctionKey.Back && BackViewButton.Interactable)
+        else if (functionKey == HeaderFunctionKey.Back && BackViewButton.Interactable)
         {
             command = BackViewButtonClickCommand();
         }
-        else if (key_target == HeaderFunctionKey.Left && LeftViewButton.Interactable)
+        else if (functionKey == HeaderFunctionKey.Left && LeftViewButton.Interactable)
         {
             command = LeftViewButtonClickCommand();
         }

@@ -81,27 +81,27 @@ namespace Talmero.App.View
         {
             if (viewModel is TreatmentViewModel headerVm)
             {
-                _maxToggle.Bind(headerVm.ModelTypeOneToggle);
-                _manToggle.Bind(headerVm.ModelTypeTwoToggle);
+                _maxToggle.Bind(headerVm.UpperJawToggle);
+                _manToggle.Bind(headerVm.LowerJawToggle);
                 _maxOccToggle.Bind(headerVm.BottomViewButton);
                 _rightToggle.Bind(headerVm.RightViewButton);
                 _frontToggle.Bind(headerVm.FrontViewButton);
                 _backToggle.Bind(headerVm.BackViewButton);
                 _leftToggle.Bind(headerVm.LeftViewButton);
                 _manOccToggle.Bind(headerVm.TopViewButton);
-                _multiViewToggle.Bind(headerVm.DisplayModeToggle);
-                _dualViewToggle.Bind(headerVm.AltDisplayToggle);
-                _modelViewDropdown.Bind(headerVm.ItemDropdown);
+                _multiViewToggle.Bind(headerVm.MultiViewToggle);
+                _dualViewToggle.Bind(headerVm.DualViewToggle);
+                _modelViewDropdown.Bind(headerVm.ModelViewDropdown);
                 _iprToggle.Bind(headerVm.IprToggle);
                 _attachmentToggle.Bind(headerVm.AttachmentToggle);
                 _teethMovementToggle.Bind(headerVm.TeethMovementToggle);
                 _ponticToggle.Bind(headerVm.PonticToggle);
                 _occlusionToggle.Bind(headerVm.OcclusionToggle);
                 _uneruptedToggle.Bind(headerVm.UneruptedToggle);
-                _settings.Bind(headerVm.SpareButton);
-                _settingsView.Bind(headerVm.PanelOpenToggle);
-                _appInfo.Bind(headerVm.OpenPanelButton);
-                _appSetting.Bind(headerVm.ClosePanelButton);
+                _settings.Bind(headerVm.SettingsButton);
+                _settingsView.Bind(headerVm.SettingsPanelToggle);
+                _appInfo.Bind(headerVm.AppInfoButton);
+                _appSetting.Bind(headerVm.ThemePanelButton);
 
                 return true;
             }
@@ -129,27 +129,27 @@ namespace Talmero.App.View
         {
             if (viewModel is TreatmentViewModel headerVm)
             {
-                _maxToggle.Unbind(headerVm.ModelTypeOneToggle);
-                _manToggle.Unbind(headerVm.ModelTypeTwoToggle);
+                _maxToggle.Unbind(headerVm.UpperJawToggle);
+                _manToggle.Unbind(headerVm.LowerJawToggle);
                 _maxOccToggle.Unbind(headerVm.BottomViewButton);
                 _rightToggle.Unbind(headerVm.RightViewButton);
                 _frontToggle.Unbind(headerVm.FrontViewButton);
                 _backToggle.Unbind(headerVm.BackViewButton);
                 _leftToggle.Unbind(headerVm.LeftViewButton);
                 _manOccToggle.Unbind(headerVm.TopViewButton);
-                _multiViewToggle.Unbind(headerVm.DisplayModeToggle);
-                _dualViewToggle.Unbind(headerVm.AltDisplayToggle);
-                _modelViewDropdown.Unbind(headerVm.ItemDropdown);
+                _multiViewToggle.Unbind(headerVm.MultiViewToggle);
+                _dualViewToggle.Unbind(headerVm.DualViewToggle);
+                _modelViewDropdown.Unbind(headerVm.ModelViewDropdown);
                 _iprToggle.Unbind(headerVm.IprToggle);
                 _attachmentToggle.Unbind(headerVm.AttachmentToggle);
                 _teethMovementToggle.Unbind(headerVm.TeethMovementToggle);
                 _ponticToggle.Unbind(headerVm.PonticToggle);
                 _occlusionToggle.Unbind(headerVm.OcclusionToggle);
                 _uneruptedToggle.Unbind(headerVm.UneruptedToggle);
-                _settings.Unbind(headerVm.SpareButton);
-                _settingsView.Unbind(headerVm.PanelOpenToggle);
-                _appInfo.Unbind(headerVm.OpenPanelButton);
-                _appSetting.Unbind(headerVm.ClosePanelButton);
+                _settings.Unbind(headerVm.SettingsButton);
+                _settingsView.Unbind(headerVm.SettingsPanelToggle);
+                _appInfo.Unbind(headerVm.AppInfoButton);
+                _appSetting.Unbind(headerVm.ThemePanelButton);
                 
                 // TreatmentViewModel subscribes to no model events, so unlike the controls there
                 // are no model event handlers to detach here.

@@ -84,11 +84,11 @@ namespace Talmero.Tests.Logic
         [Test]
         public void TheSettingsPanelAndTheAboutDialogOpen()
         {
-            ProgramSetup.Click(ProgramSetup.Header.SpareButton);
-            Assert.That(ProgramSetup.Header.PanelOpenToggle.IsOn, Is.True);
+            ProgramSetup.Click(ProgramSetup.Header.SettingsButton);
+            Assert.That(ProgramSetup.Header.SettingsPanelToggle.IsOn, Is.True);
 
-            ProgramSetup.Click(ProgramSetup.Header.OpenPanelButton);
-            Assert.That(ProgramSetup.Header.PanelOpenToggle.IsOn, Is.False);
+            ProgramSetup.Click(ProgramSetup.Header.AppInfoButton);
+            Assert.That(ProgramSetup.Header.SettingsPanelToggle.IsOn, Is.False);
             Assert.That(SingletonBase<ViewModelManager>.Instance.GetViewModel<MessageDialogVM>().Visible, Is.True);
         }
 
@@ -99,7 +99,7 @@ namespace Talmero.Tests.Logic
             ProgramSetup.Click(ProgramSetup.Header.FrontViewButton);
             Assert.That(ProgramSetup.Session.Context.CurrentModelType, Is.EqualTo(ModelType.Both));
 
-            ProgramSetup.Click(ProgramSetup.Header.ModelTypeOneToggle);
+            ProgramSetup.Click(ProgramSetup.Header.UpperJawToggle);
             Assert.That(ProgramSetup.Session.Context.CurrentModelType, Is.EqualTo(ModelType.Lower));
 
             // F1 is the upper jaw's key.
@@ -130,12 +130,12 @@ namespace Talmero.Tests.Logic
             Assert.That(slot.stepInfo.infoContainers.Values.SelectMany(t => t.occlusionDistCache.Values.SelectMany(e => e.dist)).All(d => d == 0), Is.False);
             ProgramSetup.Click(ProgramSetup.Header.OcclusionToggle);
 
-            ProgramSetup.Invoke(ProgramSetup.Header.ItemDropdown.SelectCommand(ProgramSetup.Header.ItemDropdown.DropdownItems[2]));
+            ProgramSetup.Invoke(ProgramSetup.Header.ModelViewDropdown.SelectCommand(ProgramSetup.Header.ModelViewDropdown.DropdownItems[2]));
             Assert.That(slot.CurrentView & ~(ViewType.Attach | ViewType.Pontic | ViewType.IPR), Is.EqualTo(ViewType.Tooth));
 
-            ProgramSetup.Click(ProgramSetup.Header.DisplayModeToggle);
+            ProgramSetup.Click(ProgramSetup.Header.MultiViewToggle);
             Assert.That(ProgramSetup.Plans.PlanHeaders[0].ScreenMode, Is.EqualTo(SimulationViewModel.ScreenType.MultiView));
-            ProgramSetup.Click(ProgramSetup.Header.DisplayModeToggle);
+            ProgramSetup.Click(ProgramSetup.Header.MultiViewToggle);
             Assert.That(ProgramSetup.Plans.PlanHeaders[0].ScreenMode, Is.EqualTo(SimulationViewModel.ScreenType.SingleView));
         }
 

@@ -481,13 +481,13 @@ namespace Talmero.App
 				// 無 CBCT 骨骼資料時停用控制
 				if (orthoData.cbctData is null)
 				{
-					cameraViewModel.ItemDropdown.Interactable = false;
+					cameraViewModel.ModelViewDropdown.Interactable = false;
 				}
 				else
 				{
 					if (orthoData.cbctData.lowerBone is null || orthoData.cbctData.upperBone is null)
 					{
-						cameraViewModel.ItemDropdown.Interactable = false;
+						cameraViewModel.ModelViewDropdown.Interactable = false;
 					}
 				}
 			}
