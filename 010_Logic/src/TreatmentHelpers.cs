@@ -10,15 +10,15 @@ using System;
 public static class TreatmentHelpers
 {
     /// <summary>
-    /// Item order here fixes the indices that GetViewTypeByToday_Tooth maps, so reordering these
+    /// Item order here fixes the indices that GetViewTypeForDropdownIndex maps, so reordering these
     /// calls changes what each choice shows.
     /// </summary>
-    public static void PopulateStandardItems(TalmeroDropdownVM item)
+    public static void PopulateStandardItems(TalmeroDropdownVM dropdown)
     {
-        item.ClearItems();
+        dropdown.ClearItems();
         Action<string, string> add = (group, key) =>
         {
-            var vm = item.AddItem();
+            var vm = dropdown.AddItem();
             vm.textVM.LocaleGroup = group;
             vm.textVM.LocaleKey = key;
             vm.textVM.PlainTextMode = false;
@@ -30,42 +30,42 @@ public static class TreatmentHelpers
         add(nameof(Translation), nameof(Translation.button_upper));
         add(nameof(Translation), nameof(Translation.button_hide));
     }
-    public static ViewType GetViewFlags(TreatmentViewModel stepRenderVm)
+    public static ViewType GetViewFlags(TreatmentViewModel treatmentVm)
     {
         // When the dropdown is not interactable its selection is ignored and index 1 is used,
         // which maps to the same flags as the default case.
         var selectedIndex = 1;
 
-        if (stepRenderVm.ModelViewDropdown.Interactable)
+        if (treatmentVm.ModelViewDropdown.Interactable)
         {
-            selectedIndex = stepRenderVm.ModelViewDropdown.SelectedIndex;
+            selectedIndex = treatmentVm.ModelViewDropdown.SelectedIndex;
         }
 
-        var type = GetViewTypeByToday_Tooth(selectedIndex);
+        var type = GetViewTypeForDropdownIndex(selectedIndex);
 
         // Each toggle ORs in one extra flag, so any combination of toggles can be added on top of
         // the dropdown's base view.
-        if (stepRenderVm.AttachmentToggle.IsOn)
+        if (treatmentVm.AttachmentToggle.IsOn)
         {
             type |= ViewType.Attach;
         }
 
-        if (stepRenderVm.PonticToggle.IsOn)
+        if (treatmentVm.PonticToggle.IsOn)
         {
             type |= ViewType.Pontic;
         }
 
-        if (stepRenderVm.IprToggle.IsOn)
+        if (treatmentVm.IprToggle.IsOn)
         {
             type |= ViewType.IPR;
         }
 
-        if (stepRenderVm.OcclusionToggle.IsOn)
+        if (treatmentVm.OcclusionToggle.IsOn)
         {
             type |= ViewType.Collision;
         }
 
-        if (stepRenderVm.UneruptedToggle.IsOn)
+        if (treatmentVm.UneruptedToggle.IsOn)
         {
             type |= ViewType.UneruptedTeeth;
         }
@@ -77,7 +77,7 @@ public static class TreatmentHelpers
     /// Any index outside 0 to 4, including -1 from an empty selection, falls back to the index 1
     /// view.
     /// </summary>
-    private static ViewType GetViewTypeByToday_Tooth(int index)
+    private static ViewType GetViewTypeForDropdownIndex(int index)
     {
         switch (index)
         {
@@ -166,9 +166,9 @@ public static class TreatmentHelpers
     /// Any of the bone, translucent bone or unerupted-teeth flags makes the camera frame the wider
     /// CBCT view.
     /// </summary>
-    public static CameraZoomTarget GetCameraZoomTarget(TreatmentViewModel stepRenderVM)
+    public static CameraZoomTarget GetCameraZoomTarget(TreatmentViewModel treatmentVm)
     {
-        var viewType = GetViewFlags(stepRenderVM);
+        var viewType = GetViewFlags(treatmentVm);
 
         if ((viewType & (ViewType.TrsBone | ViewType.Bone | ViewType.UneruptedTeeth)) != 0)
         {
