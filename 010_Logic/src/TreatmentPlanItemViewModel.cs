@@ -32,17 +32,17 @@ public class TreatmentPlanItemViewModel : TalmeroViewModel
         return CommandFactory?.Invoke(this);
     }
 
-    bool isCaseHistory;
+    bool hasParent;
 
-    TreatmentPlanItemViewModel mmOperationFile;
+    TreatmentPlanItemViewModel parentPlan;
 
     /// <summary>
     /// The parent must be non-null here; it is checked before info, so a call with both null
     /// reports the parent.
     /// </summary>
-    public TreatmentPlanItemViewModel(TreatmentPlanInfo info, TreatmentPlanItemViewModel operationFile)
+    public TreatmentPlanItemViewModel(TreatmentPlanInfo info, TreatmentPlanItemViewModel parent)
     {
-        if (operationFile == null)
+        if (parent == null)
         {
             throw new ArgumentNullException(StringTable.GetString519());
         }
@@ -64,10 +64,10 @@ public class TreatmentPlanItemViewModel : TalmeroViewModel
 
         // Only this constructor sets the flag, so HasParent is true exactly for items built with a
         // parent.
-        isCaseHistory = true;
-        mmOperationFile = operationFile;
+        hasParent = true;
+        parentPlan = parent;
 
-        PlanToggleButton.clickCommandFunc = ClickCommandFuncForRevokeOrRedoOperation;
+        PlanToggleButton.clickCommandFunc = CreateSelectCommand;
 
         // Only items with a parent get a delete action wired to their action button.
         PlanActionButton.clickCommandFunc = CreateDeleteCommand;
@@ -89,7 +89,7 @@ public class TreatmentPlanItemViewModel : TalmeroViewModel
 
         PlanHeader.AutoPlayToggle.clickCommandFunc = CreateActionCommand;
 
-        PlanToggleButton.clickCommandFunc = ClickCommandFuncForRevokeOrRedoOperation;
+        PlanToggleButton.clickCommandFunc = CreateSelectCommand;
     }
 
     /// <summary>
@@ -104,17 +104,17 @@ public class TreatmentPlanItemViewModel : TalmeroViewModel
         PlanHeader.Dispose();
     }
 
-    ICommand ClickCommandFuncForRevokeOrRedoOperation()
+    ICommand CreateSelectCommand()
     {
         return new ActionCommand(() =>
         {
-            BackTpEditDataMonaiModelEditFunc();
+            SelectItem();
         });
     }
 
     public TreatmentPlanItemViewModel ParentPlan
     {
-        get { return mmOperationFile; }
+        get { return parentPlan; }
     }
 
     public ICommand CreateDeleteCommandAlt()
@@ -178,7 +178,7 @@ public class TreatmentPlanItemViewModel : TalmeroViewModel
         return CommandFactory?.Invoke(this);
     }
 
-    void BackTpEditDataMonaiModelEditFunc()
+    void SelectItem()
     {
         TreatmentPlanHelper.ApplyItemSelection(this);
     }
@@ -193,6 +193,6 @@ public class TreatmentPlanItemViewModel : TalmeroViewModel
 
     public bool HasParent
     {
-        get { return isCaseHistory; }
+        get { return hasParent; }
     }
 }
