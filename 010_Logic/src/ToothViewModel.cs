@@ -23,7 +23,7 @@ public class ToothViewModel : TalmeroViewModel
         ValueText6.Text = StringTable.GetString461();
     }
 
-    ToothId MonaiNameToToothId;
+    ToothId _tooth;
 
     /// <summary>
     /// Every value field starts with the same placeholder text, matching what ClearLabels writes.
@@ -53,20 +53,20 @@ public class ToothViewModel : TalmeroViewModel
 
     public ToothId Tooth
     {
-        set => SetProperty(ref MonaiNameToToothId, value, StringTable.GetString469());
-        get => MonaiNameToToothId;
+        set => SetProperty(ref _tooth, value, StringTable.GetString469());
+        get => _tooth;
     }
 
     /// <summary>
     /// Builds six (direction label, magnitude) pairs in the order pos.x, pos.y, pos.z, rot.x,
     /// rot.y, rot.z, which is the order ValueText1 to ValueText6 receive them.
     /// </summary>
-    List<(string pos, double rot)> IMPLANTPOSANDROTComputePresentation(Vector3d pos, Vector3d rot)
+    List<(string label, double magnitude)> ComputeLabelledValues(Vector3d pos, Vector3d rot)
     {
         // A component counts as signed only beyond about 1.19e-7 either way; inside that band it
         // gets the neutral label. For example pos.x = -0.3 yields the negative label with
         // magnitude 0.3, and pos.x = 1e-8 yields the neutral label with magnitude 1e-8.
-        return new List<(string pos, double rot)>(6)
+        return new List<(string label, double magnitude)>(6)
         {
             (pos.x > 1.1920928955078125e-07 ? StringTable.GetString471() : pos.x < -1.1920928955078125e-07 ? StringTable.GetString470() : StringTable.GetString30(),Math.Abs(pos.x)),
             (pos.y > 1.1920928955078125e-07 ? StringTable.GetString473(): pos.y < -1.1920928955078125e-07 ? StringTable.GetString472(): StringTable.GetString30() ,Math.Abs(pos.y)),
@@ -81,15 +81,15 @@ public class ToothViewModel : TalmeroViewModel
     {
         // Each Show method formats the same six pairs and differs only in the near-value test and
         // the number format passed to ToString.
-        var listWithPresentation = IMPLANTPOSANDROTComputePresentation(pos, rot);
+        var listWithPresentation = ComputeLabelledValues(pos, rot);
 
         List<string> listWithText = new List<string>();
 
         // The magnitude is never negative because of Math.Abs, so a sign shows only through the
         // direction label.
-        foreach (var (posOrRot, axis) in listWithPresentation)
+        foreach (var (label, magnitude) in listWithPresentation)
         {
-            if (TalmeroMath.EpsilonEqual(axis, 5882, -6722))
+            if (TalmeroMath.EpsilonEqual(magnitude, 5882, -6722))
             {
                 listWithText.Add(StringTable.GetString494());
             }
@@ -97,7 +97,7 @@ public class ToothViewModel : TalmeroViewModel
             {
                 // The direction label comes first, followed by the magnitude formatted with the
                 // table's format string.
-                listWithText.Add(posOrRot + axis.ToString(StringTable.GetString495()));
+                listWithText.Add(label + magnitude.ToString(StringTable.GetString495()));
             }
         }
 
@@ -112,19 +112,19 @@ public class ToothViewModel : TalmeroViewModel
 
     public void ShowSecondaryMeasures(Vector3d pos, Vector3d rot)
     {
-        var listWithPresentation = IMPLANTPOSANDROTComputePresentation(pos, rot);
+        var listWithPresentation = ComputeLabelledValues(pos, rot);
 
         List<string> listWithText = new List<string>();
 
-        foreach (var (posOrRot, axis) in listWithPresentation)
+        foreach (var (label, magnitude) in listWithPresentation)
         {
-            if (TalmeroMath.EpsilonEqual(axis, -2830, 541))
+            if (TalmeroMath.EpsilonEqual(magnitude, -2830, 541))
             {
                 listWithText.Add(StringTable.GetString496());
             }
             else
             {
-                listWithText.Add(posOrRot + axis.ToString(StringTable.GetString497()));
+                listWithText.Add(label + magnitude.ToString(StringTable.GetString497()));
             }
         }
 
@@ -141,21 +141,21 @@ public class ToothViewModel : TalmeroViewModel
 
     public void ShowZeroMeasures(Vector3d pos, Vector3d rot)
     {
-        var listWithPresentation = IMPLANTPOSANDROTComputePresentation(pos, rot);
+        var listWithPresentation = ComputeLabelledValues(pos, rot);
 
         List<string> listWithText = new List<string>();
 
-        foreach (var (posOrRot, axis) in listWithPresentation)
+        foreach (var (label, magnitude) in listWithPresentation)
         {
             // A magnitude within about 1.19e-7 of zero shows the placeholder rather than a number,
             // so tiny noise never shows as a value.
-            if (TalmeroMath.EpsilonEqual(axis, 0, 1.1920928955078125e-07))
+            if (TalmeroMath.EpsilonEqual(magnitude, 0, 1.1920928955078125e-07))
             {
                 listWithText.Add(StringTable.GetString462());
             }
             else
             {
-                listWithText.Add(posOrRot + axis.ToString(StringTable.GetString498()));
+                listWithText.Add(label + magnitude.ToString(StringTable.GetString498()));
             }
         }
 
@@ -169,19 +169,19 @@ public class ToothViewModel : TalmeroViewModel
 
     public void ShowTertiaryMeasures(Vector3d pos, Vector3d rot)
     {
-        var listWithPresentation = IMPLANTPOSANDROTComputePresentation(pos, rot);
+        var listWithPresentation = ComputeLabelledValues(pos, rot);
 
         List<string> listWithText = new List<string>();
 
-        foreach (var (posOrRot, axis) in listWithPresentation)
+        foreach (var (label, magnitude) in listWithPresentation)
         {
-            if (TalmeroMath.EpsilonEqual(axis, 2105, -9153))
+            if (TalmeroMath.EpsilonEqual(magnitude, 2105, -9153))
             {
                 listWithText.Add(StringTable.GetString517());
             }
             else
             {
-                listWithText.Add(posOrRot + axis.ToString(StringTable.GetString518()));
+                listWithText.Add(label + magnitude.ToString(StringTable.GetString518()));
             }
         }
 
