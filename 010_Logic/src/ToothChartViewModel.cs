@@ -63,10 +63,10 @@ public class ToothChartViewModel : TalmeroViewModel
     /// <summary>
     /// 根据牙位获取对应单颗牙齿的vm
     /// </summary>
-    public ToothViewModel GetToothViewModel(ToothId toothIdApp)
+    public ToothViewModel GetToothViewModel(ToothId toothId)
     {
         // Returns null for an id that has no entry, so callers must check before use.
-        if (ToothViewModels.TryGetValue(toothIdApp, out var result))
+        if (ToothViewModels.TryGetValue(toothId, out var result))
         {
             return result;
         }
