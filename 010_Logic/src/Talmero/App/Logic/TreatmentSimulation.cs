@@ -13,8 +13,8 @@ namespace Talmero.App.Logic
     /// </summary>
     public sealed class TreatmentSimulation : IDisposable
     {
-        private readonly SimulationViewModel treatmentStepRenderVm;
-        private readonly TreatmentViewManager render;
+        private readonly SimulationViewModel simulationVm;
+        private readonly TreatmentViewManager viewManager;
         private CancellationTokenSource tokenSource;
         private UniTask simulationTask;
         private bool isDisposed;
@@ -31,10 +31,10 @@ namespace Talmero.App.Logic
         private float simulationSpeed = 1.0f;
         private List<TreatmentStepInfo> simulationList = new List<TreatmentStepInfo>();
 
-        public TreatmentSimulation(SimulationViewModel vm, TreatmentViewManager render, List<TreatmentStepInfo> simulationList, Action<TreatmentViewManager, TreatmentStepInfo, SimulationViewModel> select)
+        public TreatmentSimulation(SimulationViewModel vm, TreatmentViewManager viewManager, List<TreatmentStepInfo> simulationList, Action<TreatmentViewManager, TreatmentStepInfo, SimulationViewModel> select)
         {
-            treatmentStepRenderVm = vm ?? throw new ArgumentNullException(nameof(vm));
-            this.render = render;
+            simulationVm = vm ?? throw new ArgumentNullException(nameof(vm));
+            this.viewManager = viewManager;
             action = select ?? throw new ArgumentNullException(nameof(select));
             this.simulationList = simulationList ?? throw new ArgumentNullException(nameof(simulationList));
         }
@@ -46,7 +46,7 @@ namespace Talmero.App.Logic
             // Starting at 0.5 makes the first step show on the first frame with time elapsed, not
             // half a second later.
             var accumulatedTime = 0.5;
-            treatmentStepRenderVm.PlayButton.IsOn = true;
+            simulationVm.PlayButton.IsOn = true;
             var currStepPosition = 0;
             try
             {
@@ -72,7 +72,7 @@ namespace Talmero.App.Logic
                     {
                         cancellationToken.ThrowIfCancellationRequested();
 
-                        action(render, simulationList[currStepPosition], treatmentStepRenderVm);
+                        action(viewManager, simulationList[currStepPosition], simulationVm);
 
                         accumulatedTime -= 0.5;
 
@@ -97,7 +97,7 @@ namespace Talmero.App.Logic
                 // so a later Start throws ObjectDisposedException.
                 stopwatch.Stop();
                 isRunning = false;
-                treatmentStepRenderVm.PlayButton.IsOn = false;
+                simulationVm.PlayButton.IsOn = false;
                 Dispose();
             }
         }
