@@ -10,24 +10,24 @@ using Talmero.App.Logic;
 public class TreatmentSimulationCommandHandler : Talmero.App.ICommandHandler<SimulationCommand>
 {
     /// <summary>
-    /// Applies step b to render target a, makes b the only toggled step, then derives button states
+    /// Applies step to viewManager, makes step the only toggled step, then derives button states
     /// and the step label from that toggle. It is also the callback a running simulation invokes
     /// for each step it reaches.
     /// </summary>
-    private void SyncCommandViewModel(TreatmentViewManager a, Talmero.App.TreatmentStepInfo b, SimulationViewModel c)
+    private void SyncCommandViewModel(TreatmentViewManager viewManager, Talmero.App.TreatmentStepInfo step, SimulationViewModel simulationVm)
     {
         var type = TreatmentHelpers.GetViewFlags(Talmero.Core.SingletonBase<Talmero.App.ViewModelManager>.Instance.GetViewModel<TreatmentViewModel>());
 
-        a.ApplyStepToSlot(b, c.SelectedStepIndex, type);
+        viewManager.ApplyStepToSlot(step, simulationVm.SelectedStepIndex, type);
 
-        // When b is not among c.Steps the toggles stay as they were, so the index below still
-        // reflects the previous selection.
-        var view_model = FindStepViewModel(c, b);
+        // When step is not among simulationVm.Steps the toggles stay as they were, so the index
+        // below still reflects the previous selection.
+        var view_model = FindStepViewModel(simulationVm, step);
         if (view_model != null)
         {
             view_model.EnableToggle.IsOn = true;
 
-            foreach (var vm in c.Steps)
+            foreach (var vm in simulationVm.Steps)
             {
                 if (vm != view_model)
                 {
@@ -36,50 +36,50 @@ public class TreatmentSimulationCommandHandler : Talmero.App.ICommandHandler<Sim
             }
         }
 
-        // The index is read back from the toggles rather than taken from b, so buttons and label
-        // match what the user sees; -1 means no step is toggled.
-        var current_index = GetTreatmentScheduleViewIndex(c);
+        // The index is read back from the toggles rather than taken from step, so buttons and
+        // label match what the user sees; -1 means no step is toggled.
+        var current_index = GetTreatmentScheduleViewIndex(simulationVm);
 
-        c.ResetButton.Interactable = current_index > 0;
-        c.StepBackButton.Interactable = current_index > 0;
+        simulationVm.ResetButton.Interactable = current_index > 0;
+        simulationVm.StepBackButton.Interactable = current_index > 0;
         // Play needs at least two steps; with 0 or 1 there is nothing to animate.
-        c.PlayButton.Interactable = c.Steps.Count > 1;
+        simulationVm.PlayButton.Interactable = simulationVm.Steps.Count > 1;
         // The >= 0 test keeps forward navigation disabled when no step is toggled, since -1 would
         // otherwise pass the upper bound check.
-        c.StepForwardButton.Interactable = current_index >= 0 && current_index < c.Steps.Count - 1;
-        c.LastButton.Interactable = current_index < c.Steps.Count - 1 && current_index >= 0;
+        simulationVm.StepForwardButton.Interactable = current_index >= 0 && current_index < simulationVm.Steps.Count - 1;
+        simulationVm.LastButton.Interactable = current_index < simulationVm.Steps.Count - 1 && current_index >= 0;
 
         // First and last steps show localized labels; steps in between show their index as
         // formatted text, e.g. index 3 of 6 is formatted with 3.
-        if (current_index == 0 || current_index == c.Steps.Count - 1)
+        if (current_index == 0 || current_index == simulationVm.Steps.Count - 1)
         {
-            c.TimeText.PlainTextMode = false;
-            c.TimeText.LocaleOverride = true;
+            simulationVm.TimeText.PlainTextMode = false;
+            simulationVm.TimeText.LocaleOverride = true;
 
             if (current_index == 0)
             {
-                c.TimeText.SetLocale(StringTables.StringTable.GetString12(), StringTables.StringTable.GetString141());
+                simulationVm.TimeText.SetLocale(StringTables.StringTable.GetString12(), StringTables.StringTable.GetString141());
             }
             else
             {
-                c.TimeText.SetLocale(StringTables.StringTable.GetString12(), StringTables.StringTable.GetString142());
+                simulationVm.TimeText.SetLocale(StringTables.StringTable.GetString12(), StringTables.StringTable.GetString142());
             }
         }
         else
         {
-            c.TimeText.PlainTextMode = true;
-            c.TimeText.LocaleOverride = false;
-            c.TimeText.Text = string.Format(StringTables.StringTable.GetString143(), current_index);
+            simulationVm.TimeText.PlainTextMode = true;
+            simulationVm.TimeText.LocaleOverride = false;
+            simulationVm.TimeText.Text = string.Format(StringTables.StringTable.GetString143(), current_index);
         }
 
         TreatmentPlanHelper.RefreshToothViews();
     }
 
-    private TreatmentStepViewModel FindStepViewModel(SimulationViewModel a, Talmero.App.TreatmentStepInfo b)
+    private TreatmentStepViewModel FindStepViewModel(SimulationViewModel simulationVm, Talmero.App.TreatmentStepInfo step)
     {
-        foreach (var view_model in a.Steps)
+        foreach (var view_model in simulationVm.Steps)
         {
-            if (view_model.StepInfo == b)
+            if (view_model.StepInfo == step)
             {
                 return view_model;
             }
@@ -100,13 +100,13 @@ public class TreatmentSimulationCommandHandler : Talmero.App.ICommandHandler<Sim
                 await TakeStep(command);
                 break;
             case SimulationCommand.SimulationCommandType.Play:
-                await StartRiding(command);
+                await TogglePlayback(command);
                 break;
             case SimulationCommand.SimulationCommandType.ChangeSpeed:
                 ChangeSpeed(command);
                 break;
             case SimulationCommand.SimulationCommandType.StopAllAnimations:
-                await StopLife();
+                await StopAllSimulations();
                 break;
             default:
                 // Unknown command types are only logged, so Handle still completes without
@@ -119,11 +119,11 @@ public class TreatmentSimulationCommandHandler : Talmero.App.ICommandHandler<Sim
     /// <summary>
     /// Returns the first toggled step, or -1 when none is on or Steps is empty.
     /// </summary>
-    private int GetTreatmentScheduleViewIndex(SimulationViewModel a)
+    private int GetTreatmentScheduleViewIndex(SimulationViewModel simulationVm)
     {
-        for (int i = 0; i < a.Steps.Count; i++)
+        for (int i = 0; i < simulationVm.Steps.Count; i++)
         {
-            if (a.Steps[i].EnableToggle.IsOn)
+            if (simulationVm.Steps[i].EnableToggle.IsOn)
             {
                 return i;
             }
@@ -135,15 +135,15 @@ public class TreatmentSimulationCommandHandler : Talmero.App.ICommandHandler<Sim
     Dictionary<SimulationViewModel, TreatmentSimulation> mSimulations
         = new Dictionary<SimulationViewModel, TreatmentSimulation>();
 
-    private void ChangeSpeed(SimulationCommand a)
+    private void ChangeSpeed(SimulationCommand command)
     {
-        if (mSimulations.TryGetValue(a.Target, out var type))
+        if (mSimulations.TryGetValue(command.Target, out var simulation))
         {
-            type.SpeedMultiplier = a.Speed;
+            simulation.SpeedMultiplier = command.Speed;
         }
     }
 
-    private async global::Cysharp.Threading.Tasks.UniTask StopLife()
+    private async global::Cysharp.Threading.Tasks.UniTask StopAllSimulations()
     {
         // Copies and clears the map before awaiting, so commands arriving during the wait see no
         // running simulations and do not stop them a second time.
@@ -158,74 +158,74 @@ public class TreatmentSimulationCommandHandler : Talmero.App.ICommandHandler<Sim
         }
     }
 
-    private async global::Cysharp.Threading.Tasks.UniTask StartRiding(SimulationCommand a)
+    private async global::Cysharp.Threading.Tasks.UniTask TogglePlayback(SimulationCommand command)
     {
         // Play acts as a toggle: a live simulation for the same target is stopped and nothing new
         // starts.
-        if (mSimulations.TryGetValue(a.Target, out var type) && !type.IsDisposed)
+        if (mSimulations.TryGetValue(command.Target, out var existing) && !existing.IsDisposed)
         {
-            await RemoveSimulation(a.Target);
+            await RemoveSimulation(command.Target);
             return;
         }
 
         // Reaching here with a disposed entry replaces it, because the indexer overwrites the old
         // value.
-        var simulation = CreateSimulation(a);
-        simulation.SpeedMultiplier = a.Speed;
+        var simulation = CreateSimulation(command);
+        simulation.SpeedMultiplier = command.Speed;
         simulation.Start();
-        mSimulations[a.Target] = simulation;
+        mSimulations[command.Target] = simulation;
     }
 
-    private TreatmentSimulation CreateSimulation(SimulationCommand a)
+    private TreatmentSimulation CreateSimulation(SimulationCommand command)
     {
         var steps = new System.Collections.Generic.List<Talmero.App.TreatmentStepInfo>();
-        var currentIndex = GetTreatmentScheduleViewIndex(a.Target);
+        var currentIndex = GetTreatmentScheduleViewIndex(command.Target);
         // From the last step playback restarts at step 0; otherwise it begins after the current
         // step, e.g. current 2 of 5 plays steps 3 and 4. With no toggled step, -1 + 1 starts at
         // step 0.
-        if (currentIndex == a.Target.Steps.Count - 1)
+        if (currentIndex == command.Target.Steps.Count - 1)
         {
-            for (int i = 0; i < a.Target.Steps.Count; i++)
+            for (int i = 0; i < command.Target.Steps.Count; i++)
             {
-                steps.Add(a.Target.Steps[i].StepInfo);
+                steps.Add(command.Target.Steps[i].StepInfo);
             }
         }
         else
         {
-            for (int i = currentIndex + 1; i < a.Target.Steps.Count; i++)
+            for (int i = currentIndex + 1; i < command.Target.Steps.Count; i++)
             {
-                steps.Add(a.Target.Steps[i].StepInfo);
+                steps.Add(command.Target.Steps[i].StepInfo);
             }
         }
 
-        return new TreatmentSimulation(a.Target, a.Presenter.Context, steps, SyncCommandViewModel);
+        return new TreatmentSimulation(command.Target, command.Presenter.Context, steps, SyncCommandViewModel);
     }
 
-    private async global::Cysharp.Threading.Tasks.UniTask TakeStep(SimulationCommand a)
+    private async global::Cysharp.Threading.Tasks.UniTask TakeStep(SimulationCommand command)
     {
         // Any running simulation is stopped first so it cannot overwrite the manual step selection
         // with its own callbacks.
-        await RemoveSimulation(a.Target);
+        await RemoveSimulation(command.Target);
 
-        if (a.CommandType == SimulationCommand.SimulationCommandType.SelectStep)
+        if (command.CommandType == SimulationCommand.SimulationCommandType.SelectStep)
         {
-            SyncCommandViewModel(a.Presenter.Context, a.Step, a.Target);
+            SyncCommandViewModel(command.Presenter.Context, command.Step, command.Target);
         }
         else
         {
-            var target = GetTargetStep(a);
+            var target = GetTargetStep(command);
             // Null means the move is not possible (already at an end or nothing selected), and the
             // view is left unchanged.
             if (target != null)
             {
-                SyncCommandViewModel(a.Presenter.Context, target, a.Target);
+                SyncCommandViewModel(command.Presenter.Context, target, command.Target);
             }
         }
     }
 
-    private global::Talmero.App.TreatmentStepInfo GetTargetStep(SimulationCommand a)
+    private global::Talmero.App.TreatmentStepInfo GetTargetStep(SimulationCommand command)
     {
-        int index = GetTreatmentScheduleViewIndex(a.Target);
+        int index = GetTreatmentScheduleViewIndex(command.Target);
         if (index == -1)
         {
             return null;
@@ -233,19 +233,19 @@ public class TreatmentSimulationCommandHandler : Talmero.App.ICommandHandler<Sim
 
         // Stays -1 for SelectStep and any other type, which makes the method return null.
         int targetIndex = -1;
-        if (a.CommandType == SimulationCommand.SimulationCommandType.Initial)
+        if (command.CommandType == SimulationCommand.SimulationCommandType.Initial)
         {
             targetIndex = 0;
         }
-        else if (a.CommandType == SimulationCommand.SimulationCommandType.Forward)
+        else if (command.CommandType == SimulationCommand.SimulationCommandType.Forward)
         {
-            targetIndex = index < a.Target.Steps.Count - 1 ? index + 1 : -1;
+            targetIndex = index < command.Target.Steps.Count - 1 ? index + 1 : -1;
         }
-        else if (a.CommandType == SimulationCommand.SimulationCommandType.Final)
+        else if (command.CommandType == SimulationCommand.SimulationCommandType.Final)
         {
-            targetIndex = a.Target.Steps.Count - 1;
+            targetIndex = command.Target.Steps.Count - 1;
         }
-        else if (a.CommandType == SimulationCommand.SimulationCommandType.Backward)
+        else if (command.CommandType == SimulationCommand.SimulationCommandType.Backward)
         {
             targetIndex = index > 0 ? index - 1 : -1;
         }
@@ -255,7 +255,7 @@ public class TreatmentSimulationCommandHandler : Talmero.App.ICommandHandler<Sim
             return null;
         }
 
-        return a.Target.Steps[targetIndex].StepInfo;
+        return command.Target.Steps[targetIndex].StepInfo;
     }
 
     private async global::Cysharp.Threading.Tasks.UniTask RemoveSimulation(SimulationViewModel vm)
@@ -265,13 +265,13 @@ public class TreatmentSimulationCommandHandler : Talmero.App.ICommandHandler<Sim
             return;
         }
 
-        if (mSimulations.TryGetValue(vm, out var type))
+        if (mSimulations.TryGetValue(vm, out var simulation))
         {
             // Removed from the map before awaiting so a concurrent call does not find and dispose
             // the same simulation again.
             mSimulations.Remove(vm);
-            await type.WaitForStop();
-            type.Dispose();
+            await simulation.WaitForStop();
+            simulation.Dispose();
         }
     }
 }
