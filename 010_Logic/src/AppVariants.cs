@@ -38,9 +38,9 @@ public static class AppVariants
     /// <summary>
     /// Passing true forces the standard-edition pair regardless of the configured edition.
     /// </summary>
-    public static (string key, string descKey) ResolveLabelPair(bool a)
+    public static (string key, string descKey) ResolveLabelPair(bool forceStandard)
     {
-        if (a || ApiSettings.AppVariant() == AppVariant.Standard)
+        if (forceStandard || ApiSettings.AppVariant() == AppVariant.Standard)
         {
             return (key: StringTable.GetString2(), descKey: StringTable.GetString3());
         }
@@ -48,9 +48,9 @@ public static class AppVariants
         return (key: StringTable.GetString0(), descKey: StringTable.GetString1());
     }
 
-    public static (string key, string descKey) ResolveMessagePair(bool a)
+    public static (string key, string descKey) ResolveMessagePair(bool forceStandard)
     {
-        if (a || ApiSettings.AppVariant() == AppVariant.Standard)
+        if (forceStandard || ApiSettings.AppVariant() == AppVariant.Standard)
         {
             return (key: StringTable.GetString6(), descKey: StringTable.GetString7());
         }
@@ -68,9 +68,9 @@ public static class AppVariants
         get { return ApiSettings.AppVariant() == AppVariant.Extended; }
     }
 
-    public static (string key, string descKey) ResolveHeaderPair(bool a)
+    public static (string key, string descKey) ResolveHeaderPair(bool forceStandard)
     {
-        if (a || ApiSettings.AppVariant() == AppVariant.Standard)
+        if (forceStandard || ApiSettings.AppVariant() == AppVariant.Standard)
         {
             return (key: StringTable.GetString10(), descKey: StringTable.GetString11());
         }
@@ -81,9 +81,9 @@ public static class AppVariants
     /// <summary>
     /// Both branches share the same title key, so only the description key depends on the edition.
     /// </summary>
-    public static (string key, string descKey) ResolveNamePair(bool a)
+    public static (string key, string descKey) ResolveNamePair(bool forceStandard)
     {
-        if (a || ApiSettings.AppVariant() == AppVariant.Standard)
+        if (forceStandard || ApiSettings.AppVariant() == AppVariant.Standard)
         {
             return (key: StringTable.GetString12(), descKey: StringTable.GetString14());
         }
@@ -99,9 +99,9 @@ public static class AppVariants
     /// <summary>
     /// The forced flag is checked first, so the edition setting is not read when it is true.
     /// </summary>
-    public static (string key, string descKey) ResolveEndpointPair(bool a)
+    public static (string key, string descKey) ResolveEndpointPair(bool forceStandard)
     {
-        if (a || ApiSettings.AppVariant() == AppVariant.Standard)
+        if (forceStandard || ApiSettings.AppVariant() == AppVariant.Standard)
         {
             return (key: StringTable.GetString17(), descKey: StringTable.GetString18());
         }
