@@ -42,14 +42,14 @@ public class ProgressOverlay : TalmeroViewModel
         }
     }
     float _speed;
-    public void BeginBusy(ProgressStyle a)
+    public void BeginBusy(ProgressStyle style)
     {
         // Only the first begin of a nested run sets the style, so inner calls cannot change what
         // is already shown.
         if(count==0)
         {
-             Style = a;
-            if(a==ProgressStyle.Spinner1)
+             Style = style;
+            if(style==ProgressStyle.Spinner1)
             {
                 Progress=0;
             }
@@ -119,12 +119,12 @@ public class ProgressOverlay : TalmeroViewModel
     /// Default of 300 applies until a caller sets another value.
     /// </summary>
     float _SpinSpeed = 300;
-    public void BeginBusyReversed(ProgressStyle a)
+    public void BeginBusyReversed(ProgressStyle style)
     {
         if(count==0)
         {
-             Style = a;
-            if(a==ProgressStyle.Spinner1)
+             Style = style;
+            if(style==ProgressStyle.Spinner1)
             {
                 // As in BeginBusy, the start value is set only for Spinner1 and only on the
                 // outermost begin.
@@ -136,12 +136,12 @@ public class ProgressOverlay : TalmeroViewModel
         TalmeroInput.AddWhiteList(StringTables.StringTable.GetString393());
     }
 
-    public void BeginBusyShiftedBack(ProgressStyle a)
+    public void BeginBusyShiftedBack(ProgressStyle style)
     {
         if(count==0)
         {
-             Style = a;
-            if(a==ProgressStyle.Spinner1)
+             Style = style;
+            if(style==ProgressStyle.Spinner1)
             {
                 Progress=-448;
             }
@@ -151,12 +151,12 @@ public class ProgressOverlay : TalmeroViewModel
         TalmeroInput.AddWhiteList(StringTables.StringTable.GetString399());
     }
 
-    public void BeginBusyShifted(ProgressStyle a)
+    public void BeginBusyShifted(ProgressStyle style)
     {
         if(count==0)
         {
-             Style = a;
-            if(a==ProgressStyle.Spinner1)
+             Style = style;
+            if(style==ProgressStyle.Spinner1)
             {
                 Progress=1282;
             }
@@ -205,18 +205,18 @@ public class ProgressOverlay : TalmeroViewModel
     /// Progress is set through the dispatcher rather than directly, so a caller on another thread
     /// does not touch the bound property itself.
     /// </summary>
-    public void SetProgressDeferred(float a)
+    public void SetProgressDeferred(float progress)
     {
-        EventDispatcher.InvokeAction(() => Progress = a);
+        EventDispatcher.InvokeAction(() => Progress = progress);
     }
 
-    public void SetProgressLater(float a)
+    public void SetProgressLater(float progress)
     {
-        EventDispatcher.InvokeAction(() => Progress = a);
+        EventDispatcher.InvokeAction(() => Progress = progress);
     }
 
-    public void SetProgressOnMainThread(float a)
+    public void SetProgressOnMainThread(float progress)
     {
-        EventDispatcher.InvokeAction(() => Progress = a);
+        EventDispatcher.InvokeAction(() => Progress = progress);
     }
 }
