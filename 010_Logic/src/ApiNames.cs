@@ -7,13 +7,13 @@ public static class ApiNames
 	/// Any variant other than PMS, including values added later, falls through to the
 	/// standard path string.
 	/// </summary>
-	public static string SelectApiPath(OrthoSession a)
+	public static string SelectApiPath(OrthoSession session)
 	{
 		if (ApiSettings.ApiVariant() != ApiVariant.PMS)
 		{
-			return a.Key;
+			return session.Key;
 		}
-		return a.Code;
+		return session.Code;
 	}
 
 	/// <summary>
@@ -32,12 +32,12 @@ public static class ApiNames
 		}
 	}
 
-	public static string SelectApiLabel(OrthoSession a)
+	public static string SelectApiLabel(OrthoSession session)
 	{
 		if (ApiSettings.ApiVariant() != ApiVariant.PMS)
 		{
-			return a.Key;
+			return session.Key;
 		}
-		return a.Code;
+		return session.Code;
 	}
 }
