@@ -132,11 +132,11 @@ public class AttachController
         cursorObject.Visible = false;
     }
 
-    private void ShowAttachPreview(AttachmentViewModel a)
+    private void ShowAttachPreview(AttachmentViewModel attachment)
     {   
-        RenderHandler r = SingletonBase<OrthoSessionManager>.Instance.GetFirst().Renderer;
+        RenderHandler renderer = SingletonBase<OrthoSessionManager>.Instance.GetFirst().Renderer;
                 
-        IMesh mesh = SingletonBase<AttachManager>.Instance.GetMesh(a.Label, a.AttachSource, false);
+        IMesh mesh = SingletonBase<AttachManager>.Instance.GetMesh(attachment.Label, attachment.AttachSource, false);
         
         if (mesh == null)
         {
@@ -145,19 +145,19 @@ public class AttachController
         
         if (cursorObject == null)
         {
-            cursorObject = r.CreateObject<MeshRenderObject>(StringTable.GetString20());
+            cursorObject = renderer.CreateObject<MeshRenderObject>(StringTable.GetString20());
             cursorObject.Layer = LayerUtility.GetLayer(TalmeroLayer.HUD1);
             cursorObject.SetUseCollider(false, true);
         }
         
         if (previewObject == null)
         {
-            previewObject = r.CreateObject<MeshRenderObject>(StringTable.GetString21());
+            previewObject = renderer.CreateObject<MeshRenderObject>(StringTable.GetString21());
             previewObject.Layer = LayerUtility.GetLayer(TalmeroLayer.Preview);
             previewObject.SetUseCollider(false, true);
         }
 
-        string path = AttachManager.IsDimple(a.AttachType) ? StringTable.GetString23() : StringTable.GetString22();
+        string path = AttachManager.IsDimple(attachment.AttachType) ? StringTable.GetString23() : StringTable.GetString22();
         
         var material = SingletonBase<MaterialHandler>.Instance.CreateOrFindMaterial(path, 0);
         
@@ -186,36 +186,36 @@ public class AttachController
     /// Toggling one attachment type switches off all others, so at most one type is armed; the
     /// preview follows the new state.
     /// </summary>
-    private ICommand CreateToggleCommand(TalmeroToggleVM a)
+    private ICommand CreateToggleCommand(TalmeroToggleVM toggle)
     {
-        // The toggle's own state is flipped inside the command, so tt stays null only if the
-        // toggle is not in the list.
+        // The toggle's own state is flipped inside the command, so selected stays null only if
+        // the toggle is not in the list.
         return new ActionCommand((() =>
         {
-            a.IsOn = !a.IsOn;
+            toggle.IsOn = !toggle.IsOn;
 
-            AttachmentViewModel tt = null;
+            AttachmentViewModel selected = null;
 
-            foreach (AttachmentViewModel sa in listViewModel.Attachments)
+            foreach (AttachmentViewModel attachment in listViewModel.Attachments)
             {
-                if (sa.SelectToggle == a)
+                if (attachment.SelectToggle == toggle)
                 {
-                    tt = sa;
+                    selected = attachment;
                     continue;
                 }
 
-                sa.SelectToggle.IsOn = false;
+                attachment.SelectToggle.IsOn = false;
             }
 
             SingletonBase<OrthoSessionManager>.Instance.GetFirst().Display.NotifyClearSelection();
             
-            if (a.IsOn == false)
+            if (toggle.IsOn == false)
             {
                 ClearAttachPreview();
             }
             else
             {
-                ShowAttachPreview(tt);
+                ShowAttachPreview(selected);
             }
         }));
     }
@@ -338,16 +338,16 @@ public class AttachController
     /// Rebinding happens only for a different view model; each bind appends every listed type
     /// again, so binding a new model adds its own full set of items.
     /// </summary>
-    public void SetViewModel(AttachmentListViewModel a)
+    public void SetViewModel(AttachmentListViewModel viewModel)
     {
-        if (a == null)
+        if (viewModel == null)
         {
             throw new ArgumentNullException(StringTable.GetString24());
         }
 
-        if (listViewModel != a)
+        if (listViewModel != viewModel)
         {
-            listViewModel = a;
+            listViewModel = viewModel;
             BindViewModel();
         }
     }
@@ -490,14 +490,14 @@ public class AttachController
         TalmeroInput.ActivateInputHandler(StringTable.GetString27());
     }
 
-    private void OnInputPress(int a, TalmeroInputStatus b, Vector2i c)
+    private void OnInputPress(int key, TalmeroInputStatus status, Vector2i mousePos)
     {
         if (IsInputInactive())
         {
             return;
         }
 
-        if (b == TalmeroInputStatus.Down)
+        if (status == TalmeroInputStatus.Down)
         {
             if (!HasCursorMesh)
             {
@@ -517,7 +517,7 @@ public class AttachController
             return;
         }
 
-        if (b == TalmeroInputStatus.Up)
+        if (status == TalmeroInputStatus.Up)
         {
             EndDrag();
             return;
@@ -547,37 +547,37 @@ public class AttachController
     /// instance, the mouse ray is moved into the object's local space and cast against the tooth
     /// mesh itself.
     /// </summary>
-    private bool IsHitOnToothMesh(ToothId a, MeshRenderObject b, Ray3d c)
+    private bool IsHitOnToothMesh(ToothId toothId, MeshRenderObject renderObject, Ray3d ray)
     {
-        if (b == null)
+        if (renderObject == null)
         {
             return false;
         }
 
-        var w2l = b.WorldToLocal;
+        var w2l = renderObject.WorldToLocal;
 
-        IMesh mesh =  selection.CurrentModel.stepInfo.MeshInfo.teethData.TryGetValue(a, out var v) ? v : null;
+        IMesh mesh =  selection.CurrentModel.stepInfo.MeshInfo.teethData.TryGetValue(toothId, out var v) ? v : null;
 
         if (mesh == null)
         {
             return false;
         }
 
-        if (mesh == b.Mesh)
+        if (mesh == renderObject.Mesh)
         {
             return true;
         }
 
         // The direction is normalized after the transform because a scaled object would otherwise
         // give a ray of the wrong length.
-        var localDir = w2l.MultiplyVector(ref c.direction).Normalized;
-        var localOrigin = w2l.Multiply(ref c.origin);
+        var localDir = w2l.MultiplyVector(ref ray.direction).Normalized;
+        var localOrigin = w2l.Multiply(ref ray.origin);
 
-        c = new Ray3d(localOrigin, localDir, false);
+        ray = new Ray3d(localOrigin, localDir, false);
 
         MeshRaycastInfo raycastInfo = default;
 
-        if (mesh.Raycast(c, out raycastInfo, double.MaxValue))
+        if (mesh.Raycast(ray, out raycastInfo, double.MaxValue))
         {
             return true;
         }
@@ -596,23 +596,23 @@ public class AttachController
         AttachSource source = AttachManager.ConvertAttachSource(type);
         string name = AttachManager.ConvertAttachName(type);
         
-        AttachmentViewModel tt = new AttachmentViewModel(type, source, name);
+        AttachmentViewModel item = new AttachmentViewModel(type, source, name);
         
-        tt.SelectToggle.clickCommandFuncWithToggle = CreateToggleCommand;
+        item.SelectToggle.clickCommandFuncWithToggle = CreateToggleCommand;
         
-        listViewModel.Attachments.Add(tt);
+        listViewModel.Attachments.Add(item);
     }
 
-    private AttachMoveInfo CreateMoveInfo(ToothRenderData a)
+    private AttachMoveInfo CreateMoveInfo(ToothRenderData renderData)
     {
         return new AttachMoveInfo()
         {
-            attachRenderInfo = a,
-            newLocalPosition = a.AttachmentRecord.attachLocalPosition,
-            newLocalRotation = a.AttachmentRecord.attachLocalRotation,
-            newScale = a.AttachmentRecord.attachLocalScale,
-            newDeltaRotate = a.AttachmentRecord.attachDeltaRotate,
-            newDeltaTranslate = a.AttachmentRecord.attachDeltaTranslate
+            attachRenderInfo = renderData,
+            newLocalPosition = renderData.AttachmentRecord.attachLocalPosition,
+            newLocalRotation = renderData.AttachmentRecord.attachLocalRotation,
+            newScale = renderData.AttachmentRecord.attachLocalScale,
+            newDeltaRotate = renderData.AttachmentRecord.attachDeltaRotate,
+            newDeltaTranslate = renderData.AttachmentRecord.attachDeltaTranslate
         };
     }
 
@@ -621,7 +621,7 @@ public class AttachController
         return CreateScaleCommand(_, newValue, oldValue, 2);
     }
 
-    private void OnInputButton(int a, TalmeroInputStatus b)
+    private void OnInputButton(int key, TalmeroInputStatus status)
     {
         if (IsInputInactive())
         {
@@ -717,18 +717,18 @@ public class AttachController
             return;
         }
 
-        AttachmentViewModel tt = null;
+        AttachmentViewModel selected = null;
 
-        foreach (AttachmentViewModel sss in listViewModel.Attachments)
+        foreach (AttachmentViewModel attachment in listViewModel.Attachments)
         {
-            if (sss.SelectToggle.IsOn)
+            if (attachment.SelectToggle.IsOn)
             {
-                tt = sss;
+                selected = attachment;
                 break;
             }
         }
 
-        if (tt == null)
+        if (selected == null)
         {
             return;
         }
@@ -762,8 +762,8 @@ public class AttachController
         CommandInvoker.InvokeCommand(new AttachEditCommand(new AttachAddInfo()
         {
             toothId = toothId,
-            attachSource = tt.AttachSource,
-            attachName = tt.Label,
+            attachSource = selected.AttachSource,
+            attachName = selected.Label,
             localPosition = localPos,
             localRotation = localRot,
             localScale = Vector3d.One
@@ -775,15 +775,15 @@ public class AttachController
 
     private void ResetAttachmentToggles()
     {
-        foreach (AttachmentViewModel a in listViewModel.AttachmentItems)
+        foreach (AttachmentViewModel attachment in listViewModel.AttachmentItems)
         {
-            a.SelectToggle.IsOn = false;
+            attachment.SelectToggle.IsOn = false;
         }
 
         ClearAttachPreview();
     }
 
-    private void OnPointerMove(Vector2i a, Vector2i b)
+    private void OnPointerMove(Vector2i prevPos, Vector2i currPos)
     {
         if (IsInputInactive())
         {
@@ -846,18 +846,18 @@ public class AttachController
         return false;
     }
 
-    private AttachMoveInfo? GetSelectedMoveInfo(out TreatmentStepInfo a)
+    private AttachMoveInfo? GetSelectedMoveInfo(out TreatmentStepInfo stepInfo)
     {
-        a = null;
+        stepInfo = null;
 
-        OrthoSession ii = SingletonBase<OrthoSessionManager>.Instance.GetFirst();
+        OrthoSession session = SingletonBase<OrthoSessionManager>.Instance.GetFirst();
 
-        if (ii.Display.Mode != ToothSelector.SelectMode.Attach)
+        if (session.Display.Mode != ToothSelector.SelectMode.Attach)
         {
             return null;
         }
 
-        ToothRenderData ai = ii.Display.SelectedAttachments.FirstOrDefault();
+        ToothRenderData ai = session.Display.SelectedAttachments.FirstOrDefault();
 
         if (ai == null)
         {
@@ -893,16 +893,16 @@ public class AttachController
         TalmeroInput.ActivateInputHandler(StringTable.GetString28());
     }
 
-    public void AssignViewModel(AttachmentListViewModel a)
+    public void AssignViewModel(AttachmentListViewModel viewModel)
     {
-        if (a == null)
+        if (viewModel == null)
         {
             throw new ArgumentNullException(StringTable.GetString29());
         }
 
-        if (listViewModel != a)
+        if (listViewModel != viewModel)
         {
-            listViewModel = a;
+            listViewModel = viewModel;
             BindViewModel();
         }
     }
