@@ -396,7 +396,7 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
             // data.Display.ShowMeasurementText( true );
             // data.Display.ShowMovementText( true );
             // data.Display.ShowWarpAction( true );
-            m_toothEditController.SetToothChartSource( options.MovementSettings );
+            m_toothEditController.SetMovementSettingsSource( options.MovementSettings );
             m_toothEditController.ActivateToothInput( m_currentEditPlanItem.PlanHeader.SelectedStepIndex );
             m_attachController.DisableMoveInput();
         }

@@ -12,16 +12,16 @@ using StringTables;
 /// </summary>
 public class ToothEditController
 {
-    private const int InterInputLapseTickThreshold = 500;
-    private const int AcInputTickThreshold = 75;
-    private MovementSettingsViewModel layoutVM;
+    private const int RepeatDelayTicks = 500;
+    private const int RepeatIntervalTicks = 75;
+    private MovementSettingsViewModel movementSettings;
     private bool IsActive;
     private int cameraId;
-    private bool IsFlipXZ;
-    private bool IsFlipYZBoolean;
-    private TreatmentToothEditFunctionKey? inputingFunctionKey;
+    private bool rotateKeyHeld;
+    private bool translateKeyHeld;
+    private TreatmentToothEditFunctionKey? heldFunctionKey;
     private int inputHandleTick;
-    private int inputingTick;
+    private int lastRepeatTick;
     /// <summary>
     /// The order is +X, -X, +Y, -Y, +Z, -Z. GetParallelVector3d relies on it: index / 2 gives the
     /// axis and an even index means the positive direction. Keep GetToothAxisDirections in the same
@@ -34,7 +34,7 @@ public class ToothEditController
     /// </summary>
     /// <param name="vm">移动设置视图模型</param>
     /// <exception cref="ArgumentNullException">vm 为 null 时抛出</exception>
-    public void SetToothChart(MovementSettingsViewModel vm)
+    public void SetMovementSettings(MovementSettingsViewModel vm)
     {
         if (vm == null)
         {
@@ -42,9 +42,9 @@ public class ToothEditController
         }
         // The commands are rebound only when a different view model arrives. Passing the same
         // instance again does nothing.
-        if (this.layoutVM != vm)
+        if (this.movementSettings != vm)
         {
-            layoutVM = vm;
+            movementSettings = vm;
             this.BindNumericVMsCommand();
         }
     }
@@ -54,15 +54,15 @@ public class ToothEditController
     /// </summary>
     /// <param name="vm">移动设置视图模型</param>
     /// <exception cref="ArgumentNullException">vm 为 null 时抛出</exception>
-    public void SetToothChartSource(MovementSettingsViewModel vm)
+    public void SetMovementSettingsSource(MovementSettingsViewModel vm)
     {
         if (vm == null)
         {
             throw new ArgumentNullException(StringTable.GetString24());
         }
-        if (this.layoutVM != vm)
+        if (this.movementSettings != vm)
         {
-            layoutVM = vm;
+            movementSettings = vm;
             this.BindNumericVMsCommand();
         }
     }
@@ -72,15 +72,15 @@ public class ToothEditController
     /// </summary>
     /// <param name="vm">移动设置视图模型</param>
     /// <exception cref="ArgumentNullException">vm 为 null 时抛出</exception>
-    public void SetToothChartTarget(MovementSettingsViewModel vm)
+    public void SetMovementSettingsTarget(MovementSettingsViewModel vm)
     {
         if (vm == null)
         {
             throw new ArgumentNullException(StringTable.GetString73());
         }
-        if (this.layoutVM != vm)
+        if (this.movementSettings != vm)
         {
-            layoutVM = vm;
+            movementSettings = vm;
             this.BindNumericVMsCommand();
         }
     }
@@ -93,7 +93,7 @@ public class ToothEditController
     {
         // Input cannot start until a view model is set, because the move commands read its step
         // values.
-        if (this.layoutVM == null)
+        if (this.movementSettings == null)
         {
             return;
         }
@@ -123,7 +123,7 @@ public class ToothEditController
             null,
             delegate (Vector2i prePos, Vector2i pos)
             {
-                this.OnDragFlip(prePos, pos);
+                this.OnDrag(prePos, pos);
             }
         );
         TalmeroInput.ActivateInputHandler(StringTable.GetString69());
@@ -135,7 +135,7 @@ public class ToothEditController
     /// </summary>
     public void DeactivateToothInput()
     {
-        if (this.layoutVM == null)
+        if (this.movementSettings == null)
         {
             return;
         }
@@ -156,7 +156,7 @@ public class ToothEditController
     /// </summary>
     public void DeactivateToothInputAlt()
     {
-        if (this.layoutVM == null)
+        if (this.movementSettings == null)
         {
             return;
         }
@@ -175,7 +175,7 @@ public class ToothEditController
     /// </summary>
     public void DeactivateToothInputSecondary()
     {
-        if (this.layoutVM == null)
+        if (this.movementSettings == null)
         {
             return;
         }
@@ -194,9 +194,9 @@ public class ToothEditController
     /// </summary>
     private void ResetInputState()
     {
-        IsFlipXZ = false;
-        IsFlipYZBoolean = false;
-        inputingFunctionKey = null;
+        rotateKeyHeld = false;
+        translateKeyHeld = false;
+        heldFunctionKey = null;
     }
 
     private void OnKeysKeyItemChanged(int key, TalmeroInputStatus state)
@@ -207,21 +207,21 @@ public class ToothEditController
             case TreatmentToothEditFunctionKey.LeftCtrl:
                 if (state == TalmeroInputStatus.Down)
                 {
-                    this.IsFlipXZ = true;
+                    this.rotateKeyHeld = true;
                 }
                 else if (state == TalmeroInputStatus.Up)
                 {
-                    this.IsFlipXZ = false;
+                    this.rotateKeyHeld = false;
                 }
                 break;
             case TreatmentToothEditFunctionKey.LeftAlt:
                 if (state == TalmeroInputStatus.Down)
                 {
-                    this.IsFlipYZBoolean = true;
+                    this.translateKeyHeld = true;
                 }
                 else if (state == TalmeroInputStatus.Up)
                 {
-                    this.IsFlipYZBoolean = false;
+                    this.translateKeyHeld = false;
                 }
                 break;
             case TreatmentToothEditFunctionKey.UpArrow:
@@ -244,14 +244,14 @@ public class ToothEditController
         {
             // Only the key that started the hold clears it. Releasing some other key leaves an
             // active hold running.
-            if (this.inputingFunctionKey == functionKey)//松开时如果键相等，则清除标志
+            if (this.heldFunctionKey == functionKey)//松开时如果键相等，则清除标志
             {
-                this.inputingFunctionKey = null;
+                this.heldFunctionKey = null;
             }
             return;
         }
         //两个模式键都未按下或都按下时，直接返回
-        if (IsFlipXZ == IsFlipYZBoolean)
+        if (rotateKeyHeld == translateKeyHeld)
         {
             return;
         }
@@ -261,23 +261,23 @@ public class ToothEditController
         {
             // Both timestamps restart on every press, so the 500 ms delay applies again after each
             // new press.
-            inputingFunctionKey = functionKey;
+            heldFunctionKey = functionKey;
             inputHandleTick = nowTick;
-            inputingTick = nowTick;
-            ProcessInGlobalPosKeyEditComm(functionKey);
+            lastRepeatTick = nowTick;
+            ApplyViewRelativeKeyEdit(functionKey);
         }
         else if (state == TalmeroInputStatus.Held)
         {
             // Repeats from a key other than the one last pressed are dropped, so only one key
             // drives continuous editing.
-            if (this.inputingFunctionKey != functionKey) return;
+            if (this.heldFunctionKey != functionKey) return;
             //是否需要做屏蔽处理
             //1、按下后未超过500ms时不处理按住的重复输入
-            if (nowTick - inputHandleTick < InterInputLapseTickThreshold) return;
+            if (nowTick - inputHandleTick < RepeatDelayTicks) return;
             //2、两次处理的间隔小于75ms时不处理。目的是按住时可以匀速持续编辑
-            if (nowTick - inputingTick < AcInputTickThreshold) return;
-            inputingTick = nowTick;
-            ProcessInGlobalPosKeyEditComm(functionKey);
+            if (nowTick - lastRepeatTick < RepeatIntervalTicks) return;
+            lastRepeatTick = nowTick;
+            ApplyViewRelativeKeyEdit(functionKey);
         }
     }
 
@@ -296,7 +296,7 @@ public class ToothEditController
     /// </summary>
     /// <param name="prePos">偏移前的鼠标或触点的坐标</param>
     /// <param name="pos">偏移后的鼠标或触点的坐标</param>
-    private void OnDragFlip(Vector2i prePos, Vector2i pos)
+    private void OnDrag(Vector2i prePos, Vector2i pos)
     {
     }
 
@@ -304,18 +304,18 @@ public class ToothEditController
     /// 执行以整体坐标系中“当前摄像头的前进方向、上方方向、向右方向”为依据的按键编辑指令
     /// </summary>
     /// <param name="functionKey">功能键</param>
-    private void ProcessInGlobalPosKeyEditComm(TreatmentToothEditFunctionKey functionKey)
+    private void ApplyViewRelativeKeyEdit(TreatmentToothEditFunctionKey functionKey)
     {
-        OrthoSession tVD = SingletonBase<OrthoSessionManager>.Instance.GetFirst();
-        if (tVD == null) return;
-        ToothSelector tSelectionManager = tVD.Display;
+        OrthoSession session = SingletonBase<OrthoSessionManager>.Instance.GetFirst();
+        if (session == null) return;
+        ToothSelector selector = session.Display;
         // Only teeth picked in selection mode are edited. Other modes ignore the keys.
-        if (tSelectionManager.Mode != ToothSelector.SelectMode.Tooth) return; //【只处理选中模式下的编辑】
-        IReadOnlyList<ToothId> toothIdList = tSelectionManager.SelectedTeeth;
+        if (selector.Mode != ToothSelector.SelectMode.Tooth) return; //【只处理选中模式下的编辑】
+        IReadOnlyList<ToothId> toothIdList = selector.SelectedTeeth;
         if (toothIdList.Count == 0) return; //【无编辑对象，直接返回】
 
-        TreatmentStepViewModel rootVM = SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentPlanListViewModel>()?.GetActiveRow();
-        if (rootVM == null) return;
+        TreatmentStepViewModel activeStep = SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentPlanListViewModel>()?.GetActiveRow();
+        if (activeStep == null) return;
 
         ITalmeroCamera camera = SingletonBase<TalmeroCameraManager>.Instance.GetCamera(cameraId);
         if (camera == null) return;
@@ -327,7 +327,7 @@ public class ToothEditController
         // and right keys.
         Vector3d axisX = Vector3d.Cross(ref axisZ, ref axisY).Normalized; //相机的右方向
 
-        if (IsFlipYZBoolean) //处理平移
+        if (translateKeyHeld) //处理平移
         {
             Vector3d selectedDir;
             switch (functionKey)
@@ -347,9 +347,9 @@ public class ToothEditController
                     break;
             }
 
-            ConditionFlipXYProcess(rootVM.StepInfo, toothIdList, selectedDir);
+            TranslateSelectedTeeth(activeStep.StepInfo, toothIdList, selectedDir);
         }
-        else if (IsFlipXZ) //处理单牙旋转
+        else if (rotateKeyHeld) //处理单牙旋转
         {
             // Rotation applies only when exactly one tooth is selected, and only the RightArrow and LeftArrow
             // keys rotate.
@@ -360,88 +360,88 @@ public class ToothEditController
             }
 
             Vector3d selectedDir = functionKey == TreatmentToothEditFunctionKey.RightArrow ? axisZ : axisZ * -1;
-            ConditionFlipXZProcess(rootVM.StepInfo, toothIdList[0], selectedDir);
+            RotateSelectedTooth(activeStep.StepInfo, toothIdList[0], selectedDir);
         }
     }
 
     /// <summary>
     /// 按步长平移选中的牙
     /// </summary>
-    /// <param name="vm">当前步骤信息</param>
+    /// <param name="stepInfo">当前步骤信息</param>
     /// <param name="toothIdList">选中的牙</param>
-    /// <param name="p3DMoveValue">整体坐标系中的移动方向</param>
-    private void ConditionFlipXYProcess(TreatmentStepInfo vm, IReadOnlyList<ToothId> toothIdList, Vector3d p3DMoveValue)
+    /// <param name="worldDirection">整体坐标系中的移动方向</param>
+    private void TranslateSelectedTeeth(TreatmentStepInfo stepInfo, IReadOnlyList<ToothId> toothIdList, Vector3d worldDirection)
     {
         // The translation step is read on every press, so a step change takes effect on the next
         // repeat.
-        float val = this.layoutVM.ScaleNumeric.ValueFloat;
-        Vector3d? p3DMoveValueLocal = null;
+        float stepSize = this.movementSettings.ScaleNumeric.ValueFloat;
+        Vector3d? sharedDirection = null;
         // With several teeth the direction snaps to a world axis, so every tooth gets the same
         // world move. A single tooth snaps to its own current axes instead.
         if (toothIdList.Count > 1)
         {
-            p3DMoveValueLocal = GetParallelVector3d(p3DMoveValue, unitVec, out var index, out var j);
+            sharedDirection = GetParallelVector3d(worldDirection, unitVec, out var index, out var j);
         }
 
-        List<ToothMoveInfo> trInfos = new List<ToothMoveInfo>();
+        List<ToothMoveInfo> moveInfos = new List<ToothMoveInfo>();
         foreach (var tNum in toothIdList)
         {
-            if (vm.infoContainers.TryGetValue(tNum, out var tInfo))
+            if (stepInfo.infoContainers.TryGetValue(tNum, out var tInfo))
             {
-                Vector3d p3DMoveValue2;
-                if (p3DMoveValueLocal.HasValue)
+                Vector3d snappedDirection;
+                if (sharedDirection.HasValue)
                 {
-                    p3DMoveValue2 = p3DMoveValueLocal.Value;
+                    snappedDirection = sharedDirection.Value;
                 }
                 else
                 {
-                    p3DMoveValue2 = GetParallelVector3d(p3DMoveValue, GetToothAxisDirections(tInfo), out var index, out var j);
+                    snappedDirection = GetParallelVector3d(worldDirection, GetToothAxisDirections(tInfo), out var index, out var j);
                 }
                 // The snapped world direction is converted into the tooth's own frame and then
                 // scaled by the translation step. For example, a step of 0.5 along a snapped axis
                 // gives a local move of length 0.5.
                 var toothAxisInv = tInfo.toothAxis.Inverse;
-                var p3DMoveValueOrigin = toothAxisInv.MultiplyVector(ref p3DMoveValue2) * val;
-                ToothMoveInfo cInfo = new ToothMoveInfo();
-                cInfo.tNum = tNum;
-                cInfo.translation = p3DMoveValueOrigin;
-                trInfos.Add(cInfo);
+                var localMove = toothAxisInv.MultiplyVector(ref snappedDirection) * stepSize;
+                ToothMoveInfo moveInfo = new ToothMoveInfo();
+                moveInfo.tNum = tNum;
+                moveInfo.translation = localMove;
+                moveInfos.Add(moveInfo);
             }
         }
 
         // Teeth missing from infoContainers are skipped. If none are left, no command is issued.
-        if (trInfos.Count == 0) return;
+        if (moveInfos.Count == 0) return;
 
         // Add mode adds the offset to the current position, so each key press moves the teeth one
         // more step.
-        TreatmentMoveCommand tServiceComm = new TreatmentMoveCommand(TreatmentMoveType.Translation, TreatmentMoveMode.Add, trInfos);
-        CommandInvoker.InvokeCommand(tServiceComm).Forget();
+        TreatmentMoveCommand moveCommand = new TreatmentMoveCommand(TreatmentMoveType.Translation, TreatmentMoveMode.Add, moveInfos);
+        CommandInvoker.InvokeCommand(moveCommand).Forget();
     }
 
     /// <summary>
     /// 按步长绕牙轴旋转单颗牙
     /// </summary>
-    /// <param name="vm">当前步骤信息</param>
+    /// <param name="stepInfo">当前步骤信息</param>
     /// <param name="toothId">选中的牙</param>
-    /// <param name="p3DMoveValue">整体坐标系中的方向</param>
-    private void ConditionFlipXZProcess(TreatmentStepInfo vm, ToothId toothId, Vector3d p3DMoveValue)
+    /// <param name="worldDirection">整体坐标系中的方向</param>
+    private void RotateSelectedTooth(TreatmentStepInfo stepInfo, ToothId toothId, Vector3d worldDirection)
     {
-        if (vm.infoContainers.TryGetValue(toothId, out var tInfo) == false) return;
+        if (stepInfo.infoContainers.TryGetValue(toothId, out var tInfo) == false) return;
 
         //窜动
-        float val = this.layoutVM.RatioNumeric.ValueFloat;
+        float stepSize = this.movementSettings.RatioNumeric.ValueFloat;
 
-        GetParallelVector3d(p3DMoveValue, GetToothAxisDirections(tInfo), out var f3DMoveValuedex2, out var pn2);
+        GetParallelVector3d(worldDirection, GetToothAxisDirections(tInfo), out var axisIndex, out var sign);
 
         //上面哪个轴进行了最近变换，要特别注意
-        if (f3DMoveValuedex2 != 1 && !toothId.IsLower)
+        if (axisIndex != 1 && !toothId.IsLower)
         {
-            pn2 = -pn2;
+            sign = -sign;
         }
 
         Vector3d axisForRotAxis;
         // Axis index 2 maps to Z, 1 to Y, and anything else (0) to X.
-        switch (f3DMoveValuedex2)
+        switch (axisIndex)
         {
             case 2:
                 axisForRotAxis = Vector3d.AxisZ;
@@ -453,32 +453,32 @@ public class ToothEditController
                 axisForRotAxis = Vector3d.AxisX;
                 break;
         }
-        Vector3d axisForRot = axisForRotAxis * pn2;
-        double iiValue = tInfo.rotCenterDict[StringTable.GetString72()];
+        Vector3d axisForRot = axisForRotAxis * sign;
+        double rotationCenter = tInfo.rotCenterDict[StringTable.GetString72()];
         // The result is the full new translation and rotation, so the command below uses Set mode
         // with TreatmentMoveType.All rather than adding to the pose.
-        var (pointValue, quaternionValue) = TreatmentTransformUtils.ComputeRotate(tInfo.toothAxis, tInfo.translation, tInfo.rotation, 0d, axisForRot, val, iiValue);
+        var (pointValue, quaternionValue) = TreatmentTransformUtils.ComputeRotate(tInfo.toothAxis, tInfo.translation, tInfo.rotation, 0d, axisForRot, stepSize, rotationCenter);
 
-        List<ToothMoveInfo> trInfos = new List<ToothMoveInfo>();
-        ToothMoveInfo cInfo = new ToothMoveInfo();
-        cInfo.tNum = toothId;
-        cInfo.translation = pointValue;
-        cInfo.rotation = quaternionValue;
-        trInfos.Add(cInfo);
+        List<ToothMoveInfo> moveInfos = new List<ToothMoveInfo>();
+        ToothMoveInfo moveInfo = new ToothMoveInfo();
+        moveInfo.tNum = toothId;
+        moveInfo.translation = pointValue;
+        moveInfo.rotation = quaternionValue;
+        moveInfos.Add(moveInfo);
 
-        TreatmentMoveCommand tServiceComm = new TreatmentMoveCommand(TreatmentMoveType.All, TreatmentMoveMode.Set, trInfos);
-        CommandInvoker.InvokeCommand(tServiceComm).Forget();
+        TreatmentMoveCommand moveCommand = new TreatmentMoveCommand(TreatmentMoveType.All, TreatmentMoveMode.Set, moveInfos);
+        CommandInvoker.InvokeCommand(moveCommand).Forget();
     }
 
     //整体坐标系的向量转换为给定方向中最接近的向量
-    private static Vector3d GetParallelVector3d(Vector3d p3DMoveValue, Vector3d[] unitArr, out int xyz, out double pn)
+    private static Vector3d GetParallelVector3d(Vector3d worldDirection, Vector3d[] unitArr, out int xyz, out double pn)
     {
         //拿一个极小的浮点数做初始值
         double tmp_max = double.NegativeInfinity;
         int max_indexer = 0;
         for (int i = 0; i < unitArr.Length; i++)
         {
-            double value = Vector3d.Dot(ref p3DMoveValue, ref unitArr[i]);
+            double value = Vector3d.Dot(ref worldDirection, ref unitArr[i]);
             if (value > tmp_max)
             {
                 tmp_max = value;
@@ -513,14 +513,14 @@ public class ToothEditController
     /// </summary>
     private void BindNumericVMsCommand()
     {
-        this.layoutVM.ScaleNumeric.floatValueChangedCommand = new Func<TalmeroNumericVM, float, float, ICommand>(ScaleChangedCommand);
-        this.layoutVM.RatioNumeric.floatValueChangedCommand = new Func<TalmeroNumericVM, float, float, ICommand>(RatioChangedCommand);
-        this.layoutVM.TranslationXNumeric.floatValueChangedCommand = new Func<TalmeroNumericVM, float, float, ICommand>(TranslationXChangedCommand);
-        this.layoutVM.TranslationYNumeric.floatValueChangedCommand = new Func<TalmeroNumericVM, float, float, ICommand>(TranslationYChangedCommand);
-        this.layoutVM.TranslationZNumeric.floatValueChangedCommand = new Func<TalmeroNumericVM, float, float, ICommand>(TranslationZChangedCommand);
-        this.layoutVM.RotationXNumeric.floatValueChangedCommand = new Func<TalmeroNumericVM, float, float, ICommand>(RotationXChangedCommand);
-        this.layoutVM.RotationYNumeric.floatValueChangedCommand = new Func<TalmeroNumericVM, float, float, ICommand>(RotationYChangedCommand);
-        this.layoutVM.RotationZNumeric.floatValueChangedCommand = new Func<TalmeroNumericVM, float, float, ICommand>(RotationZChangedCommand);
+        this.movementSettings.ScaleNumeric.floatValueChangedCommand = new Func<TalmeroNumericVM, float, float, ICommand>(ScaleChangedCommand);
+        this.movementSettings.RatioNumeric.floatValueChangedCommand = new Func<TalmeroNumericVM, float, float, ICommand>(RatioChangedCommand);
+        this.movementSettings.TranslationXNumeric.floatValueChangedCommand = new Func<TalmeroNumericVM, float, float, ICommand>(TranslationXChangedCommand);
+        this.movementSettings.TranslationYNumeric.floatValueChangedCommand = new Func<TalmeroNumericVM, float, float, ICommand>(TranslationYChangedCommand);
+        this.movementSettings.TranslationZNumeric.floatValueChangedCommand = new Func<TalmeroNumericVM, float, float, ICommand>(TranslationZChangedCommand);
+        this.movementSettings.RotationXNumeric.floatValueChangedCommand = new Func<TalmeroNumericVM, float, float, ICommand>(RotationXChangedCommand);
+        this.movementSettings.RotationYNumeric.floatValueChangedCommand = new Func<TalmeroNumericVM, float, float, ICommand>(RotationYChangedCommand);
+        this.movementSettings.RotationZNumeric.floatValueChangedCommand = new Func<TalmeroNumericVM, float, float, ICommand>(RotationZChangedCommand);
     }
 
     /// <summary>
@@ -533,9 +533,9 @@ public class ToothEditController
             // The command sets the value itself, so undoing or redoing it restores the step. The
             // new step also becomes the increment of the three translation boxes.
             vm.ValueFloat = newValue;
-            this.layoutVM.TranslationXNumeric.FloatTick = newValue;
-            this.layoutVM.TranslationYNumeric.FloatTick = newValue;
-            this.layoutVM.TranslationZNumeric.FloatTick = newValue;
+            this.movementSettings.TranslationXNumeric.FloatTick = newValue;
+            this.movementSettings.TranslationYNumeric.FloatTick = newValue;
+            this.movementSettings.TranslationZNumeric.FloatTick = newValue;
         });
     }
 
@@ -548,40 +548,40 @@ public class ToothEditController
         {
             // The rotation step becomes the increment of the three rotation boxes.
             vm.ValueFloat = newValue;
-            this.layoutVM.RotationXNumeric.FloatTick = newValue;
-            this.layoutVM.RotationYNumeric.FloatTick = newValue;
-            this.layoutVM.RotationZNumeric.FloatTick = newValue;
+            this.movementSettings.RotationXNumeric.FloatTick = newValue;
+            this.movementSettings.RotationYNumeric.FloatTick = newValue;
+            this.movementSettings.RotationZNumeric.FloatTick = newValue;
         });
     }
 
     private ICommand TranslationXChangedCommand(TalmeroNumericVM vm, float newValue, float oldValue)
     {
-        return this.VecGMove(newValue, oldValue, TreatmentMoveType.MD);
+        return this.CreateMoveValueCommand(newValue, oldValue, TreatmentMoveType.MD);
     }
 
     private ICommand TranslationYChangedCommand(TalmeroNumericVM vm, float newValue, float oldValue)
     {
-        return this.VecGMove(newValue, oldValue, TreatmentMoveType.BL);
+        return this.CreateMoveValueCommand(newValue, oldValue, TreatmentMoveType.BL);
     }
 
     private ICommand TranslationZChangedCommand(TalmeroNumericVM vm, float newValue, float oldValue)
     {
-        return this.VecGMove(newValue, oldValue, TreatmentMoveType.IE);
+        return this.CreateMoveValueCommand(newValue, oldValue, TreatmentMoveType.IE);
     }
 
     private ICommand RotationXChangedCommand(TalmeroNumericVM vm, float newValue, float oldValue)
     {
-        return this.VecGMove(newValue, oldValue, TreatmentMoveType.ROT);
+        return this.CreateMoveValueCommand(newValue, oldValue, TreatmentMoveType.ROT);
     }
 
     private ICommand RotationYChangedCommand(TalmeroNumericVM vm, float newValue, float oldValue)
     {
-        return this.VecGMove(newValue, oldValue, TreatmentMoveType.TOR);
+        return this.CreateMoveValueCommand(newValue, oldValue, TreatmentMoveType.TOR);
     }
 
     private ICommand RotationZChangedCommand(TalmeroNumericVM vm, float newValue, float oldValue)
     {
-        return this.VecGMove(newValue, oldValue, TreatmentMoveType.TIP);
+        return this.CreateMoveValueCommand(newValue, oldValue, TreatmentMoveType.TIP);
     }
 
     /// <summary>
@@ -591,31 +591,31 @@ public class ToothEditController
     /// <param name="oldValue">变更前的值</param>
     /// <param name="type">移动类型</param>
     /// <returns>移动命令，如果未处于选择模式或无选中的牙则返回 null</returns>
-    private ICommand VecGMove(float newValue, float oldValue, TreatmentMoveType type)
+    private ICommand CreateMoveValueCommand(float newValue, float oldValue, TreatmentMoveType type)
     {
-        OrthoSession tVD = SingletonBase<OrthoSessionManager>.Instance.GetFirst();
+        OrthoSession session = SingletonBase<OrthoSessionManager>.Instance.GetFirst();
         // A null result means no command is run for this value change, because there is no target,
         // no selection mode, or no selected tooth.
-        if (tVD == null) return null;
-        if (tVD.Display.Mode != ToothSelector.SelectMode.Tooth) return null;
+        if (session == null) return null;
+        if (session.Display.Mode != ToothSelector.SelectMode.Tooth) return null;
         // The selection is copied into a list so the command keeps the teeth that were selected at
         // this moment.
-        var toothIdList = tVD.Display.SelectedTeeth.ToList();
+        var toothIdList = session.Display.SelectedTeeth.ToList();
         if (toothIdList.Count == 0) return null;
 
         // With one tooth the box value is set directly. With several teeth, each tooth receives
         // the change from the old value to the new one, so their different starting values are
         // kept.
         TreatmentMoveMode moveMode = toothIdList.Count > 1 ? TreatmentMoveMode.Add : TreatmentMoveMode.Set;
-        List<ToothMoveInfo> trInfos = new List<ToothMoveInfo>();
+        List<ToothMoveInfo> moveInfos = new List<ToothMoveInfo>();
         foreach (var tNum in toothIdList)
         {
-            ToothMoveInfo tInfo = new ToothMoveInfo();
-            tInfo.tNum = tNum;
-            tInfo.newValue = newValue;
-            tInfo.oldValue = oldValue;
-            trInfos.Add(tInfo);
+            ToothMoveInfo moveInfo = new ToothMoveInfo();
+            moveInfo.tNum = tNum;
+            moveInfo.newValue = newValue;
+            moveInfo.oldValue = oldValue;
+            moveInfos.Add(moveInfo);
         }
-        return new TreatmentMoveCommand(type, moveMode, trInfos);
+        return new TreatmentMoveCommand(type, moveMode, moveInfos);
     }
 }
