@@ -181,8 +181,8 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
         SingletonBase<ViewModelManager>.Instance.GetViewModel<ViewOptionsViewModel>().Visible = true;
 
         //----- イベント登録
-        TreatmentViewModel tvm = SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentViewModel>();
-        tvm.MultiViewToggle.Interactable = false;
+        TreatmentViewModel treatmentVm = SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentViewModel>();
+        treatmentVm.MultiViewToggle.Interactable = false;
 
         // Removing before adding keeps a single registration when editing is started again without
         // a finish in between; a second registration would run every selection update twice.
@@ -191,10 +191,10 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
 
         // The same remove-then-add pattern keeps exactly one handler per jaw toggle across
         // repeated edit starts.
-        tvm.UpperJawToggle.PropertyChanged -= UpperToggleChanged;
-        tvm.UpperJawToggle.PropertyChanged += UpperToggleChanged;
-        tvm.LowerJawToggle.PropertyChanged -= LowerToggleChanged;
-        tvm.LowerJawToggle.PropertyChanged += LowerToggleChanged;
+        treatmentVm.UpperJawToggle.PropertyChanged -= UpperToggleChanged;
+        treatmentVm.UpperJawToggle.PropertyChanged += UpperToggleChanged;
+        treatmentVm.LowerJawToggle.PropertyChanged -= LowerToggleChanged;
+        treatmentVm.LowerJawToggle.PropertyChanged += LowerToggleChanged;
 
         // These commands are fire-and-forget, so EditStart completes before the canvases have
         // finished switching.
@@ -230,15 +230,15 @@ public class PlanEditCommandHandler : ICommandHandler<PlanEditCommand>
         }
 
         //----- イベント登録削除
-        TreatmentViewModel tvm = SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentViewModel>();
-        tvm.MultiViewToggle.Interactable = true;
-        tvm.DualViewToggle.Interactable = true;
+        TreatmentViewModel treatmentVm = SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentViewModel>();
+        treatmentVm.MultiViewToggle.Interactable = true;
+        treatmentVm.DualViewToggle.Interactable = true;
 
         data.Display.SelectionChanged -= OnSelectionChanged;
         data.Display.ResetAndDeactivate();
 
-        tvm.UpperJawToggle.PropertyChanged -= UpperToggleChanged;
-        tvm.LowerJawToggle.PropertyChanged -= LowerToggleChanged;
+        treatmentVm.UpperJawToggle.PropertyChanged -= UpperToggleChanged;
+        treatmentVm.LowerJawToggle.PropertyChanged -= LowerToggleChanged;
 
         CommandInvoker.InvokeCommand( new ChangeCanvasCommand( CanvasName.Gizmo, false ) ).Forget();
         CommandInvoker.InvokeCommand( new EditIprCommand( EditIPRActionType.Clear ) ).Forget();
