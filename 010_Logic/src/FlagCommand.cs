@@ -2,17 +2,17 @@ using Talmero.App;
 using StringTables;
 
 /// <summary>
-/// Carries a single flag that defaults to true and is never logged.
+/// Carries whether the import shows its busy spinner; defaults to true and is never logged.
 /// </summary>
 public class FlagCommand : ICommand
 {
     public string Log => StringTable.GetString30();
     public bool Logging => false;
 
-    public bool Flag { get; private set; } = true;
+    public bool ShowProgress { get; private set; } = true;
 
-    public FlagCommand(bool flag = true)
+    public FlagCommand(bool showProgress = true)
     {
-        Flag = flag;
+        ShowProgress = showProgress;
     }
 }

@@ -20,7 +20,7 @@ public class OrthoImportHandler : CaseFileBase, ICommandHandler<FlagCommand>
     {
         var progress = SingletonBase<ViewModelManager>.Instance.GetViewModel<ProgressOverlay>();
 
-        if (command.Flag)
+        if (command.ShowProgress)
         {
             progress.BeginBusy(ProgressStyle.Spinner4);
         }
@@ -34,8 +34,8 @@ public class OrthoImportHandler : CaseFileBase, ICommandHandler<FlagCommand>
             TalmeroDebug.LogError(string.Format(StringTable.GetString106(), e));
         }
 
-        // The busy overlay is ended on every path, even when Flag was false and it was never
-        // begun.
+        // The busy overlay is ended on every path, even when ShowProgress was false and it was
+        // never begun.
         progress.EndBusy();
     }
 
