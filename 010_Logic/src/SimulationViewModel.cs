@@ -23,7 +23,7 @@ public class SimulationViewModel : TalmeroViewModel
 	public readonly TalmeroToggleVM SecondToggle = new TalmeroToggleVM();
 	public readonly TalmeroToggleVM ThirdToggle = new TalmeroToggleVM();
 
-	public readonly TalmeroTextVM StatusText = new TalmeroTextVM();
+	public readonly TalmeroTextVM PlanNameText = new TalmeroTextVM();
 
 	public readonly TalmeroDropdownVM SpeedDropdown = new TalmeroDropdownVM();
 

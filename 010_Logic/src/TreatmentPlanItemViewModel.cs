@@ -54,7 +54,7 @@ public class TreatmentPlanItemViewModel : TalmeroViewModel
 
         PlanInfo = info;
 
-        PlanHeader.StatusText.Text = info.name;
+        PlanHeader.PlanNameText.Text = info.name;
 
         PlanHeader.LoadTreatmentPlan(info);
 
@@ -83,7 +83,7 @@ public class TreatmentPlanItemViewModel : TalmeroViewModel
 
         PlanInfo = info;
 
-        PlanHeader.StatusText.Text = info.name;
+        PlanHeader.PlanNameText.Text = info.name;
 
         PlanHeader.LoadTreatmentPlan(info);
 

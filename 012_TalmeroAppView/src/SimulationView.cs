@@ -414,7 +414,7 @@ namespace Talmero.App.View
                 _final.Bind(_viewModel.LastButton);
                 _speedDropdown.Bind(_viewModel.SpeedDropdown);
                 _barOnOff.Bind(_viewModel.LoopToggle);
-                _setupName.Bind(_viewModel.StatusText);
+                _setupName.Bind(_viewModel.PlanNameText);
                 _afterText.Bind(_viewModel.TimeText);
 
                 return true;
@@ -469,7 +469,7 @@ namespace Talmero.App.View
                 _final.Unbind(_viewModel.LastButton);
                 _speedDropdown.Unbind(_viewModel.SpeedDropdown);
                 _barOnOff.Unbind(_viewModel.LoopToggle);
-                _setupName.Unbind(_viewModel.StatusText);
+                _setupName.Unbind(_viewModel.PlanNameText);
                 _afterText.Unbind(_viewModel.TimeText);
                 // The slide camera stays active otherwise after the view model is gone.
                 HideSlideView();
