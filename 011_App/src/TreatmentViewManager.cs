@@ -24,10 +24,10 @@ public class TreatmentViewManager : IDisposable
     private readonly RenderHandler _screen_handler;
     
     // API
-    private bool _is_inited = false;
+    private bool _initialized = false;
     private ModelType _cur_model_type = ModelType.Both;
     private readonly List<ToothScene> _dental_views = new();
-    private bool _is_initing = false;
+    private bool _initializing = false;
     // 回调：当 ViewType 变化时触发（参数：viewportIndex, newType）
     public event Action<int, ViewType> SlotViewChanged;
 
@@ -46,7 +46,7 @@ public class TreatmentViewManager : IDisposable
     private Dictionary<TreatmentStepInfo, GingivaMeshDeformation> _gum_low_deformation = new();
     private Dictionary<GingivaMeshDeformation, int> _gum_refcount = new();
 
-    private ResourceCache _snap_detection;
+    private ResourceCache _colorizers;
 
     public int SlotCount => _dental_views.Count;
 
@@ -59,17 +59,17 @@ public class TreatmentViewManager : IDisposable
         this._ortho_data    = ortho_data;
         this._treatment_data = _ortho_data?.treatmentData;
         this._screen_handler = default_handler;
-        _is_inited = false;
+        _initialized = false;
         
-        _snap_detection = new ResourceCache(ortho_data);
+        _colorizers = new ResourceCache(ortho_data);
     }
 
     public void LoadAndActivate()
     {
-        if (_is_inited || _is_initing)
+        if (_initialized || _initializing)
             return;
         DeformationInfoAll();
-        _is_inited = true;
+        _initialized = true;
     }
 
     public void StartTreatment()
@@ -87,7 +87,7 @@ public class TreatmentViewManager : IDisposable
         // Only the flag is cleared. The deformation dictionaries are kept, and SetDeformationInfo
         // creates an entry only when it is absent, so a reload mainly re-links steps rather than
         // rebuilding every mesh.
-        _is_inited = false;
+        _initialized = false;
         LoadAndActivate();
     }
 
@@ -103,24 +103,24 @@ public class TreatmentViewManager : IDisposable
 
     /// <summary>
     /// The deformations are built on the task pool, then the flags are set back on the main thread.
-    /// While this runs, _is_initing makes LoadAndActivate and any second async load return at once,
-    /// and SetStepOnSlot stays a no-op until _is_inited is set.
+    /// While this runs, _initializing makes LoadAndActivate and any second async load return at once,
+    /// and SetStepOnSlot stays a no-op until _initialized is set.
     /// </summary>
     public async UniTask LoadTreatmentAsync()
     {
-        if (_is_inited || _is_initing)
+        if (_initialized || _initializing)
             return;
-        _is_initing = true;
+        _initializing = true;
         await TalmeroTask.SwitchToTaskPool();
         DeformationInfoAll();
         await TalmeroTask.SwitchToMainThread();
-        _is_inited = true;
-        _is_initing = false;
+        _initialized = true;
+        _initializing = false;
     }
 
     public async UniTask ReloadTreatmentAsync()
     {
-        _is_inited = false;
+        _initialized = false;
         await LoadTreatmentAsync();
     }
     
@@ -151,7 +151,7 @@ public class TreatmentViewManager : IDisposable
 
     public void Dispose()
     {
-        _snap_detection.Dispose();
+        _colorizers.Dispose();
         foreach (var item in _dental_views)
             item.Dispose();
         _dental_views.Clear();
@@ -326,7 +326,7 @@ public class TreatmentViewManager : IDisposable
                 _dental_views.Add(scene);
                 // Each scene is registered with the collision cache so that
                 // SetUpdateRenderCollision can find its colorizer later.
-                _snap_detection.AddEntryIfAbsent(scene);
+                _colorizers.AddEntryIfAbsent(scene);
             }
         }
     }
@@ -470,7 +470,7 @@ public class TreatmentViewManager : IDisposable
 
     private void SetStepOnSlot(TreatmentStepInfo stepInfo, int viewport, ViewType viewType, string logFormat)
     {
-        if (!_is_inited)
+        if (!_initialized)
             return;
         var viewportScreen = GetSlotOrNull(viewport);
         if (viewportScreen == null)
@@ -521,7 +521,7 @@ public class TreatmentViewManager : IDisposable
     /// </summary>
     public void ApplyViewToSlot(int viewport, ViewType viewType)
     {
-        if (!_is_inited)
+        if (!_initialized)
             return;
         var viewportScreen = GetSlotOrNull(viewport);
         if (viewportScreen == null || viewportScreen.stepInfo == null)
@@ -548,7 +548,7 @@ public class TreatmentViewManager : IDisposable
     /// </summary>
     public void ApplyViewToAllSlots(ViewType viewType)
     {
-        if (!_is_inited)
+        if (!_initialized)
             return;
         for (int i = 0; i < _dental_views.Count; i++)
         {
@@ -822,7 +822,7 @@ public class TreatmentViewManager : IDisposable
 
         bool isShowCollision = viewType.HasFlag(ViewType.Collision); 
         // Scenes not registered in the cache have no colorizer and are left unchanged.
-        var colorizer = _snap_detection.FindEntry(viewportScreen);
+        var colorizer = _colorizers.FindEntry(viewportScreen);
         if (colorizer == null)
             return;
 
