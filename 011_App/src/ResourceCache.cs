@@ -10,7 +10,7 @@ public class ResourceCache : IDisposable
 {
     private SellafenOrthoData sellafenOrthoData;
 
-    private Dictionary<ToothScene, ToothColorizer> datumDictionary = new Dictionary<ToothScene, ToothColorizer>();
+    private Dictionary<ToothScene, ToothColorizer> colorizers = new Dictionary<ToothScene, ToothColorizer>();
 
     public ResourceCache(SellafenOrthoData p_sellafenOrthoData)
     {
@@ -22,9 +22,9 @@ public class ResourceCache : IDisposable
     /// </summary>
     public ToothColorizer GetEntry(ToothScene p_scene)
     {
-        if (datumDictionary.ContainsKey(p_scene))
+        if (colorizers.ContainsKey(p_scene))
         {
-            return datumDictionary[p_scene];
+            return colorizers[p_scene];
         }
 
         return null;
@@ -32,29 +32,29 @@ public class ResourceCache : IDisposable
 
     public void SetAllRates(double p_value)
     {
-        foreach (ToothColorizer datum in datumDictionary.Values)
+        foreach (ToothColorizer colorizer in colorizers.Values)
         {
             // Only helpers already present get the value; helpers added afterwards keep whatever
             // ToothColorizer starts with.
-            datum.MaxColorDistance = p_value;
+            colorizer.MaxColorDistance = p_value;
         }
     }
 
     public void AddEntryIfAbsent(ToothScene p_scene)
     {
-        if (!datumDictionary.ContainsKey(p_scene))
+        if (!colorizers.ContainsKey(p_scene))
         {
             // Only the first add for a scene creates a helper; later calls keep the existing one
             // and its current MaxColorDistance.
-            datumDictionary.Add(p_scene, new ToothColorizer(p_scene, sellafenOrthoData));
+            colorizers.Add(p_scene, new ToothColorizer(p_scene, sellafenOrthoData));
         }
     }
 
     public ToothColorizer FindEntry(ToothScene p_scene)
     {
-        if (datumDictionary.ContainsKey(p_scene))
+        if (colorizers.ContainsKey(p_scene))
         {
-            return datumDictionary[p_scene];
+            return colorizers[p_scene];
         }
 
         return null;
@@ -67,9 +67,9 @@ public class ResourceCache : IDisposable
 
     public void ApplyRateToAll(double p_value)
     {
-        foreach (ToothColorizer datum in datumDictionary.Values)
+        foreach (ToothColorizer colorizer in colorizers.Values)
         {
-            datum.MaxColorDistance = p_value;
+            colorizer.MaxColorDistance = p_value;
         }
     }
 
@@ -80,31 +80,31 @@ public class ResourceCache : IDisposable
 
     public void Dispose()
     {
-        foreach (ToothColorizer datum in datumDictionary.Values)
+        foreach (ToothColorizer colorizer in colorizers.Values)
         {
-            datum.Dispose();
+            colorizer.Dispose();
         }
 
         // After Clear the cache stays usable and AddEntryIfAbsent builds fresh helpers.
-        datumDictionary.Clear();
+        colorizers.Clear();
     }
 
     public void RemoveEntry(ToothScene p_scene)
     {
-        if (datumDictionary.ContainsKey(p_scene))
+        if (colorizers.ContainsKey(p_scene))
         {
             // Dispose before Remove, while the entry can still be reached; removing an absent
             // scene does nothing.
-            datumDictionary[p_scene].Dispose();
-            datumDictionary.Remove(p_scene);
+            colorizers[p_scene].Dispose();
+            colorizers.Remove(p_scene);
         }
     }
 
     public ToothColorizer LookupEntry(ToothScene p_scene)
     {
-        if (datumDictionary.ContainsKey(p_scene))
+        if (colorizers.ContainsKey(p_scene))
         {
-            return datumDictionary[p_scene];
+            return colorizers[p_scene];
         }
 
         return null;
@@ -112,9 +112,9 @@ public class ResourceCache : IDisposable
 
     public void UpdateAllRates(double p_value)
     {
-        foreach (ToothColorizer datum in datumDictionary.Values)
+        foreach (ToothColorizer colorizer in colorizers.Values)
         {
-            datum.MaxColorDistance = p_value;
+            colorizer.MaxColorDistance = p_value;
         }
     }
 
