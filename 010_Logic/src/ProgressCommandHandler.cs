@@ -161,15 +161,15 @@ public class ProgressCommandHandler : CaseFileBase,
     private async UniTask SaveData()
     {
         // 接続先の取得
-        OrthoSession apiTarget = SingletonBase<OrthoSessionManager>.Instance.GetFirst();
+        OrthoSession session = SingletonBase<OrthoSessionManager>.Instance.GetFirst();
 
         // オーダ中の治療計画を取得
-        SellafenOrthoData sellafenData = apiTarget.Data;
+        SellafenOrthoData sellafenData = session.Data;
 
-        // An empty path from the API target falls back to a fixed folder name, so dataDir is never
+        // An empty path from the session falls back to a fixed folder name, so dataDir is never
         // built from an empty segment.
         string orderDir =
-            ApiNames.SelectApiPath(apiTarget);
+            ApiNames.SelectApiPath(session);
 
         if (string.IsNullOrEmpty(orderDir))
         {
@@ -203,10 +203,10 @@ public class ProgressCommandHandler : CaseFileBase,
 
         // The work folder is zipped before the new plan is saved into it, so this zip holds the
         // folder as it was before this save.
-        bool WKres =
+        bool zipCreated =
             await SaveAndCreateWKFile(workDir, workZipFilePath);
 
-        if (!WKres)
+        if (!zipCreated)
         {
             return;
         }
@@ -255,15 +255,15 @@ public class ProgressCommandHandler : CaseFileBase,
             fileResult =
                 await UploadPmsFile(
                     wkZipFilePath,
-                    apiTarget.Name,
-                    apiTarget.Code);
+                    session.Name,
+                    session.Code);
         }
         else if (ApiSettings.ApiVariant() == ApiVariant.OMS)
         {
             fileResult =
                 await UploadOmsFile(
                     wkZipFilePath,
-                    apiTarget.Key);
+                    session.Key);
         }
 
         if (!fileResult)
