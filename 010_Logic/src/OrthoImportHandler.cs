@@ -148,18 +148,18 @@ public class OrthoImportHandler : CaseFileBase, ICommandHandler<FlagCommand>
         // 그림이 저장되는 폴더를 조정하기 위해서 여기에 둔다.
         SingletonBase<AttachManager>.Instance.SetCustomAttachDirectory(wkData.CustomAttachDirectory);
 
-        var apiTarget = SingletonBase<OrthoSessionManager>.Instance.GetFirst();
+        var session = SingletonBase<OrthoSessionManager>.Instance.GetFirst();
         // A session needs no preparation of its own; its view manager is set up below.
-        // apiTarget.Prepare();
+        // session.Prepare();
         // The five display slots must exist before LoadTreatmentAsync, and view models are bound
         // only after it completes.
-        apiTarget.Context.AddSlots(5);
+        session.Context.AddSlots(5);
 
-        await apiTarget.Context.LoadTreatmentAsync();
+        await session.Context.LoadTreatmentAsync();
 
         // 데이터 전달
-        SingletonBase<ViewModelManager>.Instance.GetViewModel<ScreenLayerViewModel>().BindController(apiTarget.Context);
-        SingletonBase<ViewModelManager>.Instance.GetViewModel<InterproximalGapViewModel>().BindController(apiTarget.Context);
+        SingletonBase<ViewModelManager>.Instance.GetViewModel<ScreenLayerViewModel>().BindController(session.Context);
+        SingletonBase<ViewModelManager>.Instance.GetViewModel<InterproximalGapViewModel>().BindController(session.Context);
 
         var treatmentPlanModel = SingletonBase<ViewModelManager>.Instance.GetViewModel<TreatmentPlanListViewModel>();
         // Plans are added in the order of the parsed plan list.
