@@ -209,17 +209,17 @@ public partial class ToothColorizer : IDisposable
     /// FNV-1a 64-bit over the raw bits of translation, rotation and RotationCenterDist. Any bit
     /// change, including -0.0 against 0.0, gives a new hash and a cache miss.
     /// </summary>
-    private static ulong GetHashOcclusion(TreatmentToothInfo episData)
+    private static ulong GetHashOcclusion(TreatmentToothInfo toothInfo)
     {
         ulong num = 14695981039346656037uL;
-        num = GetHashWithDouble(num, episData.translation.x);
-        num = GetHashWithDouble(num, episData.translation.y);
-        num = GetHashWithDouble(num, episData.translation.z);
-        num = GetHashWithDouble(num, episData.rotation.x);
-        num = GetHashWithDouble(num, episData.rotation.y);
-        num = GetHashWithDouble(num, episData.rotation.z);
-        num = GetHashWithDouble(num, episData.rotation.w);
-        num = GetHashWithDouble(num, episData.RotationCenterDist);
+        num = GetHashWithDouble(num, toothInfo.translation.x);
+        num = GetHashWithDouble(num, toothInfo.translation.y);
+        num = GetHashWithDouble(num, toothInfo.translation.z);
+        num = GetHashWithDouble(num, toothInfo.rotation.x);
+        num = GetHashWithDouble(num, toothInfo.rotation.y);
+        num = GetHashWithDouble(num, toothInfo.rotation.z);
+        num = GetHashWithDouble(num, toothInfo.rotation.w);
+        num = GetHashWithDouble(num, toothInfo.RotationCenterDist);
         return num;
     }
     
