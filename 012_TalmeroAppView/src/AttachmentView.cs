@@ -94,20 +94,20 @@ namespace Talmero.App.View
         {
             // The preview camera renders into _previewImage only while this view is enabled.
             // OnDisableImpl undoes both steps.
-            var wourCam = Talmero.Core.SingletonBase<TalmeroUnityCameraManager>.Instance.GetCamera(AttachViewCamera);
-            if (wourCam == null) return;
+            var previewCamera = Talmero.Core.SingletonBase<TalmeroUnityCameraManager>.Instance.GetCamera(AttachViewCamera);
+            if (previewCamera == null) return;
             
-            wourCam.Controller.SetUITarget(_previewImage.GetComponent<RectTransform>());
-            wourCam.Activated = true;
+            previewCamera.Controller.SetUITarget(_previewImage.GetComponent<RectTransform>());
+            previewCamera.Activated = true;
         }
         
         protected override void OnDisableImpl()
         {
-            var wourCam = Talmero.Core.SingletonBase<TalmeroUnityCameraManager>.Instance.GetCamera(AttachViewCamera);
-            if (wourCam == null) return;
+            var previewCamera = Talmero.Core.SingletonBase<TalmeroUnityCameraManager>.Instance.GetCamera(AttachViewCamera);
+            if (previewCamera == null) return;
             
-            wourCam.Controller.SetUITarget(null);
-            wourCam.Activated = false;
+            previewCamera.Controller.SetUITarget(null);
+            previewCamera.Activated = false;
         }
 
         protected override void UnbindImpl(IViewModel viewModel)
