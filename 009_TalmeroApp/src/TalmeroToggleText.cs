@@ -237,20 +237,20 @@ namespace Talmero.App
                 // added, so the existing label's font, size and colour seed all eight states once
                 // and later edits are not overwritten.
                 _text = GetComponent<TextMeshProUGUI>();
-                var ftfe = LocaleHelper.GetFontTypesForEditor(_currentLocale, _text.font);
+                var fontType = LocaleHelper.GetFontTypesForEditor(_currentLocale, _text.font);
 
                 // If the current font asset maps to no font type, the font fields keep their
                 // values and only size and colour are copied.
-                if (ftfe != FontTypes.None)
+                if (fontType != FontTypes.None)
                 {
-                    _onFont = ftfe;
-                    _onHoverFont = ftfe;
-                    _onPressedFont = ftfe;
-                    _onDisabledFont = ftfe;
-                    _offFont = ftfe;
-                    _offHoverFont = ftfe;
-                    _offPressedFont = ftfe;
-                    _offDisabledFont = ftfe;
+                    _onFont = fontType;
+                    _onHoverFont = fontType;
+                    _onPressedFont = fontType;
+                    _onDisabledFont = fontType;
+                    _offFont = fontType;
+                    _offHoverFont = fontType;
+                    _offPressedFont = fontType;
+                    _offDisabledFont = fontType;
                 }
                 _onTextSize = _text.fontSize;
                 _onHoverTextSize = _text.fontSize;
