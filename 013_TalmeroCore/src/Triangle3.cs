@@ -17,8 +17,8 @@ namespace Talmero.Core
             const double factorHalf = (0.5f);
             Vector3d bc = v2 - v1;
             Vector3d bd = v3 - v1;
-            Vector3d abXac = bc.Cross(bd);
-            return factorHalf * (abXac).Length;
+            Vector3d cross = bc.Cross(bd);
+            return factorHalf * (cross).Length;
         }
 
         /// <summary>
@@ -29,8 +29,8 @@ namespace Talmero.Core
             const double factorHalf = (0.5f);
             Vector3d bc = v2 - v1;
             Vector3d bd = v3 - v1;
-            Vector3d abXac = bc.Cross(bd);
-            return factorHalf * (abXac).Length;
+            Vector3d cross = bc.Cross(bd);
+            return factorHalf * (cross).Length;
         }
 
         /// <summary>
