@@ -134,7 +134,7 @@ namespace Talmero.CMesh
         {
             TalmeroNativeArrayHelper.SetAllocateFunction(CMethod.Talmero_ArrayAllocate);
             TalmeroNativeArrayHelper.SetDeallocateFunction((ptr) => CMethod.Talmero_ArrayDestroy(ptr));
-            TalmeroNativeArrayHelper.SetMemcpyFunction((dest, src, count, elemSize) => CMethod.Talmero_MemCpy(dest, src, count, elemSize));
+            TalmeroNativeArrayHelper.SetMemcpyFunction((src, dst, count, elemSize) => CMethod.Talmero_MemCpy(src, dst, count, elemSize));
         }
 
         public static void ResetNativeFunction()
