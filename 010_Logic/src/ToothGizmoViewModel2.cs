@@ -117,8 +117,8 @@ public class ToothGizmoViewModel2 : TalmeroViewModelSimple {
   private void ClearHover() {
     if (hoveredHandle is null) return;
     // A handle that is still held keeps the locked look after the pointer leaves it.
-    var anchor = hoveredHandle == activeHandle;
-    hoveredHandle.MeshSelect = anchor ? MeshSelectState.Selected : MeshSelectState.Normal;
+    var held = hoveredHandle == activeHandle;
+    hoveredHandle.MeshSelect = held ? MeshSelectState.Selected : MeshSelectState.Normal;
     hoveredHandle = null;
   }
 
