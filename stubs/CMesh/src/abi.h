@@ -1,5 +1,5 @@
 // Stand-in for the native mesh engine CMesh.dll that the project's P/Invoke declarations name
-// (002_TalmeroCMesh/src/CMethod.cs, CMeshQueryMethod.cs, CMeshEditMethod.cs, CMeshAppInterface.cs),
+// (src/Talmero/CMesh/CMethod.cs, CMeshQueryMethod.cs, CMeshEditMethod.cs, CMeshAppInterface.cs),
 // written from those C# callers. This header mirrors the C# structs field for field (sequential
 // layout, default packing) and holds the small helpers shared by the exports.
 #pragma once
@@ -16,7 +16,7 @@
 #define CM_API extern "C" __attribute__((visibility("default")))
 #endif
 
-// ---- math types (013_TalmeroCore) ----
+// ---- math types (Talmero.Core) ----
 struct Vec3d { double x, y, z; };
 struct Vec3f { float x, y, z; };
 struct Vec3i { int x, y, z; };
@@ -77,7 +77,7 @@ template <class T> VectorArray2D<T> makeVectorArray2D(std::vector<std::vector<T>
     return r;
 }
 
-// ---- structs of 002_TalmeroCMesh ----
+// ---- structs of Talmero.CMesh ----
 struct CString { const char* str; int length; int encoding; };
 typedef void (*ProgressCallback)(float);
 typedef void (*LogCallback)(int level, CString str);
