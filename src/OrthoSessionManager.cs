@@ -14,7 +14,7 @@ using System.Collections.Generic;
 public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
 {
     #region Field
-    private List<OrthoSession> _uiModelPool = new List<OrthoSession>();
+    private List<OrthoSession> _sessions = new List<OrthoSession>();
     #endregion
 
 
@@ -25,7 +25,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
 
 
     #region Property
-    public bool IsEmpty => _uiModelPool.Count == 0;
+    public bool IsEmpty => _sessions.Count == 0;
     #endregion
 
 
@@ -49,7 +49,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     /// </summary>
     public bool TryAddByName(string serialKey, SellafenOrthoData model)
     {
-        if (_uiModelPool.Find(a => a.Data == model) != null)
+        if (_sessions.Find(a => a.Data == model) != null)
         {
             TalmeroDebug.LogWarning("SellafenOrthoModelPool :: Failed AddSerial :: The model is already registered.");
             return false;
@@ -60,11 +60,11 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
         try
         {
             // OrthoSession 생성
-            OrthoSession uiModel = new OrthoSession(model, new Talmero.Render.RenderHandler(), serialKey);
+            OrthoSession session = new OrthoSession(model, new Talmero.Render.RenderHandler(), serialKey);
 
             // 리스트에 추가
-            _uiModelPool.Add(uiModel);
-            SessionOpened?.Invoke(uiModel);
+            _sessions.Add(session);
+            SessionOpened?.Invoke(session);
         }
         catch (Exception e)
         {
@@ -87,7 +87,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
             return false;
         }
 
-        if (_uiModelPool.Find(a => a.Data == model) != null)
+        if (_sessions.Find(a => a.Data == model) != null)
         {
             TalmeroDebug.LogWarning("SellafenOrthoModelPool :: Failed AddClinic :: The model is already registered.");
             return false;
@@ -96,11 +96,11 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
         try
         {
             // OrthoSession 생성
-            OrthoSession uiModel = new OrthoSession(model, new Talmero.Render.RenderHandler(), clinicKey, patientKey);
+            OrthoSession session = new OrthoSession(model, new Talmero.Render.RenderHandler(), clinicKey, patientKey);
 
             // 리스트에 추가
-            _uiModelPool.Add(uiModel);
-            SessionOpened?.Invoke(uiModel);
+            _sessions.Add(session);
+            SessionOpened?.Invoke(session);
         }
         catch (Exception e)
         {
@@ -114,7 +114,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     /// <summary>
     /// Same rule as TryAddPmsSession: PMS only, no duplicate data.
     /// </summary>
-    public bool TryAddVariantOneAlt(SellafenOrthoData model, string clinicKey, string patientKey)
+    public bool TryAddPmsSessionAlt(SellafenOrthoData model, string clinicKey, string patientKey)
     {
         if (ApiSettings.ApiVariant() != ApiVariant.PMS)
         {
@@ -122,7 +122,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
             return false;
         }
 
-        if (_uiModelPool.Find(a => a.Data == model) != null)
+        if (_sessions.Find(a => a.Data == model) != null)
         {
             TalmeroDebug.LogWarning("SellafenOrthoModelPool :: Failed AddPatient :: The model is already registered.");
             return false;
@@ -131,11 +131,11 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
         try
         {
             // OrthoSession 생성
-            OrthoSession uiModel = new OrthoSession(model, new Talmero.Render.RenderHandler(), clinicKey, patientKey);
+            OrthoSession session = new OrthoSession(model, new Talmero.Render.RenderHandler(), clinicKey, patientKey);
 
             // 리스트에 추가
-            _uiModelPool.Add(uiModel);
-            SessionOpened?.Invoke(uiModel);
+            _sessions.Add(session);
+            SessionOpened?.Invoke(session);
         }
         catch (Exception e)
         {
@@ -151,7 +151,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     /// </summary>
     public bool TryAddByNameAlt(string serialKey, SellafenOrthoData model)
     {
-        if (_uiModelPool.Find(a => a.Data == model) != null)
+        if (_sessions.Find(a => a.Data == model) != null)
         {
             TalmeroDebug.LogWarning("SellafenOrthoModelPool :: Failed Add :: The model is already registered.");
             return false;
@@ -160,11 +160,11 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
         try
         {
             // OrthoSession 생성
-            OrthoSession uiModel = new OrthoSession(model, new Talmero.Render.RenderHandler(), serialKey);
+            OrthoSession session = new OrthoSession(model, new Talmero.Render.RenderHandler(), serialKey);
 
             // 리스트에 추가
-            _uiModelPool.Add(uiModel);
-            SessionOpened?.Invoke(uiModel);
+            _sessions.Add(session);
+            SessionOpened?.Invoke(session);
         }
         catch (Exception e)
         {
@@ -177,7 +177,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     /// <summary>
     /// Same checks and steps as TryAddPmsSession.
     /// </summary>
-    public bool TryAddVariantOneSecond(SellafenOrthoData model, string clinicKey, string patientKey)
+    public bool TryAddPmsSessionSecond(SellafenOrthoData model, string clinicKey, string patientKey)
     {
         if (ApiSettings.ApiVariant() != ApiVariant.PMS)
         {
@@ -185,7 +185,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
             return false;
         }
 
-        if (_uiModelPool.Find(a => a.Data == model) != null)
+        if (_sessions.Find(a => a.Data == model) != null)
         {
             TalmeroDebug.LogWarning(EncodedStrings.GetString52());
             return false;
@@ -194,11 +194,11 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
         try
         {
             // OrthoSession 생성
-            OrthoSession uiModel = new OrthoSession(model, new Talmero.Render.RenderHandler(), clinicKey, patientKey);
+            OrthoSession session = new OrthoSession(model, new Talmero.Render.RenderHandler(), clinicKey, patientKey);
 
             // 리스트에 추가
-            _uiModelPool.Add(uiModel);
-            SessionOpened?.Invoke(uiModel);
+            _sessions.Add(session);
+            SessionOpened?.Invoke(session);
         }
         catch (Exception e)
         {
@@ -214,7 +214,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     /// </summary>
     public bool TryAddByNameSecond(string serialKey, SellafenOrthoData model)
     {
-        if (_uiModelPool.Find(a => a.Data == model) != null)
+        if (_sessions.Find(a => a.Data == model) != null)
         {
             TalmeroDebug.LogWarning("SellafenOrthoModelPool :: Failed AddPatient :: The model is already registered.");
             return false;
@@ -223,11 +223,11 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
         try
         {
             // OrthoSession 생성
-            OrthoSession uiModel = new OrthoSession(model, new Talmero.Render.RenderHandler(), serialKey);
+            OrthoSession session = new OrthoSession(model, new Talmero.Render.RenderHandler(), serialKey);
 
             // 리스트에 추가
-            _uiModelPool.Add(uiModel);
-            SessionOpened?.Invoke(uiModel);
+            _sessions.Add(session);
+            SessionOpened?.Invoke(session);
         }
         catch (Exception e)
         {
@@ -243,7 +243,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     /// </summary>
     public bool TryAddByNameThird(string serialKey, SellafenOrthoData model)
     {
-        if (_uiModelPool.Find(a => a.Data == model) != null)
+        if (_sessions.Find(a => a.Data == model) != null)
         {
             TalmeroDebug.LogWarning(EncodedStrings.GetString58());
             return false;
@@ -252,11 +252,11 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
         try
         {
             // OrthoSession 생성
-            OrthoSession uiModel = new OrthoSession(model, new Talmero.Render.RenderHandler(), serialKey);
+            OrthoSession session = new OrthoSession(model, new Talmero.Render.RenderHandler(), serialKey);
 
             // 리스트에 추가
-            _uiModelPool.Add(uiModel);
-            SessionOpened?.Invoke(uiModel);
+            _sessions.Add(session);
+            SessionOpened?.Invoke(session);
         }
         catch (Exception e)
         {
@@ -270,7 +270,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     /// <summary>
     /// Same as TryAddPmsSession.
     /// </summary>
-    public bool TryAddVariantOneThird(SellafenOrthoData model, string clinicKey, string patientKey)
+    public bool TryAddPmsSessionThird(SellafenOrthoData model, string clinicKey, string patientKey)
     {
         if (ApiSettings.ApiVariant() != ApiVariant.PMS)
         {
@@ -278,7 +278,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
             return false;
         }
 
-        if (_uiModelPool.Find(a => a.Data == model) != null)
+        if (_sessions.Find(a => a.Data == model) != null)
         {
             TalmeroDebug.LogWarning(EncodedStrings.GetString64());
             return false;
@@ -287,11 +287,11 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
         try
         {
             // OrthoSession 생성
-            OrthoSession uiModel = new OrthoSession(model, new Talmero.Render.RenderHandler(), clinicKey, patientKey);
+            OrthoSession session = new OrthoSession(model, new Talmero.Render.RenderHandler(), clinicKey, patientKey);
 
             // 리스트에 추가
-            _uiModelPool.Add(uiModel);
-            SessionOpened?.Invoke(uiModel);
+            _sessions.Add(session);
+            SessionOpened?.Invoke(session);
         }
         catch (Exception e)
         {
@@ -305,7 +305,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     /// <summary>
     /// Same as TryAddPmsSession.
     /// </summary>
-    public bool TryAddVariantOneFourth(SellafenOrthoData model, string clinicKey, string patientKey)
+    public bool TryAddPmsSessionFourth(SellafenOrthoData model, string clinicKey, string patientKey)
     {
         if (ApiSettings.ApiVariant() != ApiVariant.PMS)
         {
@@ -313,7 +313,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
             return false;
         }
 
-        if (_uiModelPool.Find(a => a.Data == model) != null)
+        if (_sessions.Find(a => a.Data == model) != null)
         {
             TalmeroDebug.LogWarning(EncodedStrings.GetString67());
             return false;
@@ -322,11 +322,11 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
         try
         {
             // OrthoSession 생성
-            OrthoSession uiModel = new OrthoSession(model, new Talmero.Render.RenderHandler(), clinicKey, patientKey);
+            OrthoSession session = new OrthoSession(model, new Talmero.Render.RenderHandler(), clinicKey, patientKey);
 
             // 리스트에 추가
-            _uiModelPool.Add(uiModel);
-            SessionOpened?.Invoke(uiModel);
+            _sessions.Add(session);
+            SessionOpened?.Invoke(session);
         }
         catch (Exception e)
         {
@@ -348,7 +348,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
             return false;
         }
 
-        if (_uiModelPool.Find(a => a.Data == model) != null)
+        if (_sessions.Find(a => a.Data == model) != null)
         {
             TalmeroDebug.LogWarning("SellafenOrthoModelPool :: Failed AddPatient :: The model is already registered.");
             return false;
@@ -357,11 +357,11 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
         try
         {
             // OrthoSession 생성
-            OrthoSession uiModel = new OrthoSession(model, new Talmero.Render.RenderHandler(), serialKey);
+            OrthoSession session = new OrthoSession(model, new Talmero.Render.RenderHandler(), serialKey);
 
             // 리스트에 추가
-            _uiModelPool.Add(uiModel);
-            SessionOpened?.Invoke(uiModel);
+            _sessions.Add(session);
+            SessionOpened?.Invoke(session);
         }
         catch (Exception e)
         {
@@ -377,7 +377,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     /// </summary>
     public bool TryAddByNameFourth(string serialKey, SellafenOrthoData model)
     {
-        if (_uiModelPool.Find(a => a.Data == model) != null)
+        if (_sessions.Find(a => a.Data == model) != null)
         {
             TalmeroDebug.LogWarning(EncodedStrings.GetString76());
             return false;
@@ -386,11 +386,11 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
         try
         {
             // OrthoSession 생성
-            OrthoSession uiModel = new OrthoSession(model, new Talmero.Render.RenderHandler(), serialKey);
+            OrthoSession session = new OrthoSession(model, new Talmero.Render.RenderHandler(), serialKey);
 
             // 리스트에 추가
-            _uiModelPool.Add(uiModel);
-            SessionOpened?.Invoke(uiModel);
+            _sessions.Add(session);
+            SessionOpened?.Invoke(session);
         }
         catch (Exception e)
         {
@@ -408,13 +408,13 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     public OrthoSession GetFirst()
     {
         // An empty pool returns null with a warning, so callers must check for null.
-        if (_uiModelPool.Count == 0)
+        if (_sessions.Count == 0)
         {
             TalmeroDebug.LogWarning("SellafenOrthoModelPool :: Failed GetFirstObject :: The pool is empty.");
             return null;
         }
 
-        return _uiModelPool[0];
+        return _sessions[0];
     }
 
     /// <summary>
@@ -422,13 +422,13 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     /// </summary>
     public OrthoSession GetFirstAlt()
     {
-        if (_uiModelPool.Count == 0)
+        if (_sessions.Count == 0)
         {
             TalmeroDebug.LogWarning("SellafenOrthoModelPool :: Failed CLINIC_Get :: The pool is empty.");
             return null;
         }
 
-        return _uiModelPool[0];
+        return _sessions[0];
     }
 
     /// <summary>
@@ -436,13 +436,13 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     /// </summary>
     public OrthoSession GetFirstSecond()
     {
-        if (_uiModelPool.Count == 0)
+        if (_sessions.Count == 0)
         {
             TalmeroDebug.LogWarning("SellafenOrthoModelPool :: Failed PATIENT_Get :: The pool is empty.");
             return null;
         }
 
-        return _uiModelPool[0];
+        return _sessions[0];
     }
 
     /// <summary>
@@ -450,13 +450,13 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     /// </summary>
     public OrthoSession GetFirstThird()
     {
-        if (_uiModelPool.Count == 0)
+        if (_sessions.Count == 0)
         {
             TalmeroDebug.LogWarning(EncodedStrings.GetString78());
             return null;
         }
 
-        return _uiModelPool[0];
+        return _sessions[0];
     }
 
     /// <summary>
@@ -464,13 +464,13 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     /// </summary>
     public OrthoSession GetFirstFourth()
     {
-        if (_uiModelPool.Count == 0)
+        if (_sessions.Count == 0)
         {
             TalmeroDebug.LogWarning(EncodedStrings.GetString79());
             return null;
         }
 
-        return _uiModelPool[0];
+        return _sessions[0];
     }
 
     /// <summary>
@@ -480,13 +480,13 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     {
         // Each session is disposed before SessionClosed fires, so handlers receive an already
         // disposed session; the list is cleared only after the loop.
-        foreach (var model in _uiModelPool)
+        foreach (var model in _sessions)
         {
             model.Dispose();
             SessionClosed?.Invoke(model);
         }
 
-        _uiModelPool.Clear();
+        _sessions.Clear();
     }
 
     /// <summary>
@@ -495,13 +495,13 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     public void DisposeAllAlt()
     {
         // Same as DisposeAll.
-        foreach (var model in _uiModelPool)
+        foreach (var model in _sessions)
         {
             model.Dispose();
             SessionClosed?.Invoke(model);
         }
 
-        _uiModelPool.Clear();
+        _sessions.Clear();
     }
 
     /// <summary>
@@ -523,7 +523,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
         try
         {
             model.Dispose();
-            _uiModelPool.Remove(model);
+            _sessions.Remove(model);
             SessionClosed?.Invoke(model);
         }
         catch (Exception e)
@@ -551,7 +551,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
         try
         {
             model.Dispose();
-            _uiModelPool.Remove(model);
+            _sessions.Remove(model);
             SessionClosed?.Invoke(model);
         }
         catch (Exception e)
@@ -579,7 +579,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
         try
         {
             model.Dispose();
-            _uiModelPool.Remove(model);
+            _sessions.Remove(model);
             SessionClosed?.Invoke(model);
         }
         catch (Exception e)
@@ -605,7 +605,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
         try
         {
             model.Dispose();
-            _uiModelPool.Remove(model);
+            _sessions.Remove(model);
             SessionClosed?.Invoke(model);
         }
         catch (Exception e)
@@ -631,7 +631,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
         try
         {
             model.Dispose();
-            _uiModelPool.Remove(model);
+            _sessions.Remove(model);
             SessionClosed?.Invoke(model);
         }
         catch (Exception e)
@@ -648,7 +648,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     /// </summary>
     public OrthoSession FindById(string serialKey)
     {
-        return _uiModelPool.Find((a) =>
+        return _sessions.Find((a) =>
         {
             return a.Code == serialKey;
         });
@@ -659,7 +659,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     /// </summary>
     public OrthoSession FindByIdAlt(string serialKey)
     {
-        return _uiModelPool.Find((a) =>
+        return _sessions.Find((a) =>
         {
             return a.Code == serialKey;
         });
@@ -670,7 +670,7 @@ public class OrthoSessionManager : SingletonBase<OrthoSessionManager>
     /// </summary>
     public OrthoSession FindByIdSecond(string serialKey)
     {
-        return _uiModelPool.Find((a) =>
+        return _sessions.Find((a) =>
         {
             return a.Code == serialKey;
         });
