@@ -105,7 +105,6 @@ namespace Talmero.Core
                    itemsRemoved.Add(item);
                 }
             }
-            _items.ExceptWith(otherItems);
             if (itemsRemoved.Count > 0)
             {
                  // A single change goes through the single-item constructor, and several go
@@ -177,8 +176,6 @@ namespace Talmero.Core
              {
                  if(_items.Add(item)) itemsAdded.Add(item);
              }
-             
-             _items.UnionWith(otherItems);
              
              if (itemsAdded.Count > 0)
              {
