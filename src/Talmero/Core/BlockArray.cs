@@ -158,16 +158,7 @@ namespace Talmero.Core {
         }
 
         public void Add(T value) {
-            if (_lastBlockItemSize == _blockSize) {
-                if (_lastBlockIndex + 1 >= _blockList.Count) {
-                    _blockList.Add(new T[_blockSize]);
-                }
-                _lastBlockIndex++;
-                _lastBlockItemSize = 0;
-            }
-
-            _blockList[_lastBlockIndex][_lastBlockItemSize] = value;
-            _lastBlockItemSize++;
+            Add(ref value);
         }
 
         public void AddRange(IEnumerable<T> values) {
