@@ -18,13 +18,13 @@ namespace Talmero.App
     {
         #region Save
         /// <summary>
-        /// Save ortho data to disk. Logs an error on malformed/null entries.
+        /// Save ortho data to disk. Logs an error on malformed/null entries and throws it on.
         /// </summary>
         public void SaveData(SellafenOrthoData orthoData, string path, bool includeMesh = true, IProgress<float> progress = null)
         {
-            // Every exception from the save is caught and only logged, so callers never learn
-            // whether the save succeeded. A failure partway through can leave some mesh files
-            // rewritten while TreatmentData.json keeps its previous content.
+            // Every exception from the save is logged and thrown on, so the caller learns that the
+            // save failed. A failure partway through can leave some mesh files rewritten while
+            // TreatmentData.json keeps its previous content.
             try
             {
                 SaveDataInternal(orthoData, path, includeMesh, progress);
@@ -33,6 +33,7 @@ namespace Talmero.App
             {
                 TalmeroDebug.LogError(
                     $"SellafenOrthoDataSaver: Exception during SaveData: {ex}");
+                throw;
             }
         }
 

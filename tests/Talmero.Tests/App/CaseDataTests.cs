@@ -50,6 +50,11 @@ namespace Talmero.Tests.App
             copy.name = "Plan C2";
             new SellafenOrthoDataSaver().SaveData(data, Dir);
             Assert.That(new SellafenOrthoDataLoader().LoadData(Dir).treatmentData.PlanList.Select(p => p.name), Is.EqualTo(new[] { "Plan A", "Plan B", "Plan C2" }));
+
+            // A save that fails tells its caller, and the file keeps the last save.
+            plans.Add(null);
+            Assert.Throws<InvalidDataException>(() => new SellafenOrthoDataSaver().SaveData(data, Dir));
+            Assert.That(new SellafenOrthoDataLoader().LoadData(Dir).treatmentData.PlanList, Has.Count.EqualTo(3));
         }
 
         [Test]
