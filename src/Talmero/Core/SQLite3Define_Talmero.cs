@@ -345,11 +345,10 @@ namespace Talmero.Core
         }
         public bool Insert(IDatabase database) 
         {
-            // Requires a connection made earlier, and inserts into the stored database rather than
-            // the argument.
-            if (!IsLinked) return false;
+            // Only a row not yet linked is inserted, into the given database; the insert links it.
+            if (IsLinked) return false;
 
-            return  this.database.InsertData(this);
+            return  database.InsertData(this);
         }
         public bool Update()
         {

@@ -39,6 +39,12 @@ namespace Talmero.Tests.UnityApp
 
             Assert.That(read.Delete(), Is.True);
             Assert.That(db.ReadAll<PMSLocalPatientInfo>(), Is.Empty);
+
+            // A new row inserts itself into the database it is given, once.
+            var second = new PMSLocalPatientInfo { SerialNumber = "S-2", Name = "Park", BirthDate = new DateTime(1985, 2, 3) };
+            Assert.That(second.Insert(db), Is.True);
+            Assert.That(second.Insert(db), Is.False);
+            Assert.That(db.ReadAll<PMSLocalPatientInfo>().Single().SerialNumber, Is.EqualTo("S-2"));
             Assert.That(File.Exists(Path.Combine(dir, "test.db")), Is.True);
             Directory.Delete(dir, true);
         }
