@@ -21,13 +21,24 @@ namespace Talmero.Tests.AppRender
         {
             var scene = MeshTests.Tetrahedron();
             scene.RemoveFace(new FaceId(1), true);
-            var (_, item, mesh) = MeshItem(scene);
+            var (node, item, mesh) = MeshItem(scene);
             // Three live faces of four: render triangles 0, 1, 2 are faces 0, 2, 3.
             Assert.That(mesh.triangles, Has.Length.EqualTo(9));
             Assert.That(mesh.vertexCount, Is.EqualTo(9));
             Assert.That(Enumerable.Range(0, 3).Select(r => item.MappedFaceId(r).Id), Is.EqualTo(new[] { 0, 2, 3 }));
             Assert.That(item.MappedFaceId(3), Is.EqualTo(FaceId.InvalidId));
             Assert.That(item.MappedFaceId(-1), Is.EqualTo(FaceId.InvalidId));
+
+            // Listed render triangles take face colours on their own three corners.
+            node.ColorAction(MeshColorAction.Create, MeshColorType.Face);
+            node.SetColors(new[] { 2 }, new Colorf(1, 0, 0, 1), MeshColorType.Face);
+            node.AddColors(new[] { 1 }, new Colorf(0, 1, 0, 1), MeshColorType.Face);
+            Frames.Step();
+            var none = new Color(0, 0, 0, 0);
+            Assert.That(mesh.colors, Is.EqualTo(new[] { none, none, none, Color.green, Color.green, Color.green, Color.red, Color.red, Color.red }));
+            node.RemoveColors(new[] { 2 }, MeshColorType.Face);
+            Frames.Step();
+            Assert.That(mesh.colors.Skip(6), Is.EqualTo(Enumerable.Repeat(new Color(1, 1, 1, 0), 3)));
         }
 
         [Test]

@@ -553,15 +553,14 @@ namespace Talmero.App.Render
 
             if (_MeshColorType == MeshColorType.Face)
             {
-                NativeArray<int> faceMapRenderToMesh = _renderData.faceMapRenderToMesh;
                 int renderFaceLength = _renderData.FaceLength;
                 foreach (int id in idList)
                 {
                     if (id >= 0 && id < renderFaceLength)
                     {
-                        // Each face owns three consecutive colour slots starting at its mapped
+                        // Each render face owns three consecutive colour slots starting at its
                         // index times three.
-                        int colorId = faceMapRenderToMesh[id] * 3;
+                        int colorId = id * 3;
                         _colors[colorId] = uColor;
                         _colors[colorId + 1] = uColor;
                         _colors[colorId + 2] = uColor;
@@ -603,13 +602,12 @@ namespace Talmero.App.Render
 
             if (_MeshColorType == MeshColorType.Face)
             {
-                NativeArray<int> faceMapRenderToMesh = _renderData.faceMapRenderToMesh;
                 int renderFaceLength = _renderData.FaceLength;
                 foreach (int id in idList)
                 {
                     if (id >= 0 && id < renderFaceLength)
                     {
-                        int colorId = faceMapRenderToMesh[id] * 3;
+                        int colorId = id * 3;
                         _colors[colorId] = uColor;
                         _colors[colorId + 1] = uColor;
                         _colors[colorId + 2] = uColor;
