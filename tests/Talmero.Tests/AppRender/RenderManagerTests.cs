@@ -157,6 +157,21 @@ namespace Talmero.Tests.AppRender
         }
 
         [Test]
+        public void MeshItemOverAnObjectWithAnotherColliderKeepsThatCollider()
+        {
+            var unityObject = new GameObject("tooth");
+            unityObject.AddComponent<BoxCollider>();
+            var node = new MeshRenderObject();
+            node.SetMesh(MeshTests.Tetrahedron());
+            var item = new MeshRenderItem(node, unityObject);
+            item.UpdateRenderMesh();
+            Assert.That(item.MeshCollider, Is.Null);
+            Assert.That(unityObject.GetComponent<Collider>(), Is.InstanceOf<BoxCollider>());
+            Assert.That(unityObject.GetComponent<MeshFilter>().sharedMesh.triangles, Has.Length.EqualTo(12));
+            UnityEngine.Object.Destroy(unityObject);
+        }
+
+        [Test]
         public void MeshItemCarriesTheSceneMeshVerticesAndFaces()
         {
             var scene = MeshTests.Tetrahedron();

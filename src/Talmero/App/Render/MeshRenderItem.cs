@@ -148,9 +148,9 @@ namespace Talmero.App.Render
                 _umesh = _filter.sharedMesh;
                 _umeshDestroyInternal = false;
             }
-            // This cast assumes the collider is a MeshCollider; an existing collider of another
-            // type gives null here.
-            MeshCollider.sharedMesh = _umesh;
+            // An existing collider of another type gives no MeshCollider and takes no mesh.
+            if (MeshCollider != null)
+                MeshCollider.sharedMesh = _umesh;
         }
 
 
@@ -250,7 +250,8 @@ namespace Talmero.App.Render
             {
                 _umesh.Clear(false);
                 // A missing or disposed mesh leaves an empty render mesh and no collider geometry.
-                MeshCollider.sharedMesh = null;
+                if (MeshCollider != null)
+                    MeshCollider.sharedMesh = null;
                 _renderDataModified = false;
                 _lastMeshUpdateTime = -1;
                 return;
@@ -352,7 +353,8 @@ namespace Talmero.App.Render
                 // Baking an empty mesh is skipped.
                 Physics.BakeMesh(_umesh.GetEntityId(), false);
             }
-            MeshCollider.sharedMesh = _umesh;
+            if (MeshCollider != null)
+                MeshCollider.sharedMesh = _umesh;
             if (timer != null)
                 timer.SnapShot("compute collider");
         }
