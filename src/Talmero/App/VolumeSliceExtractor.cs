@@ -125,16 +125,17 @@ namespace Talmero.App
         }
 
         /// <summary>
-        /// The byte offset is cast to int, so it wraps once index * voxel size passes int.MaxValue.
-        /// Uint16 reinterprets the signed read so values above 32767 stay positive.
+        /// The byte offset is added to the pointer as a long, so volumes past int.MaxValue bytes
+        /// are read in place. Uint16 reinterprets the signed read so values above 32767 stay
+        /// positive.
         /// </summary>
         static double ReadVoxel(nint buffer, VoxelType type, long index) => type switch
         {
-            VoxelType.Int16 => System.Runtime.InteropServices.Marshal.ReadInt16(buffer, (int)(index * 2)),
-            VoxelType.UInt16 => (ushort)System.Runtime.InteropServices.Marshal.ReadInt16(buffer, (int)(index * 2)),
-            VoxelType.UInt8 => System.Runtime.InteropServices.Marshal.ReadByte(buffer, (int)index),
+            VoxelType.Int16 => System.Runtime.InteropServices.Marshal.ReadInt16((nint)(buffer + index * 2)),
+            VoxelType.UInt16 => (ushort)System.Runtime.InteropServices.Marshal.ReadInt16((nint)(buffer + index * 2)),
+            VoxelType.UInt8 => System.Runtime.InteropServices.Marshal.ReadByte((nint)(buffer + index)),
             VoxelType.Float32 => System.BitConverter.Int32BitsToSingle(
-                System.Runtime.InteropServices.Marshal.ReadInt32(buffer, (int)(index * 4))),
+                System.Runtime.InteropServices.Marshal.ReadInt32((nint)(buffer + index * 4))),
             _ => throw new System.NotSupportedException($"지원하지 않는 VoxelType입니다: {type}"),
         };
     }

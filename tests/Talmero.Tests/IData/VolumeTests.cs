@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text;
 using NUnit.Framework;
+using Talmero.App;
 using Talmero.Core;
 using Talmero.IData;
 
@@ -89,6 +92,46 @@ namespace Talmero.Tests.IData
             Assert.That(read.Space, Is.EqualTo(volume.Space));
             Assert.That(read.Origin, Is.EqualTo(volume.Origin));
             Assert.That(Voxels(read), Is.EqualTo(Voxels(volume)));
+        }
+
+        /// <summary>
+        /// Signed 16-bit voxels in a native block the test owns.
+        /// </summary>
+        private sealed class NativeVolume : IVolume
+        {
+            public NativeVolume(Vector3i dimension, IntPtr buffer) => (Dimension, RawBuffer) = (dimension, buffer);
+            public VoxelType VoxelType => VoxelType.Int16;
+            public Vector3i Dimension { get; }
+            public Vector3d Space => Vector3d.One;
+            public Vector3d Scale => Vector3d.One;
+            public Vector3d Origin => Vector3d.Zero;
+            public Matrix3d Direction => default;
+            public long VoxelCount => (long)Dimension.x * Dimension.y * Dimension.z;
+            public long BufferByteLength => VoxelCount * 2;
+            public IntPtr RawBuffer { get; }
+            public void CopyVoxelsTo(Array destination) => throw new NotSupportedException();
+            public void Dispose() { }
+        }
+
+        [Test]
+        public void ASliceOfAVolumePastTwoGigabytesShowsItsOwnVoxels()
+        {
+            // Two voxels a row and 2^30 + 1 layers: the last layer starts at byte 2^32. Only the
+            // pages written or read are ever touched.
+            long last = 1L << 31;
+            var buffer = Marshal.AllocHGlobal((nint)(2 * (last + 2)));
+            try
+            {
+                foreach (var (index, value) in new[] { (0L, 0), (1L, 0), (last, 0), (last + 1, 1000) })
+                    Marshal.WriteInt16((nint)(buffer + index * 2), (short)value);
+                var volume = new NativeVolume(new Vector3i(2, 1, (1 << 30) + 1), buffer);
+                var pixels = VolumeSliceExtractor.ExtractSlice(volume, VolumeSliceAxis.Axial, 1 << 30, 0, 1000);
+                Assert.That(pixels.Select(p => p.r), Is.EqualTo(new byte[] { 0, 255 }));
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(buffer);
+            }
         }
 
         [Test]
