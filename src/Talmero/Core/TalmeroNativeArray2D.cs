@@ -108,10 +108,16 @@ namespace Talmero.Core
 
         /// <summary>
         /// Casts only the header pointer, so each row keeps T's length and element size under the
-        /// new type.
+        /// new type; a U of another size is refused, since the rows would be read past their end
+        /// or short of it. ToArray&lt;U&gt; reinterprets each row for any size.
         /// </summary>
         unsafe public TalmeroNativeArray2D<U> Reinterpret<U>() where U : unmanaged
         {
+            if (sizeof(U) != sizeof(T))
+            {
+                throw new InvalidOperationException($"Cannot reinterpret rows of {sizeof(T)}-byte elements as {sizeof(U)}-byte elements.");
+            }
+
             return new TalmeroNativeArray2D<U>()
             {
                 _handle = (TalmeroNativeArray<U>*)_handle,

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -23,6 +24,23 @@ namespace Talmero.Tests.Core
 
             Assert.That(set.Count(), Is.EqualTo(2));
             Assert.That(set.Select(id => id.ToIndex32()), Is.EqualTo(new[] { 3, 99 }));
+        }
+
+        [Test]
+        public void JaggedNativeArrayIsReinterpretedOnlyAsElementsOfItsSize()
+        {
+            Tests.IData.MeshTests.InitializeOnce();
+            var rows = new TalmeroNativeArray2D<int>(new[] { 2, 4 });
+            try
+            {
+                Assert.That(rows.Reinterpret<float>()[1].Length, Is.EqualTo(4));
+                // As longs, the rows would keep their int counts and run past their blocks.
+                Assert.Throws<InvalidOperationException>(() => rows.Reinterpret<long>());
+            }
+            finally
+            {
+                rows.Dispose();
+            }
         }
 
         [Test]
