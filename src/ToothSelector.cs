@@ -148,9 +148,9 @@ public class ToothSelector : IDisposable
     ///=============================================================================
     public void LockInput()
     {
-        // Locking and unlocking only take effect while no selection mode is active. During a
-        // session these calls leave the lock flag as it is.
-        if (_mode != SelectMode.None)
+        // Locking and unlocking only take effect while a selection mode is active. Outside a
+        // session input is blocked anyway, and the reset that ends a session clears the lock.
+        if (_mode == SelectMode.None)
         {
             return;
         }
@@ -175,7 +175,7 @@ public class ToothSelector : IDisposable
 
     public void UnlockInput()
     {
-        if (_mode != SelectMode.None)
+        if (_mode == SelectMode.None)
         {
             return;
         }

@@ -114,6 +114,35 @@ namespace Talmero.Tests.Logic
         }
 
         [Test]
+        public void ALockedSelectionIgnoresClicksUntilItIsUnlocked()
+        {
+            var plans = ProgramSetup.Plans;
+            ProgramSetup.Invoke(PlanCommand.CreateItemSelect(plans.Plans[0]));
+            ProgramSetup.Click(plans.DeletePlanButton);
+            var selection = ProgramSetup.Session.Display;
+            // The scene's event system, which tells whether the pointer is over the UI.
+            var events = new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            void ClickBesideTheTeeth()
+            {
+                Input.SimulateKeyDown(KeyCode.Mouse0);
+                Frames.Step(2);
+                Input.SimulateKeyUp(KeyCode.Mouse0);
+                Frames.Step(2);
+            }
+
+            selection.AddToothSelection(new ToothId(21));
+            selection.LockInput();
+            ClickBesideTheTeeth();
+            Assert.That(selection.SelectedTeeth, Is.EqualTo(new[] { new ToothId(21) }));
+            selection.UnlockInput();
+            ClickBesideTheTeeth();
+            Assert.That(selection.SelectedTeeth, Is.Empty);
+
+            ProgramSetup.Click(plans.PrintPlanButton);
+            Object.Destroy(events.gameObject);
+        }
+
+        [Test]
         public void TheIprToggleShowsTheGapLabelsOfTheStep()
         {
             ProgramSetup.Invoke(PlanCommand.CreateItemSelect(ProgramSetup.Plans.Plans[0]));

@@ -5,6 +5,7 @@ using System.Threading;
 using Cysharp.Threading.Tasks;
 using Talmero.App;
 using Talmero.App.Logic;
+using Talmero.App.Render;
 using Talmero.Core;
 using Talmero.IData;
 using Talmero.Servers;
@@ -47,6 +48,7 @@ namespace Talmero.Tests.Logic
             EventDispatcher.SetSynchronizationContext(FrameLoop.MainThreadContext);
             InputSystemSetup.InitializeInputHandlers(new GameObject("input").AddComponent<TalmeroUnityInputSystem>(), SingletonBase<AppData>.Instance.InputSettings);
             SingletonBase<AttachManager>.Instance.SetAttachDirectory(Path.Combine(root, StringTables.LazyStringTable.GetLiteral15()));
+            TalmeroPhysicsInjector.Inject();
             // The scene's main camera, which the key edits take their directions from.
             if (SingletonBase<TalmeroCameraManager>.Instance.GetCamera(0) == null)
                 SingletonBase<TalmeroCameraManager>.Instance.RegisterCamera(new TalmeroUnityCamera(new GameObject("Camera0").AddComponent<Camera>(), "Camera0"));
