@@ -187,10 +187,10 @@ namespace Talmero.App
 			{
 				var localToWorld = renderObject.LocalToWorld;
 				// The hit point takes the full 3x4 transform, translation included. The normal
-				// takes only the linear part and is renormalized, because a non-uniform scale
-				// changes its length.
+				// takes the transposed world-to-local matrix, which keeps it perpendicular to the
+				// surface under a non-uniform scale, and is renormalized.
 				hitInfo.hit = localToWorld.Multiply3x4(ref hitInfo.hit);
-				hitInfo.normal = localToWorld.MultiplyVector(ref hitInfo.normal).Normalized;
+				hitInfo.normal = localToLocal.Transpose.MultiplyVector(ref hitInfo.normal).Normalized;
 				return true;
 			}
 

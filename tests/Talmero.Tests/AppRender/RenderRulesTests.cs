@@ -3,6 +3,7 @@ using NUnit.Framework;
 using Talmero.App;
 using Talmero.App.Render;
 using Talmero.Core;
+using Talmero.IData;
 using Talmero.Render;
 using Talmero.Tests.IData;
 using UnityEngine;
@@ -159,6 +160,20 @@ namespace Talmero.Tests.AppRender
             // The placeholder's node no longer drives the object.
             placeholder.LocalPosition = new Vector3d(5, 0, 0);
             Assert.That(item.Transform.localPosition, Is.EqualTo(Vector3.zero));
+        }
+
+        [Test]
+        public void APickedNormalStaysPerpendicularToAStretchedMesh()
+        {
+            // A triangle in the plane x + z = 1, stretched twice along x: in the world it lies in
+            // x / 2 + z = 1.
+            var node = new MeshRenderObject();
+            node.SetMesh(MeshAPI.CreateMesh(new[] { new Vector3d(1, 0, 0), new Vector3d(0, 1, 1), new Vector3d(0, -1, 1) }, new[] { new Vector3i(0, 1, 2) }));
+            node.LocalScale = new Vector3d(2, 1, 1);
+            Assert.That(TalmeroPhysics.Raycast(node, new Ray3d(new Vector3d(2.0 / 3, 0, 10), new Vector3d(0, 0, -1)), out MeshRaycastInfo hit), Is.True);
+            AssertClose(hit.hit, new Vector3d(2.0 / 3, 0, 2.0 / 3));
+            Assert.That(Vector3d.Dot(hit.normal, new Vector3d(2, -1, -1)), Is.EqualTo(0).Within(1e-9));
+            Assert.That(Vector3d.Dot(hit.normal, new Vector3d(0, 2, 0)), Is.EqualTo(0).Within(1e-9));
         }
 
         [Test]
