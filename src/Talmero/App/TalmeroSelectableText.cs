@@ -209,16 +209,16 @@ namespace Talmero.App
 
         protected override void ApplyLocaleImpl(string locale)
         {
-            // The text is set before the font swap, so the auto-size inside SetText measures with
-            // the previous locale's font.
-            SetText();
-            
             var fontAsset = LocaleHelper.GetFontAsset(locale, _currentFont);
             // A null asset for this locale and font type leaves the current font in place.
             if (fontAsset != null && fontAsset != _text.font)
             {
                 _text.font = fontAsset;
             }
+            
+            // The text is set after the font swap, so the auto-size inside SetText measures with
+            // the new locale's font.
+            SetText();
         }
         
         private void SetText()

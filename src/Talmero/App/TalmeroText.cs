@@ -175,16 +175,16 @@ namespace Talmero.App
 
         protected override void ApplyLocaleImpl(string locale)
         {
-            // Text is set before the font changes; AutoSize inside SetText measures with the font
-            // still in place.
-            SetText();
-
             var localizedFont = LocaleHelper.GetFontAsset(locale, _localeFontType);
             // A missing font asset for the locale leaves the current font.
             if (localizedFont != null && localizedFont != _text.font)
             {
                 _text.font = localizedFont;
             }
+
+            // Text is set after the font changes, so AutoSize inside SetText measures with the
+            // locale's font.
+            SetText();
         }
 
         private void UpdateComponent()

@@ -388,14 +388,14 @@ namespace Talmero.App
 
         protected override void ApplyLocaleImpl(string locale)
         {
-            // Text is set first, so auto sizing in SetText measures the new string before the font
-            // is swapped for the locale.
-            SetText();
-
             var targetFont = LocaleHelper.GetFontAsset(locale, _currentFont);
             // A font type without an asset in this locale keeps the current font rather than
             // clearing it.
             if (targetFont != null && targetFont != _text.font) _text.font = targetFont;
+
+            // Text is set after the font is swapped for the locale, so auto sizing in SetText
+            // measures the new string with that font.
+            SetText();
         }
 
         private void SetText()
