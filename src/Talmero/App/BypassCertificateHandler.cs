@@ -5,8 +5,8 @@ using UnityEngine.Networking;
 namespace Talmero.App
 {
     /// <summary>
-    /// Accepts a server certificate only if a chain can be built for it, with revocation checking
-    /// turned off; empty or unparsable data is rejected.
+    /// Accepts a server certificate only if a chain can be built for it and none of it is revoked;
+    /// empty or unparsable data is rejected.
     /// </summary>
     public class BypassCertificateHandler : CertificateHandler
     {
@@ -20,9 +20,11 @@ namespace Talmero.App
                 using (var certificate = new X509Certificate2(certificateData))
                 using (var chain = new X509Chain())
                 {
-                    // Without NoCheck, chain building may fail whenever revocation lists cannot be
-                    // fetched.
-                    chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+                    // A revoked certificate fails the chain; a revocation list that cannot be
+                    // fetched leaves the status unknown, which does not fail it.
+                    chain.ChainPolicy.RevocationMode = X509RevocationMode.Online;
+                    chain.ChainPolicy.VerificationFlags = X509VerificationFlags.IgnoreEndRevocationUnknown |
+                                                          X509VerificationFlags.IgnoreCertificateAuthorityRevocationUnknown;
                     return chain.Build(certificate);
                 }
             }
