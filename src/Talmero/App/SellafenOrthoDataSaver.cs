@@ -502,7 +502,8 @@ namespace Talmero.App
         }
 
         /// <summary>
-        /// Save staging mesh info. Null/missing boundaries or null mesh when includeMesh=true cause InvalidDataException.
+        /// Save staging mesh info. Null/missing boundaries or null mesh when includeMesh=true cause InvalidDataException;
+        /// a mesh file that cannot be written causes IOException.
         /// </summary>
         public static JObject SaveStagingMeshInfo(string layerDir, TreatmentStagingMeshInfo meshInfo, bool includeMesh = true)
         {
@@ -535,9 +536,16 @@ namespace Talmero.App
                 }
 
                 // Gum meshes are written before any tooth is validated. If a tooth check below
-                // throws, these files are already replaced on disk.
-                MeshWriter.WriteMesh(meshInfo.gingivaUpper, Path.Combine(layerDir, "gingivaUpper.vtm"), true);
-                MeshWriter.WriteMesh(meshInfo.gingivaLower, Path.Combine(layerDir, "gingivaLower.vtm"), true);
+                // throws, these files are already replaced on disk. A file that cannot be written
+                // fails the save.
+                if (!MeshWriter.WriteMesh(meshInfo.gingivaUpper, Path.Combine(layerDir, "gingivaUpper.vtm"), true))
+                {
+                    throw new IOException("SaveStagingMeshInfo: gingivaUpper.vtm could not be written.");
+                }
+                if (!MeshWriter.WriteMesh(meshInfo.gingivaLower, Path.Combine(layerDir, "gingivaLower.vtm"), true))
+                {
+                    throw new IOException("SaveStagingMeshInfo: gingivaLower.vtm could not be written.");
+                }
             }
 
             // The union of all three key sets is taken so that a tooth present in any one map but
@@ -602,7 +610,10 @@ namespace Talmero.App
                 if (includeMesh)
                 {
                     string toothFilePath = Path.Combine(layerDir, toothFileName);
-                    MeshWriter.WriteMesh(toothLocal, toothFilePath, true);
+                    if (!MeshWriter.WriteMesh(toothLocal, toothFilePath, true))
+                    {
+                        throw new IOException($"SaveStagingMeshInfo: {toothFileName} could not be written.");
+                    }
                 }
 
                 toothEntryObject = new JObject

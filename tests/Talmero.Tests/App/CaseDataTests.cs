@@ -55,6 +55,12 @@ namespace Talmero.Tests.App
             plans.Add(null);
             Assert.Throws<InvalidDataException>(() => new SellafenOrthoDataSaver().SaveData(data, Dir));
             Assert.That(new SellafenOrthoDataLoader().LoadData(Dir).treatmentData.PlanList, Has.Count.EqualTo(3));
+            // So does a mesh file that cannot be written: here a folder stands in its place.
+            plans.RemoveAt(3);
+            var toothFile = Path.Combine(Dir, "TreatmentData", "Plan2", "Layer0", "tooth11.vtm");
+            File.Delete(toothFile);
+            Directory.CreateDirectory(toothFile);
+            Assert.Throws<IOException>(() => new SellafenOrthoDataSaver().SaveData(data, Dir));
         }
 
         [Test]
