@@ -95,7 +95,7 @@ namespace Talmero.Core
                         }
                         else
                         {
-                            if (DateTime.TryParse((string)value, null, System.Globalization.DateTimeStyles.RoundtripKind, out DateTime setDate))
+                            if (DateTime.TryParse((string)value, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind, out DateTime setDate))
                             {
                                 Property.SetValue(target, setDate);
                                 return true;
@@ -207,10 +207,10 @@ namespace Talmero.Core
 
             if (DataType == SQLite3DataType.INTEGER)
             {
-                // The value is formatted with the current culture; a bool gives True or False and
-                // null gives NULL.
+                // The value is formatted with the invariant culture, as REAL is; a bool gives True
+                // or False and null gives NULL.
                 object intValue = Property.GetValue(target);
-                return intValue == null ? "NULL" : $"{intValue}";
+                return intValue == null ? "NULL" : Convert.ToString(intValue, System.Globalization.CultureInfo.InvariantCulture);
             }
 
             if (DataType == SQLite3DataType.NUMERIC)
@@ -244,9 +244,9 @@ namespace Talmero.Core
                     {
                         return "NULL";
                     }
-                    // Written in roundtrip form with offset K, matching the RoundtripKind parse in
-                    // SetValue.
-                    return $"'{((DateTime?)value).Value.ToString("yyyy-MM-ddTHH:mm:ssK")}'";
+                    // Written in roundtrip form with offset K and the invariant culture, matching
+                    // the RoundtripKind parse in SetValue.
+                    return $"'{((DateTime?)value).Value.ToString("yyyy-MM-ddTHH:mm:ssK", System.Globalization.CultureInfo.InvariantCulture)}'";
                 }
                 else
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -45,6 +46,19 @@ namespace Talmero.Tests.UnityApp
             Assert.That(second.Insert(db), Is.True);
             Assert.That(second.Insert(db), Is.False);
             Assert.That(db.ReadAll<PMSLocalPatientInfo>().Single().SerialNumber, Is.EqualTo("S-2"));
+
+            // A machine with another minus sign and time separator stores and reads the same row.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("fi-FI");
+            try
+            {
+                Assert.That(db.InsertData(new PMSLocalPatientInfo { SerialNumber = "S-3", Name = "Choi", BirthDate = new DateTime(1979, 8, 9, 10, 20, 30) }), Is.True);
+                Assert.That(db.Reads<PMSLocalPatientInfo>("serial_number = 'S-3'").Single().BirthDate, Is.EqualTo(new DateTime(1979, 8, 9, 10, 20, 30)));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             Assert.That(File.Exists(Path.Combine(dir, "test.db")), Is.True);
             Directory.Delete(dir, true);
         }
